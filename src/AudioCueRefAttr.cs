@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// <summary>
+/// Carries no data; only its presence on a field matters.
+/// </summary>
+public class AudioCueRefAttr : PropertyAttribute { }

@@ -1,0 +1,16 @@
+using Card;
+
+using UberNet;
+
+using UnityEngine;
+
+using UberLogger;
+
+using Prime31;
+
+/// <summary>
+/// This class has no members, so it only supplies a component of this name.
+/// </summary>
+public class FBJavascriptListener : MonoBehaviour
+{
+}

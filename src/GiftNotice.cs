@@ -1,0 +1,5 @@
+public class GiftNotice {
+	public string GiftId;
+	public string ItemId;
+	public string UserName;
+}
