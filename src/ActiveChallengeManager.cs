@@ -72,7 +72,7 @@ public class ActiveChallengeManager : MonoBehaviour {
         ChallengeEvaluators = null;
     }
 
-    public static void ChallengeEventRelative(ChallengeRule.RuleValueTypes type, string val, int delta) {
+    public static void ChallengeEventRelative(ChallengeRule.RuleValueTypes type, string val, int delta = 1) {
         // Events arriving with no active challenge are ignored.
         if (instance.ChallengeEvaluators != null) {
             foreach (ChallengeEvaluator e in instance.ChallengeEvaluators)

@@ -423,7 +423,7 @@ public class ApproachTileManager : BaseTileManager, ISerializable
 					exceptionData[key][0].SendMessage("MoveCameraToBuilding");
 					break;
 				}
-				throw new BaseTileManager.EditModeException(exceptionData);
+				throw new EditModeException(exceptionData);
 			}
 
 			//recalc and test overlaps
@@ -438,7 +438,7 @@ public class ApproachTileManager : BaseTileManager, ISerializable
 				// out with the exception.
 				validLocationResults[0].SendMessage("MoveCameraToBuilding");
 				exceptionData["BuildingPlacementOverlap"] = validLocationResults;
-				throw new BaseTileManager.EditModeException(exceptionData);
+				throw new EditModeException(exceptionData);
 			}
 
 			buildingCont.BroadcastMessage("ClearSavePosition");

@@ -1,10 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using SerializedClassAttribute = SerializeUtil.SerializedClassAttribute;
-using SerializedFieldAttribute = SerializeUtil.SerializedFieldAttribute;
-using ESerializeMode = SerializeUtil.ESerializeMode;
-using ISerializeContext = SerializeUtil.ISerializeContext;
 
 /// <summary>
 /// Starts every kind of attack, collects the results after the base reloads, and saves the player's
@@ -134,10 +130,10 @@ public class ArmyManager : MonoBehaviour, ISerializable
 
 		BroadcastMessage("LockAttackUI", true);
 
-		LanritroNet.AttackClosestMatchingPlayerResult matchmakeResult = new LanritroNet.AttackClosestMatchingPlayerResult();
+		UberNet.AttackClosestMatchingPlayerResult matchmakeResult = new UberNet.AttackClosestMatchingPlayerResult();
 
 		if (!string.IsNullOrEmpty(uberid))
-			yield return StartCoroutine(LanritroNet.AttackPlayer(uberid, matchmakeResult));
+			yield return StartCoroutine(UberNet.AttackPlayer(uberid, matchmakeResult));
 		else
 		{
 			bool bRetry = true;
@@ -150,13 +146,13 @@ public class ArmyManager : MonoBehaviour, ISerializable
 				// nothing is found, the list is cleared and the search runs once more against
 				// everyone. The loop stops on a hit or when a search with an empty list also
 				// fails, so it makes at most two passes per try.
-				yield return StartCoroutine(LanritroNet.AttackClosestMatchingPlayer(matchmakeResult, defenseComp.RecentAttackIds));
+				yield return StartCoroutine(UberNet.AttackClosestMatchingPlayer(matchmakeResult, defenseComp.RecentAttackIds));
 
-				if (!string.IsNullOrEmpty(matchmakeResult.TargetLanritroId)) // if we found a real player
+				if (!string.IsNullOrEmpty(matchmakeResult.TargetUberId)) // if we found a real player
 				{
 					// The target is recorded only on a hit, so the next matchmake tries to avoid
 					// it.
-					defenseComp.AddAttackId(matchmakeResult.TargetLanritroId);
+					defenseComp.AddAttackId(matchmakeResult.TargetUberId);
 					bRetry = false;
 				}
 				else if (defenseComp.RecentAttackIds.Count > 0) // if search failed listed recent is list was normal
@@ -167,7 +163,7 @@ public class ArmyManager : MonoBehaviour, ISerializable
 		}
 
 		// this is the fail case, can't find anyone
-		if (matchmakeResult.TargetLanritroId == null || matchmakeResult.TargetLanritroId == string.Empty)
+		if (matchmakeResult.TargetUberId == null || matchmakeResult.TargetUberId == string.Empty)
 		{
 			Debug.Log("Unable to find a match");
 			BroadcastMessage("LockAttackUI", false);
@@ -181,8 +177,8 @@ public class ArmyManager : MonoBehaviour, ISerializable
 		}
 		else
 		{
-			LanritroNet.MembershipInfoResponse mi = new LanritroNet.MembershipInfoResponse();
-			yield return StartCoroutine(LanritroNet.GetClanMembershipData(mi, matchmakeResult.TargetLanritroId, true));
+			UberNet.MembershipInfoResponse mi = new UberNet.MembershipInfoResponse();
+			yield return StartCoroutine(UberNet.GetClanMembershipData(mi, matchmakeResult.TargetUberId, true));
 			string clanNm = string.Empty;
 			if (mi.Membership != null && mi.Membership.Count > 0)
 				clanNm = mi.Membership[0].ClanName;
@@ -193,7 +189,7 @@ public class ArmyManager : MonoBehaviour, ISerializable
 			if (transitionCoroutine != null)
 				yield return transitionCoroutine;
 
-			SendMessage("UpdateRevenge", matchmakeResult.TargetLanritroId);
+			SendMessage("UpdateRevenge", matchmakeResult.TargetUberId);
 
 			// A fresh attack builds new data and grants mastery cards. A chained attack reuses the
 			// data the attacking player already holds, which keeps its units and cards.
@@ -214,8 +210,8 @@ public class ArmyManager : MonoBehaviour, ISerializable
 					// In attack mode there is no local SpendCurrency. The cost is taken from the
 					// server copy of the "TK" balance and from the virtual balance. The negative
 					// DeltaAmount turns the cost into a debit.
-					LanritroNet.ModifyServerCurrency("TK", -MultiplayerAttackCost.DeltaAmount);
-					LanritroNet.CoroutineHost.StartCoroutine(LanritroNet.ModifyVirtualCurrencyBalance("TK", -MultiplayerAttackCost.DeltaAmount));
+					UberNet.ModifyServerCurrency("TK", -MultiplayerAttackCost.DeltaAmount);
+					UberNet.CoroutineHost.StartCoroutine(UberNet.ModifyVirtualCurrencyBalance("TK", -MultiplayerAttackCost.DeltaAmount));
 				}
 			}
 
@@ -228,20 +224,20 @@ public class ArmyManager : MonoBehaviour, ISerializable
 				while (bWaitingForSave)
 					yield return 0;
 
-				while (LanritroNet.performingSaveCount > 0)
+				while (UberNet.performingSaveCount > 0)
 					yield return 0;
 
 				PanelBlockingDialog.OpenLocalized("AttackLoading");
 			}
 
-			LanritroNet.BoolWrapper success = new LanritroNet.BoolWrapper();
+			UberNet.BoolWrapper success = new UberNet.BoolWrapper();
 			yield return StartCoroutine(GetComponent<PlayerManager>().PrepareAttackMatchmake(success));
 
 			PanelBlockingDialog.Close("AttackLoading");
 			if (success.val)
 			{
 				attackData.BaseDisplayName = matchmakeResult.DisplayName;
-				attackData.BaseLanritroId = matchmakeResult.TargetLanritroId;
+				attackData.BaseUberId = matchmakeResult.TargetUberId;
 				attackData.BaseClanName = clanNm;
 
 				GameObject attackingPlayerGo = GameObject.Find("AttackingPlayer");
@@ -259,8 +255,8 @@ public class ArmyManager : MonoBehaviour, ISerializable
 			else
 			{
 				// un-shield the player
-				LanritroNet.AddShieldToAttackTarget(this, -1);
-				StartCoroutine(LanritroNet.EndAttack());
+				UberNet.AddShieldToAttackTarget(this, -1);
+				StartCoroutine(UberNet.EndAttack());
 				BroadcastMessage("LockAttackUI", false);
 				StartCoroutine(PanelConfirmDialog.OpenLocalized("AttackErrorUnexpected", null));
 			}
@@ -299,7 +295,7 @@ public class ArmyManager : MonoBehaviour, ISerializable
 		while (bWaitingForSave)
 			yield return 0;
 
-		while (LanritroNet.performingSaveCount > 0)
+		while (UberNet.performingSaveCount > 0)
 			yield return 0;
 
 		yield return transitionCoroutine;
@@ -319,7 +315,7 @@ public class ArmyManager : MonoBehaviour, ISerializable
 			AttackingPlayer.BroadcastMessage("UpdateNPCResources", target);
 			BroadcastMessage("EnablePlayer", false);
 			BroadcastMessage("CloseAttackUI");
-			LanritroNet.PutEventExternal("StartNPCAttack." + target.BaseName, "Started Mission " + attackData.BaseDisplayName, null);
+			UberNet.PutEventExternal("StartNPCAttack." + target.BaseName, "Started Mission " + attackData.BaseDisplayName, null);
 		}
 		else
 		{
@@ -350,7 +346,7 @@ public class ArmyManager : MonoBehaviour, ISerializable
 		while (bWaitingForSave)
 			yield return 0;
 
-		while (LanritroNet.performingSaveCount > 0)
+		while (UberNet.performingSaveCount > 0)
 			yield return 0;
 
 		yield return transitionCoroutine;
@@ -368,7 +364,7 @@ public class ArmyManager : MonoBehaviour, ISerializable
 
 			BroadcastMessage("EnablePlayer", false);
 			BroadcastMessage("CloseAttackUI");
-			LanritroNet.PutEventExternal("StartNPCDefense." + mission.internalName, "Started Mission " + mission.internalName, null);
+			UberNet.PutEventExternal("StartNPCDefense." + mission.internalName, "Started Mission " + mission.internalName, null);
 
 			GameObject.Find("NPCDefenseData").SendMessage("InitMission", mission);
 		}
@@ -385,7 +381,7 @@ public class ArmyManager : MonoBehaviour, ISerializable
 		StartCoroutine(DefendFromNPCImpl(mission));
 	}
 
-	public IEnumerator AttackChallengeBaseImpl(ChallengeManager.ChallengeData cd, string key, LanritroNet.BoolWrapper success = null)
+	public IEnumerator AttackChallengeBaseImpl(ChallengeManager.ChallengeData cd, string key, UberNet.BoolWrapper success = null)
 	{
 		PanelBattleIntro.SetAttacking();
 		PanelBattleIntro.SetTargetStrings(string.Empty, string.Empty, string.Empty, null, null);
@@ -402,7 +398,7 @@ public class ArmyManager : MonoBehaviour, ISerializable
 		GetComponent<PlayerManager>().Save();
 		BroadcastMessage("LockAttackUI", true);
 		Coroutine loadChallengeCR = null;
-		LanritroNet.BoolWrapper loadChalSucceed = new LanritroNet.BoolWrapper();
+		UberNet.BoolWrapper loadChalSucceed = new UberNet.BoolWrapper();
 		// The challenge downloads while the save runs. Both are awaited before the result is
 		// checked. A null key means the challenge is already loaded and counts as success.
 		if (key != null)
@@ -413,7 +409,7 @@ public class ArmyManager : MonoBehaviour, ISerializable
 		while (bWaitingForSave)
 			yield return 0;
 
-		while (LanritroNet.performingSaveCount > 0)
+		while (UberNet.performingSaveCount > 0)
 			yield return 0;
 
 
@@ -428,7 +424,7 @@ public class ArmyManager : MonoBehaviour, ISerializable
 		if (!loadChalSucceed.val)
 		{
 			PanelConfirmDialog.OpenLocalized("DialogChallengeLoadFail", null);
-			LanritroNet.PutEventExternal("AttackError.DownloadChallengeFail", string.Empty);
+			UberNet.PutEventExternal("AttackError.DownloadChallengeFail", string.Empty);
 			if (success != null)
 				success.val = false;
 		}
@@ -446,7 +442,7 @@ public class ArmyManager : MonoBehaviour, ISerializable
 
 				BroadcastMessage("EnablePlayer", false);
 				BroadcastMessage("CloseAttackUI");
-				LanritroNet.PutEventExternal("StartChallengeAttack." + cd.SaveData.key, string.Empty);
+				UberNet.PutEventExternal("StartChallengeAttack." + cd.SaveData.key, string.Empty);
 				if (success != null)
 					success.val = true;
 			}
@@ -500,7 +496,7 @@ public class ArmyManager : MonoBehaviour, ISerializable
 			// Division rewards need a full win against a real player. The id is empty for computer
 			// and challenge bases. The division used is the one saved when the attack started, not
 			// the current one.
-			if (ReturnedAttackData.AllCriticalBuildingsDestroyed && !string.IsNullOrEmpty(ReturnedAttackData.BaseLanritroId))
+			if (ReturnedAttackData.AllCriticalBuildingsDestroyed && !string.IsNullOrEmpty(ReturnedAttackData.BaseUberId))
 			{
 				if (ReturnedAttackData.activeDivision != null)
 				{

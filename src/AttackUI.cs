@@ -71,7 +71,7 @@ public class AttackUI : MonoBehaviour {
 
 	public void DisplayAttackUI() {
 		DefenseList.SetActive(false);
-		LanritroNet.PutEventExternal("UI.Battle.Open");
+		UberNet.PutEventExternal("UI.Battle.Open");
 		GameObject.Find("Player").GetComponent<DailyRewardManager>().HideUI();
 		if(!Debug.isDebugBuild) {
 			AttackSelfButton.SetActive(false);
@@ -421,7 +421,7 @@ public class AttackUI : MonoBehaviour {
 	}
 
 	private void OpenDefenseHistory() {
-		if (LanritroNet.HasDisplayName) {
+		if (UberNet.HasDisplayName) {
 			DefenseList.SetActive(true);
 			attackList.Show();
 		}
@@ -438,7 +438,7 @@ public class AttackUI : MonoBehaviour {
 	}
 	
 	private void OnMultiplayerPress(bool bChecked) {
-		if (LanritroNet.HasDisplayName) {
+		if (UberNet.HasDisplayName) {
 			MultiplayerContainer.SetActive(bChecked);
 			attackList.Show();
 		}
@@ -517,7 +517,7 @@ public class AttackUI : MonoBehaviour {
 	}
 	
 	private void OnLeaderboardClick(GameObject btn) {
-		PanelLeaderboard.StaticOpen(PanelLeaderboard.LeaderboardType.GLOBAL, LanritroNet.GetLanritroId ());
+		PanelLeaderboard.StaticOpen(PanelLeaderboard.LeaderboardType.GLOBAL, UberNet.GetUberId ());
 		CloseAttackUI();
 	}
 

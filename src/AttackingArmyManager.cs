@@ -78,7 +78,7 @@ public class AttackingArmyManager : MonoBehaviour
     public AttackArmyData AttackData { get; protected set; }
 
     public string BaseDisplayName => AttackData.BaseDisplayName;
-    public string BaseUberId => AttackData.DefenseData.UberId;
+    public string BaseUberId => AttackData.DefenseData.LanritroId;
     public string BaseClanName => AttackData.BaseClanName;
     public string BaseName => AttackData.NPCBaseData != null ? AttackData.NPCBaseData.BaseName : string.Empty;
 
@@ -261,7 +261,7 @@ public class AttackingArmyManager : MonoBehaviour
 
             if (!IsChallengeAttack())
             {
-                UberNet.PutEventExternal("StartMPAttack." + attackData.DefenseData.UberId, "Ended MP Attack " + attackData.BaseDisplayName);
+                UberNet.PutEventExternal("StartMPAttack." + attackData.DefenseData.LanritroId, "Ended MP Attack " + attackData.BaseDisplayName);
             }
         }
 
@@ -1302,7 +1302,7 @@ public class AttackingArmyManager : MonoBehaviour
         {
             SuperUnits = new List<SuperUnit>();
             DefenseData = new SavedDefenseData.DefenseData();
-            DefenseData.UberId = UberNet.GetUberId();
+            DefenseData.LanritroId = UberNet.GetUberId();
             DefenseData.DisplayName = UberNet.DisplayName;
             DefenseData.Timestamp = UberNet.UtcNow;
             MasteryBonusCards = new List<CardInfo>();

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using NordaRex;
+using static UberNet;
 
 public partial class BuildGrid : MonoBehaviour, ICardTarget
 {
@@ -112,6 +112,46 @@ public partial class BuildGrid : MonoBehaviour, ICardTarget
 		if (CanPlaceOnGridCalculatePosition(position, BuildingWidth, BuildingHeight, out GridPosition, out targetCellX, out targetCellZ, bValidateBounds, bCheckingOverlaps) == false) return false;
 		inBounds = true;
 		return IsGridClear(targetCellX, targetCellZ, BuildingWidth, BuildingHeight, false, reason);
+	}
+
+	/// <summary>
+	/// Finds the cell block whose centre is nearest the world position (the conversion of
+	/// FindNearestValidPlacement) and its snapped world position. Without bValidateBounds the block
+	/// is clamped onto the grid; with it a block off the grid is refused, and bCheckingOverlaps
+	/// relaxes that to its centre cell. A locked grid refuses every position.
+	/// </summary>
+	private bool CanPlaceOnGridCalculatePosition(Vector3 position, int BuildingWidth, int BuildingHeight,
+		out Vector3 GridPosition, out int targetCellX, out int targetCellZ, bool bValidateBounds, bool bCheckingOverlaps)
+	{
+		// Convert to grid based coordinates, (0,1) across the grid
+		var localGridPos = transform.InverseTransformPoint(position);
+		localGridPos += Vector3.forward * 5.0f;
+		localGridPos += Vector3.right * 5.0f;
+		localGridPos *= 0.1f;
+
+		// The block's centre sits at cell + size/2, so the nearest start cell is rounded from there.
+		targetCellX = Mathf.FloorToInt(localGridPos.x * Width - (BuildingWidth / 2f) + 0.5f);
+		targetCellZ = Mathf.FloorToInt(localGridPos.z * Height - (BuildingHeight / 2f) + 0.5f);
+		if (bValidateBounds == false)
+		{
+			targetCellX = Clamp(targetCellX, 0, Width - BuildingWidth);
+			targetCellZ = Clamp(targetCellZ, 0, Height - BuildingHeight);
+		}
+		GridPosition = GetGridPosition(targetCellX, targetCellZ, BuildingWidth, BuildingHeight);
+
+		if (bIsLocked == true)
+		{
+			return false;
+		}
+		if (bValidateBounds == true)
+		{
+			if (bCheckingOverlaps)
+			{
+				return !(((targetCellX + (BuildingWidth / 2)) < 0) || (targetCellX > (Width - (BuildingWidth / 2))) || ((targetCellZ + (BuildingHeight / 2)) < 0) || (targetCellZ > (Height - (BuildingHeight / 2))));
+			}
+			return IsInBounds(targetCellX, targetCellZ, BuildingWidth, BuildingHeight);
+		}
+		return true;
 	}
 
 	/// <summary>
@@ -295,7 +335,7 @@ public partial class BuildGrid : MonoBehaviour, ICardTarget
 	/// Writes are cut off at the grid edge, so an oversized footprint is stored partly rather than
 	/// throwing; with bIgnoreOtherObjects it overwrites what is there.
 	/// </summary>
-	public bool PlaceOnGrid(GameObject obj, int targetCellX, int targetCellZ, int BuildingWidth, int BuildingHeight, bool bIgnoreOtherObjects)
+	public bool PlaceOnGrid(GameObject obj, int targetCellX, int targetCellZ, int BuildingWidth, int BuildingHeight, bool bIgnoreOtherObjects = false)
 	{
 		if (bIgnoreOtherObjects || IsGridClear(targetCellX, targetCellZ, BuildingWidth, BuildingHeight) )
 		{

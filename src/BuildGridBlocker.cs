@@ -4,7 +4,7 @@
 /// </summary>
 
 using UnityEngine;
-using NordaRex;
+using static UberNet;
 
 /// <summary>
 /// Marks its bounds on every object tagged BuildGrid when enabled and clears them when disabled.

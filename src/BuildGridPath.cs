@@ -4,7 +4,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using NordaRex;
+using static UberNet;
 
 /// <summary>
 /// Buildings may be placed only on cells that a blocker has marked in PathData; GridData still

@@ -18,7 +18,7 @@ public class ButtonCardPrices : MonoBehaviour
         ProductId = boosterPanel.Boosters[ProductIndex].ProductId;
         SetCost();
         // Price changes for every product arrive here and are filtered by ProductId.
-        LanritroNet.OnProductPriceChange += HandleLanritroNetOnProductPriceChange;
+        UberNet.OnProductPriceChange += HandleLanritroNetOnProductPriceChange;
     }
     void HandleLanritroNetOnProductPriceChange(string productId)
     {

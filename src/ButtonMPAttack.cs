@@ -23,7 +23,7 @@ public class ButtonMPAttack : MonoBehaviour
     }
     private void OnAttackButtonPress(GameObject go)
     {
-        if (LanritroNet.HasDisplayName)
+        if (UberNet.HasDisplayName)
         {
             // Started by name so it runs as a coroutine that can wait on the confirm dialog.
             StartCoroutine("TryAttack");
@@ -46,7 +46,7 @@ public class ButtonMPAttack : MonoBehaviour
         DateTime? expireDate = GameObject.Find("Player").GetComponent<ShieldManager>().ShieldExpiration;
         // The warning appears only while the player's own shield is still active. An expired or
         // missing shield attacks at once.
-        if (expireDate != null && expireDate.Value > LanritroNet.UtcNow)
+        if (expireDate != null && expireDate.Value > UberNet.UtcNow)
         {
             PanelConfirmDialog.DialogResponse response = new PanelConfirmDialog.DialogResponse();
 

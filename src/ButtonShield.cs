@@ -38,7 +38,7 @@ public class ButtonShield : MonoBehaviour
 		}
 		else
 		{
-			TimeSpan timeTillExpire = this.shields.ShieldExpiration.Value - LanritroNet.UtcNow;
+			TimeSpan timeTillExpire = this.shields.ShieldExpiration.Value - UberNet.UtcNow;
 
 			if (prevSeconds == timeTillExpire.TotalSeconds)
 			{

@@ -14,6 +14,9 @@ public class CardInfo : MonoBehaviour
         C_ACTIVEDEFENSE         = 7,
 		C_ALL					= 8,
 		C_BLANK					= 9,
+		// older category set, still ranked by DraggableCardHandUI.CardSort
+		C_MONSTER, C_SPELL, C_SPECIAL, C_EXPAND, C_FORMATION, C_WEAPON, C_ENCHANT,
+		C_COUNT
     };
 
     /// <summary>

@@ -442,7 +442,7 @@ public class CardInventory : MonoBehaviour, ISerializable
     public bool Serialize(ISerializeContext ctx)
     {
         bool success = true;
-        if (ctx.SerializeMode == ESerializeMode.SAVE)
+        if (ctx.SerializeMode == ESerializeMode.OUT)
         {
             foreach (CardInfo c in internalCards.Keys)
             {

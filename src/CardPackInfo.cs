@@ -38,16 +38,16 @@ public class CardPackInfo : MonoBehaviour
     {
         get
         {
-            LanritroNet.PurchasableItem item;
-            if (LanritroNet.PurchasableItems == null ||
-                !LanritroNet.PurchasableItems.TryGetValue(ProductId, out item))
+            UberNet.PurchasableItem item;
+            if (UberNet.PurchasableItems == null ||
+                !UberNet.PurchasableItems.TryGetValue(ProductId, out item))
             {
                 return Cost;
             }
 
             // A listed product without a price in Cost's currency yields null, so callers must
             // handle a null cost.
-            if (!item.Prices.ContainsKey(LanritroNet.GetCurrencyCode(Cost.CurrencyType)))
+            if (!item.Prices.ContainsKey(UberNet.GetCurrencyCode(Cost.CurrencyType)))
             {
                 return null;
             }
@@ -63,14 +63,14 @@ public class CardPackInfo : MonoBehaviour
     {
         get
         {
-            LanritroNet.PurchasableItem item;
-            if (LanritroNet.PurchasableItems == null ||
-                !LanritroNet.PurchasableItems.TryGetValue(ProductId, out item))
+            UberNet.PurchasableItem item;
+            if (UberNet.PurchasableItems == null ||
+                !UberNet.PurchasableItems.TryGetValue(ProductId, out item))
             {
                 return SecondaryCost;
             }
 
-            if (!item.Prices.ContainsKey(LanritroNet.GetCurrencyCode(SecondaryCost.CurrencyType)))
+            if (!item.Prices.ContainsKey(UberNet.GetCurrencyCode(SecondaryCost.CurrencyType)))
             {
                 return null;
             }

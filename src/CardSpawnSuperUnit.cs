@@ -131,7 +131,7 @@ public class CardSpawnSuperUnit : CardSpawnUnit
         // Waking needs a fatigued, undeployed hero, a free card play slot and enough BC for
         // AttackWakeCost.
         if (MySuperUnit.IsFatigued && !MySuperUnit.bWasDeployed && CardInventory.instance.cardsPlayedInBattle + 1 <= CardInventory.instance.CardMaximum &&
-            LanritroNet.GetServerCurrency("BC") >= MySuperUnit.AttackWakeCost)
+            UberNet.GetServerCurrency("BC") >= MySuperUnit.AttackWakeCost)
         {
             return true;
         }
@@ -144,8 +144,8 @@ public class CardSpawnSuperUnit : CardSpawnUnit
         {
             // The local balance is lowered at once while the server change runs in a coroutine on
             // the network host.
-            LanritroNet.ModifyServerCurrency("BC", -MySuperUnit.AttackWakeCost);
-            LanritroNet.CoroutineHost.StartCoroutine(LanritroNet.ModifyVirtualCurrencyBalance("BC", -MySuperUnit.AttackWakeCost, null));
+            UberNet.ModifyServerCurrency("BC", -MySuperUnit.AttackWakeCost);
+            UberNet.CoroutineHost.StartCoroutine(UberNet.ModifyVirtualCurrencyBalance("BC", -MySuperUnit.AttackWakeCost, null));
 
             MySuperUnit.CombatWake();
             WakeUI.SetActive(false);

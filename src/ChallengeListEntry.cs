@@ -59,7 +59,7 @@ public class ChallengeListEntry : MonoBehaviour
 
 	void OnAttemptClick(GameObject btn)
 	{
-        DateTime dtPos = LanritroNet.UtcNow;
+        DateTime dtPos = UberNet.UtcNow;
 
         // An expired challenge cannot be started; the time exactly at expiry still counts.
         if ((expireTime - dtPos).TotalSeconds >= 0)
@@ -70,7 +70,7 @@ public class ChallengeListEntry : MonoBehaviour
 
 	IEnumerator LoadChallenge()
 	{
-        LanritroNet.BoolWrapper success = new LanritroNet.BoolWrapper();
+        UberNet.BoolWrapper success = new UberNet.BoolWrapper();
 		// The UI stays locked while the attack loads and is unlocked on both success and failure.
 		SendMessageUpwards("LockChallengeUI", true);
         yield return StartCoroutine( GameObject.Find("Player").GetComponent<ArmyManager>().AttackChallengeBaseImpl(ChallengeManager.instance.GetChallengeData(key), key, success) );
@@ -78,7 +78,7 @@ public class ChallengeListEntry : MonoBehaviour
         {
             SendMessageUpwards("LockChallengeUI", false);
             //also log this error
-            LanritroNet.PutEventExternal("AttackError.ChallengeFail." + key, string.Empty, null);
+            UberNet.PutEventExternal("AttackError.ChallengeFail." + key, string.Empty, null);
         }
         else
         {
@@ -89,7 +89,7 @@ public class ChallengeListEntry : MonoBehaviour
 
     void Update()
     {
-        DateTime dtPos = LanritroNet.UtcNow;
+        DateTime dtPos = UberNet.UtcNow;
 
         TimeSpan timeDiff = expireTime - dtPos;
 

@@ -6,6 +6,8 @@ using MiniJSON;
 
 public partial class ChallengeManager : MonoBehaviour, ISerializable {
     private const int challengesToRetriveCount = 50;
+    // Title data entry listing the challenges on offer: a JSON array of {"key", "expires"}.
+    private const string currentChallengesKey = "CurrentChallenges";
 
     public static ChallengeManager instance;
     
@@ -99,11 +101,11 @@ public partial class ChallengeManager : MonoBehaviour, ISerializable {
                 List<string> locKeys = keysToRequest.ConvertAll<string>( k => k + locKey );
                 List<string> allKeys = new List<string>( keysToRequest );
                 allKeys.AddRange( locKeys );
-                LanritroNet.BoolWrapper success = new LanritroNet.BoolWrapper();
-                while ( !LanritroNet.IsLoggedIn ) {
+                UberNet.BoolWrapper success = new UberNet.BoolWrapper();
+                while ( !UberNet.IsLoggedIn ) {
                     yield return null;
                 }
-                yield return StartCoroutine( LanritroNet.GetLargeTitleData(allKeys, extraDataDict, success) );
+                yield return StartCoroutine( UberNet.GetLargeTitleData(allKeys, extraDataDict, success) );
                 if ( success.val ) {
                     foreach ( string key in keysToRequest ) {
                         ChallengeSavedData savedData = ChallengeSaveData.Find( (ChallengeSavedData sd) => sd.key == key );
@@ -157,7 +159,7 @@ public partial class ChallengeManager : MonoBehaviour, ISerializable {
     /// fetched and the rule sets parsed. Otherwise success is left untouched, so the caller should
     /// pass a wrapper starting at false.
     /// </summary>
-    public IEnumerator LoadChallenge( string key, LanritroNet.BoolWrapper success ) {
+    public IEnumerator LoadChallenge( string key, UberNet.BoolWrapper success ) {
         if ( Challenges.ContainsKey( key ) ) {
             PanelBlockingDialog.OpenLocalized( "DownloadChallengeDialog", false );
             List< string > additionalKeys = new List<string>();
@@ -169,7 +171,7 @@ public partial class ChallengeManager : MonoBehaviour, ISerializable {
 
             Dictionary<string, string> extraDataDict = new Dictionary<string, string>();
 
-            yield return StartCoroutine( LanritroNet.GetLargeTitleData( additionalKeys, extraDataDict ) );
+            yield return StartCoroutine( UberNet.GetLargeTitleData( additionalKeys, extraDataDict ) );
             PanelBlockingDialog.Close();
 
             if ( Challenges[key].BaseKey == string.Empty || extraDataDict.ContainsKey( Challenges[key].BaseKey ) ) {
@@ -187,7 +189,7 @@ public partial class ChallengeManager : MonoBehaviour, ISerializable {
                     ctx.BeginSerializeIn( ruleStr );
                     IList< ChallengeRuleSet > ruleSets = new List<ChallengeRuleSet>();
                     if ( ctx.SerializeObjectList< ChallengeRuleSet >( "ruleset", ref ruleSets, CreateRuleSetObj, true ) ) {
-                        LanritroNet.PutEventExternal( "Challenge.Init." + key );
+                        UberNet.PutEventExternal( "Challenge.Init." + key );
                         // The rule list is created as a List just above, which lets the cast
                         // succeed unless SerializeObjectList replaces it through the ref.
                         ActiveChallengeManager.instance.Init( ruleSets as List<ChallengeRuleSet>, Challenges[key] );
@@ -216,14 +218,14 @@ public partial class ChallengeManager : MonoBehaviour, ISerializable {
     void Update() {
         // Expiry checks are skipped while a retrieval is running, because that coroutine indexes
         // ChallengeSaveData and removing entries here would shift it.
-        if ( LanritroNet.UtcNow > nextExpireTime && PlayerManager.CurrentGameMode == PlayerManager.EGameMode.NORMAL && !bRetrievingChallenges ) {
+        if ( UberNet.UtcNow > nextExpireTime && PlayerManager.CurrentGameMode == PlayerManager.EGameMode.NORMAL && !bRetrievingChallenges ) {
             CheckExpirations();
         }
         
         // Refreshes the challenge list once lastUpdated is more than 4 hours old. lastUpdated is
         // set to MaxValue first so the next frames do not start a second refresh while this one
         // runs.
-        if ( lastUpdated < LanritroNet.UtcNow.AddHours( -4 ) && PlayerManager.CurrentGameMode == PlayerManager.EGameMode.NORMAL ) {
+        if ( lastUpdated < UberNet.UtcNow.AddHours( -4 ) && PlayerManager.CurrentGameMode == PlayerManager.EGameMode.NORMAL ) {
             lastUpdated = DateTime.MaxValue;
             StartCoroutine( GetCurrentChallenges() );
         }
@@ -234,6 +236,83 @@ public partial class ChallengeManager : MonoBehaviour, ISerializable {
         if ( lastUpdated == DateTime.MaxValue ) {
             StartCoroutine( GetCurrentChallenges() );
         }
+    }
+
+    /// <summary>
+    /// Fetches the challenges on offer and makes the save data match them: new keys start at
+    /// rating 0, known keys take the new expiry, keys no longer offered are dropped, and the
+    /// starter challenges (the saved overrides when there are any) stay without expiry. Then it
+    /// loads the challenges' own data through RetrieveChallengeData.
+    /// </summary>
+    IEnumerator GetCurrentChallenges() {
+        while ( !UberNet.IsLoggedIn ) {
+            yield return null;
+        }
+
+        Dictionary<string, string> extraDataDict = new Dictionary<string, string>();
+        UberNet.BoolWrapper success = new UberNet.BoolWrapper();
+        yield return StartCoroutine( UberNet.GetLargeTitleData( new List<string> { currentChallengesKey }, extraDataDict, success ) );
+
+        // The next refresh is due 4 hours after this attempt, whether or not it worked.
+        lastUpdated = UberNet.UtcNow;
+
+        IList currentList = null;
+        if ( success.val && extraDataDict.ContainsKey( currentChallengesKey ) ) {
+            currentList = Json.Deserialize( extraDataDict[currentChallengesKey] ) as IList;
+        }
+        if ( currentList == null ) {
+            Debug.LogError( "Current challenge list missing from title data" );
+            yield break;
+        }
+
+        Dictionary<string, DateTime> offered = new Dictionary<string, DateTime>();
+        List<string> starters = StarterChallengeOverrides.Count > 0 ? StarterChallengeOverrides : StarterChallenges;
+        if ( starters != null ) {
+            foreach ( string key in starters ) {
+                offered[key] = DateTime.MaxValue;
+            }
+        }
+        foreach ( object item in currentList ) {
+            IDictionary entry = item as IDictionary;
+            if ( entry != null && entry.Contains( "key" ) && entry.Contains( "expires" ) ) {
+                offered[(string)entry["key"]] = DateTime.Parse( (string)entry["expires"], System.Globalization.CultureInfo.InvariantCulture,
+                    System.Globalization.DateTimeStyles.AssumeUniversal | System.Globalization.DateTimeStyles.AdjustToUniversal );
+            }
+        }
+
+        // RetrieveChallengeData walks ChallengeSaveData by index, so the list is changed only
+        // between retrievals.
+        while ( bRetrievingChallenges ) {
+            yield return null;
+        }
+        // A player whose save has no challenge data yet starts with an empty list.
+        if ( ChallengeSaveData == null ) {
+            ChallengeSaveData = new List<ChallengeSavedData>();
+        }
+
+        foreach ( ChallengeSavedData sd in ChallengeSaveData.FindAll( ( ChallengeSavedData c ) => !offered.ContainsKey( c.key ) ) ) {
+            Challenges.Remove( sd.key );
+            ChallengeSaveData.Remove( sd );
+        }
+        bool bHasNewChallenges = false;
+        nextExpireTime = DateTime.MaxValue;
+        foreach ( KeyValuePair<string, DateTime> kv in offered ) {
+            ChallengeSavedData sd = ChallengeSaveData.Find( ( ChallengeSavedData c ) => c.key == kv.Key );
+            if ( sd == null ) {
+                sd = new ChallengeSavedData();
+                sd.key = kv.Key;
+                ChallengeSaveData.Add( sd );
+                bHasNewChallenges = true;
+            }
+            sd.expires = kv.Value;
+            if ( sd.expires < nextExpireTime ) {
+                nextExpireTime = sd.expires;
+            }
+        }
+
+        bHasCurrentChallenges = true;
+        UpdateCompletedChallengeCounter( bHasNewChallenges );
+        StartCoroutine( RetrieveChallengeData( 0 ) );
     }
     
     /// <summary>
@@ -251,7 +330,7 @@ public partial class ChallengeManager : MonoBehaviour, ISerializable {
     }
 
     void CheckExpirations() {
-        DateTime nowTime = LanritroNet.UtcNow;
+        DateTime nowTime = UberNet.UtcNow;
         // Builds the list with FindAll first because entries cannot be removed from
         // ChallengeSaveData while it is being enumerated.
         List<ChallengeSavedData> expireList = ChallengeSaveData.FindAll( ( ChallengeSavedData c ) => c.expires < nowTime );

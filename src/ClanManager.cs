@@ -452,7 +452,7 @@ public class ClanManager: MonoBehaviour {
 		}
 	}
 	
-	public UberNet.FindResponse FindClans(string searchString, int startIndex) {
+	public UberNet.FindResponse FindClans(string searchString = null, int startIndex = 0) {
 		var response = new UberNet.FindResponse();
 		StartCoroutine(FindClans(response, searchString, startIndex));
 		return response;

@@ -11,7 +11,7 @@ public class ClubButton : MonoBehaviour
 	{	
 		// The clan UI needs a display name; without one the login panel opens with ReopenClanUI as
 		// its close callback.
-		if(LanritroNet.HasDisplayName) // ok, we can open the Clan stuff
+		if(UberNet.HasDisplayName) // ok, we can open the Clan stuff
 		{
 			GameObject.Find("Player").GetComponent<UIPanelReferences>().ClanUI.BroadcastMessage("OpenClanUI", "MainUI");
 		}
@@ -28,7 +28,7 @@ public class ClubButton : MonoBehaviour
 	/// </summary>
 	private void ReopenClanUI()
 	{
-		if(LanritroNet.HasDisplayName) // ok, we can open the Clan stuff
+		if(UberNet.HasDisplayName) // ok, we can open the Clan stuff
 		{
 			GameObject.Find("Player").GetComponent<UIPanelReferences>().ClanUI.BroadcastMessage("OpenClanUI", "MainUI");
 		}

@@ -25,7 +25,7 @@ public class CommandCenterPopUp : MonoBehaviour {
 			
 			// The Facebook button appears in the editor for testing, or otherwise only when logged
 			// in.
-			if (Application.isEditor || LanritroNet.fb.IsLoggedIn)
+			if (Application.isEditor || UberNet.fb.IsLoggedIn)
 				bpm.RecievePieMenuButtons(FacebookButtonPrefab);
 		}
 	}
@@ -46,7 +46,7 @@ public class CommandCenterPopUp : MonoBehaviour {
 	{	
 		// Same gate as the clan button: a display name is required, otherwise login runs first and
 		// ReopenClanUI retries.
-		if (LanritroNet.HasDisplayName) // ok, we can open the Clan stuff
+		if (UberNet.HasDisplayName) // ok, we can open the Clan stuff
 		{
 			GameObject.Find("Player").GetComponent<UIPanelReferences>().ClanUI.BroadcastMessage("OpenClanUI", "MainUI");
 		}
@@ -59,7 +59,7 @@ public class CommandCenterPopUp : MonoBehaviour {
 	
 	private void ReopenClanUI()
 	{
-		if (LanritroNet.HasDisplayName) // ok, we can open the Clan stuff
+		if (UberNet.HasDisplayName) // ok, we can open the Clan stuff
 		{
 			GameObject.Find("Player").GetComponent<UIPanelReferences>().ClanUI.BroadcastMessage("OpenClanUI", "MainUI");
 		}

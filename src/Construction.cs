@@ -19,7 +19,7 @@ public class Construction : MonoBehaviour, ISerializable, ITaskExceptionHandler,
 	public float UIBarScale = 1f;
 	
 	public BuildingData DataComponent;
-	public GameStat.EStats ConstructionStat = GameStat.EStats.GeneralStat;
+	public GameStat.EStats ConstructionStat = GameStat.EStats.INVALID;
 
 
 ////////////////////////////////////////////////////////////////////////////////
@@ -72,7 +72,7 @@ public class Construction : MonoBehaviour, ISerializable, ITaskExceptionHandler,
 			stats.StatEvent(GameStat.EStats.TowersBuilt, 1, PlayerManager.EGameMode.NORMAL);
 		
 		// GeneralStat means no extra stat is set for this building, so nothing is reported.
-		if(ConstructionStat != GameStat.EStats.GeneralStat)
+		if(ConstructionStat != GameStat.EStats.INVALID)
 			stats.StatEvent(ConstructionStat, 1, PlayerManager.EGameMode.NORMAL);		
 	}
 	////////////////////////////////////////////////////////////////////////////
@@ -229,7 +229,7 @@ public class Construction : MonoBehaviour, ISerializable, ITaskExceptionHandler,
 		
 	}
 /////////////////////////////////////////////////////////////////////////////////
-	void CheckRecyclePermission(NordaRex.BoolWrapper allowRecycle)
+	void CheckRecyclePermission(UberNet.BoolWrapper allowRecycle)
 	{
 		//You can't recycle buildings in progress.
 		if(ConstructionTask != null)
@@ -268,7 +268,7 @@ public class Construction : MonoBehaviour, ISerializable, ITaskExceptionHandler,
 				// event carry the prefab name.
 				string building = this.gameObject.name.Replace("(Clone)", string.Empty);
 				//Log UI analytics
-				NordaRex.PutEventExternal("UI.FinishNow.Open." + building, string.Empty, null);
+				UberNet.PutEventExternal("UI.FinishNow.Open." + building, string.Empty, null);
 			}
 			
 			// The speed-up price is based on the time still remaining.

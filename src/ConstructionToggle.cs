@@ -169,7 +169,7 @@ public class ConstructionToggle : MonoBehaviour
 
 		if(bIsEditMode)
 		{
-			LanritroNet.PutEventExternal("UI.ConstructionMode.Open", string.Empty);
+			UberNet.PutEventExternal("UI.ConstructionMode.Open", string.Empty);
 			
 			//play audio
 			ToggleOn.Play();
@@ -188,7 +188,7 @@ public class ConstructionToggle : MonoBehaviour
 		}
 		else
 		{
-			LanritroNet.PutEventExternal("UI.ConstructionMode.Close", string.Empty);
+			UberNet.PutEventExternal("UI.ConstructionMode.Close", string.Empty);
 			//play toggle off audio
 			ToggleOff.Play();
 			

@@ -267,7 +267,7 @@ public class CurrencyGenerator : MonoBehaviour, ISerializable, ITaskable
 			HideResourceIcon();
 			PlayRetrieveFX(oldAmountStored-AmountStored);
 			//Log single econ sink event
-			NordaRex.PutEventExternal("Currency." + GameCurrencyComponent.GetTwoCharCode(GeneratesType) 
+			UberNet.PutEventExternal("Currency." + GameCurrencyComponent.GetTwoCharCode(GeneratesType) 
 					+ ".Generator." + (oldAmountStored-AmountStored).ToString(), string.Empty, null);
 		}
 		else

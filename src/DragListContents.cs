@@ -9,7 +9,7 @@ public class DragListContents : MonoBehaviour
 {
 	public FastDragList dragList;
 
-	protected void Start ()
+	protected virtual void Start ()
 	{
 		if (dragList == null)
 		{
@@ -21,7 +21,7 @@ public class DragListContents : MonoBehaviour
 	/// Press event, sent by the UICamera.
 	/// </summary>
 
-	protected void OnPress (bool pressed) 
+	protected virtual void OnPress (bool pressed) 
 	{
 		// Events are dropped while this object or component is off, or when no list was found.
 		if (enabled && NGUITools.GetActive(gameObject) && dragList != null)
@@ -32,13 +32,13 @@ public class DragListContents : MonoBehaviour
 	/// Drag event, sent by the UICamera.
 	/// </summary>
 
-	protected void OnDrag (Vector2 delta)
+	protected virtual void OnDrag (Vector2 delta)
 	{
 		if (enabled && NGUITools.GetActive(gameObject) && dragList != null)
 			dragList.Drag();
 	}
 
-	protected void OnScroll (float delta) 
+	protected virtual void OnScroll (float delta) 
 	{
 		if (enabled && NGUITools.GetActive(gameObject) && dragList != null)
 			dragList.Scroll(delta);

@@ -40,6 +40,12 @@ public class ExperienceManager : MonoBehaviour, ISerializable, ITaskable
     public int[] ExpNextLevelRequirements;
 
     /// <summary>
+    /// Experience granted for each ExpEventType; an event with no entry grants nothing.
+    /// </summary>
+    [EnumArrayAttr(typeof(ExpEventType))]
+    public int[] EventExperience;
+
+    /// <summary>
     /// Returns the multiplier of the first boost with time left. Boosts are kept sorted highest
     /// multiplier first, so that is the strongest active boost.
     /// </summary>
@@ -231,6 +237,18 @@ public class ExperienceManager : MonoBehaviour, ISerializable, ITaskable
             {
                 ExperienceManager.OnLevelChange(ExperienceManager.Level);
             }
+        }
+    }
+
+    /// <summary>
+    /// Grants the experience set for a fixed event at a world position, in normal mode only.
+    /// </summary>
+    public static void ExpEvent(ExpEventType type, Vector3 position)
+    {
+        int index = (int)type;
+        if (instance.EventExperience != null && index < instance.EventExperience.Length)
+        {
+            ExpEvent(instance.EventExperience[index], position, true);
         }
     }
 

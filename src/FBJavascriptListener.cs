@@ -1,6 +1,6 @@
 using Card;
 
-using UberNet;
+using static UberNet;
 
 using UnityEngine;
 

@@ -12,7 +12,7 @@ public class ForceJSONGenericCompliation
 		string s = string.Empty;
 		bool b = true;
 		long l = 0L;
-		System.DateTime dt = LanritroNet.UtcNow;
+		System.DateTime dt = UberNet.UtcNow;
 
 
 		System.Collections.Generic.IList<int> li = new System.Collections.Generic.List<int>();

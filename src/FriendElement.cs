@@ -167,7 +167,7 @@ public class FriendElement : MonoBehaviour {
 		GameObject player = GameObject.Find("Player");
 		ArmyManager armMgr = player.GetComponent<ArmyManager>();
 
-		armMgr.InitiateAttackUber(data.UberId);
+		armMgr.InitiateAttackLanritro(data.UberId);
 		
 		gameObject.SendMessageUpwards("Close");
 	}

@@ -12,7 +12,8 @@ public class GenericSelection : MonoBehaviour
     {
         NORMAL,
         ATTACK,
-		REPLAY
+		REPLAY,
+		SELECTION
     }
 
     public struct SelectionInfo

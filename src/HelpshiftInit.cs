@@ -20,7 +20,7 @@ public class HelpshiftInit : MonoBehaviour {
 	{
 		// The user id is set again each time the conversation opens, so it follows the current
 		// account.
-		help.setUserIdentifier(LanritroNet.GetLanritroId());
+		help.setUserIdentifier(UberNet.GetUberId());
 
 		// No extra metadata is sent; the dictionary is left empty.
 		Dictionary<string, object> curUserMetaData = new Dictionary<string, object>() { };

@@ -15,13 +15,13 @@ public interface ISerializeContext
 	ESerializeMode SerializeMode { get; }
 
 	// basic type support
-	bool SerializeValue<T>(string name, ref T val, bool bLogFailure=true);
+	bool SerializeValue<T>(string name, ref T val, bool missingIsError=true);
 	// list type support
 	bool SerializeList<T>(string name, ref IList<T> val, bool bLogFailure=true);
 	// single object support
-	bool SerializeObject(string name, ISerializable val, bool bLogFailure=true);
+	bool SerializeObject(string name, ISerializable val, bool missingIsError=true);
 	// list of object O types with list of serialized type T constructor
-	bool SerializeObjectList<T>(string name, ref IList<T> val, CreateObjectDel createObjectDel, bool bLogFailure=true) where T:ISerializable;
+	bool SerializeObjectList<T>(string name, ref IList<T> val, CreateObjectDel createObjectDel, bool missingIsError=true) where T:ISerializable;
 	
 	// used for migrating clan data from SetClanData -> PlayerData
 	bool SerializeGameObjectList(string name, IList<GameObject> val, bool bLogFailure=true);
@@ -29,6 +29,15 @@ public interface ISerializeContext
 	// for cleanup code that may have to iterate through every node in the set for data retention of unknown
 	// data members
 	bool GetNames(out IList<string> names);
+}
+
+// Lets callers name the object's type: ctx.SerializeObject<T>(name, obj).
+public static class SerializeContextExtensions
+{
+	public static bool SerializeObject<T>(this ISerializeContext ctx, string name, T val, bool bLogFailure=true) where T:ISerializable
+	{
+		return ctx.SerializeObject(name, val, bLogFailure);
+	}
 }
 
 public interface ISerializable

@@ -57,7 +57,7 @@ ISerializable
 	public GameObject giftGenerator;
 
 	public static string giftNode {
-		get { return GetUserGiftNode( LanritroNet.GetLanritroId() ); }
+		get { return GetUserGiftNode( UberNet.GetUberId() ); }
 	}
 
 	public static string GetUserGiftNode( string id ) {
@@ -123,17 +123,17 @@ ISerializable
 
 	public IEnumerator CheckGiftNodeExistence () {
 		yield return 0;
-		while ( LanritroNet.newxmpp.PubSubManager.Initialized == false || !LanritroNet.HasSession ) {
+		while ( UberNet.newxmpp.PubSubManager.Initialized == false || !UberNet.HasSession ) {
 			yield return new WaitForSeconds(.5f);
 		}
 		dprint ("XMPP Connected");
 		//Node specifics
-		node = LanritroNet.newxmpp.PubSubManager.GetNode ( giftNode );
+		node = UberNet.newxmpp.PubSubManager.GetNode ( giftNode );
 		node.ItemUpdateEvent -= OnGiftMessage;
 		node.ItemUpdateEvent += OnGiftMessage;
 		dprint ("PubSub ready, node owned: " + node.isOwned);
 		if ( node.isOwned == false ){
-			if ( LanritroNet.clanId != string.Empty ) {
+			if ( UberNet.clanId != string.Empty ) {
 				//Create PubSub node
 				dprint ("Node not owned, attempting creation");
 				PubsubConfig config = new PubsubConfig( null, giftNode, new JID( "none@none" ));
@@ -144,7 +144,7 @@ ISerializable
 				dprint ("Calling Create");
 				node.Create( config );
 				yield return StartCoroutine( node.SubscribeCoroutine( this ));
-				if ( node.isOwned == false || node.status == PubsubNode.EStatus.NONE ) {
+				if ( node.isOwned == false || node.status == PubsubNode.NodeSubscriptionType.UNKNOWN ) {
 					dprint ("Gift node creation failed");
 				} else {
 					dprint ("done waiting");
@@ -156,7 +156,7 @@ ISerializable
 		}
 		if ( node.isOwned ) {
 			//Wait for node to be ready
-			if ( node.status == PubsubNode.EStatus.NONE ) {
+			if ( node.status == PubsubNode.NodeSubscriptionType.UNKNOWN ) {
 				yield return StartCoroutine( node.SubscribeCoroutine( this ) );
 			}
 			dprint ("Gift node is ready, waiting for items");
@@ -178,7 +178,7 @@ ISerializable
 			dprint ("received pending " + item.ID);
 			if ( GiftNodeReady == false ) {
 				PendingItemsAwaitingDestroy.Add(item.ID);
-				StartCoroutine( DestroyPendingItem( item.ID, item.fromLanritroId, item.body, 180.0f ) );
+				StartCoroutine( DestroyPendingItem( item.ID, item.fromUberId, item.body, 180.0f ) );
 			}
 		}
 
@@ -197,7 +197,7 @@ ISerializable
 				newData.GiftId = (string) dataDict["GiftId"];
 				newData.ItemId = item.ID;
 				newData.FromUser = item.fromNick;
-				newData.FromId  = item.fromLanritroId;
+				newData.FromId  = item.fromUberId;
 				IDictionary cards = (IDictionary) dataDict["Cards"];
 				foreach ( string cardName in cards.Keys ) {
 					long value = (long) cards[cardName];
@@ -245,7 +245,7 @@ ISerializable
 		}
 
 		GiftNodeReady = true;
-		if ( LanritroNet.fb != null && LanritroNet.fb.IsLoggedIn ) {
+		if ( UberNet.fb != null && UberNet.fb.IsLoggedIn ) {
 			StartCoroutine(ClearFacebookGiftRequests());
 		}
 
@@ -256,7 +256,7 @@ ISerializable
 	
 	IEnumerator ClearFacebookGiftRequests() {
 		dprint("ClearFacebookGiftRequests");
-		WWW apprequest = new WWW("https://graph.facebook.com/me/apprequests?access_token="+LanritroNet.fb.AccessToken);
+		WWW apprequest = new WWW("https://graph.facebook.com/me/apprequests?access_token="+UberNet.fb.AccessToken);
 		yield return apprequest;
 		if ( apprequest.error == null || apprequest.error == string.Empty ) {
             try {
@@ -270,7 +270,7 @@ ISerializable
                     string dataStr = dict["data"] as string;
                     if ( dataStr == "GIFT" ) {
 						dprint("ClearFacebookGiftRequests: attempting to delete " + dict["id"] as string);
-                        LanritroNet.fb.PostOpenGraph( this,
+                        UberNet.fb.PostOpenGraph( this,
                                                  dict["id"] as string,
                                                  "DELETE",
                                                  new List<string>(),
@@ -305,10 +305,10 @@ ISerializable
 			//save progress, and check in again in 10 seconds
 			yield return new WaitForSeconds(10.0f);
 			//wait for saves
-			while ( LanritroNet.performingSaveCount > 0 ) {
+			while ( UberNet.performingSaveCount > 0 ) {
 				yield return 0;
 			}
-			if ( !LanritroNet.saveSucceeded ) {
+			if ( !UberNet.saveSucceeded ) {
 				throw new Exception("IncomingGiftManager: Save failed.  IGM cannot initialize" );
 			}
 			//move available gifts to saving, and empty available
@@ -347,10 +347,10 @@ ISerializable
 					yield return 0;
 				}
 				dprint ("Save in progress");
-				while ( LanritroNet.performingSaveCount > 0 ) {
+				while ( UberNet.performingSaveCount > 0 ) {
 					yield return 0;
 				}
-				if ( !LanritroNet.saveSucceeded ) {
+				if ( !UberNet.saveSucceeded ) {
 					throw new Exception("IncomingGiftManager: Save failed.  IGM cannot initialize" );
 				}
 				bNeedsSave = false;
@@ -381,14 +381,14 @@ ISerializable
 		yield return new WaitForSeconds(delay);
 		if (PendingItemsAwaitingDestroy.Contains(itemId)) {
 			// inform sender that the gift failed
-			PubsubNode senderNode = LanritroNet.newxmpp.PubSubManager.GetNode( OutgoingGiftManager.GetUserGiftNode( fromUserId ) );
+			PubsubNode senderNode = UberNet.newxmpp.PubSubManager.GetNode( OutgoingGiftManager.GetUserGiftNode( fromUserId ) );
 			PriteRen.LanritroXMPP.SendRequestCoroutineContext context = new PriteRen.LanritroXMPP.SendRequestCoroutineContext();
-			yield return StartCoroutine( senderNode.PostMessageCoroutine( this, LanritroNet.DisplayName, LanritroNet.GetLanritroId(), "FAILED", giftId, null, context ));
+			yield return StartCoroutine( senderNode.PostMessageCoroutine( this, UberNet.DisplayName, UberNet.GetUberId(), "FAILED", giftId, null, context ));
 			if ( IQ.IsSuccess( context.response )) {
 				//delete item
 				IncomingGiftData existItem = AvailableGifts.Find( g => g.ItemId == itemId );
 				if ( existItem == null ) {
-					LanritroNet.newxmpp.PubSubManager.GetNode(giftNode).DeleteItem( itemId );
+					UberNet.newxmpp.PubSubManager.GetNode(giftNode).DeleteItem( itemId );
 				}
 				PendingItemsAwaitingDestroy.Remove(itemId);
 			}

@@ -12,7 +12,7 @@ public class LanritroNetHost : MonoBehaviour
 	{}
 }
 
-public partial class LanritroNet
+public partial class UberNet
 {
 	public delegate void OnProductPriceChangeDelegate(string productId);
 	
@@ -120,7 +120,7 @@ public partial class LanritroNet
 		public class ClanMemberData
 		{
 			public string name; //Display Name
-			public string lanritroId;
+			public string uberId;
 			public string rank;
 			public bool bIsAdmin;
 			
@@ -130,7 +130,7 @@ public partial class LanritroNet
 			/// </summary>
 			internal ClanMemberData(IDictionary dict)
 			{
-				lanritroId = (string)dict["MemberId"];
+				uberId = (string)dict["MemberId"];
 				try
 				{
 					if(dict.Contains("Rank"))
@@ -226,10 +226,10 @@ public partial class LanritroNet
 			/// </summary>
 			public BannedMember(IDictionary dict)
 			{
-				LanritroId = (string)dict["LanritroId"];
-				if(dict.Contains("LanritroName"))
+				LanritroId = (string)dict["UberId"];
+				if(dict.Contains("UberName"))
 				{
-					LanritroName = (string)dict["LanritroName"];
+					LanritroName = (string)dict["UberName"];
 				}
 				
 				if(dict.Contains("TitleDisplayName"))
@@ -243,7 +243,7 @@ public partial class LanritroNet
 	
 	public class MatchmakeResult
 	{
-		public string LanritroId;
+		public string UberId;
 		public double StatVal;
 		public string AuthId;
 		public string DisplayName;
@@ -396,7 +396,7 @@ public partial class LanritroNet
     {
         public string DisplayName = "Unknown"; // Target Display Name
         public string AttackId;     // this ID is defined by the client, but the server records it
-        public string TargetLanritroId; // Target Lanritro ID  
+        public string TargetUberId; // Target Lanritro ID  
         public DateTime Expires; // Expiration of Session
     }
 

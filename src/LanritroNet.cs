@@ -15,7 +15,7 @@ using PriteRen;
 
 using ICSharpCode.SharpZipLib.GZip;
 
-public partial class LanritroNet
+public partial class UberNet
 {
 
     public static readonly bool OfflineMode = false;
@@ -25,7 +25,7 @@ public partial class LanritroNet
     private string ticket = String.Empty;
     private string toyRushSessionTicket  = String.Empty;
     private DateTime toyRushSessionExpires = new DateTime();
-    private static LanritroNet internalInstance = null;
+    private static UberNet internalInstance = null;
     private string LanritroId = String.Empty;
     private string ClanId = String.Empty;
     private string internalDisplayName = String.Empty;
@@ -43,18 +43,18 @@ public partial class LanritroNet
     private Dictionary<string, int> UnappliedCurrencyDeltas;
 
     private readonly string[] DefaultExcludeKeys = new string[] { "Replay_0", "Replay_1", "Replay_2", "Replay_3", "Replay_4", "Replay_5", "Replay_6", "Replay_7", "Replay_8", "Replay_9" };
-    private Dictionary<string, LanritroNet.ItemUnitSummary> InventoryItemsInternal = new Dictionary<string, LanritroNet.ItemUnitSummary>();
+    private Dictionary<string, UberNet.ItemUnitSummary> InventoryItemsInternal = new Dictionary<string, UberNet.ItemUnitSummary>();
     private readonly string CatalogVersion = "871961";
     private Queue<string> timestampStrs = new Queue<string>();
 
-    public LanritroNet.ClanData MyClanData;
+    public UberNet.ClanData MyClanData;
     private static bool bFailedSilentAuth;
-    private Dictionary<string, LanritroNet.PurchasableItem> PurchasableItemsInternal;
+    private Dictionary<string, UberNet.PurchasableItem> PurchasableItemsInternal;
     private bool BeginSessionInProgress;
     private bool AutoExtendSessionRunning;
     public static bool CancelExtendSession;
     private static bool ExtendSessionInProgress;
-    private LanritroNet.AttackClosestMatchingPlayerResult CurrentAttackClosestMatchingPlayerResult;
+    private UberNet.AttackClosestMatchingPlayerResult CurrentAttackClosestMatchingPlayerResult;
     private int currentSaveIndex;
     private bool SessionRecoveryAttackData;
     private bool SessionRecoveryCriticalFailure;
@@ -101,7 +101,7 @@ public partial class LanritroNet
         get { return instance.internalDisplayName; }
     }
 
-    public static string LanritroName
+    public static string UberName
     {
         get { return instance.internalLanritroName; }
     }
@@ -110,7 +110,7 @@ public partial class LanritroNet
     {
         // A named account or a linked Facebook id counts as persistent. A device-only login does
         // not count.
-        get { return (((LanritroName != null) && (LanritroName != string.Empty))
+        get { return (((UberName != null) && (UberName != string.Empty))
                  || (((instance.UserInfoFacebookId != null) && (instance.UserInfoFacebookId != string.Empty)))); }
     }
 
@@ -123,7 +123,7 @@ public partial class LanritroNet
         get { return instance.toyRushSessionTicket; }
     }
 
-    public static string LanritroNetFacebookId
+    public static string UberNetFacebookId
     {
         get
         {
@@ -131,7 +131,7 @@ public partial class LanritroNet
         }
     }
 
-    public List<LanritroNet.FriendData> FriendList { get; protected set; }
+    public List<UberNet.FriendData> FriendList { get; protected set; }
 
     MonoBehaviour MainCoroutineHostInternal = null;
     private MonoBehaviour MainCoroutineHost
@@ -218,14 +218,15 @@ public partial class LanritroNet
     {
         get { return "://dev.service.example"; }
     }
+    // GAME_SERVER_URL (e.g. http://127.0.0.1:8642) and GAME_XMPP_HOST point the client at other servers; unset, the hosts below stay.
     private static string host
     {
-        get { return LiveHost; }
+        get { string url = Environment.GetEnvironmentVariable("GAME_SERVER_URL"); return string.IsNullOrEmpty(url) ? LiveHost : url.TrimEnd('/').Substring(url.IndexOf("://")); }
     }
 
     public static string xmppHost
     {
-        get { return "xmpp.service.example"; }
+        get { return Environment.GetEnvironmentVariable("GAME_XMPP_HOST") ?? "xmpp.service.example"; }
     }
 
     public static string playerPrefTicketKeyExtra
@@ -236,20 +237,20 @@ public partial class LanritroNet
 
     private static string protocol
     {
-        get { return UseHttps ? "https" : "http"; }
+        get { string url = Environment.GetEnvironmentVariable("GAME_SERVER_URL"); return string.IsNullOrEmpty(url) ? (UseHttps ? "https" : "http") : url.Substring(0, url.IndexOf("://")); }
     }
 
     public static void StartNewXMPP(MonoBehaviour requester)
     {
         instance.uberxmpp = new LanritroXMPP(requester);
     }
-    private static LanritroNet instance
+    private static UberNet instance
     {
         get
         {
             if (internalInstance == null)
             {
-                internalInstance = new LanritroNet();
+                internalInstance = new UberNet();
             }
             return internalInstance;
         }
@@ -259,7 +260,7 @@ public partial class LanritroNet
     /// Both currencies are seeded with 0 so lookups for TK and BC always find an entry. Google Play
     /// auth events are wired once, when the singleton is created.
     /// </summary>
-    private LanritroNet()
+    private UberNet()
     {
         facebook = new GaldaDex.FacebookPrimeiOS();
         EmptyPostData = CreateEmptyPostData();
@@ -677,7 +678,7 @@ public partial class LanritroNet
             // re-validation.
             if (!newxmpp.IsConnectionRequested)
             {
-                newxmpp.Connect(LanritroNet.xmppHost, 5222, instance.LanritroId, instance.ticket);
+                newxmpp.Connect(UberNet.xmppHost, 5222, instance.LanritroId, instance.ticket);
             }
         }
 
@@ -705,7 +706,7 @@ public partial class LanritroNet
         Dictionary<string, object> loginParams = new Dictionary<string, object>();
         loginParams["TitleId"] = TitleId;
         loginParams["AuthMethod"] = "LanritroCredentials";
-        loginParams["LanritroName"] = username;
+        loginParams["UberName"] = username;
         loginParams["Password"] = password;
         // An empty ticket asks the server not to merge this login into an existing session.
         loginParams["SessionTicket"] = string.Empty; // empty means no merge
@@ -865,7 +866,7 @@ public partial class LanritroNet
     public static IEnumerator SetIOSAPNSToken(byte[] tokenBytes)
     {
         // Registration needs a logged-in session, so this polls every 5 seconds with no limit.
-        while (!LanritroNet.IsLoggedIn)
+        while (!UberNet.IsLoggedIn)
         {
             yield return new UnityEngine.WaitForSeconds(5.0f);
         }
@@ -972,13 +973,13 @@ public partial class LanritroNet
                 var dict = jsonResponse as IDictionary;
                 if (dict != null)
                 {
-                    outData.LanritroId = (string)dict["LanritroIdString"];
+                    outData.LanritroId = (string)dict["UberIdString"];
                     try
                     {
                         bool bFoundCurrency = false;
-                        if (dict.Contains("LanritroName"))
+                        if (dict.Contains("UberName"))
                         {
-                            outData.LanritroName = (string)dict["LanritroName"];
+                            outData.LanritroName = (string)dict["UberName"];
                         }
 
                         if (dict.Contains("DisplayName"))

@@ -310,7 +310,7 @@ public class LoginUI : MonoBehaviour
 		}
 	}
 
-	private void UberNetLoginSucceeded()
+	private void LanritroNetLoginSucceeded()
 	{
 		EnableButtons(true);
 		LblStatus.text = Localization.instance.Get("LoginStatusSuccess");
@@ -330,7 +330,7 @@ public class LoginUI : MonoBehaviour
 			//do the timer
 			LblStatus.text = Localization.instance.Get("LoginSessionAttack");
 			// After a session attack the login is treated as succeeded once 30 seconds pass.
-			Invoke("UberNetLoginSucceeded", 30);
+			Invoke("LanritroNetLoginSucceeded", 30);
 			break;
 
 		case UberNet.ESessionFailedReason.ERROR:
@@ -342,7 +342,7 @@ public class LoginUI : MonoBehaviour
 			break;
 		}
 	}
-	private void UberNetLoginFailed(string err)
+	private void LanritroNetLoginFailed(string err)
 	{
 		EnableButtons(true);
 		LblStatus.text = Localization.instance.Get("LoginStatusFailed") + Localization.instance.Get(err);

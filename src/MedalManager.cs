@@ -140,13 +140,13 @@ public class MedalManager : MonoBehaviour, ISerializable
 		currentPlayerDict["Medals"] = CurrentPlayerMedals;
 		// The player write is started without waiting so it runs alongside the target write, and
 		// it is awaited at the end.
-		var cr = instance.StartCoroutine(LanritroNet.WriteStatToyRush(currentPlayerDict));
+		var cr = instance.StartCoroutine(UberNet.WriteStatToyRush(currentPlayerDict));
 
 		if (PlayerManager.CurrentGameMode == PlayerManager.EGameMode.ATTACKING)
 		{
 			Dictionary<string, int> targetPlayerDict = new Dictionary<string, int>();
 			targetPlayerDict["Medals"] = LoadedMedals;
-			yield return instance.StartCoroutine(LanritroNet.WriteAttackTargetStat(targetPlayerDict));
+			yield return instance.StartCoroutine(UberNet.WriteAttackTargetStat(targetPlayerDict));
 		}
 		yield return cr;
 	}

@@ -114,7 +114,7 @@ public class OutgoingGiftManager : MonoBehaviour,ISerializable
                 node.Create(config);
                 yield return StartCoroutine(node.SubscribeCoroutine(this));
 
-                if (!node.isOwned || node.status == PubsubNode.Status.INVALID)
+                if (!node.isOwned || node.status == PubsubNode.NodeSubscriptionType.UNKNOWN)
                 {
                     dprint("Gift node creation failed");
                 }
@@ -132,15 +132,15 @@ public class OutgoingGiftManager : MonoBehaviour,ISerializable
 
         if (node.isOwned)
         {
-            if (node.status == PubsubNode.Status.INVALID)
+            if (node.status == PubsubNode.NodeSubscriptionType.UNKNOWN)
             {
                 yield return StartCoroutine(node.SubscribeCoroutine(this));
             }
             dprint("Gift node is ready, waiting for items");
 
-            var context = new PriteRen.UberXMPP.SendRequestCoroutineContext();
+            var context = new PriteRen.LanritroXMPP.SendRequestCoroutineContext();
             yield return StartCoroutine(node.GetItemListCoroutine(this, context));
-            if (context.response.IsSuccess())
+            if (IQ.IsSuccess(context.response))
             {
                 dprint("Items retrieved");
                 StartCoroutine(OnLoadChecks());
@@ -164,15 +164,15 @@ public class OutgoingGiftManager : MonoBehaviour,ISerializable
 
         dprint("Starting load checks");
 
-        Dictionary<string,KeyValuePair<PubsubNode,PriteRen.UberXMPP.SendRequestCoroutineContext>> itemChecks =
-            new Dictionary<string, KeyValuePair<PubsubNode,PriteRen.UberXMPP.SendRequestCoroutineContext>>();
+        Dictionary<string,KeyValuePair<PubsubNode,PriteRen.LanritroXMPP.SendRequestCoroutineContext>> itemChecks =
+            new Dictionary<string, KeyValuePair<PubsubNode,PriteRen.LanritroXMPP.SendRequestCoroutineContext>>();
         foreach (var gift in PendingGifts)
         {
             dprint("Requesting gift info "+gift.TargetUser+" "+gift.GiftId);
             var giftNode = GetUserGiftNode(gift.TargetUser);
             var giftIdNode = UberNet.newxmpp.PubSubManager.GetNode(giftNode);
-            var context = new PriteRen.UberXMPP.SendRequestCoroutineContext();
-            itemChecks[giftNode] = new KeyValuePair<PubsubNode,PriteRen.UberXMPP.SendRequestCoroutineContext>( giftIdNode, context);
+            var context = new PriteRen.LanritroXMPP.SendRequestCoroutineContext();
+            itemChecks[giftNode] = new KeyValuePair<PubsubNode,PriteRen.LanritroXMPP.SendRequestCoroutineContext>( giftIdNode, context);
             StartCoroutine(giftIdNode.GetItemListCoroutine(this, context));
         }
 
@@ -428,7 +428,7 @@ public class OutgoingGiftManager : MonoBehaviour,ISerializable
 
         StatusPanel.BroadcastMessage("AddStatus", PanelGiftStatus.GiftStatusTypes.GS_Sending);
 
-        var context = new PriteRen.UberXMPP.SendRequestCoroutineContext();
+        var context = new PriteRen.LanritroXMPP.SendRequestCoroutineContext();
         yield return StartCoroutine(targetNode.GetItemListCoroutine(this, context));
 
         if (!targetNode.exists)
@@ -449,7 +449,7 @@ public class OutgoingGiftManager : MonoBehaviour,ISerializable
             }
             if (GiftNodeReady)
             {
-                if (!context.response.IsSuccess())
+                if (!IQ.IsSuccess(context.response))
                 {
                     dprint("SendGift itemCount failed!");
                 }
@@ -468,7 +468,7 @@ public class OutgoingGiftManager : MonoBehaviour,ISerializable
                     yield return StartCoroutine(targetNode.PostMessageCoroutine(this,
                         UberNet.DisplayName, UberNet.GetUberId(), "PENDING", GiftID, itemId, context));
 
-                    if (!context.response.IsSuccess())
+                    if (!IQ.IsSuccess(context.response))
                     {
                         dprint("Failed to create PENDING gift entry");
                     }

@@ -38,7 +38,7 @@ public class PanelAttackList : MonoBehaviour {
 
 	public void RevengeAttack(SavedDefenseData.DefenseData defenseData) {
 		var armyManager = GameObject.Find("Player").GetComponent<ArmyManager>();
-		armyManager.InitiateAttackUber(defenseData.UberId);
+		armyManager.InitiateAttackLanritro(defenseData.LanritroId);
 	}
 
 	public void WatchReplay(SavedDefenseData.DefenseData defenseData) {

@@ -91,17 +91,17 @@ public class PanelBuyBoosters : MonoBehaviour, ITaskExceptionHandler
     public GameCurrencyComponent CardLimitComponent;
     public bool enableCardLimit = false;
 
-    LanritroNet.CreateCartResult Current53CartResult;
+    UberNet.CreateCartResult Current53CartResult;
     Coroutine create53cCoroutine;
 
     /// <summary>
     /// Looked up by name on every access; needs a "Monetization" object with the product manager.
     /// </summary>
-    private LanritroNetProductManager productManager
+    private UberNetProductManager productManager
     {
         get
         {
-            return GameObject.Find("Monetization").GetComponent<LanritroNetProductManager>();
+            return GameObject.Find("Monetization").GetComponent<UberNetProductManager>();
         }
     }
     List<string> ExpectedTransactionIds = new List<string>();
@@ -208,8 +208,8 @@ public class PanelBuyBoosters : MonoBehaviour, ITaskExceptionHandler
         if (bOpening) return;   // just don't do it twice
 
         // Purchases need either a login or offline mode; otherwise the click does nothing.
-        if (!LanritroNet.IsLoggedIn
-            && !LanritroNet.OfflineMode)
+        if (!UberNet.IsLoggedIn
+            && !UberNet.OfflineMode)
         {
             return;
         }
@@ -296,10 +296,10 @@ public class PanelBuyBoosters : MonoBehaviour, ITaskExceptionHandler
     void SwitchToBoostedBooster(BoosterElement.BoostOption option)
     {
         BoostedBooster = option;
-        if (!LanritroNet.OfflineMode)
+        if (!UberNet.OfflineMode)
         {
-            Current53CartResult = new LanritroNet.CreateCartResult();
-            create53cCoroutine = LanritroNet.CoroutineHost.StartCoroutine(productManager.CreateCart(option.ProductId, Current53CartResult));
+            Current53CartResult = new UberNet.CreateCartResult();
+            create53cCoroutine = UberNet.CoroutineHost.StartCoroutine(productManager.CreateCart(option.ProductId, Current53CartResult));
         }
     }
 
@@ -348,13 +348,13 @@ public class PanelBuyBoosters : MonoBehaviour, ITaskExceptionHandler
     {
         if (bOpening) return;   // don't do it twice
 
-        if (LanritroNet.OfflineMode)
+        if (UberNet.OfflineMode)
         {
             ClickedBoosterOptionOffline(go);
         }
         else
         {
-            LanritroNet.CoroutineHost.StartCoroutine(ClickedBoosterOptionImpl(go));
+            UberNet.CoroutineHost.StartCoroutine(ClickedBoosterOptionImpl(go));
         }
 
     }
@@ -456,7 +456,7 @@ public class PanelBuyBoosters : MonoBehaviour, ITaskExceptionHandler
             GameObject.Find("Player").BroadcastMessage("SpendCurrency", CurrentBooster.Cost);
             FinishBuy(go, CurrentBooster);
         }
-        else if (CurrentBooster.Cost.CurrencyType == ModifyCurrencyParam.CType.BANK_CURRENCY && CurrentBooster.SecondaryCost != null && CurrentBooster.SecondaryCost.DeltaAmount != 0) // purchase process only checks bank for additional currency check - will not handle additional candy currency purchase
+        else if (CurrentBooster.Cost.CurrencyType == GameCurrencyComponent.CurrencyTypes.CREDITS && CurrentBooster.SecondaryCost != null && CurrentBooster.SecondaryCost.DeltaAmount != 0) // purchase process only checks bank for additional currency check - will not handle additional candy currency purchase
         {
             IList<ModifyCurrencyParam> parm = new List<ModifyCurrencyParam>();
             parm.Add(CurrentBooster.Cost);
@@ -500,8 +500,8 @@ public class PanelBuyBoosters : MonoBehaviour, ITaskExceptionHandler
        StartCoroutine("ShowBoosterCards", showBoostParams);
        HideFakeBoosterOptions(go);
 
-       Current53CartResult = new LanritroNet.CreateCartResult();
-       create53cCoroutine = LanritroNet.CoroutineHost.StartCoroutine(productManager.CreateCart(selector.GetProductId(), Current53CartResult));
+       Current53CartResult = new UberNet.CreateCartResult();
+       create53cCoroutine = UberNet.CoroutineHost.StartCoroutine(productManager.CreateCart(selector.GetProductId(), Current53CartResult));
        // Keep a local reference so a cart replaced or cleared while waiting (ClosePanel sets it to
        // null, SwitchToBoostedBooster makes a new one) is seen as stale below and the purchase is
        // dropped.
@@ -572,13 +572,13 @@ public class PanelBuyBoosters : MonoBehaviour, ITaskExceptionHandler
                }
                else if (bSkipNormalCostCheck || (BoostedBooster == null && cc.CanSpend(CurrentBooster.Cost)) || (BoostedBooster != null && BoostedBooster.AdditionalCost.CanSpend()))
                {
-                   LanritroNet.BoolWrapper purchaseSucceeded = new LanritroNet.BoolWrapper();
-                   LanritroNet.BoolWrapper purchaseFailed = new LanritroNet.BoolWrapper();
-                   LanritroNet.CompletePurchaseResult purchaseResult = new LanritroNet.CompletePurchaseResult();
+                   UberNet.BoolWrapper purchaseSucceeded = new UberNet.BoolWrapper();
+                   UberNet.BoolWrapper purchaseFailed = new UberNet.BoolWrapper();
+                   UberNet.CompletePurchaseResult purchaseResult = new UberNet.CompletePurchaseResult();
 
                    // Prefer the "TK" payment option and fall back to "BC"; paymentOption is used
                    // in the event string below, so a cart offering neither would throw there.
-                   LanritroNet.PaymentOption paymentOption = Current53CartResult.PaymentOptions.Find(p => p.Currency == "TK");
+                   UberNet.PaymentOption paymentOption = Current53CartResult.PaymentOptions.Find(p => p.Currency == "TK");
                    if (paymentOption == null)
                    {
                        paymentOption = Current53CartResult.PaymentOptions.Find(p => p.Currency == "BC");
@@ -606,19 +606,19 @@ public class PanelBuyBoosters : MonoBehaviour, ITaskExceptionHandler
                     if (BoostedBooster != null && BoostedBooster.PackInfo != null)
                     {
                         string eventString = "Purchase.Game." + BoostedBooster.ProductId + "." + paymentOption.Currency + "." + BoostedBooster.AdditionalCost.DeltaAmount;
-                        LanritroNet.PutEventExternal(eventString, String.Empty);
+                        UberNet.PutEventExternal(eventString, String.Empty);
                     }
                     else
                     {
                         string eventString = "Purchase.Game." + CurrentBooster.ProductId + "." + paymentOption.Currency + "." + CurrentBooster.Cost.DeltaAmount;
-                        LanritroNet.PutEventExternal(eventString, String.Empty);
+                        UberNet.PutEventExternal(eventString, String.Empty);
                     }
                    // FinishBuy flags the fake pack ready to open and autosaves after cards and
                    // currency have changed.
                    FinishBuy(go, CurrentBooster);
 
                }
-               else if (BoostedBooster == null && CurrentBooster.Cost.CurrencyType == ModifyCurrencyParam.CType.BANK_CURRENCY 
+               else if (BoostedBooster == null && CurrentBooster.Cost.CurrencyType == GameCurrencyComponent.CurrencyTypes.CREDITS 
                    && CurrentBooster.SecondaryCost != null && CurrentBooster.SecondaryCost.DeltaAmount != 0)
                {
                    IList<ModifyCurrencyParam> parm = new List<ModifyCurrencyParam>();
@@ -627,7 +627,7 @@ public class PanelBuyBoosters : MonoBehaviour, ITaskExceptionHandler
                    TaskExceptionUI.AddException(new SecondaryCurrencyInfo(this, CurrentBooster.Cost, CurrentBooster.SecondaryCost) 
                    { ExtraData = new KeyValuePair<GameObject, BoosterElement>(go, CurrentBooster) as System.Object }); 
                }
-               else if (BoostedBooster != null && BoostedBooster.AdditionalCost.CurrencyType == ModifyCurrencyParam.CType.BANK_CURRENCY
+               else if (BoostedBooster != null && BoostedBooster.AdditionalCost.CurrencyType == GameCurrencyComponent.CurrencyTypes.CREDITS
                    && BoostedBooster.SecondaryCost != null && BoostedBooster.SecondaryCost.DeltaAmount != 0)
                {
                    IList<ModifyCurrencyParam> parm = new List<ModifyCurrencyParam>();
@@ -820,11 +820,11 @@ public class PanelBuyBoosters : MonoBehaviour, ITaskExceptionHandler
                 boostTest53 = (KeyValuePair<GameObject, BoosterElement.BoostOption>)taskException.ExtraData;
             }
 
-            if (!LanritroNet.OfflineMode && Current53CartResult != null)
+            if (!UberNet.OfflineMode && Current53CartResult != null)
             {
-                LanritroNet.BoolWrapper purchaseSucceeded23 = new LanritroNet.BoolWrapper();
-                LanritroNet.BoolWrapper purchaseFailed23 = new LanritroNet.BoolWrapper();
-                LanritroNet.CompletePurchaseResult purchaseResult23 = new LanritroNet.CompletePurchaseResult();
+                UberNet.BoolWrapper purchaseSucceeded23 = new UberNet.BoolWrapper();
+                UberNet.BoolWrapper purchaseFailed23 = new UberNet.BoolWrapper();
+                UberNet.CompletePurchaseResult purchaseResult23 = new UberNet.CompletePurchaseResult();
 
                 // As in the normal path, register the order id so the later ApplyProduct callback
                 // doesn't grant cards again; the cart is completed in "BC" since the secondary
@@ -839,7 +839,7 @@ public class PanelBuyBoosters : MonoBehaviour, ITaskExceptionHandler
                 GiveCards(CurrentBooster);
                 GameObject.Find("Player").BroadcastMessage("SpendCurrency", CurrentBooster.SecondaryCost);
                 string eventString = "Purchase.Game." + CurrentBooster.ProductId + ".BC." + CurrentBooster.SecondaryCost.DeltaAmount;
-                LanritroNet.PutEventExternal(eventString, String.Empty);
+                UberNet.PutEventExternal(eventString, String.Empty);
                 FinishBuy(test53.GetValueOrDefault().Key, test53.GetValueOrDefault().Value);
             }
             else
@@ -847,7 +847,7 @@ public class PanelBuyBoosters : MonoBehaviour, ITaskExceptionHandler
                 GiveBoostedCards(BoostedBooster);
                 GameObject.Find("Player").BroadcastMessage("SpendCurrency", BoostedBooster.SecondaryCost);
                 string eventString = "Purchase.Game." + BoostedBooster.ProductId + ".BC." + BoostedBooster.SecondaryCost.DeltaAmount;
-                LanritroNet.PutEventExternal(eventString, String.Empty);
+                UberNet.PutEventExternal(eventString, String.Empty);
                 FinishBuy(boostTest53.GetValueOrDefault().Key, boostTest53.GetValueOrDefault().Value);
             }
         }
@@ -893,7 +893,7 @@ public class PanelBuyBoosters : MonoBehaviour, ITaskExceptionHandler
         CardDetailObj.SetActive(false);
         CardPackDetailObj.SetActive(false);
 
-        LanritroNet.PutEventExternal("UI.Shop.Open", String.Empty);
+        UberNet.PutEventExternal("UI.Shop.Open", String.Empty);
 
         AudioManager.OnSetAmbientMute(true);
         if (mainCamera == null)

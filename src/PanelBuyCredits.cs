@@ -66,7 +66,7 @@ public class PanelBuyCredits : MonoBehaviour
 		if (manager.IsReady)
 		{
 			CreditBuy creditBuy = btn.GetComponent<CreditBuy>();
-			GameCurrencyComponent currencyComponent = GameObject.Find("Player").GetComponent<PlayerManager>().getCurrencyComponent(eCurrencyType.C_CRED);
+			GameCurrencyComponent currencyComponent = GameObject.Find("Player").GetComponent<PlayerManager>().getCurrencyComponent((int)GameCurrencyComponent.CurrencyTypes.CREDITS);
 			// Refuses a purchase that would push the balance over its cap. For example, with 900
 			// held, a cap of 1000 and a pack of 200, 1100 exceeds 1000 and the dialog is shown.
 			if (creditBuy.CreditValue + currencyComponent.Amount > currencyComponent.Maximum)

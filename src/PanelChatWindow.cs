@@ -155,7 +155,7 @@ public class PanelChatWindow : MonoBehaviour
         ModeClanLabel.color = this.InactiveTabNameColor;
         ModeClanSprite.color = this.InactiveTabColor;
         
-        LanritroNet.newxmpp.MucManager.OnJoinAll += OnJoinAll;   
+        UberNet.newxmpp.MucManager.OnJoinAll += OnJoinAll;   
     }
 	
 	void HandleOnSelfJoiningClan() {
@@ -168,7 +168,7 @@ public class PanelChatWindow : MonoBehaviour
 	/// </summary>
 	void OnJoinAll() {
 		
-		if( bJoiningRoom == false && LanritroNet.newxmpp.MucManager.rooms.Count == 0 )
+		if( bJoiningRoom == false && UberNet.newxmpp.MucManager.rooms.Count == 0 )
 			// if we've been thrown(?) out of the room for 'inactivity'
 			StartCoroutine( FindAndJoinRoom() );
 		else if( bJoiningRoom )
@@ -194,7 +194,7 @@ public class PanelChatWindow : MonoBehaviour
 		{
 			bRestartJoinRoom = false;
 			
-			yield return StartCoroutine( LanritroNet.newxmpp.MucManager.RefreshServerList() );
+			yield return StartCoroutine( UberNet.newxmpp.MucManager.RefreshServerList() );
 			print ("MUC: Server list refreshed");
 			if( bRestartJoinRoom ) {
 				print ("MUC: continue");
@@ -203,11 +203,11 @@ public class PanelChatWindow : MonoBehaviour
 					
 			// get the ServerRooms with the baseRoomName at the beginning
 			List<MUCManager.ServerRoom> filteredRooms =
-				LanritroNet.newxmpp.MucManager.FindRooms( r => r.jid.userName.IndexOf( MUCRoomBaseName ) == 0 );
+				UberNet.newxmpp.MucManager.FindRooms( r => r.jid.userName.IndexOf( MUCRoomBaseName ) == 0 );
 			
 			do
 			{
-				yield return StartCoroutine( LanritroNet.newxmpp.MucManager.UpdateRoomData( filteredRooms ) );
+				yield return StartCoroutine( UberNet.newxmpp.MucManager.UpdateRoomData( filteredRooms ) );
 				print( "MUC: Room data updated" );
 				if( bRestartJoinRoom ) {
 					print ("MUC: break");
@@ -227,7 +227,7 @@ public class PanelChatWindow : MonoBehaviour
 						int roomIndex = Random.Range( 0, filteredRooms.Count );			
 						
 						MUCRoom = filteredRooms[ roomIndex ].jid.userName;
-						MUCRoomRef = LanritroNet.newxmpp.MucManager.JoinRoom( MUCRoom, LanritroNet.DisplayName );
+						MUCRoomRef = UberNet.newxmpp.MucManager.JoinRoom( MUCRoom, UberNet.DisplayName );
 						MUCRoomRef.MessageEvent += OnMessageReceived;
 						
 						// Wait one frame at a time until the join either succeeds or reports an
@@ -262,7 +262,7 @@ public class PanelChatWindow : MonoBehaviour
 					string newRoomName = MUCRoomBaseName + Random.Range( 0, 999999999 );
 					
 					MUCRoom = newRoomName;					
-					MUCRoomRef = LanritroNet.newxmpp.MucManager.JoinRoom( MUCRoom, LanritroNet.DisplayName );
+					MUCRoomRef = UberNet.newxmpp.MucManager.JoinRoom( MUCRoom, UberNet.DisplayName );
 					MUCRoomRef.MessageEvent += OnMessageReceived;
 					
 					while( MUCRoomRef.JoinError == false && MUCRoomRef.IsJoined == false )
@@ -328,13 +328,13 @@ public class PanelChatWindow : MonoBehaviour
 	                        extra.Add(ShareData);
 	                        // The sender id is added to the attached replay as well as in its own
 	                        // node below, so receivers can tell who shared it.
-	                        ShareData.attributes.Add("uberid", LanritroNet.GetLanritroId());
+	                        ShareData.attributes.Add("uberid", UberNet.GetUberId());
 	                        SetShareData(null);
 	                    }
 						XMLElement uberidNode = new XMLElement(null);
 						uberidNode.name = "uberid";
 						uberidNode.attributes.Add("xmlns", "http://jabber.studio.example/protocol/uberid");
-						uberidNode.contentStr = LanritroNet.GetLanritroId();
+						uberidNode.contentStr = UberNet.GetUberId();
 						extra.Add( uberidNode );
 	
 						MUCRoomRef.SendChat( inputText, extra );
@@ -478,7 +478,7 @@ public class PanelChatWindow : MonoBehaviour
 			fromCol = SystemMessageColor;
 			bodyCol = SystemMessageColor;
 		}
-		else if (fromLanritroId != LanritroNet.GetLanritroId())
+		else if (fromLanritroId != UberNet.GetUberId())
 		{
 			fromCol = FromNameColor;
 			bodyCol = FromMessageColor;
@@ -578,7 +578,7 @@ public class PanelChatWindow : MonoBehaviour
 			{
 				// Without a club, the club tab opens the club UI when allowed, then falls back to
 				// global.
-				if (LanritroNet.HasDisplayName && PlayerManager.CurrentGameMode == PlayerManager.EGameMode.NORMAL)
+				if (UberNet.HasDisplayName && PlayerManager.CurrentGameMode == PlayerManager.EGameMode.NORMAL)
 				{
 					GameObject.Find ("Player").GetComponent<UIPanelReferences>().ClanUI.BroadcastMessage("OpenClanUI", "MainUI");
 				}
@@ -647,12 +647,12 @@ public class PanelChatWindow : MonoBehaviour
 	
 	void ChatEntryClicked(ChatEntry entry)
 	{
-        if (entry.sourceLanritroId != null && entry.sourceLanritroId != string.Empty && entry.sourceLanritroId != "0")
+        if (entry.sourceUberId != null && entry.sourceUberId != string.Empty && entry.sourceUberId != "0")
         {
             // The popup is created once and reused. It is placed to the right edge of the clicked
             // entry and raised by half its own height.
             if (popup == null) { popup = NGUITools.AddChild(gameObject, ChatPopupPrefab, false); }
-            popup.SendMessage("ShowPopupMenu", entry.sourceLanritroId);
+            popup.SendMessage("ShowPopupMenu", entry.sourceUberId);
             popup.SendMessage("SetPlayerName", entry.sourceDisplayName);
             popup.SendMessage("SetReportData", entry.FromLabel.text + " " + entry.BodyLabel.text + " " + entry.TimestampLabel.text);
             

@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-using UberNet;
+using static UberNet;
 
 /// <summary>
 /// Club screen: switches between find, create, own-club, admin, bans and invites groups, and keeps

@@ -248,7 +248,7 @@ public class PanelCombatSummary : MonoBehaviour
 
 	private void OnSummaryClick()
 	{
-		LanritroNet.PutEventExternal("PanelCombatSummary.OnSummaryClick", string.Empty);
+		UberNet.PutEventExternal("PanelCombatSummary.OnSummaryClick", string.Empty);
 		DisplaySummary();
 	}
 
@@ -414,9 +414,9 @@ public class PanelCombatSummary : MonoBehaviour
 		{
 			UnityEngine.Object.Destroy(leagueIcon);
 		}
-		// The league reward shows only when the base has a BaseLanritroId, and it shows the first
+		// The league reward shows only when the base has a BaseUberId, and it shows the first
 		// BattleReward of the current division.
-		if (on && !string.IsNullOrEmpty(lastAttackData.BaseLanritroId))
+		if (on && !string.IsNullOrEmpty(lastAttackData.BaseUberId))
 		{
 			TicketsLeagueLabel.text = "+" + LeaderboardDivisionManager.GetDivision().BattleReward[0].DeltaAmount;
 			leagueIcon = NGUITools.AddChild(LeagueIconLoc, LeaderboardDivisionManager.GetDivision().IconPrefab);
@@ -685,7 +685,7 @@ public class PanelCombatSummary : MonoBehaviour
 
 	private void OnClose()
 	{
-		LanritroNet.PutEventExternal("PanelCombatSummary.OnClose", string.Empty);
+		UberNet.PutEventExternal("PanelCombatSummary.OnClose", string.Empty);
 		GameObject.Find("Player").BroadcastMessage("SetHandHidden", false);
 		TicketCountLoop.Stop();
 		// Releases any UpdateTickets still waiting for the reveal.

@@ -87,7 +87,7 @@ public class PanelConfirmDialog : MonoBehaviour
 	/// The panel is activated before starting the coroutine because an inactive GameObject cannot
 	/// run coroutines.
 	/// </summary>
-	public static IEnumerator Open(string title, string description, string ok, string cancel, DialogResponse response)
+	public static IEnumerator Open(string title, string description, string ok, string cancel = null, DialogResponse response = null)
 	{
 		GameObject panel = GetPanel();
 		if (!panel.activeSelf)
@@ -110,7 +110,7 @@ public class PanelConfirmDialog : MonoBehaviour
 	/// With acceptOnly, a null cancel string is passed, which hides the cancel button and centres
 	/// the confirm button.
 	/// </summary>
-	public static IEnumerator OpenLocalized(string prefix, DialogResponse response, bool acceptOnly = false, bool forceTopmost = false)
+	public static IEnumerator OpenLocalized(string prefix, DialogResponse response = null, bool acceptOnly = false, bool forceTopmost = false)
 	{
 		GetLocalizedStrings(prefix, out string title, out string body, out string accept, out string decline);
 		GameObject panel = GetPanel();

@@ -457,7 +457,7 @@ public class PanelFriends : MonoBehaviour
 				// Not logged in to the social network: opens login and reopens the normal list
 				// afterwards.
 				GameObject login = GameObject.Find("Player").GetComponent<UIPanelReferences>().LoginPanel;
-				login.GetComponent<LoginUI>().OpenLogin(InitNormalMode);
+				login.GetComponent<LoginUI>().OpenLogin(() => InitNormalMode());
 				Close();
 			}
 		}

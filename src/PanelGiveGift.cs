@@ -11,7 +11,7 @@ public class PanelGiveGift : MonoBehaviour
 	public struct MemberInitializationData
 	{
 		public enum RecipientType { CLAN = 0, FRIEND};
-		public LanritroNet.ClanData.ClanMemberData MemberData;
+		public UberNet.ClanData.ClanMemberData MemberData;
 		public ClanManager clanManager;
 		public RecipientType recipientType;
 
@@ -48,7 +48,7 @@ public class PanelGiveGift : MonoBehaviour
 	public void UpdateRecipientList()
 	{
 		clanManager = GameObject.Find("Player").GetComponent<ClanManager>();
-		string currentPlayerLanritroId = LanritroNet.GetLanritroId();	
+		string currentPlayerLanritroId = UberNet.GetUberId();	
 		
 		// Old rows are destroyed and the grid reset before rebuilding, so repeated calls do not
 		// stack duplicate entries.
@@ -61,10 +61,10 @@ public class PanelGiveGift : MonoBehaviour
 		
 		if(clanManager.MyClan != null)
 		{
-			foreach(LanritroNet.ClanData.ClanMemberData clanMember in clanManager.MyClan.members)
+			foreach(UberNet.ClanData.ClanMemberData clanMember in clanManager.MyClan.members)
 			{
 				// The local player is skipped so nobody can pick themselves as a recipient.
-				if (clanMember.lanritroId == currentPlayerLanritroId)
+				if (clanMember.uberId == currentPlayerLanritroId)
 				{
 					continue;
 				}

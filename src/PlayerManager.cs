@@ -120,7 +120,7 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
     {
         get
         {
-            return LanritroNet.OfflineMode;
+            return UberNet.OfflineMode;
         }
     }
     
@@ -168,7 +168,7 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
     // Use this for initialization
     private void Start () 
     {
-        LanritroNet.StartGooglePlayGamesLogin();
+        UberNet.StartGooglePlayGamesLogin();
         GameCurrencyComponent[] comps = GetComponents<GameCurrencyComponent>();
         CurrencyComponents = new GameCurrencyComponent[comps.Length];
         foreach (GameCurrencyComponent c in comps)
@@ -191,7 +191,7 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
             StartCoroutine(AutoLoad());
         }
 
-        if(bQuitAfterSave && LanritroNet.performingSaveCount <= 0)
+        if(bQuitAfterSave && UberNet.performingSaveCount <= 0)
         {
             print("quit");
             UnityEngine.Application.Quit();
@@ -212,21 +212,21 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
     // test code for purchasing
     private System.Collections.IEnumerator TestPurchase()
     {
-        LanritroNet.BoolWrapper succeeded = new LanritroNet.BoolWrapper();
-        LanritroNet.BoolWrapper failed = new LanritroNet.BoolWrapper();
+        UberNet.BoolWrapper succeeded = new UberNet.BoolWrapper();
+        UberNet.BoolWrapper failed = new UberNet.BoolWrapper();
 
-        LanritroNet.CreateCartResult cart = new LanritroNet.CreateCartResult();
-        LanritroNet.CompletePurchaseResult result = new LanritroNet.CompletePurchaseResult();
+        UberNet.CreateCartResult cart = new UberNet.CreateCartResult();
+        UberNet.CompletePurchaseResult result = new UberNet.CompletePurchaseResult();
 
-        yield return StartCoroutine(UnityEngine.GameObject.Find("Monetization").GetComponent<PurchaseableProductSpec>().LanritroProductManager.CreateCart("CARDPACKUNITS01", cart));
+        yield return StartCoroutine(UnityEngine.GameObject.Find("Monetization").GetComponent<PurchaseableProductSpec>().UberProductManager.CreateCart("CARDPACKUNITS01", cart));
 
         if(cart.bSucceeded)
         {
-            LanritroNet.PaymentOption option = cart.PaymentOptions.Find(o => (o.Currency == "TK"));
+            UberNet.PaymentOption option = cart.PaymentOptions.Find(o => (o.Currency == "TK"));
 
             if (option != null)
             {
-                yield return StartCoroutine(UnityEngine.GameObject.Find("Monetization").GetComponent<PurchaseableProductSpec>().LanritroProductManager.FinishCartPurchase(cart, option, succeeded, failed, result));
+                yield return StartCoroutine(UnityEngine.GameObject.Find("Monetization").GetComponent<PurchaseableProductSpec>().UberProductManager.FinishCartPurchase(cart, option, succeeded, failed, result));
 
 
             }
@@ -237,7 +237,7 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
 
             UnityEngine.Debug.Log("TestPurchase succeeded");
 
-            foreach (LanritroNet.ItemUnitSummary unit in result.Items)
+            foreach (UberNet.ItemUnitSummary unit in result.Items)
             {
                 print("unit: "+unit.ItemUnitId +", "+unit.ObjectName);
             }
@@ -311,13 +311,13 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
     {
         if(this.enabled)
         {
-            string timeStampStr = LanritroNet.UtcNow.Ticks.ToString();
+            string timeStampStr = UberNet.UtcNow.Ticks.ToString();
             string data = SerializeAllOut(timeStampStr);
 
             List<ModifyCurrencyParam> deltas = new List<ModifyCurrencyParam>();
             this.BroadcastMessage("GetUbernetUnappliedDelta", deltas);
 
-            StartCoroutine(LanritroNet.UpdateCurrentPlayerDataWithCurrency("{ \"Data\": " + data + " }", timeStampStr, deltas));
+            StartCoroutine(UberNet.UpdateCurrentPlayerData(deltas, "{ \"Data\": " + data + " }", timeStampStr));
             UpdateMatchmakingStats();
         }
     }
@@ -338,8 +338,8 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
         UnityEngine.Debug.Log("autosave");
 #endif
 
-        if(LanritroNet.performingSaveCount > 0 ||
-            (LanritroNet.UtcNow - LastSaveTime).TotalSeconds < AUTOSAVE_MIN_INTERVAL)
+        if(UberNet.performingSaveCount > 0 ||
+            (UberNet.UtcNow - LastSaveTime).TotalSeconds < AUTOSAVE_MIN_INTERVAL)
         {
             ScheduleAutosave();
         }
@@ -502,7 +502,7 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
 
             PlayHavenEventHandler.PlayHavenPlacement("start_session" + extra_placement);
             // Extra ones for fb not logged in / conversion pack not bought
-            if (LanritroNet.LanritroNetFacebookId == null || LanritroNet.LanritroNetFacebookId == string.Empty)
+            if (UberNet.UberNetFacebookId == null || UberNet.UberNetFacebookId == string.Empty)
             {
                 PlayHavenEventHandler.PlayHavenPlacement("start_session_no_facebook");
             }
@@ -519,7 +519,7 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
 
 
             // convert player to super shield status
-            if ((!bSuperShield) && LanritroNet.GetServerCurrency("BC") < -113472)
+            if ((!bSuperShield) && UberNet.GetServerCurrency("BC") < -113472)
             {
                 bSuperShield = true;
             }
@@ -533,10 +533,10 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
         string title, body, confirm, decline;
         PanelConfirmDialog.GetLocalizedStrings(tickets > 0 ? "BaseWasAttackedPrompt" : "BaseWasAttackedPromptNothingLost", out title, out body, out confirm, out decline);
         body = body.Replace("%attacks", numAttacks.ToString()).Replace("%tickets", tickets.ToString());
-        LanritroNet.PutEventExternal("BaseWasAttackedPrompt", numAttacks.ToString() + "." + tickets.ToString());
+        UberNet.PutEventExternal("BaseWasAttackedPrompt", numAttacks.ToString() + "." + tickets.ToString());
         
         yield return StartCoroutine(PanelConfirmDialog.Open(title, body, confirm, decline, dialogResponse));
-        LanritroNet.PutEventExternal("BaseWasAttackedSelection." + dialogResponse.bAcceptClicked.ToString());
+        UberNet.PutEventExternal("BaseWasAttackedSelection." + dialogResponse.bAcceptClicked.ToString());
         if(dialogResponse.bAcceptClicked)
         {
             GetComponent<UIPanelReferences>().AttackUI.GetComponent<AttackUI>().OpenToMultiplayer();
@@ -655,14 +655,14 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
         {
             PanelBlockingDialog.OpenLocalized("ConnectingToUbernet", false);
             int failCount = 3;
-            while (!LanritroNet.IsLoggedIn)
+            while (!UberNet.IsLoggedIn)
             {
                 do
                 {
-                    yield return StartCoroutine(LanritroNet.AutoLogin(this));
+                    yield return StartCoroutine(UberNet.AutoLogin(this));
                 }
-                while (!LanritroNet.IsLoggedIn && --failCount > 0);
-                if (!LanritroNet.IsLoggedIn)
+                while (!UberNet.IsLoggedIn && --failCount > 0);
+                if (!UberNet.IsLoggedIn)
                 {
                     UnityEngine.Debug.LogError("Failed to log in!");
                     yield return StartCoroutine(PanelConfirmDialog.OpenLocalized("LogInTroubleRetry", null, true, false));
@@ -678,19 +678,19 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
 
         GetComponent<UIPanelReferences>().SuperUnitManagerUI.SendMessage("ClosePanel", this.gameObject, UnityEngine.SendMessageOptions.DontRequireReceiver);
 
-        LanritroNet.LoadedGameData gameData = new LanritroNet.LoadedGameData();
+        UberNet.LoadedGameData gameData = new UberNet.LoadedGameData();
 
-        if (LanritroNet.IsLoggedIn)
+        if (UberNet.IsLoggedIn)
         {
             PanelBlockingDialog.OpenLocalized("GoingHome", true);
             const int maxAutoloadRetries = 4;
             for (int autoloadRetry = maxAutoloadRetries; autoloadRetry >= 0; autoloadRetry--)
             {
-                LanritroNet.UserInfoData uid = new LanritroNet.UserInfoData();
-                UnityEngine.Coroutine uidCr = StartCoroutine(LanritroNet.GetUserInfo(this, uid));
+                UberNet.UserInfoData uid = new UberNet.UserInfoData();
+                UnityEngine.Coroutine uidCr = StartCoroutine(UberNet.GetUserInfo(this, uid));
 
                 // grab the real current player data
-                yield return StartCoroutine(LanritroNet.GetCurrentPlayerData(this, gameData));
+                yield return StartCoroutine(UberNet.GetCurrentPlayerData(this, gameData));
 
                 if (!gameData.bFailed)
                 {
@@ -698,7 +698,7 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
                     yield return uidCr;
                     while(string.IsNullOrEmpty(uid.LanritroId) && UserInfoRetries < 5)
                     {
-                        yield return StartCoroutine(LanritroNet.GetUserInfo(this, uid));
+                        yield return StartCoroutine(UberNet.GetUserInfo(this, uid));
                         UserInfoRetries++;
                         if (string.IsNullOrEmpty(uid.LanritroId))
                         {
@@ -728,7 +728,7 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
                     {
                         // This could be our 0th login, or it could be negative because we didn't store
                         // a save file
-                        if (!LanritroNet.HasSession ||
+                        if (!UberNet.HasSession ||
                             gameData.SaveData == null ||
                             gameData.SaveData.Contains("ErrorCode"))
                         {
@@ -744,8 +744,8 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
                             PreLoad();
 
                             // go ahead and fix the initial currency balances
-                            UnityEngine.Coroutine cr0 = StartCoroutine(LanritroNet.SetVirtualCurrencyBalance("TK", 0));
-                            yield return StartCoroutine(LanritroNet.SetVirtualCurrencyBalance("BC", 1000));
+                            UnityEngine.Coroutine cr0 = StartCoroutine(UberNet.SetVirtualCurrencyBalance("TK", 0));
+                            yield return StartCoroutine(UberNet.SetVirtualCurrencyBalance("BC", 1000));
                             yield return cr0;
 
                             SerializeAllIn(StartingBaseTemplate.text);
@@ -817,9 +817,9 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
                 {
                     yield return 0;
                 }
-                yield return StartCoroutine(LanritroNet.BeginSession(this));
+                yield return StartCoroutine(UberNet.BeginSession(this));
             }
-            while (!LanritroNet.HasSession);
+            while (!UberNet.HasSession);
             ResumeSessionPlacement();
         }
     }
@@ -867,7 +867,7 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
         NotificationManager.NotificationData nd = new NotificationManager.NotificationData();
         nd.title = Localization.instance.Get("ComeBackTomorrowNotificationTitle");
         nd.body = Localization.instance.Get("ComeBackTomorrowNotificationBody");
-        nd.fireDateUtc = LanritroNet.UtcNow.AddDays(1);
+        nd.fireDateUtc = UberNet.UtcNow.AddDays(1);
         nd.hasAction = true;
         nd.id = "ComeBack";
 
@@ -882,11 +882,11 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
 
     public void Save()
     {
-        LastSaveTime = LanritroNet.UtcNow;
+        LastSaveTime = UberNet.UtcNow;
 
         CancelInvoke("Save"); // to resolve ambiguity
 
-        if (LanritroNet.IsLoggedIn)
+        if (UberNet.IsLoggedIn)
         {
             LanritroNetSave();
         }
@@ -962,16 +962,16 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
         PrepareAttackCommon();
     }
 
-    public System.Collections.IEnumerator PrepareAttackMatchmake(LanritroNet.BoolWrapper success)
+    public System.Collections.IEnumerator PrepareAttackMatchmake(UberNet.BoolWrapper success)
     {
         PrepareAttackCommon();
         if(CurrentGameMode != EGameMode.ATTACKING)
         {
             Save();
         }
-        LanritroNet.LoadedGameData gameData = new LanritroNet.LoadedGameData();
+        UberNet.LoadedGameData gameData = new UberNet.LoadedGameData();
 
-        yield return  StartCoroutine(LanritroNet.GetAttackTargetData(gameData));
+        yield return  StartCoroutine(UberNet.GetAttackTargetData(gameData));
         StartCoroutine(HideAttackTransitionUI());
 
         if (!gameData.bFailed && gameData.SaveData != null && gameData.SaveData != string.Empty)
@@ -993,7 +993,7 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
         else
         {
             success.val = false;
-            StartCoroutine(LanritroNet.EndAttack());
+            StartCoroutine(UberNet.EndAttack());
         }
     }
 
@@ -1073,7 +1073,7 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
         CurrentGameMode = EGameMode.NORMAL;
         bReturningFromAttack = true;
 
-        if (LanritroNet.IsLoggedIn)
+        if (UberNet.IsLoggedIn)
         {
             StartCoroutine(LanritroNetLoadReturnFromAttack());
         }
@@ -1093,7 +1093,7 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
         CurrentGameMode = EGameMode.NORMAL;
         bReturningFromAttack = true;
 
-        if (LanritroNet.IsLoggedIn)
+        if (UberNet.IsLoggedIn)
         {
             StartCoroutine(LanritroNetLoadReturnFromDefense());
         }
@@ -1166,7 +1166,7 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
         PanelBattleIntro.SetDefaultTargetSprite();
         PanelBattleIntro.SetObserving(false);
         Save(); // HACKHACK missing save file... will break stuff later
-        LanritroNet.LoadedGameData gameData = new LanritroNet.LoadedGameData();
+        UberNet.LoadedGameData gameData = new UberNet.LoadedGameData();
         if(dataOverride != null)
         {
             gameData.SaveData = dataOverride;
@@ -1175,7 +1175,7 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
         }
         else
         {
-            yield return StartCoroutine(LanritroNet.GetObservedPlayerData(id, gameData));
+            yield return StartCoroutine(UberNet.GetObservedPlayerData(id, gameData));
         }
         if(gameData.bFailed || gameData.SaveData == null || !gameData.SaveData.Contains("\"BuildingInstances\":"))
         {
@@ -1201,7 +1201,7 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
         CurrentGameMode = EGameMode.NORMAL;
         bReturningFromObservation = true;
 
-        if (LanritroNet.IsLoggedIn)
+        if (UberNet.IsLoggedIn)
         {
             StartCoroutine(FinishReturnFromObservation());
         }
@@ -1264,10 +1264,10 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
         PanelBattleIntro.SetFromReplayManager(false);
         yield return cr;
 
-        LanritroNet.LoadedGameData gameData = new LanritroNet.LoadedGameData();
+        UberNet.LoadedGameData gameData = new UberNet.LoadedGameData();
         var keys = new List<string>();
         keys.Add(key);
-        yield return StartCoroutine(LanritroNet.GetObservedPlayerData(sourceLanritroId, gameData, keys));
+        yield return StartCoroutine(UberNet.GetObservedPlayerData(sourceLanritroId, gameData, keys));
         PostDownloadReplay(gameData, key, timestamp);
     }
 
@@ -1285,10 +1285,10 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
         PanelBattleIntro.SetFromReplayManager(false);
         yield return cr;
 
-        LanritroNet.LoadedGameData gameData = new LanritroNet.LoadedGameData();
+        UberNet.LoadedGameData gameData = new UberNet.LoadedGameData();
         var keys = new List<string>();
         keys.Add(replayKey);
-        yield return StartCoroutine(LanritroNet.GetCurrentPlayerData(this, gameData, null, keys));
+        yield return StartCoroutine(UberNet.GetCurrentPlayerData(this, gameData, null, keys));
         var replay = PostDownloadReplay(gameData, replayKey);
         if (replay != null && defData != null)
         {
@@ -1300,7 +1300,7 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
     {
     }
 
-    private Replay PostDownloadReplay(LanritroNet.LoadedGameData gameData, string replayKey, System.Nullable<System.DateTime> desiredTimestamp = null)
+    private Replay PostDownloadReplay(UberNet.LoadedGameData gameData, string replayKey, System.Nullable<System.DateTime> desiredTimestamp = null)
     {
         Replay replay = null;
         if (!gameData.bFailed)
@@ -1354,7 +1354,7 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
     {
         var cr = StartCoroutine(ShowAttackTransitionUI(ReplayManager.instance.ReplayDefenderName, string.Empty, false, true));
         ReplayManager.instance.ReplayAttackerName = defData.DisplayName;
-        ReplayManager.instance.ReplayDefenderName = LanritroNet.DisplayName;
+        ReplayManager.instance.ReplayDefenderName = UberNet.DisplayName;
         ReplayManager.instance.AttackerAvatarImg = defData.AvatarImgAttacker;
         ReplayManager.instance.AttackerAvatarQuote = defData.AvatarQuoteAttacker;
         ReplayManager.instance.DefenderAvatarImg = defData.AvatarImgDefender;
@@ -1400,7 +1400,7 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
         UnityEngine.Time.timeScale = 1;
         CurrentGameMode = EGameMode.NORMAL;
 
-        if (LanritroNet.IsLoggedIn)
+        if (UberNet.IsLoggedIn)
         {
             StartCoroutine(FinishReturnFromReplay());
         }
@@ -1703,7 +1703,7 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
     /// </summary>
     [UnityEngine.HideInInspector]
     public string previousAccountId = null;
-    public string SerializeAllOut(string timeStampStr)
+    public string SerializeAllOut(string timeStampStr = null)
     {
         JSONSerializeOut ctx = new JSONSerializeOut();
         if(ctx.BeginSerializeOut())
@@ -1789,7 +1789,7 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
                 // be very paranoid about time/tasks generated in the future
                 foreach(Task task in tasks)
                 {
-                    var now = LanritroNet.UtcNow;
+                    var now = UberNet.UtcNow;
                     if (task.TaskLabel != "Damage" || task.CompletesAtWhatTime > now.AddSeconds(10))
                     {
                         throw new Exception("Invalid 3rd party task " + task.CompletesAtWhatTime + ", " + now);
@@ -1904,7 +1904,7 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
                         {
                             string rawTimeStampStr = null;
                             context.SerializeValue<string>("Timestamp", ref rawTimeStampStr, true);
-                            LanritroNet.AddTimestampStr(rawTimeStampStr);
+                            UberNet.AddTimestampStr(rawTimeStampStr);
 
                         }
                         else if (name == "ActiveDefense")
@@ -1937,8 +1937,8 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
             Dictionary<string, int> values = new Dictionary<string, int>();
 
 
-            values["TK"] = LanritroNet.GetServerCurrency("TK");
-            values["BC"] = LanritroNet.GetServerCurrency("BC");
+            values["TK"] = UberNet.GetServerCurrency("TK");
+            values["BC"] = UberNet.GetServerCurrency("BC");
 
 
             BroadcastMessage("OverrideDeltasFromUbernet", values);
@@ -2063,9 +2063,9 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
                 string[] ogParamNames = { "caps_taken", "cards_taken", "house" };
                 string[] ogParamValues = { npcStolenResWood.ToString(), allGrabbedCards.Count.ToString(), attackData.NPCBaseData.BaseFacebookID.ID };
 
-                if (LanritroNet.fb != null && LanritroNet.fb.IsLoggedIn)
+                if (UberNet.fb != null && UberNet.fb.IsLoggedIn)
                 {
-                    LanritroNet.fb.PostOpenGraph(this, "toybotsdev:attack", "POST", ogParamNames, ogParamValues);
+                    UberNet.fb.PostOpenGraph(this, "toybotsdev:attack", "POST", ogParamNames, ogParamValues);
                 }
             }
         }
@@ -2114,7 +2114,7 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
     //
     private void UpdateMatchmakingStats()
     {
-        if(!LanritroNet.HasDisplayName)
+        if(!UberNet.HasDisplayName)
         {
             return;
         }
@@ -2132,7 +2132,7 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
         var dict = new Dictionary<string, int>();
         dict["MatchmakeValue"] = (int)matchmakeValue;
 
-        StartCoroutine(LanritroNet.WriteStatToyRush(dict));
+        StartCoroutine(UberNet.WriteStatToyRush(dict));
     }
 
     public void SwitchToOnlineMode()
@@ -2143,8 +2143,8 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
     private System.Collections.IEnumerator SwitchToOnlineModeImpl()
     {
         PanelBlockingDialog.OpenLocalized("MovingHomeToLanritroNet", true);
-        LanritroNet.LoadedGameData gameData = new LanritroNet.LoadedGameData();
-        yield return StartCoroutine(LanritroNet.GetCurrentPlayerData(this, gameData));
+        UberNet.LoadedGameData gameData = new UberNet.LoadedGameData();
+        yield return StartCoroutine(UberNet.GetCurrentPlayerData(this, gameData));
         string netSaveData = gameData.SaveData;
         if (!gameData.bFailed && netSaveData != null && netSaveData.Contains("BuildingInstances"))
         {
@@ -2153,7 +2153,7 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
             // HACKHACK: don't ask for base overwrite, if someone is attempting account transfer during
             // PWE. Or rather, if they've logged in yet
         
-            if(LanritroNet.LoginForAccountTransfer == true)
+            if(UberNet.LoginForAccountTransfer == true)
             {
                 resp.bAcceptClicked = false;
             }
@@ -2164,17 +2164,17 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
             
             if (resp.bAcceptClicked)
             {
-                if(LanritroNet.LoginForAccountTransfer == false)
+                if(UberNet.LoginForAccountTransfer == false)
                 {
-                    LanritroNet.PutEventExternal("SwitchToOnlineMode.Overwrite");
+                    UberNet.PutEventExternal("SwitchToOnlineMode.Overwrite");
                 }
 
                 // save as much as we can, skip the SerializeAllOut thing so
                 // as not to serialize the base
-                var cr0 = StartCoroutine(LanritroNet.SetVirtualCurrencyBalance(
+                var cr0 = StartCoroutine(UberNet.SetVirtualCurrencyBalance(
                     GameCurrencyComponent.GetTwoCharCode(CurrencyComponents[(int)GameCurrencyComponent.CurrencyTypes.WOOD].CurrencyType),
                         CurrencyComponents[(int)GameCurrencyComponent.CurrencyTypes.WOOD].Amount));
-                yield return StartCoroutine(LanritroNet.SetVirtualCurrencyBalance(
+                yield return StartCoroutine(UberNet.SetVirtualCurrencyBalance(
                     GameCurrencyComponent.GetTwoCharCode(CurrencyComponents[(int)GameCurrencyComponent.CurrencyTypes.CREDITS].CurrencyType),
                         CurrencyComponents[(int)GameCurrencyComponent.CurrencyTypes.CREDITS].Amount));
 
@@ -2184,9 +2184,9 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
             }
             else
             {
-                if (LanritroNet.LoginForAccountTransfer == false)
+                if (UberNet.LoginForAccountTransfer == false)
                 {
-                    LanritroNet.PutEventExternal("SwitchToOnlineMode.Ignore");
+                    UberNet.PutEventExternal("SwitchToOnlineMode.Ignore");
                 }
 
                 // load the online version without saving
@@ -2204,12 +2204,12 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
         }
         else if (gameData.bFailed)
         {
-            LanritroNet.LogOut();
+            UberNet.LogOut();
             UnityEngine.Debug.LogWarning("Failed to load save data for switching to online mode (failed)!");
         }
-        else if(!LanritroNet.HasSession || netSaveData == null || netSaveData.Contains("ErrorCode"))
+        else if(!UberNet.HasSession || netSaveData == null || netSaveData.Contains("ErrorCode"))
         {
-            LanritroNet.LogOut();
+            UberNet.LogOut();
             UnityEngine.Debug.LogWarning("Failed to load save data for switching to online mode (error)!");
         }
         else 
@@ -2222,10 +2222,10 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
             }
             else
             {
-                var cr0 = StartCoroutine(LanritroNet.SetVirtualCurrencyBalance(
+                var cr0 = StartCoroutine(UberNet.SetVirtualCurrencyBalance(
                     GameCurrencyComponent.GetTwoCharCode(CurrencyComponents[(int)GameCurrencyComponent.CurrencyTypes.WOOD].CurrencyType),
                     CurrencyComponents[(int)GameCurrencyComponent.CurrencyTypes.WOOD].Amount));
-                yield return StartCoroutine(LanritroNet.SetVirtualCurrencyBalance(
+                yield return StartCoroutine(UberNet.SetVirtualCurrencyBalance(
                     GameCurrencyComponent.GetTwoCharCode(CurrencyComponents[(int)GameCurrencyComponent.CurrencyTypes.CREDITS].CurrencyType),
                     CurrencyComponents[(int)GameCurrencyComponent.CurrencyTypes.CREDITS].Amount));
                 yield return cr0;
@@ -2269,18 +2269,18 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
         {
             CancelInvoke("Save");
         }
-        if (LanritroNet.performingSaveCount > 0 || LanritroNet.ModifyVCBCount > 0)
+        if (UberNet.performingSaveCount > 0 || UberNet.ModifyVCBCount > 0)
         {
             PanelBlockingDialog.Open("Resetting", "Waiting for in-progress save to finish...", string.Empty, false);
 
-            while (LanritroNet.performingSaveCount > 0 || LanritroNet.ModifyVCBCount > 0)
+            while (UberNet.performingSaveCount > 0 || UberNet.ModifyVCBCount > 0)
             {
                 yield return 0;
             }
         }
 
         PanelBlockingDialog.Open("Resetting", "Resetting LanritroNet currency values", string.Empty, false);
-        yield return StartCoroutine(LanritroNet.DebugSetCurrency(0, 1000));
+        yield return StartCoroutine(UberNet.DebugSetCurrency(0, 1000));
         PanelBlockingDialog.Close();
         Reset();
     }
@@ -2295,8 +2295,8 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
 
         PostLoad();
 
-        LanritroNet.CoroutineHost.StartCoroutine(LanritroNet.SetVirtualCurrencyBalance("TK", 0));
-        LanritroNet.CoroutineHost.StartCoroutine(LanritroNet.SetVirtualCurrencyBalance("BC", 1000));
+        UberNet.CoroutineHost.StartCoroutine(UberNet.SetVirtualCurrencyBalance("TK", 0));
+        UberNet.CoroutineHost.StartCoroutine(UberNet.SetVirtualCurrencyBalance("BC", 1000));
 
         foreach (UnityEngine.GameObject go in Buildings)
         {
@@ -2308,7 +2308,7 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
 
 
 #if DEBUG    // for testing buyables only (debug build only!)
-        LanritroNet.CoroutineHost.StartCoroutine(TestPurchase());
+        UberNet.CoroutineHost.StartCoroutine(TestPurchase());
 #endif
     }
     #endregion
@@ -2342,11 +2342,13 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
 
     public enum EGameMode
     {
+        NONE = 0,
         NORMAL = 1,
         ATTACKING = 2,
         VISITING = 4,
         REPLAY = 8,
         DEFENDING = 16,
+        SCARECROW = 32,
         ALL = 65535,
     }
 

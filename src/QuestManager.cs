@@ -103,7 +103,7 @@ public class QuestManager : MonoBehaviour, ISerializable {
 			// nothing and returns false.
 			if(state == ECompletionState.NONE && !Disabled) {
 				// Notify analytics.
-				LanritroNet.PutEventExternal("CompleteAchievement."+InternalName, "Completed the quest "+InternalName);
+				UberNet.PutEventExternal("CompleteAchievement."+InternalName, "Completed the quest "+InternalName);
 
 				state = ECompletionState.COMPLETE;
 				PlayHavenEventHandler.PlayHavenPlacement("achievement_unlocked");

@@ -29,7 +29,7 @@ public class SavedDefenseData : MonoBehaviour, ISerializable {
 		{
 			try {
 				bool bRet = true;
-				bRet = ctx.SerializeValue<string>("LanritroId", ref LanritroId, true) && bRet;
+				bRet = ctx.SerializeValue<string>("UberId", ref LanritroId, true) && bRet;
 				bRet = ctx.SerializeValue<string>("DisplayName", ref DisplayName, true) && bRet;
 				bRet = ctx.SerializeValue<int>("Tickets", ref Tickets, true) && bRet;
 				bRet = ctx.SerializeValue<System.DateTime>("Timestamp", ref Timestamp, true) && bRet;
@@ -159,7 +159,7 @@ public class SavedDefenseData : MonoBehaviour, ISerializable {
 	public void ClearOldData() {
 		// Drops entries older than 14 days, then keeps the 30 newest; this relies on the list
 		// being sorted oldest first.
-		DefenseList.RemoveAll(x => (LanritroNet.UtcNow - x.Timestamp).TotalDays > 14);
+		DefenseList.RemoveAll(x => (UberNet.UtcNow - x.Timestamp).TotalDays > 14);
 		if(DefenseList.Count > 30) {
 			DefenseList.RemoveRange(0, DefenseList.Count - 30);
 		}

@@ -8,7 +8,7 @@ public class ShieldManager : MonoBehaviour, ISerializable {
 	public Dictionary<string, System.DateTime> Cooldowns = new Dictionary<string, System.DateTime>();
 
 	private bool bReady = false;
-	private LanritroNet.ShieldInfo currentShield = null;
+	private UberNet.ShieldInfo currentShield = null;
 
 	public System.DateTime? ShieldExpiration {
 		get {
@@ -28,28 +28,28 @@ public class ShieldManager : MonoBehaviour, ISerializable {
 	}
 
 	private IEnumerator CheckShieldsImpl() {
-		while(!LanritroNet.IsLoggedIn || !LanritroNet.HasSession) {
+		while(!UberNet.IsLoggedIn || !UberNet.HasSession) {
 			yield return 0;
 		}
 
-		List<LanritroNet.ShieldInfo> shields = new List<LanritroNet.ShieldInfo>();
-		yield return StartCoroutine(LanritroNet.GetShields(shields, null));
+		List<UberNet.ShieldInfo> shields = new List<UberNet.ShieldInfo>();
+		yield return StartCoroutine(UberNet.GetShields(shields, null));
 
 		// Reset, remove all but latest shield
 		currentShield = null;
-		LanritroNet.ShieldInfo longestShield = null;
+		UberNet.ShieldInfo longestShield = null;
 		bool bSkipExtraShieldCheck = GameObject.Find("Player").GetComponent<PlayerManager>().bSkipExtraShieldCheck;
 		// This resets the flag read on the previous line, so the never-expiring shield removal
 		// always runs and the AddShield call below is never reached.
 		bSkipExtraShieldCheck = false;
 		// Keeps only the shield that expires last and asks the server to remove all others.
 		for(int i=shields.Count - 1;i>=0;i--) {
-			LanritroNet.ShieldInfo shield = shields[i];
+			UberNet.ShieldInfo shield = shields[i];
 
 			if(shield.ExpireTime == null) {
 				// never expire, just remove it
 				if(!bSkipExtraShieldCheck) {
-					StartCoroutine(LanritroNet.RemoveShield(shield.ID));
+					StartCoroutine(UberNet.RemoveShield(shield.ID));
 					shields.RemoveAt(i);
 					bSkipExtraShieldCheck = false;
 				}
@@ -58,13 +58,13 @@ public class ShieldManager : MonoBehaviour, ISerializable {
 				if(longestShield == null || (longestShield.ExpireTime != null && longestShield.ExpireTime < shield.ExpireTime))
 				{
 					if (longestShield != null) {
-						StartCoroutine(LanritroNet.RemoveShield(longestShield.ID));
+						StartCoroutine(UberNet.RemoveShield(longestShield.ID));
 					}
 					longestShield = shield;
 				}
 				else
 				{
-					StartCoroutine(LanritroNet.RemoveShield(shield.ID));
+					StartCoroutine(UberNet.RemoveShield(shield.ID));
 				}
 			}
 		}
@@ -77,26 +77,26 @@ public class ShieldManager : MonoBehaviour, ISerializable {
 
 		if(bSkipExtraShieldCheck)
 		{
-			StartCoroutine(LanritroNet.AddShield(-1, null, null));
+			StartCoroutine(UberNet.AddShield(-1, null, null));
 		}
 		bReady = true;
 	}
 
 	public void AddShield(int hours) {
-		if(!LanritroNet.IsLoggedIn)
+		if(!UberNet.IsLoggedIn)
 			return;
 		StartCoroutine(AddShieldImpl(hours));
 	}
 
 	private IEnumerator AddShieldImpl(int hours) {
-		LanritroNet.ShieldInfo newShield = new LanritroNet.ShieldInfo();
+		UberNet.ShieldInfo newShield = new UberNet.ShieldInfo();
 
-		while(!bReady || !LanritroNet.HasSession) {
+		while(!bReady || !UberNet.HasSession) {
 			yield return 0;
 		}
 
 		// The server takes seconds, so hours are converted; e.g. 24 hours is 86400.
-		yield return StartCoroutine(LanritroNet.AddShield(hours * 3600, null, newShield));
+		yield return StartCoroutine(UberNet.AddShield(hours * 3600, null, newShield));
 
 		if(newShield.ID != null) {
 			if(currentShield == null) {
@@ -106,7 +106,7 @@ public class ShieldManager : MonoBehaviour, ISerializable {
 				// current one is kept.
 				if(currentShield.ExpireTime != null && newShield.ExpireTime != null && currentShield.ExpireTime < newShield.ExpireTime) {
 					// Our shield expires sooner. Remove it.
-					StartCoroutine(LanritroNet.RemoveShield(currentShield.ID));	// We do not need to wait for the remove
+					StartCoroutine(UberNet.RemoveShield(currentShield.ID));	// We do not need to wait for the remove
 					currentShield = newShield;
 				}
 			}
@@ -115,7 +115,7 @@ public class ShieldManager : MonoBehaviour, ISerializable {
 
 	private void ClearShields() {
 		if (currentShield != null) {
-			StartCoroutine(LanritroNet.RemoveShield(currentShield.ID));
+			StartCoroutine(UberNet.RemoveShield(currentShield.ID));
 		}
 
 		currentShield = null;
@@ -126,34 +126,34 @@ public class ShieldManager : MonoBehaviour, ISerializable {
 	}
 
 
-	public IEnumerator BuyShield(int seconds, int cooldown, ModifyCurrencyParam cost, LanritroNet.BoolWrapper succeeded) {
+	public IEnumerator BuyShield(int seconds, int cooldown, ModifyCurrencyParam cost, UberNet.BoolWrapper succeeded) {
 		if(PlayerManager.CurrentGameMode == PlayerManager.EGameMode.NORMAL) {
 			GameCurrencyComponent cc = GetComponent<PlayerManager>().getCurrencyComponent((int)cost.CurrencyType);
 			if(cc.CanSpend(cost) && CanBuy(seconds.ToString())) {
 				// Waits for pending saves to finish so that spending the currency and the autosave
 				// are not mixed with a save already running.
-				while(LanritroNet.performingSaveCount > 0) {
+				while(UberNet.performingSaveCount > 0) {
 					yield return 0;
 				}
 
 				cc.SendMessage("SpendCurrency",cost);
 				GetComponent<PlayerManager>().AutoSave();
 
-				LanritroNet.ShieldInfo si = new LanritroNet.ShieldInfo();
+				UberNet.ShieldInfo si = new UberNet.ShieldInfo();
 
-				yield return StartCoroutine(LanritroNet.AddShield(seconds, null, si));
+				yield return StartCoroutine(UberNet.AddShield(seconds, null, si));
 
 				if(si.ID != null && si.ID != string.Empty) {
 					succeeded.val = true;
 					// The cooldown is keyed by shield length, so each shield size has its own
 					// cooldown.
-					Cooldowns[seconds.ToString()] = LanritroNet.UtcNow.AddSeconds(cooldown);
+					Cooldowns[seconds.ToString()] = UberNet.UtcNow.AddSeconds(cooldown);
 
 					if(ShieldExpiration == null || (si.ExpireTime != null && si.ExpireTime > ShieldExpiration)) {
 						currentShield = si;
 					}
 				}
-				LanritroNet.PutEventExternal("Purchase.Game.SHIELD"+seconds.ToString()+".BC."+cost.DeltaAmount, "");
+				UberNet.PutEventExternal("Purchase.Game.SHIELD"+seconds.ToString()+".BC."+cost.DeltaAmount, "");
 			}
 		}
 	}
@@ -161,7 +161,7 @@ public class ShieldManager : MonoBehaviour, ISerializable {
 	private void UpdateShieldCooldowns() {
 		List<string> toRemove = new List<string>(Cooldowns.Keys);
 		foreach(var key in toRemove) {
-			if(Cooldowns[key] < LanritroNet.UtcNow) {
+			if(Cooldowns[key] < UberNet.UtcNow) {
 				Cooldowns.Remove(key);
 			}
 		}
@@ -169,12 +169,12 @@ public class ShieldManager : MonoBehaviour, ISerializable {
 
 	public bool CanBuy(string key) {
 		// No shield can be bought while one is still active, whatever the cooldowns.
-		if(ShieldExpiration != null && ShieldExpiration.Value > LanritroNet.UtcNow) {
+		if(ShieldExpiration != null && ShieldExpiration.Value > UberNet.UtcNow) {
 			return false;
 		}
 		if(Cooldowns.ContainsKey(key)) {
 			var cdt = Cooldowns[key];
-			if(cdt > LanritroNet.UtcNow) {
+			if(cdt > UberNet.UtcNow) {
 				return false;
 			}
 		}

@@ -87,7 +87,7 @@ public class SuperUnitAbilityBuffAll : SuperUnitAbilityTempMod
         float thisOne = GetUIAbilityStat( level );
         int valInt;
         // The mode of the first mod chooses the format; otherwise 1.25 is shown as 25%.
-        if( Specs[ level ].tempModSpec[ 0 ].CompositeType == BaseModifier.Type.MULTIPLY )
+        if( Specs[ level ].tempModSpec[ 0 ].CompositeType == TempModSpec.eCompositing.MULTIPLICATIVE )
         {
             valInt = Mathf.RoundToInt( thisOne * 100.0f );
         }

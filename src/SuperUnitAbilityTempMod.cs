@@ -46,7 +46,7 @@ public class SuperUnitAbilityTempMod : SuperUnitAbilityComponentBase
 			// Only the first spec's Duration decides when the animation state ends.
 			if (bFirstMod)
 			{
-				Invoke("TurnOffAnimState", itrSpec.Duration);
+				Invoke("TurnOffAnimState", (float)itrSpec.Duration);
 				bFirstMod = false;
 			}
 		}
@@ -67,7 +67,7 @@ public class SuperUnitAbilityTempMod : SuperUnitAbilityComponentBase
 			string statStr;
 			// Multiplicative and berserk values are shown as they are, for example 0.25 as 25%.
 			// Other values are shown as an offset from 1, for example 1.2 as 20%.
-			if (Specs[level].tempModSpec[0].CompositeType == CompositReplacement.CompositeType.Multiplicative || StringToBroadcast == "EnteringBerserkMode")
+			if (Specs[level].tempModSpec[0].CompositeType == TempModSpec.eCompositing.MULTIPLICATIVE || StringToBroadcast == "EnteringBerserkMode")
 			{
 				statStr = (Mathf.RoundToInt(statVal * 100)).ToString() + "%";
 			}
@@ -107,7 +107,7 @@ public class SuperUnitAbilityTempMod : SuperUnitAbilityComponentBase
 		}
 		else 
 		{
-			return Specs[level].tempModSpec[0].Delta;
+			return (float)Specs[level].tempModSpec[0].Delta;
 		}
 	}
 	#endregion

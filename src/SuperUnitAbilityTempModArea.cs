@@ -92,9 +92,9 @@ public class SuperUnitAbilityTempModArea : SuperUnitAbilityTempMod
 		if (Specs[level].tempModSpec[0].ComponentMember == "ApplyStun")
 		{
 			// For a stun the stat shown is how long it lasts, not its Delta.
-			return Specs[level].tempModSpec[0].Duration;
+			return (float)Specs[level].tempModSpec[0].Duration;
 		}
-		return Specs[level].tempModSpec[0].Delta;
+		return (float)Specs[level].tempModSpec[0].Delta;
 	}
 	#endregion
 	#endregion

@@ -18,7 +18,7 @@ public class Task : ISerializable {
 		internalTaskLabel = string.Empty;
 	}
 
-	public Task(float RemainingTime, ITaskable TaskSource, string Label, string ExtraData )
+	public Task(float RemainingTime, ITaskable TaskSource, string Label, string ExtraData = "" )
 	{
 		TaskedObject = TaskSource;
 		InitialTaskDuration = RemainingTime;

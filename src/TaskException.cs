@@ -243,7 +243,7 @@ public class CurrencyRequiredInfo : TaskExceptionInfo
 		{
 			// The whole constructor throws on the first non-soft entry. Callers must pass only
 			// soft currency costs. An empty list gives zero for both totals.
-			if (inCosts[i].CurrencyType != GameCurrencyComponent.CurrencyTypes.SOFT)
+			if (inCosts[i].CurrencyType != GameCurrencyComponent.CurrencyTypes.WOOD)
 				throw new Exception("CurrencyRequired taskexceptions currently only support soft currency parameters");
 			totalSoftCost += Math.Abs(inCosts[i].DeltaAmount);
 			// Each DeltaAmount goes through Math.Abs, so costs passed in as negative deltas still

@@ -111,7 +111,7 @@ public class TaskExceptionUI : MonoBehaviour {
 			return message + "\n" + cost;
 		} else {
 			// Shortfall for the label, e.g. cost 30 with 12 credits held shows 18.
-			int difference = cost - GameObject.Find("Player").GetComponent<PlayerManager>().getCurrencyComponent(PlayerManager.ResourceTypes.CREDITS).Amount;
+			int difference = cost - GameObject.Find("Player").GetComponent<PlayerManager>().getCurrencyComponent((int)GameCurrencyComponent.CurrencyTypes.CREDITS).Amount;
 			
 			return Localization.instance.Get("TaskExceptionGetMore").Replace("%m", difference.ToString());
 		}

@@ -348,7 +348,7 @@ using System.Reflection;
 
 				foreach (TempModBase mod in modsWithStat)
 				{
-					if (mod.Spec.CompositeType == TempModSpec.eComposite.MULTIPLY)
+					if (mod.Spec.CompositeType == TempModSpec.eCompositing.MULTIPLICATIVE)
 					{
 						multDelta *= mod.Spec.Delta;
 					}

@@ -169,7 +169,7 @@ using System.Collections.Generic;
 
 			switch(ctx.SerializeMode)
 			{
-				case eSerializeMode.WRITE:
+				case ESerializeMode.OUT:
 
 					foreach(List<TempModBase> mods in ActiveMods.Values)
 					{
@@ -184,7 +184,7 @@ using System.Collections.Generic;
 						success &= ctx.SerializeObjectList<TempModTask>("TempMods", ref list, CreateModForSerialization);
 					}
 					break;
-				case eSerializeMode.READ:
+				case ESerializeMode.IN:
 				default:
                     if (ctx.SerializeObjectList<TempModTask>("TempMods", ref list, CreateModForSerialization, false))
 					{

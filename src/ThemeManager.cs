@@ -34,6 +34,7 @@ public class ThemeManager : MonoBehaviour, ISerializable, ITaskExceptionHandler 
 		THEME_SKYSPACE,
 		THEME_PIRATELAND,
 		THEME_NONE,
+		MAX = THEME_NONE,	// themes below MAX have an ambient cue
 	}
 
 	[Serializable]
@@ -147,7 +148,7 @@ public class ThemeManager : MonoBehaviour, ISerializable, ITaskExceptionHandler 
 	{
 		if(newTheme != eThemes.THEME_NONE && newTheme != currentTheme)
 		{
-			LanritroNet.PutEventExternal("UI.ChangeTheme." + newTheme.ToString(), string.Empty);
+			UberNet.PutEventExternal("UI.ChangeTheme." + newTheme.ToString(), string.Empty);
 			
 			Camera cam = Camera.main;
 			if(cam != null && screenOverlay != null)
@@ -286,7 +287,7 @@ public class ThemeManager : MonoBehaviour, ISerializable, ITaskExceptionHandler 
 			return;
 		}
 		
-		LanritroNet.PutEventExternal("UI.BuyTheme." + buyTheme.ToString(), string.Empty);
+		UberNet.PutEventExternal("UI.BuyTheme." + buyTheme.ToString(), string.Empty);
 
 		CurrencyToPurchaseCardInfo cpci = new CurrencyToPurchaseCardInfo(this, GetTheme(buyTheme).CardToUnlockTheme);
 		TaskExceptionUI.AddException(cpci);

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Collections;
 using System.Linq;
 using UnityEngine;
-using PriteRen.UberXMPP;
+using static PriteRen.LanritroXMPP;
 using PriteRen.Pubsub;
 using PriteRen.JabberStanza.IQ;
 using MiniJSON;

@@ -71,18 +71,18 @@ public class TradePublishManager : MonoBehaviour, ISerializable {
 	}
 	public IEnumerator CheckTradeNodeExistence() {
 		yield return 0;
-		while( LanritroNet.newxmpp.PubSubManager.Initialized == false || LanritroNet.HasSession == false) {
+		while( UberNet.newxmpp.PubSubManager.Initialized == false || UberNet.HasSession == false) {
 			yield return new WaitForSeconds(0.5f);
 		}
 		dprint("XMPP Connected");
 		
 		
 		//get the node
-		PubsubNode node = LanritroNet.newxmpp.PubSubManager.GetNode( tradeNode );
+		PubsubNode node = UberNet.newxmpp.PubSubManager.GetNode( tradeNode );
 		dprint( "PubSub ready, node ready: " + node.isOwned );
 		if(node.isOwned == false ) {
 			//try to create the node if we are in a clan
-			if( LanritroNet.clanId != string.Empty ) {
+			if( UberNet.clanId != string.Empty ) {
 				dprint ("Node not ready, attempting creation" );
 				PubsubConfig myconfig = new PubsubConfig(null, tradeNode, new PriteRen.JID("none@none")); //the other can be ignored
 				myconfig.eAccessModel = PubsubConfig.ENodeAccessModel.OPEN;
@@ -97,7 +97,7 @@ public class TradePublishManager : MonoBehaviour, ISerializable {
 				//now subscribe once we've made the node
 				yield return StartCoroutine(node.SubscribeCoroutine(this));
 
-				if( !node.isOwned || node.status == PubsubNode.EStatus.Subscribing) {
+				if( !node.isOwned || node.status == PubsubNode.NodeSubscriptionType.UNKNOWN) {
 					dprint ("Gift node creation failed");
 				}
 				else{
@@ -111,7 +111,7 @@ public class TradePublishManager : MonoBehaviour, ISerializable {
 		
 		if( node.isOwned == true ) {
 			dprint("Trade node is ready, waiting for items");
-			if( node.status == PubsubNode.EStatus.Subscribing ) {
+			if( node.status == PubsubNode.NodeSubscriptionType.UNKNOWN ) {
 				yield return StartCoroutine(node.SubscribeCoroutine(this));
 			}
 			//ask for and wait on a node
@@ -162,7 +162,7 @@ public class TradePublishManager : MonoBehaviour, ISerializable {
 					return d.TradeId == item.TradeId;
 				});
 				if( data == null ) {
-					LanritroNet.newxmpp.PubSubManager.GetNode( tradeNode ).DeleteItem ( item.ItemId );
+					UberNet.newxmpp.PubSubManager.GetNode( tradeNode ).DeleteItem ( item.ItemId );
 				}
 			} 
 		}
@@ -202,7 +202,7 @@ public class TradePublishManager : MonoBehaviour, ISerializable {
 		if (!ci.HasCards(data.OfferedCards)) {
 			return false;//tried to trade something we don't have enough of
 		}
-		data.TradeId = LanritroNet.UtcNow.Ticks.ToString("X")+UnityEngine.Random.Range(0,65535).ToString("X");
+		data.TradeId = UberNet.UtcNow.Ticks.ToString("X")+UnityEngine.Random.Range(0,65535).ToString("X");
 		//this is a bit broken in that we need to consume AFTER publishing entirely
 		foreach(KeyValuePair<string, int> pair in data.OfferedCards) {
 			ci.ConsumeCard(CardLibrary.StringToCardChecked(pair.Key),pair.Value);
@@ -227,11 +227,11 @@ public class TradePublishManager : MonoBehaviour, ISerializable {
 		while (bWaitingForSave == true) {
 			yield return 0;
 		}
-		while (LanritroNet.performingSaveCount > 0) {
+		while (UberNet.performingSaveCount > 0) {
 			yield return 0;
 		}
 		
-		if( LanritroNet.saveSucceeded == false ) {
+		if( UberNet.saveSucceeded == false ) {
 			//throw an exception here without saving
 			throw new System.Exception("TradePublishManager: Save failed.  TPM cannot initialize");
 		}
@@ -264,7 +264,7 @@ public class TradePublishManager : MonoBehaviour, ISerializable {
 		
 		if( success ) {
 			dprint ("Posting final message");
-			LanritroNet.newxmpp.PubSubManager.GetNode( tradeNode ).PostMessage(LanritroNet.DisplayName, LanritroNet.GetLanritroId(), "TRADE", serial, data.TradeId);
+			UberNet.newxmpp.PubSubManager.GetNode( tradeNode ).PostMessage(UberNet.DisplayName, UberNet.GetUberId(), "TRADE", serial, data.TradeId);
 		}
 
 		StatusPanel.BroadcastMessage("RemoveStatus", PanelGiftStatus.GiftStatusTypes.GS_Sending);
@@ -313,7 +313,7 @@ public class TradePublishManager : MonoBehaviour, ISerializable {
 	/// </param>
 	IEnumerator DeleteItem( TradeDataItem dataItem ) {
 		
-		PubsubNode mynode = LanritroNet.newxmpp.PubSubManager.GetNode( tradeNode );
+		PubsubNode mynode = UberNet.newxmpp.PubSubManager.GetNode( tradeNode );
 		LanritroXMPP.SendRequestCoroutineContext context = new LanritroXMPP.SendRequestCoroutineContext();
 
 		yield return StartCoroutine(mynode.DeleteItemCoroutine( this, dataItem.ItemId, context ));
@@ -366,7 +366,7 @@ public class TradePublishManager : MonoBehaviour, ISerializable {
 				});
 			if( idx == -1 ) {
 				//we don't have this trade! impossible, should delete
-				LanritroNet.newxmpp.PubSubManager.GetNode( tradeNode ).DeleteItem( item.ID );
+				UberNet.newxmpp.PubSubManager.GetNode( tradeNode ).DeleteItem( item.ID );
 				return;
 			}
 			
@@ -415,11 +415,11 @@ public class TradePublishManager : MonoBehaviour, ISerializable {
 		while (bWaitingForSave == true) {
 			yield return 0;
 		}
-		while (LanritroNet.performingSaveCount > 0) {
+		while (UberNet.performingSaveCount > 0) {
 			yield return 0;
 		}
 		
-		if( LanritroNet.saveSucceeded == false ) {
+		if( UberNet.saveSucceeded == false ) {
 			//throw an exception here without saving
 			throw new System.Exception("TradePublishManager: Save failed.  TPM cannot initialize");
 		}
@@ -435,7 +435,7 @@ public class TradePublishManager : MonoBehaviour, ISerializable {
 		
 	
 		//delete the item asynchronously
-		LanritroNet.newxmpp.PubSubManager.GetNode( tradeNode ).DeleteItem( itemId );
+		UberNet.newxmpp.PubSubManager.GetNode( tradeNode ).DeleteItem( itemId );
 
 	}
 	
@@ -487,7 +487,7 @@ public class TradePublishManager : MonoBehaviour, ISerializable {
 		return PublishedTradeData[index];
 	}
 	static public string tradeNode {
-		get { return GetUserTradeNode(LanritroNet.GetLanritroId()); }
+		get { return GetUserTradeNode(UberNet.GetUberId()); }
 	}
 	static public string GetUserTradeNode(string id) {
 		return "/Toybots/Users/" + id + "/Trades";

@@ -3097,7 +3097,7 @@ public class TutorialManager : MonoBehaviour, ISerializable
 			
 			GameObject player = GameObject.Find("Player");
 			CardInventory ci = player.GetComponent<CardInventory>();
-			List<KeyValuePair<CardInfo, int>> cis;
+			List<CardInfo> cis;
 			int count;
 
 			cis = ci.FindMyCards(	delegate(KeyValuePair<CardInfo, int> pair)

@@ -517,7 +517,7 @@ public partial class UberNet {
      */
     public static string GetCurrencyCode(GameCurrencyComponent.CurrencyTypes cType) {
         // Every currency type other than TOY_BUCKS maps to "BC".
-        return cType == GameCurrencyComponent.CurrencyTypes.TOY_BUCKS ? "TK" : "BC";
+        return cType == GameCurrencyComponent.CurrencyTypes.WOOD ? "TK" : "BC";
     }
 
     public static Dictionary<string, PurchasableItem> PurchasableItems {
@@ -874,7 +874,7 @@ public partial class UberNet {
         return encoding.GetBytes(post);
     }
 
-    public static void PutEventExternal(string context, string message, DateTime? optionalTimestamp = null) {
+    public static void PutEventExternal(string context, string message = "", DateTime? optionalTimestamp = null) {
         instance.MainCoroutineHost.StartCoroutine(PutEvent(context, message, optionalTimestamp));
     }
 

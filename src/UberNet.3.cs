@@ -275,22 +275,22 @@ public partial class UberNet
 	}
 
 	// only for in-editor testing tools!!
-	public static void GetTitleDataEditor(IList<string> Keys, Dictionary<string, string> outDict, HostTypes hostOverride = HostTypes.NONE)
+	public static void GetTitleDataEditor(IList<string> Keys, Dictionary<string, string> outDict, HostTypes hostOverride = HostTypes.DEFAULT)
 	{
 	}
 
 	// only for in-editor testing tools!!
-	public static void GetLargeTitleDataEditor(IList<string> Keys, Dictionary<string, string> outDict, HostTypes hostOverride = HostTypes.NONE)
+	public static void GetLargeTitleDataEditor(IList<string> Keys, Dictionary<string, string> outDict, HostTypes hostOverride = HostTypes.DEFAULT)
 	{
 	}
 
 	// only for in-editor testing tools!!
-	public static void SetTitleData(string datakey, string val, string keyOverride, HostTypes hostOverride = HostTypes.NONE)
+	public static void SetTitleData(string datakey, string val, string keyOverride, HostTypes hostOverride = HostTypes.DEFAULT)
 	{
 	}
 
 	// only for in-editor testing tools!!
-	public static void SetLargeTitleData(string datakey, string val, string keyOverride, HostTypes hostOverride = HostTypes.NONE)
+	public static void SetLargeTitleData(string datakey, string val, string keyOverride, HostTypes hostOverride = HostTypes.DEFAULT)
 	{
 	}		
 	#endregion

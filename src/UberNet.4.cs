@@ -586,7 +586,7 @@ public partial class UberNet
         if (PlayerManager.CurrentGameMode == PlayerManager.EGameMode.NORMAL) {
             var uid = new UserInfoData();
             yield return instance.MainCoroutineHost.StartCoroutine(GetUserInfo(instance.MainCoroutineHost, uid, null));
-            if (!String.IsNullOrEmpty(uid.UberId)) {
+            if (!String.IsNullOrEmpty(uid.LanritroId)) {
                 GameObject.Find("Player").SendMessage("UpdateCurrencyFromUbernetValues");
             }
         }
@@ -673,7 +673,7 @@ public partial class UberNet
 
                 if(!gameData.bFailed) {
                     int UserInfoRetries = 0;
-                    while(string.IsNullOrEmpty(uid.UberId) && UserInfoRetries < 5) {
+                    while(string.IsNullOrEmpty(uid.LanritroId) && UserInfoRetries < 5) {
                         UserInfoRetries++;
                         yield return requester.StartCoroutine(GetUserInfo(requester, uid, null));
                     }

@@ -32,10 +32,10 @@ public partial class UberNet
 
     public class UserInfoData
     {
-    	public string UberName;					//username
-    	public string UberDisplayName;
+    	public string LanritroName;					//username
+    	public string LanritroDisplayName;
         public string GlobalDisplayName;			//display name local to this player if it exists, otherwise a global display name is created
-    	public string UberId;					//user's id
+    	public string LanritroId;					//user's id
     	public string FacebookId;
         public string GameCenterId;
     }

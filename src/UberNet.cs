@@ -173,7 +173,7 @@ public partial class UberNet
 
     public static string GetUberId()
     {
-        return instance.UberId;
+        return instance.LanritroId;
     }
     
 
@@ -1017,7 +1017,7 @@ public partial class UberNet
         {
             string jsonText = Json.Serialize(new Dictionary<string, string>{
                 {"ClanId", clanId},
-                {"UberId", memberData.UberId}
+                {"UberId", memberData.LanritroId}
             });
             Hashtable header = CreatePostHeader(jsonText.Length);
             

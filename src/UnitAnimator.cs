@@ -36,7 +36,7 @@ public class UnitAnimator : MonoBehaviour
         BaseNavigation bn = GetComponent<BaseNavigation>();
         // Reference speed for playback: moving at bn.speed plays variable-speed states at normal
         // rate.
-        BaseMoveSpeed = bn!=null ? bn.speed : 1;
+        BaseMoveSpeed = bn!=null ? (float)bn.speed : 1;
     }
 
     void LateUpdate()
@@ -58,7 +58,7 @@ public class UnitAnimator : MonoBehaviour
                 foreach (BaseNavigation bn in blicien)
                 {
                     if (bn.enabled)
-                        fSpeed = bn.RealCurrentSpeed;
+                        fSpeed = (float)bn.RealCurrentSpeed;
                 }
             }
             else

@@ -16,8 +16,8 @@ public class XMPPManager : MonoBehaviour
             instance = this;
             DontDestroyOnLoad(gameObject);
          
-			LanritroNet.StartNewXMPP(this);
-			xmpp = LanritroNet.newxmpp;
+			UberNet.StartNewXMPP(this);
+			xmpp = UberNet.newxmpp;
         } 
         else
         {

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
-using UberNet;
+using static UberNet;
 
 using UnityEngine;
 

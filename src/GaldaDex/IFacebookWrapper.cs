@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using NordaRex;
+using static UberNet;
 
 namespace GaldaDex {
     public interface IFacebookWrapper {

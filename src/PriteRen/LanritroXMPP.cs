@@ -129,7 +129,7 @@ namespace PriteRen
 			
 			stanzaStream = new LanritroXMLStanzaStream(CoroutineHost);
 			stanzaStream.UseSocket( this.socket );
-			stanzaStream.SendRaw("<?xml version='1.0'?> <stream:stream to='"+ LanritroNet.xmppHost
+			stanzaStream.SendRaw("<?xml version='1.0'?> <stream:stream to='"+ UberNet.xmppHost
 				+ "' xmlns='jabber:client' xmlns:stream='http://etherx.jabber.org/streams' version='1.0'>");
 						
 			this.stanzaStream.OnStartElement += this.OnStartElementLogin;
@@ -169,7 +169,7 @@ namespace PriteRen
 			else if (element.name == "proceed")
 			{
 				socket.BeginTLS();
-				stanzaStream.SendRaw("<?xml version='1.0'?> <stream:stream to='"+ LanritroNet.xmppHost
+				stanzaStream.SendRaw("<?xml version='1.0'?> <stream:stream to='"+ UberNet.xmppHost
 					+ "' xmlns='jabber:client' xmlns:stream='http://etherx.jabber.org/streams' version='1.0'>");
 			}
 			else if (element.name == "mechanism" && (socket.TLSReady || !bUseTLS))
@@ -180,7 +180,7 @@ namespace PriteRen
 			else if (element.name == "success")
 			{
 				bLoggedIn = true;
-				stanzaStream.SendRaw("<?xml version='1.0'?> <stream:stream to='"+ LanritroNet.xmppHost
+				stanzaStream.SendRaw("<?xml version='1.0'?> <stream:stream to='"+ UberNet.xmppHost
 					+ "' xmlns='jabber:client' xmlns:stream='http://etherx.jabber.org/streams' version='1.0'>");
 			}
 			// Bind request
@@ -397,7 +397,7 @@ namespace PriteRen
 		{
 			if (connectedHostName != null && connectedHostName != string.Empty)
 			{
-				return "conference."+LanritroNet.xmppHost;
+				return "conference."+UberNet.xmppHost;
 			}
 			return string.Empty;
 		}
@@ -406,7 +406,7 @@ namespace PriteRen
 		{
 			if (connectedHostName != null && connectedHostName != string.Empty)
 			{
-				return "pubsub." + LanritroNet.xmppHost;
+				return "pubsub." + UberNet.xmppHost;
 			}
 			return string.Empty;
 		}

@@ -280,7 +280,7 @@ namespace PriteRen.MUC
 
 				// The local time is the default; it is replaced only when a delay stamp parses,
 				// and only then is bWasDelayed true.
-				DateTime stamp = LanritroNet.UtcNow;
+				DateTime stamp = UberNet.UtcNow;
 
 				XMLElement delay = e.FindFirstChild("delay", false);
 				bool bWasDelayed = false;

@@ -35,7 +35,7 @@ namespace PriteRen.MUC
 			{
 				muc.OnDisconnect();
 			}
-			JoinAll(savedNick != null ? savedNick : LanritroNet.DisplayName);
+			JoinAll(savedNick != null ? savedNick : UberNet.DisplayName);
 		}
 		
 		public class ServerRoom

@@ -43,7 +43,7 @@ namespace PriteRen.Pubsub
 
 		public string ID { get; protected set; }
 		public string fromNick { get; protected set; }
-		public string fromLanritroId { get; protected set; }
+		public string fromUberId { get; protected set; }
 		public string subject { get; protected set; }
 		public string body { get; protected set; }
 		public DateTime timestamp { get; protected set; }
@@ -98,7 +98,7 @@ namespace PriteRen.Pubsub
 				subject = entry.attributes["subject"];
 				timestamp = DateTime.Parse(entry.attributes["time"]).ToLocalTime();
 				fromNick = entry.attributes["fromnick"];
-				fromLanritroId = entry.attributes["fromLanritroId"];
+				fromUberId = entry.attributes["fromUberId"];
 
 				extra = entry.FindFirstChild("extra", false);
 				// Get it out of the XML tree; we want to own it
@@ -114,7 +114,7 @@ namespace PriteRen.Pubsub
 		{
 			ID = other.ID;
 			fromNick = other.fromNick;
-			fromLanritroId = other.fromLanritroId;
+			fromUberId = other.fromUberId;
 			subject = other.subject;
 			body = other.body;
 			// deleted and the event subscribers are not copied, so listeners on this instance

@@ -263,11 +263,11 @@ namespace PriteRen.Pubsub
 			entryElement.name = "entry";
 			entryElement.SetContents(body);
 			entryElement.attributes["fromnick"] = fromNick;
-			entryElement.attributes["fromLanritroId"] = fromLanritroId;
+			entryElement.attributes["fromUberId"] = fromLanritroId;
 			entryElement.attributes["subject"] = subject;
-			// The timestamp comes from LanritroNet.UtcNow. PubsubItem later parses this string with
+			// The timestamp comes from UberNet.UtcNow. PubsubItem later parses this string with
 			// DateTime.Parse, so the format must stay parseable there.
-			entryElement.attributes["time"] = LanritroNet.UtcNow.ToString();
+			entryElement.attributes["time"] = UberNet.UtcNow.ToString();
 			if (extra != null)
 			{
 				var extraElement = entryElement.AddChild(new XMLElement(entryElement));

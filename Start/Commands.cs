@@ -1,0 +1,42 @@
+// The player's input, read as plain commands: what the engine's input system and NGUI's UICamera would deliver.
+using System;
+using UnityEngine;
+
+public static class Commands
+{
+    // click <object path> | type <object path> <text> | key <KeyCode> | send <object path> <message> [text] | quit
+    public static void Run(string line)
+    {
+        string[] parts = line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+        if (parts.Length == 0)
+            return;
+        GameObject target = parts.Length > 1 ? GameObject.Find(parts[1]) : null;
+        switch (parts[0])
+        {
+            case "quit":
+                Application.Quit();
+                return;
+            case "key":
+                Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), parts[1], true));
+                return;
+        }
+        if (target == null)
+        {
+            Debug.LogWarning("no active object at " + (parts.Length > 1 ? parts[1] : "(none)"));
+            return;
+        }
+        switch (parts[0])
+        {
+            case "send":
+                string[] rest = parts.Length > 2 ? parts[2].Split(new[] { ' ' }, 2) : new string[0];
+                if (rest.Length == 2)
+                    target.SendMessage(rest[0], rest[1]);
+                else if (rest.Length == 1)
+                    target.SendMessage(rest[0]);
+                break;
+            default:
+                Debug.LogWarning("unknown command: " + parts[0]);
+                break;
+        }
+    }
+}

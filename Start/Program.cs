@@ -1,0 +1,40 @@
+// The start: does the host's part for the scripts (Unity would load scene "Base" and run its frames).
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Threading;
+using UnityEngine;
+
+public static class Program
+{
+    static readonly ConcurrentQueue<string> commands = new ConcurrentQueue<string>();
+
+    public static int Main(string[] args)
+    {
+        BaseScene.Build();
+        var reader = new Thread(() =>
+        {
+            string line;
+            while ((line = Console.ReadLine()) != null)
+                commands.Enqueue(line);
+        }) { IsBackground = true };
+        reader.Start();
+
+        const float frame = 1f / 30f;
+        var clock = Stopwatch.StartNew();
+        double last = 0;
+        while (!Engine.QuitRequested)
+        {
+            string command;
+            while (commands.TryDequeue(out command))
+                Commands.Run(command);
+            double now = clock.Elapsed.TotalSeconds;
+            Engine.Frame((float)(now - last));
+            last = now;
+            double wait = frame - (clock.Elapsed.TotalSeconds - now);
+            if (wait > 0)
+                Thread.Sleep(TimeSpan.FromSeconds(wait));
+        }
+        return 0;
+    }
+}

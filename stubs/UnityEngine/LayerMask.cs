@@ -1,0 +1,44 @@
+// Stand-in for Unity's engine (UnityEngine): LayerMask and the layer names of the project.
+namespace UnityEngine
+{
+    public struct LayerMask
+    {
+        // Unity's built-in layers, then the project's own layers from 8 up.
+        static readonly string[] s_Names =
+        {
+            "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "",
+            "BaseBuildings", "Tower", "Ground", "Spawner", "UberUI",
+        };
+
+        int m_Mask;
+
+        public int value { get { return m_Mask; } set { m_Mask = value; } }
+
+        public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
+        public static implicit operator LayerMask(int intVal) { LayerMask m; m.m_Mask = intVal; return m; }
+
+        public static int NameToLayer(string layerName)
+        {
+            if (string.IsNullOrEmpty(layerName)) return -1;
+            for (int i = 0; i < s_Names.Length; i++)
+                if (s_Names[i] == layerName) return i;
+            return -1;
+        }
+
+        public static string LayerToName(int layer)
+        {
+            return layer >= 0 && layer < s_Names.Length ? s_Names[layer] : "";
+        }
+
+        public static int GetMask(params string[] layerNames)
+        {
+            int mask = 0;
+            foreach (string n in layerNames)
+            {
+                int l = NameToLayer(n);
+                if (l != -1) mask |= 1 << l;
+            }
+            return mask;
+        }
+    }
+}
