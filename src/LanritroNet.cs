@@ -202,7 +202,7 @@ public partial class UberNet
     {
         get
         {
-            if (internalDeviceId == null)
+            if (string.IsNullOrEmpty(internalDeviceId))
             {
                 internalDeviceId = SystemInfo.deviceUniqueIdentifier;
             }

@@ -1,0 +1,72 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+// The engine is one static world: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// What the tests start beside the game: the game server stand-in (in this process, on a free port) and the
+// settings that point the client at it and at the local XMPP server (Prosody, started by .ci/run).
+public static class Servers
+{
+    static string gameServerUrl;
+
+    public static string GameServerUrl
+    {
+        get
+        {
+            if (gameServerUrl == null)
+            {
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                new Thread(() => GameServer.Program.Main(new[] { port.ToString() })) { IsBackground = true }.Start();
+                for (int i = 0; i < 100 && !Accepts(port); i++)
+                    Thread.Sleep(50);
+                gameServerUrl = "http://127.0.0.1:" + port;
+            }
+            return gameServerUrl;
+        }
+    }
+
+    static bool Accepts(int port)
+    {
+        try { using (var c = new TcpClient()) { c.Connect(IPAddress.Loopback, port); return true; } }
+        catch (SocketException) { return false; }
+    }
+
+    // A fresh world for one test: engine reset, client pointed at the stand-ins, this device's own id.
+    public static void Fresh(string deviceId)
+    {
+        Environment.SetEnvironmentVariable("UNITY_PLAYERPREFS", Path.Combine(Path.GetTempPath(), "game-tests-prefs.json"));
+        Environment.SetEnvironmentVariable("GAME_SERVER_URL", GameServerUrl);
+        Environment.SetEnvironmentVariable("GAME_XMPP_HOST", "localhost");
+        Environment.SetEnvironmentVariable("UNITY_DEVICE_ID", deviceId + "-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+        Engine.Reset();
+        Log.Clear();
+        Engine.LogSink = line => { lock (Log) Log.Add(line); };
+    }
+
+    // What the game logged since Fresh, for a failing test's message.
+    public static readonly System.Collections.Generic.List<string> Log = new System.Collections.Generic.List<string>();
+    public static string LogText { get { lock (Log) return string.Join("\n", Log); } }
+
+    // Runs frames until the condition holds (or the time is out), as the start's loop would.
+    public static bool RunUntil(Func<bool> done, float seconds = 20f)
+    {
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        while (!done())
+        {
+            if (clock.Elapsed.TotalSeconds > seconds)
+                return false;
+            Engine.Frame(0.05f);
+            Thread.Sleep(5);
+        }
+        return true;
+    }
+}
