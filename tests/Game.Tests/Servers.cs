@@ -9,8 +9,8 @@ using Xunit;
 // The engine is one static world: tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// What the tests start beside the game: the game server stand-in (in this process, on a free port) and the
-// settings that point the client at it and at the local XMPP server (Prosody, started by .ci/run).
+// What the tests start beside the game: the game server stand-in (in this process) and the
+// settings that point the client at it and at the local XMPP server (Prosody, started by stubs/prosody/run.sh).
 public static class Servers
 {
     static string gameServerUrl;
@@ -21,11 +21,10 @@ public static class Servers
         {
             if (gameServerUrl == null)
             {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-                new Thread(() => GameServer.Program.Main(new[] { port.ToString() })) { IsBackground = true }.Start();
+                // The port Prosody checks tickets against (stubs/prosody/run.sh); one already running there is used.
+                const int port = 8642;
+                if (!Accepts(port))
+                    new Thread(() => GameServer.Program.Main(new[] { port.ToString() })) { IsBackground = true }.Start();
                 for (int i = 0; i < 100 && !Accepts(port); i++)
                     Thread.Sleep(50);
                 gameServerUrl = "http://127.0.0.1:" + port;

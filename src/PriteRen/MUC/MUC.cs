@@ -266,7 +266,7 @@ namespace PriteRen.MUC
 
 		private void OnMucMessage(XMLElement e)
 		{
-			if(e.name == "message" && MessageEvent != null)
+			if(e.name == "message" && MessageEvent != null && e.FindFirstChild("body", false) != null)
 			{	JID sender = new JID(e.attributes["from"]);
 
 				string text = e.FindFirstChild("body", false).contentStr;
