@@ -1,0 +1,81 @@
+using UnityEngine;
+using Xunit;
+
+// The scene objects the game's code looks up, built as small as the tests need them.
+public static class Scenes
+{
+    public class Host : MonoBehaviour
+    {
+    }
+
+    public static T Child<T>(GameObject parent, string name) where T : Component
+    {
+        GameObject go = new GameObject(name);
+        go.transform.parent = parent.transform;
+        return go.AddComponent<T>();
+    }
+
+    // A component on a new inactive object, so its fields can be set before Awake and OnEnable read them.
+    public static T Inactive<T>(string name) where T : Component
+    {
+        GameObject go = new GameObject(name);
+        go.SetActive(false);
+        return go.AddComponent<T>();
+    }
+
+    // "Player": a PlayerManager whose TutorialMan holds a TutorialManager (still on rails), and UIPanelReferences.
+    // The managers' scripts are off, so only their Awake runs.
+    public static GameObject Player()
+    {
+        TutorialManager tutorial = Inactive<TutorialManager>("Player");
+        GameObject player = tutorial.gameObject;
+        tutorial.enabled = false;
+        tutorial.FirstTimeSeeSteps = new TutorialManager.TutorialStep[0];
+        PlayerManager manager = player.AddComponent<PlayerManager>();
+        manager.enabled = false;
+        manager.AllSaveableBuildingPrefabs = new GameObject[0];
+        manager.AllSaveableRemovablePrefabs = new GameObject[0];
+        manager.TutorialMan = player;
+        player.AddComponent<UIPanelReferences>();
+        player.SetActive(true);
+        return player;
+    }
+
+    // Signs in as the game does at start (device id, or the stored ticket), unless an earlier test did;
+    // PostLogin needs the Player.
+    public static void LogIn()
+    {
+        if (!UberNet.IsLoggedIn)
+        {
+            Host host = new GameObject("Login").AddComponent<Host>();
+            host.StartCoroutine(UberNet.AutoLogin(host));
+        }
+        Assert.True(Servers.RunUntil(() => UberNet.IsLoggedIn), Servers.LogText);
+    }
+
+    // The shared PanelConfirmDialog, hidden, as the Player's ConfirmDialog: its buttons send OnAccept and
+    // OnCancel to the panel through UIButtonMessage, as in the prefab.
+    public static PanelConfirmDialog ConfirmDialog(GameObject player)
+    {
+        PanelConfirmDialog dialog = Inactive<PanelConfirmDialog>("PanelConfirmDialog");
+        GameObject panel = dialog.gameObject;
+        panel.AddComponent<TweenScale>();
+        dialog.TitleLabel = Child<UILabel>(panel, "Title");
+        dialog.DescriptionLabel = Child<UILabel>(panel, "Description");
+        dialog.ConfirmButton = Button(panel, "OnAccept", out dialog.ConfirmLabel).transform;
+        dialog.CancelButton = Button(panel, "OnCancel", out dialog.CancelLabel);
+        player.GetComponent<UIPanelReferences>().ConfirmDialog = panel;
+        return dialog;
+    }
+
+    static GameObject Button(GameObject panel, string functionName, out UILabel label)
+    {
+        UIButtonMessage message = Child<UIButtonMessage>(panel, functionName);
+        message.target = panel;
+        message.functionName = functionName;
+        message.gameObject.AddComponent<BoxCollider>();
+        message.gameObject.AddComponent<UIButton>();
+        label = Child<UILabel>(message.gameObject, "Label");
+        return message.gameObject;
+    }
+}
