@@ -25,7 +25,7 @@ public static class Servers
                 const int port = 8642;
                 if (!Accepts(port))
                     new Thread(() => GameServer.Program.Main(new[] { port.ToString() })) { IsBackground = true }.Start();
-                for (int i = 0; i < 100 && !Accepts(port); i++)
+                for (int i = 0; i < 400 && !Accepts(port); i++)
                     Thread.Sleep(50);
                 gameServerUrl = "http://127.0.0.1:" + port;
             }

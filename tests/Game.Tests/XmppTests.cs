@@ -25,9 +25,6 @@ public class XmppTests : IDisposable
         void LanritroNetLoginSucceeded() { }
     }
 
-    // Prosody checks tickets against this game server (run.sh's default GAME_SERVER_URL), so the clients log in there too.
-    const string ChatGameServer = "http://127.0.0.1:8642";
-
     readonly List<LanritroXMPP> clients = new List<LanritroXMPP>();
 
     public void Dispose()
@@ -38,32 +35,14 @@ public class XmppTests : IDisposable
         PlayerPrefs.Save();
     }
 
-    static void Fresh(string prefix)
-    {
-        Servers.Fresh(prefix);
-        if (!Accepts(8642))
-        {
-            new Thread(() => GameServer.Program.Main(new[] { "8642" })) { IsBackground = true }.Start();
-            for (int i = 0; i < 100 && !Accepts(8642); i++)
-                Thread.Sleep(50);
-        }
-        Environment.SetEnvironmentVariable("GAME_SERVER_URL", ChatGameServer);
-    }
-
-    static bool Accepts(int port)
-    {
-        try { using (var c = new TcpClient()) { c.Connect(IPAddress.Loopback, port); return true; } }
-        catch (SocketException) { return false; }
-    }
-
     // A new player of the game server: its id and login ticket (the XMPP user and password).
     static string[] NewPlayer(string device)
     {
         using (var http = new HttpClient())
         {
             var body = new StringContent("{\"AndroidDeviceId\":\"" + device + Guid.NewGuid().ToString("N") + "\"}", Encoding.UTF8, "application/json");
-            string ticket = (string)JsonNode.Parse(http.PostAsync(ChatGameServer + "/GameClient/LoginFromAndroidDevice", body).Result.Content.ReadAsStringAsync().Result)["SessionTicket"];
-            string id = (string)JsonNode.Parse(http.GetStringAsync(ChatGameServer + "/GC/UserInfo?ticket=" + ticket).Result)["UberIdString"];
+            string ticket = (string)JsonNode.Parse(http.PostAsync(Servers.GameServerUrl + "/GameClient/LoginFromAndroidDevice", body).Result.Content.ReadAsStringAsync().Result)["SessionTicket"];
+            string id = (string)JsonNode.Parse(http.GetStringAsync(Servers.GameServerUrl + "/GC/UserInfo?ticket=" + ticket).Result)["UberIdString"];
             return new[] { id, ticket };
         }
     }
@@ -112,7 +91,7 @@ public class XmppTests : IDisposable
     [Fact]
     public void LoggedInClientConnectsAndGetsItsPresence()
     {
-        Fresh("xmpp-login");
+        Servers.Fresh("xmpp-login");
         new GameObject("XMPPManager").AddComponent<XMPPManager>();
         // Logged in before: AutoLogin checks the stored ticket, then connects to chat with it.
         PlayerPrefs.SetString("ticket" + UberNet.playerPrefTicketKeyExtra, NewPlayer("xmpp-login")[1]);
@@ -125,7 +104,7 @@ public class XmppTests : IDisposable
     [Fact]
     public void ClientJoinsTheGlobalRoom()
     {
-        Fresh("xmpp-room");
+        Servers.Fresh("xmpp-room");
         string idA, idB, roomBase = RoomBase();
         LanritroXMPP a = Connect("room-a", out idA), b = Connect("room-b", out idB);
         string room = roomBase + UnityEngine.Random.Range(0, 999999999);
@@ -143,7 +122,7 @@ public class XmppTests : IDisposable
     [Fact]
     public void ChatLineReachesASecondClient()
     {
-        Fresh("xmpp-chat");
+        Servers.Fresh("xmpp-chat");
         string idA, idB, room = RoomBase() + UnityEngine.Random.Range(0, 999999999);
         LanritroXMPP a = Connect("chat-a", out idA), b = Connect("chat-b", out idB);
         MUC roomA = Join(a, room, "A");
@@ -162,7 +141,7 @@ public class XmppTests : IDisposable
     [Fact]
     public void ClientCreatesAndPublishesToItsClanNode()
     {
-        Fresh("xmpp-clan");
+        Servers.Fresh("xmpp-clan");
         string idA, idB;
         LanritroXMPP a = Connect("clan-a", out idA), b = Connect("clan-b", out idB);
         var clans = new GameObject("Clans").AddComponent<ClanManager>();
@@ -192,7 +171,7 @@ public class XmppTests : IDisposable
     [Fact]
     public void GiftPublishedToAPlayersNodeReachesThatPlayer()
     {
-        Fresh("xmpp-gift");
+        Servers.Fresh("xmpp-gift");
         string idA, idB;
         LanritroXMPP a = Connect("gift-a", out idA), b = Connect("gift-b", out idB);
 
