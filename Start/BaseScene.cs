@@ -1,4 +1,5 @@
 // Scene "Base", built in code: the named objects the scripts look up, with their components and inspector wiring.
+using System.Collections.Generic;
 using UnityEngine;
 
 public static class BaseScene
@@ -10,8 +11,290 @@ public static class BaseScene
         Application.LoadLevel("Base");
     }
 
+    // Scene objects are made inactive and woken together once wired, as Unity sets a scene's fields before Awake.
+    static readonly List<GameObject> roots = new List<GameObject>();
+
     static void Populate(string level)
     {
+        roots.Clear();
+        Prefabs.Register();
+
         new GameObject("StartUp").AddComponent<StartUp>();
+        Root("XMPPManager").AddComponent<XMPPManager>();
+        AudioManager audio = Root("AudioManager").AddComponent<AudioManager>();
+        audio.MaximumCueLimits = new int[(int)AudioManager.AudioCueCategories.MAX];
+        for (int i = 0; i < audio.MaximumCueLimits.Length; i++)
+            audio.MaximumCueLimits[i] = -1;
+        AudioMusicManager music = audio.gameObject.AddComponent<AudioMusicManager>();
+        music.MusicCues = Cues(audio.gameObject, "Music", (int)AudioMusicManager.MusicModes.MAX);
+        music.AmbientSounds = Cues(audio.gameObject, "Ambient", (int)ThemeManager.eThemes.MAX);
+
+        GameObject camera = Root("MainCamera");
+        camera.tag = "MainCamera";
+        camera.AddComponent<Camera>();
+        camera.AddComponent<UICamera>();
+
+        GameObject ui = Root("UI Root (2D)");
+        GameObject anchor = Child(ui, "Anchor");
+        Child(anchor, "Anchor - Left");
+        Child(anchor, "Anchor - Center");
+        Child(anchor, "Anchor - Right");
+        GameObject panels = Child(anchor, "PANEL_DYNAMIC");
+
+        GameObject tutorial = new GameObject("Tutorial");
+        tutorial.SetActive(false);
+        // The tutorial's script is not part of this scene's data: steps 0..26 are blank, and a save at step 26 has finished it.
+        TutorialManager tutorialManager = tutorial.AddComponent<TutorialManager>();
+        tutorialManager.Steps = new TutorialManager.TutorialStep[27];
+        for (int i = 0; i < tutorialManager.Steps.Length; i++)
+            tutorialManager.Steps[i] = new TutorialManager.TutorialStep();
+
+        Root("BuildingContainer");
+        GameObject grids = Root("BuildGrids");
+        BuildGrid grid = Child(grids, "BuildGridMain").AddComponent<BuildGrid>();
+        grid.tag = "BuildGrid";
+        grid.Width = 40;
+        grid.Height = 40;
+        grid.BuildingTypes = Prefabs.Buildings;
+        grid.transform.localScale = new Vector3(40f, 1f, 40f);
+
+        Player(panels, tutorial);
+        roots.Add(tutorial);
+
+        GameObject monetization = Root("Monetization");
+        PurchaseableProductSpec spec = monetization.AddComponent<PurchaseableProductSpec>();
+        spec.specs = new PurchaseableProductSpec.Spec[(int)PurchaseableProductSpec.ProductEnum.MAX];
+        for (int i = 0; i < spec.specs.Length; i++)
+        {
+            string id = ((PurchaseableProductSpec.ProductEnum)i).ToString();
+            spec.specs[i] = new PurchaseableProductSpec.Spec { AndroidProductID = id.ToLowerInvariant(), iOSProductID = id.ToLowerInvariant(), UberProductID = id };
+        }
+        monetization.AddComponent<TransactionHistoryManager>();
+        monetization.AddComponent<PromotionManager>();
+
+        GameObject gifts = Root("GiftManager");
+        gifts.AddComponent<IncomingGiftManager>();
+        gifts.AddComponent<OutgoingGiftManager>();
+        GameObject trades = Root("TradeManager");
+        trades.AddComponent<TradePublishManager>();
+        trades.AddComponent<TradeBrowsingManager>();
+        ThemeManager themes = Root("ThemeManager").AddComponent<ThemeManager>();
+        themes.BaseBoard = Child(themes.gameObject, "BaseBoard");
+        themes.BaseBoard.AddComponent<MeshRenderer>();
+        themes.Themes = new List<ThemeManager.ThemeEnvironment>
+        {
+            new ThemeManager.ThemeEnvironment { ThemeName = "Grassland", Theme = ThemeManager.eThemes.THEME_GRASSLAND, ThemeContainer = Child(themes.gameObject, "Grassland") },
+        };
+        GameObject bottles = Root("BottleGenerator");
+        BottleGenerator bottleGenerator = bottles.AddComponent<BottleGenerator>();
+        bottleGenerator.MinSeconds = 600;
+        bottleGenerator.MaxSeconds = 1200;
+        BadMonkeyManager monkeys = bottles.AddComponent<BadMonkeyManager>();
+        monkeys.MinSeconds = 600;
+        monkeys.MaxSeconds = 1200;
+        ConstructionToggle toggle = Root("ConstructionToggle").AddComponent<ConstructionToggle>();
+        toggle.ToggleIconNormalPrefab = Prefabs.ToggleIconNormal;
+        toggle.ToggleIconEditModePrefab = Prefabs.ToggleIconEditMode;
+        Root("NPCDefenseData").AddComponent<NPCDefenseData>();
+        Root("AttackingPlayer").AddComponent<AttackingArmyManager>();
+        Root("ObservingPlayer").AddComponent<ObservingPlayer>();
+        Root("ReplayPlayer");
+        Root("FXContainer");
+
+        foreach (GameObject root in roots)
+            Inspector.Defaults(root);
+        foreach (GameObject root in roots)
+            root.SetActive(true);
+    }
+
+    static void Player(GameObject panels, GameObject tutorial)
+    {
+        GameObject player = Root("Player");
+        PlayerManager pm = player.AddComponent<PlayerManager>();
+        pm.AllSaveableBuildingPrefabs = Prefabs.Buildings;
+        pm.AllSaveableRemovablePrefabs = new GameObject[0];
+        pm.StartingBaseTemplate = new TextAsset(Prefabs.StartingBase);
+        pm.TutorialMan = tutorial;
+        pm.tileManagers = new ApproachTileManager[0];
+        pm.otherTileManagers = new BaseTileManager[0];
+        player.AddComponent<TaskManager>();
+        Currency(player, GameCurrencyComponent.CurrencyTypes.WOOD, 100000, panels);
+        Currency(player, GameCurrencyComponent.CurrencyTypes.CREDITS, 100000000, panels);
+        player.AddComponent<CardInventory>();
+        player.AddComponent<ArmyManager>();
+        player.AddComponent<StatManager>().stats = Stats();
+        player.AddComponent<QuestManager>().quests = new List<QuestManager.QuestData> { Quest("SentChat") };
+        player.AddComponent<ExperienceManager>();
+        player.AddComponent<ShieldManager>();
+        player.AddComponent<AvatarManager>().defaultAvatarImage = Prefabs.NPCBases[0].AvatarImageString;
+        player.AddComponent<ChallengeManager>();
+        player.AddComponent<MedalManager>();
+        DailyRewardManager daily = player.AddComponent<DailyRewardManager>();
+        daily.CardToGive = Prefabs.Cards[0];
+        daily.MaxCards = 1;
+        daily.DRUI = DailyReward(panels);
+        player.AddComponent<SavedDefenseData>();
+        player.AddComponent<ClanManager>();
+        player.AddComponent<BuilderManager>();
+        player.AddComponent<NPCBaseManager>().Bases = Prefabs.NPCBases;
+        player.AddComponent<LeaderboardDivisionManager>();
+        player.AddComponent<GenericSelection>();
+        player.AddComponent<BuildingConstructionUI>();
+
+        UIPanelReferences refs = player.AddComponent<UIPanelReferences>();
+        refs.ConfirmDialog = ConfirmDialog(panels);
+        refs.BlockingDialog = BlockingDialog(panels);
+        refs.FriendsButton = Child(panels, "ButtonFriends");
+        refs.ClanButton = Child(panels, "ButtonClan");
+        refs.ChallengeButton = Child(panels, "ButtonChallenges");
+        refs.CombatTextPrefab = Engine.NewPrefab("CombatText");
+        refs.CardLootDisplayPrefab = Engine.NewPrefab("CardLootDisplay");
+        Panels(refs, panels);
+    }
+
+    // The script on each panel that UIPanelReferences holds as a plain GameObject.
+    static readonly Dictionary<string, System.Type> panelScripts = new Dictionary<string, System.Type>
+    {
+        { "AttackUI", typeof(AttackUI) }, { "LoginPanel", typeof(LoginUI) }, { "BuyBoosterUI", typeof(PanelBuyBoosters) },
+        { "PanelCardHandUI", typeof(CardUIReference) }, { "PanelSuperUnitIconsUI", typeof(PanelSuperUnitShortcuts) },
+        { "PanelAttack", typeof(PanelAttack) }, { "PanelBuyCredits", typeof(PanelBuyCredits) }, { "EndAttackPanel", typeof(EndAttack) },
+        { "Credits", typeof(CreditsUI) }, { "CombatSummary", typeof(PanelCombatSummary) }, { "ExpUI", typeof(AvatarWidget) },
+        { "PanelBullseye", typeof(PanelBullseye) }, { "PanelDefender", typeof(PanelDefender) }, { "ExitPanel", typeof(PanelExit) },
+        { "SessionWaitPanel", typeof(PanelSessionWait) }, { "MiniQuestUI", typeof(PanelMiniQuest) }, { "QuestUI", typeof(PanelMainQuest) },
+    };
+
+    // Every panel field not wired above: a closed panel with its script, named after the field.
+    static void Panels(UIPanelReferences refs, GameObject parent)
+    {
+        foreach (System.Reflection.FieldInfo f in typeof(UIPanelReferences).GetFields())
+        {
+            if (f.GetValue(refs) != null)
+                continue;
+            System.Type script;
+            if (f.FieldType == typeof(GameObject))
+            {
+                GameObject go = Panel(parent, f.Name);
+                if (panelScripts.TryGetValue(f.Name, out script))
+                    go.AddComponent(script);
+                f.SetValue(refs, go);
+            }
+            else if (typeof(MonoBehaviour).IsAssignableFrom(f.FieldType))
+            {
+                f.SetValue(refs, Panel(parent, f.Name).AddComponent(f.FieldType));
+            }
+        }
+    }
+
+    static void Currency(GameObject player, GameCurrencyComponent.CurrencyTypes type, int maximum, GameObject panels)
+    {
+        GameCurrencyComponent c = player.AddComponent<GameCurrencyComponent>();
+        c.CurrencyType = type;
+        c.Maximum = maximum;
+        GameObject ui = Child(panels, "PanelEconomy" + type);
+        PanelEconomy economy = ui.AddComponent<PanelEconomy>();
+        economy.UICompMax = Label(ui, "Max");
+        economy.UICompAmount = Label(ui, "Amount");
+        economy.IconObject = Child(ui, "Icon");
+        economy.UISliderScript = Child(ui, "Slider").AddComponent<UISlider>();
+        c.EconomyUI = economy;
+    }
+
+    // One stat per GameStat.EStats value, in enum order.
+    static GameStat[] Stats()
+    {
+        GameStat[] stats = new GameStat[System.Enum.GetValues(typeof(GameStat.EStats)).Length];
+        for (int i = 0; i < stats.Length; i++)
+            stats[i] = new GameStat();
+        return stats;
+    }
+
+    static QuestManager.QuestData Quest(string name)
+    {
+        QuestManager.QuestData quest = new QuestManager.QuestData();
+        quest.InternalName = name;
+        quest.Reward = new[] { new ModifyCurrencyParam(GameCurrencyComponent.CurrencyTypes.WOOD, 100, "Quest" + name) };
+        return quest;
+    }
+
+    // Silent cues (no clips): one child per slot.
+    static AudioCue[] Cues(GameObject parent, string name, int count)
+    {
+        AudioCue[] cues = new AudioCue[count];
+        for (int i = 0; i < count; i++)
+        {
+            GameObject go = Child(parent, name + i);
+            go.AddComponent<AudioSource>();
+            cues[i] = go.AddComponent<AudioCue>();
+        }
+        return cues;
+    }
+
+    static GameObject ConfirmDialog(GameObject panels)
+    {
+        GameObject go = Panel(panels, "PanelConfirmDialog");
+        PanelConfirmDialog dialog = go.AddComponent<PanelConfirmDialog>();
+        go.AddComponent<TweenScale>();
+        dialog.TitleLabel = Label(go, "Title");
+        dialog.DescriptionLabel = Label(go, "Description");
+        GameObject confirm = Child(go, "ButtonConfirm");
+        dialog.ConfirmButton = confirm.transform;
+        dialog.ConfirmLabel = Label(confirm, "Label");
+        dialog.CancelButton = Child(go, "ButtonCancel");
+        dialog.CancelLabel = Label(dialog.CancelButton, "Label");
+        return go;
+    }
+
+    static DailyRewardUI DailyReward(GameObject panels)
+    {
+        GameObject go = Panel(panels, "PanelDailyReward");
+        DailyRewardUI ui = go.AddComponent<DailyRewardUI>();
+        go.AddComponent<TweenScale>();
+        ui.ExceptionText = Label(go, "ExceptionText").gameObject;
+        ui.MainText = Label(go, "MainText").gameObject;
+        GameObject card = Child(go, "Card");
+        ui.CardUI = card.AddComponent<CardPackCard>();
+        ui.CardUI.CardName = Label(card, "CardName");
+        ui.CardUI.CardText = Label(card, "CardText");
+        ui.CardUI.CardsOwned = Label(card, "CardsOwned");
+        return ui;
+    }
+
+    static GameObject BlockingDialog(GameObject panels)
+    {
+        GameObject go = Panel(panels, "PanelBlockingDialog");
+        PanelBlockingDialog dialog = go.AddComponent<PanelBlockingDialog>();
+        dialog.TitleLabel = Label(go, "Title");
+        dialog.DescriptionLabel = Label(go, "Description");
+        dialog.TipsObj = Child(go, "Tips");
+        dialog.LabelTip = Label(dialog.TipsObj, "Label");
+        return go;
+    }
+
+    static GameObject Root(string name)
+    {
+        GameObject go = new GameObject(name);
+        go.SetActive(false);
+        roots.Add(go);
+        return go;
+    }
+
+    static GameObject Child(GameObject parent, string name)
+    {
+        GameObject go = new GameObject(name);
+        go.transform.parent = parent.transform;
+        return go;
+    }
+
+    // A closed panel: inactive until the game opens it.
+    static GameObject Panel(GameObject parent, string name)
+    {
+        GameObject go = Child(parent, name);
+        go.SetActive(false);
+        return go;
+    }
+
+    static UILabel Label(GameObject parent, string name)
+    {
+        return Child(parent, name).AddComponent<UILabel>();
     }
 }

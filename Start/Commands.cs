@@ -27,6 +27,20 @@ public static class Commands
         }
         switch (parts[0])
         {
+            case "click":
+                if (!UICamera.Click(target))
+                    Debug.LogWarning("cannot click " + parts[1]);
+                break;
+            case "type":
+                UIInput input = target.GetComponent<UIInput>();
+                if (input == null)
+                {
+                    Debug.LogWarning("no input at " + parts[1]);
+                    break;
+                }
+                input.Type(parts.Length > 2 ? parts[2] : "");
+                input.Submit();
+                break;
             case "send":
                 string[] rest = parts.Length > 2 ? parts[2].Split(new[] { ' ' }, 2) : new string[0];
                 if (rest.Length == 2)

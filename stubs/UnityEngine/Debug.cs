@@ -5,7 +5,7 @@ namespace UnityEngine
 {
     public static class Debug
     {
-        public static bool isDebugBuild { get { return true; } }
+        public static bool isDebugBuild { get { return false; } } // a release player: cheats and debug-only paths stay off
 
         public static void Log(object message) { Write("", message, false); }
         public static void Log(object message, Object context) { Write("", message, false); }

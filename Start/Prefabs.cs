@@ -1,0 +1,133 @@
+// The game's data for scene "Base", in its plainest working form: building prefabs and the starting base (blank art).
+using UnityEngine;
+
+public static class Prefabs
+{
+    public static GameObject[] Buildings;
+    public static NPCBaseManager.BaseData[] NPCBases;
+    public static CardInfo[] Cards;
+    public static GameObject ToggleIconNormal, ToggleIconEditMode;
+
+    // Made once per process: prefabs are assets and outlive scene loads.
+    public static void Register()
+    {
+        if (Buildings != null)
+            return;
+        Buildings = new[]
+        {
+            Building("CommandCenter", 4, 4),
+            Building("WoodStorage1", 2, 2),
+            Building("TowerGun1", 2, 2),
+            Building("HouseTech1", 3, 3),
+        };
+        Cards = new[]
+        {
+            BuildingCard("CardStructGun1", Buildings[2], CardInfo.eCardCategory.C_DEFENSE),
+            BuildingCard("CardStructHouseTech1", Buildings[3], CardInfo.eCardCategory.C_STRUCTURE),
+        };
+        ToggleIconNormal = Icon("ToggleIconNormal");
+        ToggleIconEditMode = Icon("ToggleIconEditMode");
+        NPCBases = new[] { NPCBase("NPCBase0", StartingBase) };
+    }
+
+    // A world-following UI icon that is also a button.
+    static GameObject Icon(string name)
+    {
+        GameObject go = Engine.NewPrefab(name);
+        go.AddComponent<UISprite>();
+        go.AddComponent<UIFollowTarget>();
+        go.AddComponent<UIButtonMessage>();
+        go.AddComponent<BoxCollider>();
+        return go;
+    }
+
+    static GameObject Building(string name, int width, int height)
+    {
+        GameObject go = Engine.NewPrefab(name);
+        go.AddComponent<BoxCollider>();
+        go.AddComponent<BuildingInfo>().DisplayName = name;
+        BuildingPlacement placement = go.AddComponent<BuildingPlacement>();
+        placement.Width = width;
+        placement.Height = height;
+        placement.CanRotate = true;
+        GameObject mesh = new GameObject("PlacementMesh");
+        mesh.transform.parent = go.transform;
+        mesh.AddComponent<MeshRenderer>();
+        placement.PlacementMeshObject = mesh;
+        BuildingData data = go.GetComponent<BuildingData>();
+        data.DataInfo = new[] { new BuildingData.UpgradeData() };
+        Inspector.Defaults(go);
+        Resources.Register(name, go);
+        return go;
+    }
+
+    // A card that places a building; registered as a Resource under its name, where CardLibrary finds the cards.
+    static CardInfo BuildingCard(string name, GameObject building, CardInfo.eCardCategory category)
+    {
+        GameObject go = Engine.NewPrefab(name);
+        CardInfo info = go.AddComponent<CardInfo>();
+        info.CardNameLocKey = name;
+        info.CardImageName = name;
+        info.CardCategory = category;
+        go.AddComponent<CardSpawnBuilding>().SpawnPrefab = building;
+        building.GetComponent<BuildingInfo>().CreatedByCardInfo = go;
+        Inspector.Defaults(go);
+        Resources.Register(name, go);
+        return info;
+    }
+
+    // A campaign base to attack: its layout is a save in the same format as the player's.
+    static NPCBaseManager.BaseData NPCBase(string name, string layout)
+    {
+        TextAsset file = new TextAsset(layout);
+        file.name = name;
+        return new NPCBaseManager.BaseData { BaseFile = file, BaseName = name, Portrait = new Texture2D(1, 1) };
+    }
+
+    // The new player's base, in the save's own format: the managers' empty state and a few buildings on the main grid.
+    public static string StartingBase
+    {
+        get
+        {
+            string stats = "";
+            foreach (string stat in System.Enum.GetNames(typeof(GameStat.EStats)))
+                stats += (stats.Length > 0 ? ", " : "") + "\"" + stat + "\": { \"amount\": 0 }";
+            return @"{ ""Data"": { ""Player"": {
+    ""CurrencyComponents"": [ { ""Amount"": 0 }, { ""Amount"": 1000 } ],
+    ""TileManagers"": [],
+    ""Transactions"": { ""NONE"": [], ""IOS"": [], ""ANDROID"": [], ""UBER"": [], ""missed"": 0, ""UberTimes"": [], ""PurchaseList"": [] },
+    ""StatManager"": { " + stats + @" },
+    ""QuestManager"": { ""SentChat"": { ""C"": 0 } },
+    ""CardInventory"": { ""CardStructGun1"": 1, ""newCards"": [], ""examinedCards"": [], ""ExtraCards"": 0 },
+    ""IncomingGiftManager"": { ""IncomingGiftsSaved"": [] },
+    ""OutgoingGiftManager"": { ""PendingGiftsSaved"": [] },
+    ""TradePublishManager"": { ""PublishedTradeData"": [] },
+    ""TradeBrowsingManager"": { ""InProgressTrades"": [] },
+    ""TutorialManager"": { ""CurrentStepIndex"": 26, ""FirstTimeSeen"": [], ""FacebookCapsGiven"": false },
+    ""ExperienceManager"": { ""x"": 0 },
+    ""ShieldManager"": { ""cooldownKeys"": [], ""cooldownValues"": [] },
+    ""AvatarManager"": { ""UnlockedAvatars"": [], ""CurrentAvatar"": ""NPCBase0_image"", ""CurrentAvatarQuote"": ""NPCBase0_quote"" },
+    ""ChallengeManager"": { ""Data"": [], ""StarterOverrides"": [] },
+    ""LeaderboardDivisionMgr"": { ""div"": 9999999 },
+    ""Defense"": { ""Completed"": [] },
+    ""NPCBaseManager"": { ""NPCBase0"": { ""lb"": [] } },
+    ""BuildingPrefabs"": [ ""CommandCenter"", ""WoodStorage1"", ""TowerGun1"", ""HouseTech1"" ],
+    ""BuildingInstances"": [
+        { ""BuildingInfo"": " + Built + @", ""BuildingPlacement"": { ""GridX"": 18, ""GridZ"": 18, ""rotations"": 0, ""GridName"": ""BuildGridMain"", ""TaskRefId"": 2 } },
+        { ""BuildingInfo"": " + Built + @", ""BuildingPlacement"": { ""GridX"": 12, ""GridZ"": 18, ""rotations"": 0, ""GridName"": ""BuildGridMain"", ""TaskRefId"": 3 } },
+        { ""BuildingInfo"": " + Built + @", ""BuildingPlacement"": { ""GridX"": 24, ""GridZ"": 24, ""rotations"": 0, ""GridName"": ""BuildGridMain"", ""TaskRefId"": 4 } },
+        { ""BuildingInfo"": " + Built + @", ""BuildingPlacement"": { ""GridX"": 12, ""GridZ"": 24, ""rotations"": 1, ""GridName"": ""BuildGridMain"", ""TaskRefId"": 5 } }
+    ],
+    ""BadMonkeyManager"": { ""TaskRefId"": 1, ""num"": 0 },
+    ""ArmyManager"": { ""SuperUnits"": [] },
+    ""DailyRewardManager"": { ""TaskRefId"": 6 },
+    ""TaskManager"": { ""TaskList"": [], ""SuspendedTasks"": [] },
+    ""ThemeManager"": { ""CurrentTheme"": ""THEME_GRASSLAND"", ""OwnedThemes"": [ ""THEME_GRASSLAND"" ] },
+    ""MedalManager"": { ""medals"": 0 },
+    ""SavedDefenseData"": { ""DefenseData"": [], ""RecentAttackIds"": [] }
+} } }";
+        }
+    }
+
+    const string Built = @"{ ""bIsBuilt"": true, ""bHealthDepleted"": false, ""position"": { ""px"": 0, ""py"": 0, ""pz"": 0, ""rx"": 0, ""ry"": 0, ""rz"": 0, ""rw"": 1 } }";
+}
