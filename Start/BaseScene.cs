@@ -2,7 +2,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public static class BaseScene
+public static partial class BaseScene
 {
     // Loads scene "Base" as the engine would at launch; Application.LoadLevel("Base") builds it again.
     public static void Build()
@@ -39,7 +39,7 @@ public static class BaseScene
         Child(anchor, "Anchor - Left");
         Child(anchor, "Anchor - Center");
         Child(anchor, "Anchor - Right");
-        GameObject panels = Child(anchor, "PANEL_DYNAMIC");
+        GameObject panels = PanelRoot = Child(anchor, "PANEL_DYNAMIC");
 
         GameObject tutorial = new GameObject("Tutorial");
         tutorial.SetActive(false);
@@ -101,15 +101,31 @@ public static class BaseScene
         Root("ReplayPlayer");
         Root("FXContainer");
 
+        // What each job area adds (Start/Scene.<Area>.cs).
+        Account(); Building(); Cards(); Attack(); Defence(); Clans(); Friends(); Quests(); Shop();
+
         foreach (GameObject root in roots)
             Inspector.Defaults(root);
         foreach (GameObject root in roots)
             root.SetActive(true);
     }
 
+    // PANEL_DYNAMIC, where the panels stand, and the Player object, while the scene is built.
+    static GameObject PanelRoot, PlayerObject;
+
+    static partial void Account();
+    static partial void Building();
+    static partial void Cards();
+    static partial void Attack();
+    static partial void Defence();
+    static partial void Clans();
+    static partial void Friends();
+    static partial void Quests();
+    static partial void Shop();
+
     static void Player(GameObject panels, GameObject tutorial)
     {
-        GameObject player = Root("Player");
+        GameObject player = PlayerObject = Root("Player");
         PlayerManager pm = player.AddComponent<PlayerManager>();
         pm.AllSaveableBuildingPrefabs = Prefabs.Buildings;
         pm.AllSaveableRemovablePrefabs = new GameObject[0];

@@ -1,33 +1,8 @@
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 public class BootTests
 {
-    // Counts the LoadComplete that PlayerManager.PostLoad broadcasts over the Player object.
-    public class LoadProbe : MonoBehaviour
-    {
-        public int loads;
-        void LoadComplete() { loads++; }
-    }
-
-    // The start's scene, run until the base is shown: logged in, LoadComplete broadcast, no blocking dialog.
-    static PlayerManager Boot()
-    {
-        BaseScene.Build();
-        Engine.Frame(0.05f);
-        GameObject player = GameObject.Find("Player");
-        LoadProbe probe = player.AddComponent<LoadProbe>();
-        Assert.True(Servers.RunUntil(() => probe.loads > 0 && !PanelBlockingDialog.IsOpen()), Servers.LogText);
-        return player.GetComponent<PlayerManager>();
-    }
-
-    // A new process: the client's static net state is gone; PlayerPrefs (the device's storage) stay.
-    public static void NewProcess()
-    {
-        typeof(UberNet).GetField("internalInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-    }
-
     static int Saves()
     {
         lock (Servers.Log)
@@ -38,9 +13,9 @@ public class BootTests
     public void BootLogsInAndShowsTheStartingBaseOnTheGrid()
     {
         Servers.Fresh("boot");
-        NewProcess();
+        Servers.NewProcess();
         PlayerPrefs.SetString("ticket_live", "");
-        PlayerManager pm = Boot();
+        PlayerManager pm = Servers.Boot();
 
         Assert.True(UberNet.IsLoggedIn);
         Assert.Equal(new[] { "CommandCenter(Clone)", "WoodStorage1(Clone)", "TowerGun1(Clone)", "HouseTech1(Clone)" },
@@ -56,9 +31,9 @@ public class BootTests
     public void SecondBootLoadsTheSaveBack()
     {
         Servers.Fresh("reboot");
-        NewProcess();
+        Servers.NewProcess();
         PlayerPrefs.SetString("ticket_live", "");
-        PlayerManager pm = Boot();
+        PlayerManager pm = Servers.Boot();
         string id = UberNet.GetUberId();
         CardInfo house = CardLibrary.StringToCardChecked("CardStructHouseTech1");
         CardInventory.instance.GiveCard(house);
@@ -68,8 +43,8 @@ public class BootTests
         Assert.True(Servers.RunUntil(() => Saves() > saves), Servers.LogText);
 
         Engine.Reset();
-        NewProcess();
-        pm = Boot();
+        Servers.NewProcess();
+        pm = Servers.Boot();
 
         Assert.Equal(id, UberNet.GetUberId());
         Assert.Equal(1, CardInventory.instance.GetCardCount(house));

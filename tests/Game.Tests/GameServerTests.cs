@@ -21,7 +21,7 @@ public class GameServerTests
 
     static Requester LogIn()
     {
-        BootTests.NewProcess();
+        Servers.NewProcess();
         PlayerPrefs.SetString("ticket_live", "");
         var requester = new GameObject("Requester").AddComponent<Requester>();
         requester.StartCoroutine(UberNet.AutoLogin(requester));

@@ -42,7 +42,7 @@ public static class Servers
     // A fresh world for one test: engine reset, client pointed at the stand-ins, this device's own id.
     public static void Fresh(string deviceId)
     {
-        Environment.SetEnvironmentVariable("UNITY_PLAYERPREFS", Path.Combine(Path.GetTempPath(), "game-tests-prefs.json"));
+        Environment.SetEnvironmentVariable("UNITY_PLAYERPREFS", Path.Combine(Path.GetTempPath(), "game-tests-prefs-" + Environment.ProcessId + ".json"));
         Environment.SetEnvironmentVariable("GAME_SERVER_URL", GameServerUrl);
         Environment.SetEnvironmentVariable("GAME_XMPP_HOST", "localhost");
         Environment.SetEnvironmentVariable("UNITY_DEVICE_ID", deviceId + "-" + Guid.NewGuid().ToString("N").Substring(0, 8));
@@ -54,6 +54,30 @@ public static class Servers
     // What the game logged since Fresh, for a failing test's message.
     public static readonly System.Collections.Generic.List<string> Log = new System.Collections.Generic.List<string>();
     public static string LogText { get { lock (Log) return string.Join("\n", Log); } }
+
+    // Counts the LoadComplete that PlayerManager.PostLoad broadcasts over the Player object.
+    public class LoadProbe : MonoBehaviour
+    {
+        public int loads;
+        void LoadComplete() { loads++; }
+    }
+
+    // The start's scene, run until the base is shown: logged in, LoadComplete broadcast, no blocking dialog.
+    public static PlayerManager Boot()
+    {
+        BaseScene.Build();
+        Engine.Frame(0.05f);
+        GameObject player = GameObject.Find("Player");
+        LoadProbe probe = player.AddComponent<LoadProbe>();
+        Assert.True(RunUntil(() => probe.loads > 0 && !PanelBlockingDialog.IsOpen()), LogText);
+        return player.GetComponent<PlayerManager>();
+    }
+
+    // A new process: the client's static net state is gone; PlayerPrefs (the device's storage) stay.
+    public static void NewProcess()
+    {
+        typeof(UberNet).GetField("internalInstance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+    }
 
     // Runs frames until the condition holds (or the time is out), as the start's loop would.
     public static bool RunUntil(Func<bool> done, float seconds = 20f)
