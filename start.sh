@@ -7,7 +7,8 @@ dotnet build Game.sln -v q -nologo >&2
 export GAME_SERVER_URL="${GAME_SERVER_URL:-http://127.0.0.1:8642}" GAME_XMPP_HOST="${GAME_XMPP_HOST:-localhost}"
 export SSL_CERT_FILE="$PWD/stubs/prosody/localhost.crt" # the client trusts the test certificate
 dotnet stubs/GameServer/bin/Debug/net10.0/GameServer.dll "${GAME_SERVER_URL##*:}" "${GAMESERVER_DATA:-$PWD/gameserver-data.json}" >&2 &
-trap 'kill $!' EXIT
+server=$!
+trap 'kill $server 2>/dev/null || true' EXIT
 until (exec 3<>"/dev/tcp/127.0.0.1/${GAME_SERVER_URL##*:}") 2>/dev/null; do sleep 0.1; done
 stubs/prosody/run.sh >&2
 dotnet Start/bin/Debug/net10.0/Start.dll
