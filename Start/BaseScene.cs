@@ -309,6 +309,17 @@ public static partial class BaseScene
         return go;
     }
 
+    // A button: a collider for the touch, UIButton for isEnabled, UIButtonMessage sending function to target.
+    static GameObject Button(GameObject go, GameObject target, string function)
+    {
+        go.AddComponent<BoxCollider>();
+        go.AddComponent<UIButton>();
+        UIButtonMessage message = go.AddComponent<UIButtonMessage>();
+        message.target = target;
+        message.functionName = function;
+        return go;
+    }
+
     static UILabel Label(GameObject parent, string name)
     {
         return Child(parent, name).AddComponent<UILabel>();

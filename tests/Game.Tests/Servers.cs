@@ -68,6 +68,7 @@ public static class Servers
         BaseScene.Build();
         Engine.Frame(0.05f);
         GameObject player = GameObject.Find("Player");
+        Assert.True(player != null, LogText);
         LoadProbe probe = player.AddComponent<LoadProbe>();
         Assert.True(RunUntil(() => probe.loads > 0 && !PanelBlockingDialog.IsOpen()), LogText);
         return player.GetComponent<PlayerManager>();

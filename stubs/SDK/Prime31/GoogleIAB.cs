@@ -5,7 +5,7 @@ using UnityEngine;
 using Prime31;
 
 /// <summary>
-/// Billing answers as supported, but no product details are listed (queryInventory fails) and every
+/// Billing answers as supported and lists the products asked for (no prices), but every
 /// purchaseProduct fails with "unpaid", so nothing is ever bought. Only a test's own call to
 /// TestCompletePurchase makes a purchase complete. Answers arrive as GoogleIABManager events.
 /// </summary>
@@ -26,7 +26,10 @@ public static class GoogleIAB
 
     public static void queryInventory(string[] skus)
     {
-        AbstractManager.Post(delegate { GoogleIABManager.RaiseQueryInventoryFailed("No product details: this store lists no products"); });
+        var details = new List<GoogleSkuInfo>();
+        foreach (string sku in skus)
+            details.Add(new GoogleSkuInfo { productId = sku, title = sku, description = string.Empty, price = string.Empty });
+        AbstractManager.Post(delegate { GoogleIABManager.RaiseQueryInventorySucceeded(new List<GooglePurchase>(owned.Values), details); });
     }
 
     public static void purchaseProduct(string sku)
@@ -89,10 +92,10 @@ public class GoogleIABManager : AbstractManager
             billingSupportedEvent();
     }
 
-    internal static void RaiseQueryInventoryFailed(string error)
+    internal static void RaiseQueryInventorySucceeded(List<GooglePurchase> purchases, List<GoogleSkuInfo> skus)
     {
-        if (queryInventoryFailedEvent != null)
-            queryInventoryFailedEvent(error);
+        if (queryInventorySucceededEvent != null)
+            queryInventorySucceededEvent(purchases, skus);
     }
 
     internal static void RaisePurchaseCompleteAwaitingVerification(string purchaseData, string signature)
