@@ -26,6 +26,15 @@ public static partial class BaseScene
         foreach (string name in new[] { "Label", "Price", "Desc", "DescBonus" })
             Label(caps.gameObject, name);
 
+        // An hour of double experience for 50 caps.
+        GameObject boost = Child(PanelRoot, "ButtonXPBoost");
+        boost.AddComponent<BoxCollider>();
+        XPBoostButton xpBoost = boost.AddComponent<XPBoostButton>();
+        xpBoost.DurationSeconds = 3600f;
+        xpBoost.BoostPercent = 2f;
+        xpBoost.Cost = new ModifyCurrencyParam(GameCurrencyComponent.CurrencyTypes.CREDITS, 50, "XPBoost");
+        xpBoost.PriceLabel = Label(boost, "Price");
+
         PanelOptions options = refs.OptionsPanel;
         GameObject go = options.gameObject;
         go.AddComponent<TweenScale>();

@@ -40,4 +40,17 @@ public class ShopJobTests
         Assert.True(Servers.RunUntil(() => ExperienceManager.CurrentMultiplier > 1f), Servers.LogText);
         Assert.Equal(1.5f, ExperienceManager.CurrentMultiplier);
     }
+
+    // M4: the XP boost button spends its caps and doubles experience.
+    [Fact]
+    public void XPBoostSpendsCapsAndDoublesExperience()
+    {
+        Servers.Fresh("boost");
+        Servers.NewProcess();
+        PlayerManager pm = Servers.Boot();
+        int caps = Caps(pm);
+        Commands.Run("click ButtonXPBoost");
+        Assert.Equal(caps - 50, Caps(pm));
+        Assert.Equal(2f, ExperienceManager.CurrentMultiplier);
+    }
 }
