@@ -4,7 +4,8 @@ using UnityEngine;
 
 public static class Commands
 {
-    // click <object path> | type <object path> <text> | key <KeyCode> | send <object path> <message> [text] | quit
+    // click <object path> | type <object path> <text> | slide <object path> <0..1> | key <KeyCode>
+    // | send <object path> <message> [text] | quit
     public static void Run(string line)
     {
         string[] parts = line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
@@ -40,6 +41,9 @@ public static class Commands
                 }
                 input.Type(parts.Length > 2 ? parts[2] : "");
                 input.Submit();
+                break;
+            case "slide":
+                target.GetComponent<UISlider>().sliderValue = float.Parse(parts[2], System.Globalization.CultureInfo.InvariantCulture);
                 break;
             case "send":
                 string[] rest = parts.Length > 2 ? parts[2].Split(new[] { ' ' }, 2) : new string[0];

@@ -48,8 +48,13 @@ public static partial class BaseScene
         options.InputField = code;
         options.DebugOnlyButtons = Child(go, "DebugOnly");
         options.VolumeSliders = new UISlider[4];
+        string[] volumeHandlers = { null, "OnEffectsChange", "OnMusicChange", "OnUIChange" };
         for (int i = 0; i < options.VolumeSliders.Length; i++)
-            options.VolumeSliders[i] = Child(go, "Volume" + (AudioManager.VolumeBuckets)i).AddComponent<UISlider>();
+        {
+            UISlider slider = options.VolumeSliders[i] = Child(go, "Volume" + (AudioManager.VolumeBuckets)i).AddComponent<UISlider>();
+            slider.eventReceiver = go;
+            slider.functionName = volumeHandlers[i];
+        }
         Button(Child(go, "ButtonClose"), go, "OnClose");
         Button(Child(go, "ButtonStartOver"), go, "StartOverClick");
         Button(Child(go, "ButtonChangeUser"), go, "ChangeUserClick");

@@ -53,4 +53,18 @@ public class ShopJobTests
         Assert.Equal(caps - 50, Caps(pm));
         Assert.Equal(2f, ExperienceManager.CurrentMultiplier);
     }
+
+    // N2: the options panel's music slider sets the volume, kept on the device when the panel closes.
+    [Fact]
+    public void OptionsVolumeIsKeptWhenThePanelCloses()
+    {
+        Servers.Fresh("volume");
+        Servers.NewProcess();
+        Servers.Boot();
+        Commands.Run("click ButtonOptions");
+        Commands.Run("slide VolumeMUSIC 0.25");
+        Commands.Run("click ButtonClose");
+        Assert.True(Servers.RunUntil(() => GameObject.Find("OptionsPanel") == null), Servers.LogText);
+        Assert.Equal(0.25f, PlayerPrefs.GetFloat("volume_MUSIC", 1f));
+    }
 }
