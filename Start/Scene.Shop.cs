@@ -58,5 +58,7 @@ public static partial class BaseScene
         Button(Child(go, "ButtonClose"), go, "OnClose");
         Button(Child(go, "ButtonStartOver"), go, "StartOverClick");
         Button(Child(go, "ButtonChangeUser"), go, "ChangeUserClick");
+        go.AddComponent<HelpshiftInit>();
+        Button(Child(go, "ButtonSupport"), go, "OpenHelpshift");
     }
 }

@@ -1,0 +1,184 @@
+using UnityEngine;
+using Xunit;
+
+// Issue 12: currency, cards and super units (jobs D1-D4, E1-E6), from the start's scene.
+public class CardsJobTests
+{
+    const int TK = (int)GameCurrencyComponent.CurrencyTypes.WOOD, BC = (int)GameCurrencyComponent.CurrencyTypes.CREDITS;
+
+    static PlayerManager Boot(string name)
+    {
+        Servers.Fresh(name);
+        Servers.NewProcess();
+        PlayerPrefs.SetString("ticket_live", "");
+        return Servers.Boot();
+    }
+
+    static int Amount(PlayerManager pm, int type) { return pm.getCurrencyComponent(type).Amount; }
+
+    static void Load(ISerializable part, string json)
+    {
+        JSONSerializeIn ctx = new JSONSerializeIn();
+        ctx.BeginSerializeIn(json);
+        part.Serialize(ctx);
+    }
+
+    // A built building on the main grid, read in as PlayerManager loads one, then brought online.
+    static GameObject Place(PlayerManager pm, string name, int x = 2)
+    {
+        GameObject prefab = (GameObject)Resources.Load(name);
+        GameObject go = NGUITools.AddChild(GameObject.Find("BuildingContainer"), prefab);
+        go.GetComponent<BuildingInfo>().Prefab = prefab;
+        pm.BroadcastMessage("AddBuilding", go);
+        Load(go.GetComponent<BuildingInfo>(), "{ \"bIsBuilt\": true, \"bHealthDepleted\": false, \"position\": { \"px\": 0, \"py\": 0, \"pz\": 0, \"rx\": 0, \"ry\": 0, \"rz\": 0, \"rw\": 1 } }");
+        Load(go.GetComponent<BuildingPlacement>(), "{ \"GridX\": " + x + ", \"GridZ\": 2, \"rotations\": 0, \"GridName\": \"BuildGridMain\" }");
+        go.BroadcastMessage("PostLoadBuilding", go);
+        go.BroadcastMessage("SetBuildingOnline", true);
+        return go;
+    }
+
+    [Fact]
+    public void D1_CollectFromGeneratorGivesTicketsAndXPAndSaves()
+    {
+        PlayerManager pm = Boot("d1");
+        Place(pm, "TicketGenerator1");
+        long xp = ExperienceManager.TotalExperience;
+        System.Threading.Thread.Sleep(2100);
+        Engine.Frame(0.05f);
+        Commands.Run("click BuildingContainer/TicketGenerator1(Clone)");
+        Assert.Equal(1000, Amount(pm, TK));
+        Assert.Equal(xp + 20, ExperienceManager.TotalExperience);
+        Assert.True(Servers.RunUntil(() => UberNet.GetServerCurrency("TK") == 1000), Servers.LogText);
+    }
+
+    [Fact]
+    public void D1_CollectIsCappedByStorageAndKeepsTheRest()
+    {
+        PlayerManager pm = Boot("d1cap");
+        GameObject gen = Place(pm, "TicketGenerator1");
+        pm.getCurrencyComponent(TK).Maximum = 300;
+        // Too little stored yet, then away from home: a click collects nothing.
+        gen.SendMessage("OnClick");
+        System.Threading.Thread.Sleep(2100);
+        PlayerManager.CurrentGameMode = PlayerManager.EGameMode.VISITING;
+        gen.SendMessage("OnClick");
+        PlayerManager.CurrentGameMode = PlayerManager.EGameMode.NORMAL;
+        Assert.Equal(0, Amount(pm, TK));
+        gen.SendMessage("OnClick");
+        Assert.Equal(300, Amount(pm, TK));
+        // Full storage: nothing moves, the stored 700 stay for later.
+        gen.SendMessage("OnClick");
+        Assert.Equal(300, Amount(pm, TK));
+        pm.getCurrencyComponent(TK).Maximum = 100000;
+        gen.SendMessage("OnClick");
+        Assert.Equal(1000, Amount(pm, TK));
+    }
+
+    [Fact]
+    public void D2_TappingTheMonkeyGivesCapsOnTheServerOnce()
+    {
+        PlayerManager pm = Boot("d2");
+        BadMonkeyManager.instance.TaskComplete(null);
+        GameObject monkey = GameObject.Find("BottleGenerator/BadMonkey(Clone)");
+        monkey.GetComponent<BadMonkey>().TicketWeight = 0;
+        Commands.Run("click BottleGenerator/BadMonkey(Clone)");
+        Commands.Run("click BottleGenerator/BadMonkey(Clone)");
+        Assert.Equal(1005, Amount(pm, BC));
+        Assert.True(Servers.RunUntil(() => UberNet.GetServerCurrency("BC") == 1005), Servers.LogText);
+        // It runs off and is gone after its lifetime.
+        Assert.True(Servers.RunUntil(() => monkey == null, 12f));
+    }
+
+    [Fact]
+    public void D2_TicketDropsAndBottlesOnFreeSpots()
+    {
+        PlayerManager pm = Boot("d2t");
+        GameObject drop = NGUITools.AddChild(GameObject.Find("FXContainer"), (GameObject)Resources.Load("TicketDrop"));
+        drop.GetComponent<TicketDropRewards>().Init(7);
+        Commands.Run("click FXContainer/TicketDrop(Clone)");
+        Assert.Equal(7, Amount(pm, TK));
+        BottleGenerator bottles = GameObject.Find("BottleGenerator").GetComponent<BottleGenerator>();
+        for (int i = 0; i < 5; i++)
+            bottles.TaskComplete(null);
+        Assert.Equal(3, bottles.transform.childCount);
+    }
+
+    [Fact]
+    public void D4_UnappliedDeltasTravelInTheSaveAndTheServerWinsOnLoad()
+    {
+        PlayerManager pm = Boot("d4");
+        pm.BroadcastMessage("ModifyCurrency", new ModifyCurrencyParam(GameCurrencyComponent.CurrencyTypes.WOOD, 250, "Test"));
+        Assert.Equal(250, pm.getCurrencyComponent(TK).UbernetUnappliedDelta);
+        pm.Save();
+        Assert.True(Servers.RunUntil(() => UberNet.GetServerCurrency("TK") == 250), Servers.LogText);
+        Assert.Equal(0, pm.getCurrencyComponent(TK).UbernetUnappliedDelta);
+        // The server's balance changes elsewhere; the next load takes it over the saved amount.
+        UberNet.CoroutineHost.StartCoroutine(UberNet.ModifyVirtualCurrencyBalance("TK", 100));
+        Assert.True(Servers.RunUntil(() => UberNet.GetServerCurrency("TK") == 350));
+        Engine.Reset();
+        Servers.NewProcess();
+        pm = Servers.Boot();
+        Assert.Equal(350, Amount(pm, TK));
+    }
+
+    [Fact]
+    public void E6_CardStorageSetsTheCardLimitInNormalModeOnly()
+    {
+        PlayerManager pm = Boot("e6");
+        Place(pm, "CardVault1");
+        Engine.Frame(0.05f);
+        Assert.Equal(40, CardInventory.instance.CardMaximum);
+        PlayerManager.CurrentGameMode = PlayerManager.EGameMode.ATTACKING;
+        pm.BroadcastMessage("ModifyCardStorage", 60);
+        PlayerManager.CurrentGameMode = PlayerManager.EGameMode.NORMAL;
+        Assert.Equal(40, CardInventory.instance.CardMaximum);
+    }
+
+    [Fact]
+    public void E2_InventoryShowsOwnedCardsByCategory()
+    {
+        PlayerManager pm = Boot("e2");
+        CardInventory.instance.GiveCard(CardLibrary.StringToCardChecked("CardStructHouseTech1"), 2);
+        Place(pm, "CardVault1");
+        Commands.Run("send BuildingContainer/CardVault1(Clone) DisplayCardInventoryUI");
+        Engine.Frame(0.05f);
+        GameObject panel = GameObject.Find("PanelCardInventoryUI");
+        Assert.Equal("3", panel.transform.Find("NumCards").GetComponent<UILabel>().text);
+        Assert.Equal(2, panel.GetComponentsInChildren<CardPackCard>().Length);
+        // Only categories the player owns cards of can be picked; C_DEFENSE holds the one gun.
+        GameObject defense = null;
+        foreach (CardUICategoryReference c in panel.GetComponentsInChildren<CardUICategoryReference>())
+        {
+            if (c.CatIcon.spriteName == CardInfo.GetCategoryIconName(CardInfo.eCardCategory.C_DEFENSE))
+                defense = c.gameObject;
+            else if (c.CatIcon.spriteName == CardInfo.GetCategoryIconName(CardInfo.eCardCategory.C_TECH))
+                Assert.False(c.GetComponent<UIButton>().isEnabled);
+        }
+        Assert.True(UICamera.Click(defense));
+        Assert.Equal("1", panel.transform.Find("NumCards").GetComponent<UILabel>().text);
+        Commands.Run("click PanelCardInventoryUI/ButtonClose");
+        Assert.False(panel.activeSelf);
+    }
+
+    [Fact]
+    public void D3_BullseyeGivesTappedRewardsAndACard()
+    {
+        PlayerManager pm = Boot("d3");
+        int cards = CardInventory.instance.NumberOfCards();
+        PanelBullseye bullseye = pm.GetComponent<UIPanelReferences>().PanelBullseye.GetComponent<PanelBullseye>();
+        bullseye.TicketWeight = 0;
+        bullseye.Open(Vector3.zero);
+        int taps = 0;
+        Assert.True(Servers.RunUntil(() =>
+        {
+            ButtonBullseyeReward b = bullseye.GetComponentInChildren<ButtonBullseyeReward>();
+            if (b != null && b.RewardAmount.text != "" && UICamera.Click(b.gameObject))
+                taps++;
+            return !bullseye.gameObject.activeSelf;
+        }, 40f), Servers.LogText);
+        Assert.True(taps > 0);
+        Assert.Equal(1000 + taps, Amount(pm, BC));
+        Assert.Equal(taps.ToString(), bullseye.CapsWonLabel.text);
+        Assert.Equal(cards + 1, CardInventory.instance.NumberOfCards());
+    }
+}
