@@ -73,7 +73,7 @@ public class ClanManager: MonoBehaviour {
         if (UberNet.IsLoggedIn) {
             StartCoroutine(GetMyClanMembershipInfo());
 		}
-		UberNet.newxmpp.BindNamespace("http://jabber.ralnera.com/protocol/clan#invite", OnXMPPInvite);
+		UberNet.newxmpp.BindNamespace("http://jabber.studio.example/protocol/clan#invite", OnXMPPInvite);
 
     }
 	

@@ -110,15 +110,16 @@ namespace GameServer
                 return null;
             });
 
-            // Leaving hands the lead to the longest-standing member; the last one out closes the clan.
+            // Leaving hands the lead to the longest-standing member; the last one out closes the clan. Leaving a pending invite or request declines it.
             On("/clan/leave", r =>
             {
                 Player me = Login(r);
                 string id = r.B("ClanId");
                 Clan c = ClanById(id);
                 Member m;
-                if (!c.Members.TryGetValue(me.Id, out m) || m.State != "Active") throw Http(400);
+                if (!c.Members.TryGetValue(me.Id, out m) || m.State == "Banned") throw Http(400);
                 c.Members.Remove(me.Id);
+                if (m.State != "Active") return null;
                 var rest = ActiveMembers(c).OrderBy(x => x.Value.Since).ToList();
                 if (rest.Count == 0) St.Clans.Remove(id);
                 else if (m.Rank == Ranks[0][0] && !rest.Any(x => x.Value.Rank == Ranks[0][0])) rest[0].Value.Rank = Ranks[0][0];

@@ -99,7 +99,10 @@ namespace UnityEngine
                 if (m == null)
                     continue;
                 received = true;
-                Engine.Call(b, m, args);
+                // A message to a method returning IEnumerator starts it as a coroutine, as Unity does.
+                var routine = Engine.Call(b, m, args) as System.Collections.IEnumerator;
+                if (routine != null)
+                    b.StartCoroutine(routine);
             }
             return received;
         }
