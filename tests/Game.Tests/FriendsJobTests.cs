@@ -1,0 +1,314 @@
+using System;
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Text;
+using System.Text.Json.Nodes;
+using PriteRen;
+using PriteRen.JabberStanza.IQ;
+using PriteRen.Pubsub;
+using UnityEngine;
+using Xunit;
+
+// Jobs J1-J5: friends, gifts and trades, from the start's scene (issue 16).
+public class FriendsJobTests : IDisposable
+{
+    const string Panels = "PANEL_DYNAMIC/";
+
+    public class Host : MonoBehaviour { }
+
+    readonly List<LanritroXMPP> others = new List<LanritroXMPP>();
+
+    public void Dispose()
+    {
+        foreach (LanritroXMPP x in others)
+            x.Disconnect();
+    }
+
+    // Another device's player on the game server: its id, login ticket and (unique) display name.
+    static string[] OtherPlayer(string name)
+    {
+        name += " " + Guid.NewGuid().ToString("N").Substring(0, 6);
+        string ticket = (string)Call("/GameClient/LoginFromAndroidDevice", null, "{\"AndroidDeviceId\":\"" + Guid.NewGuid().ToString("N") + "\"}")["SessionTicket"];
+        Call("/GameClient/UpdateUserTitleDisplayName", ticket, "{\"DisplayName\":\"" + name + "\"}");
+        return new[] { (string)Call("/GC/UserInfo", ticket, null)["UberIdString"], ticket, name };
+    }
+
+    static JsonNode Call(string path, string ticket, string body)
+    {
+        using (var http = new HttpClient())
+        {
+            string url = Servers.GameServerUrl + path + (ticket != null ? (path.Contains("?") ? "&" : "?") + "ticket=" + ticket : "");
+            HttpResponseMessage r = body == null ? http.GetAsync(url).Result : http.PostAsync(url, new StringContent(body, Encoding.UTF8, "application/json")).Result;
+            string text = r.Content.ReadAsStringAsync().Result;
+            return text.Length > 0 ? JsonNode.Parse(text) : null;
+        }
+    }
+
+    // That player's device on chat, connected as its XMPPManager does (UberNet.StartNewXMPP).
+    LanritroXMPP Connect(string[] player)
+    {
+        var xmpp = new LanritroXMPP(new GameObject("Other").AddComponent<Host>());
+        others.Add(xmpp);
+        xmpp.Connect(UberNet.xmppHost, 5222, player[0], player[1]);
+        Assert.True(Servers.RunUntil(() => xmpp.IsReady && xmpp.PubSubManager.Initialized), Servers.LogText);
+        return xmpp;
+    }
+
+    // An open node of that player's, made and subscribed as its gift and trade managers do.
+    static PubsubNode OwnNode(LanritroXMPP xmpp, string path)
+    {
+        PubsubNode node = xmpp.PubSubManager.GetNode(path);
+        var config = new PubsubConfig(null, path, new JID("none@none"));
+        config.eAccessModel = PubsubConfig.ENodeAccessModel.OPEN;
+        config.ePublishModel = PubsubConfig.ENodePublishModel.OPEN;
+        node.Create(config);
+        Assert.True(Done(node.SubscribeCoroutine(xmpp.CoroutineHost)), Servers.LogText);
+        return node;
+    }
+
+    static PlayerManager Boot(string prefix)
+    {
+        Servers.Fresh(prefix);
+        Servers.NewProcess();
+        PlayerPrefs.SetString("ticket_live", "");
+        return Servers.Boot();
+    }
+
+    // A named player in a clan (gift and trade nodes are set up only then), booted on this device.
+    static PlayerManager BootInClan(string prefix)
+    {
+        Servers.Fresh(prefix);
+        Servers.NewProcess();
+        PlayerPrefs.SetString("ticket_live", "");
+        string ticket = (string)Call("/GameClient/LoginFromAndroidDevice", null, "{\"AndroidDeviceId\":\"" + Environment.GetEnvironmentVariable("UNITY_DEVICE_ID") + "\"}")["SessionTicket"];
+        Call("/GameClient/UpdateUserTitleDisplayName", ticket, "{\"DisplayName\":\"" + prefix + Guid.NewGuid().ToString("N").Substring(0, 6) + "\"}");
+        Call("/Clan/Create", ticket, "{\"ClanName\":\"" + prefix + Guid.NewGuid().ToString("N").Substring(0, 8) + "\",\"InviteMode\":\"Public\"}");
+        return Servers.Boot();
+    }
+
+    static void Click(string path)
+    {
+        Assert.NotNull(GameObject.Find(path));
+        Commands.Run("click " + path);
+    }
+
+    static bool Done(System.Collections.IEnumerator routine)
+    {
+        bool done = false;
+        new GameObject("Routine").AddComponent<Host>().StartCoroutine(Wrap(routine, () => done = true));
+        return Servers.RunUntil(() => done);
+    }
+
+    static System.Collections.IEnumerator Wrap(System.Collections.IEnumerator routine, Action done)
+    {
+        yield return new GameObject("Inner").AddComponent<Host>().StartCoroutine(routine);
+        done();
+    }
+
+    static CardInfo Card(string name)
+    {
+        return CardLibrary.StringToCardChecked(name);
+    }
+
+    // A's friend B: both have Game Center ids; A's Game Center friends name B's (as OnLoadFriends reports them).
+    static string[] Befriend(string name)
+    {
+        string[] b = OtherPlayer(name);
+        Call("/GameClient/RegisterGameCenter?GameCenterId=gc-" + b[0], b[1], "");
+        Assert.True(Done(UberNet.UpdateGameCenterFriends(new[] { "gc-" + b[0] })), Servers.LogText);
+        return b;
+    }
+
+    [Fact]
+    public void J1_FriendsButtonListsTheServersFriends()
+    {
+        Boot("friends");
+        string[] b = Befriend("Friend B");
+        Click(Panels + "ButtonFriends");
+        GameObject grid = GameObject.Find("Player").GetComponent<UIPanelReferences>().FriendsPanel.FriendGrid.gameObject;
+        Assert.True(Servers.RunUntil(() => grid.transform.childCount == 1), Servers.LogText);
+        FriendElement row = grid.GetComponentInChildren<FriendElement>();
+        Assert.Equal(b[2], row.nameLabel.text);
+        Assert.True(row.ObserveButton.activeSelf && row.UberNetIndicator.activeSelf);
+        Assert.False(row.FacebookIndicator.activeSelf);
+    }
+
+    [Fact]
+    public void J1_FacebookInviteEndsAtTheLoginPanelWhenNotSignedIn()
+    {
+        Boot("friends-fb");
+        UIPanelReferences refs = GameObject.Find("Player").GetComponent<UIPanelReferences>();
+        Click(Panels + "ButtonFriends");
+        Assert.True(Servers.RunUntil(() => !refs.FriendsPanel.LoadingIndicator.activeSelf), Servers.LogText);
+        Click(Panels + "FriendsPanel/ButtonInviteFacebook");
+        Assert.False(refs.FriendsPanel.gameObject.activeSelf, Servers.LogText);
+        Assert.True(refs.LoginPanel.activeSelf);
+    }
+
+    // What the gift recipient row starts (GiftRecipient.OnGift, PanelCardCatalog.Give): one gun for player id.
+    static OutgoingGiftManager Give(string id)
+    {
+        OutgoingGiftManager outgoing = GameObject.Find("GiftManager").GetComponent<OutgoingGiftManager>();
+        Assert.True(Servers.RunUntil(() => outgoing.GiftNodeReady), Servers.LogText);
+        outgoing.StartCoroutine(outgoing.SendGifts(id, new Dictionary<CardInfo, int> { { Card("CardStructGun1"), 1 } }));
+        return outgoing;
+    }
+
+    [Fact]
+    public void J2_GiftReachesTheClanMatesNodeAfterItsPendingEntry()
+    {
+        PlayerManager pm = BootInClan("gift-out");
+        GameCurrencyComponent caps = pm.getCurrencyComponent((int)GameCurrencyComponent.CurrencyTypes.CREDITS);
+        int before = caps.Amount;
+        string[] b = OtherPlayer("Mate B");
+        PubsubNode node = OwnNode(Connect(b), IncomingGiftManager.GetUserGiftNode(b[0]));
+        var seen = new List<string>();
+        node.ItemUpdateEvent += (n, item, isNew) => seen.Add(item.subject + ":" + item.fromUberId + ":" + item.body);
+        Give(b[0]);
+        Assert.True(Servers.RunUntil(() => seen.Exists(x => x.StartsWith("GIFT:" + UberNet.GetUberId()) && x.Contains("\"CardStructGun1\":1"))), Servers.LogText);
+        Assert.StartsWith("PENDING:", seen[0]);
+        Assert.Equal(before - 10, caps.Amount);
+    }
+
+    [Fact]
+    public void J2_GiftToAPlayerWithoutAGiftNodeIsRefused()
+    {
+        BootInClan("gift-nonode");
+        Give(OtherPlayer("Nobody")[0]);
+        GameObject dialog = GameObject.Find("Player").GetComponent<UIPanelReferences>().ConfirmDialog;
+        Assert.True(Servers.RunUntil(() => dialog.activeSelf), Servers.LogText);
+    }
+
+    [Fact]
+    public void J3_ReceivedGiftBecomesABoxThatOpensTheGiftPanel()
+    {
+        BootInClan("gift-in");
+        IncomingGiftManager incoming = GameObject.Find("GiftManager").GetComponent<IncomingGiftManager>();
+        Assert.True(Servers.RunUntil(() => incoming.GiftNodeReady), Servers.LogText);
+        int guns = CardInventory.instance.GetCardCount(Card("CardStructGun1"));
+        string[] b = OtherPlayer("Giver B");
+        PubsubNode target = Connect(b).PubSubManager.GetNode(IncomingGiftManager.GetUserGiftNode(UberNet.GetUberId()));
+        target.PostMessage(b[2], b[0], "GIFT", "{\"GiftId\":\"g1\",\"Cards\":{\"CardStructGun1\":1}}", "g1" + b[0]);
+
+        Assert.True(Servers.RunUntil(() => GameObject.Find("GiftBoxManager/GiftBox(Clone)") != null, 40f), Servers.LogText);
+        Assert.Equal(guns + 1, CardInventory.instance.GetCardCount(Card("CardStructGun1")));
+        Click("GiftBoxManager/GiftBox(Clone)");
+        PanelReceiveGift panel = GameObject.Find("Player").GetComponent<UIPanelReferences>().ReceiveGiftPanel;
+        Assert.True(Servers.RunUntil(() => panel.gameObject.activeSelf), Servers.LogText);
+        Assert.EndsWith(b[2], panel.MainTextContent.text);
+    }
+
+    // B's trade t1 on its own node: a gun offered for a house; A owns a house.
+    PubsubNode OfferTrade(string[] b, List<string> posts)
+    {
+        PubsubNode node = OwnNode(Connect(b), TradePublishManager.GetUserTradeNode(b[0]));
+        node.ItemUpdateEvent += (n, item, isNew) => posts.Add(item.subject + ":" + item.body);
+        node.PostMessage(b[2], b[0], "TRADE", "{\"TradeId\":\"t1\",\"Offered\":{\"CardStructGun1\":1},\"Desired\":{\"CardStructHouseTech1\":1}}", "t1" + b[0]);
+        Assert.True(Servers.RunUntil(() => posts.Exists(p => p.StartsWith("TRADE:"))), Servers.LogText);
+        CardInventory.instance.GiveCard(Card("CardStructHouseTech1"));
+        return node;
+    }
+
+    // From the friends list: B's row, its trade button, then Accept on B's trade.
+    static void AcceptFromFriends(string[] b)
+    {
+        Click(Panels + "ButtonFriends");
+        Assert.True(Servers.RunUntil(() => GameObject.Find(Panels + "FriendsPanel/Grid/FriendElement(Clone)") != null), Servers.LogText);
+        Click(Panels + "FriendsPanel/Grid/FriendElement(Clone)/ButtonTrade");
+        PanelBrowseTrade panel = GameObject.Find("Player").GetComponent<UIPanelReferences>().TradeBrowsePanel;
+        Assert.True(Servers.RunUntil(() => panel.AcceptButton.isEnabled), Servers.LogText);
+        Assert.Equal(b[2], panel.FromLabel.text);
+        Click(Panels + "TradeBrowsePanel/ButtonAccept");
+    }
+
+    [Fact]
+    public void J5_AcceptingAFriendsTradeSwapsTheCards()
+    {
+        BootInClan("trade-accept");
+        string[] b = Befriend("Trader B");
+        var posts = new List<string>();
+        OfferTrade(b, posts);
+        int guns = CardInventory.instance.GetCardCount(Card("CardStructGun1")), houses = CardInventory.instance.GetCardCount(Card("CardStructHouseTech1"));
+        AcceptFromFriends(b);
+        Assert.True(Servers.RunUntil(() => CardInventory.instance.GetCardCount(Card("CardStructGun1")) == guns + 1), Servers.LogText);
+        Assert.Equal(houses - 1, CardInventory.instance.GetCardCount(Card("CardStructHouseTech1")));
+        Assert.True(Servers.RunUntil(() => posts.Contains("COMPLETED:t1")), Servers.LogText);
+    }
+
+    [Fact]
+    public void J5_TradeGoneBeforeTheAcceptGivesTheCardsBack()
+    {
+        Boot("trade-gone");
+        string[] b = Befriend("Trader C");
+        var posts = new List<string>();
+        PubsubNode node = OfferTrade(b, posts);
+        int guns = CardInventory.instance.GetCardCount(Card("CardStructGun1")), houses = CardInventory.instance.GetCardCount(Card("CardStructHouseTech1"));
+        TradeBrowsingManager browsing = GameObject.Find("TradeManager").GetComponent<TradeBrowsingManager>();
+        AcceptFromFriends(b);
+        node.DeleteItem("t1" + b[0]);
+        Assert.True(Servers.RunUntil(() => !browsing.HasTrade(b[0])), Servers.LogText);
+        Assert.Equal(houses, CardInventory.instance.GetCardCount(Card("CardStructHouseTech1")));
+        Assert.Equal(guns, CardInventory.instance.GetCardCount(Card("CardStructGun1")));
+        Assert.DoesNotContain("COMPLETED:t1", posts);
+    }
+
+    // What the trade panel's Publish sends (PanelTradePublish.OnTryPublishTrade): a gun offered for a house.
+    static TradeData Publish(TradePublishManager trades)
+    {
+        Assert.True(Servers.RunUntil(() => trades.TradeNodeReady), Servers.LogText);
+        CardInventory.instance.GiveCard(Card("CardStructGun1"));
+        var trade = new TradeData();
+        trade.OfferedCards["CardStructGun1"] = 1;
+        trade.DesiredCards["CardStructHouseTech1"] = 1;
+        Assert.True(trades.TryPublishTrade(trade));
+        Assert.False(trades.TryPublishTrade(trade));
+        return trade;
+    }
+
+    [Fact]
+    public void J4_PublishedTradeCompletedByAnotherPlayerGrantsTheDesiredCards()
+    {
+        BootInClan("trade-publish");
+        TradePublishManager trades = GameObject.Find("TradeManager").GetComponent<TradePublishManager>();
+        int guns = CardInventory.instance.GetCardCount(Card("CardStructGun1")), houses = CardInventory.instance.GetCardCount(Card("CardStructHouseTech1"));
+        TradeData trade = Publish(trades);
+        Assert.Equal(guns, CardInventory.instance.GetCardCount(Card("CardStructGun1")));
+
+        // B sees it on A's node, then posts the completion as TradeBrowsingManager.PostCompletion does.
+        string[] b = OtherPlayer("Taker B");
+        LanritroXMPP other = Connect(b);
+        PubsubNode node = other.PubSubManager.GetNode(TradePublishManager.GetUserTradeNode(UberNet.GetUberId()));
+        var seen = new List<string>();
+        node.ItemUpdateEvent += (n, item, isNew) => seen.Add(item.subject);
+        Assert.True(Done(node.SubscribeCoroutine(other.CoroutineHost)), Servers.LogText);
+        node.GetItemList();
+        Assert.True(Servers.RunUntil(() => seen.Contains("TRADE")), Servers.LogText);
+        node.PostMessage(b[2], b[0], "COMPLETED", trade.TradeId, "done" + b[0]);
+
+        Assert.True(Servers.RunUntil(() => CardInventory.instance.GetCardCount(Card("CardStructHouseTech1")) == houses + 1), Servers.LogText);
+        Assert.Equal(0, trades.NumOfferedTrades);
+    }
+
+    [Fact]
+    public void J4_CancelledTradeReturnsTheOfferedCards()
+    {
+        BootInClan("trade-cancel");
+        TradePublishManager trades = GameObject.Find("TradeManager").GetComponent<TradePublishManager>();
+        int guns = CardInventory.instance.GetCardCount(Card("CardStructGun1"));
+        TradeData trade = Publish(trades);
+        Assert.True(Servers.RunUntil(() => { trades.CancelTrade(trade.TradeId); return trades.IsCancelling(trade); }), Servers.LogText);
+        Assert.True(Servers.RunUntil(() => trades.NumOfferedTrades == 0), Servers.LogText);
+        Assert.Equal(guns + 1, CardInventory.instance.GetCardCount(Card("CardStructGun1")));
+    }
+
+    [Fact]
+    public void GiftAndTradeNodesWaitForAClan()
+    {
+        Boot("no-clan");
+        GameObject gifts = GameObject.Find("GiftManager");
+        Assert.True(Servers.RunUntil(() => gifts.GetComponent<IncomingGiftManager>().GiftNotSetup && gifts.GetComponent<OutgoingGiftManager>().GiftNotSetup), Servers.LogText);
+        TradePublishManager trades = GameObject.Find("TradeManager").GetComponent<TradePublishManager>();
+        Assert.True(Servers.RunUntil(() => trades.TradeNotSetup), Servers.LogText);
+        Assert.False(trades.TradeNodeReady);
+    }
+}
