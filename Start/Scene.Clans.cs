@@ -201,7 +201,7 @@ public static partial class BaseScene
         // The chat window (global room and club tabs): ten reusable entries in a grid, the input, the minimized bar.
         public static void ChatWindow()
         {
-            GameObject go = Child(PanelRoot, "PanelChatWindow");
+            GameObject go = Child(Child(PanelRoot, "PanelChatContainer"), "PanelChatWindow");
             PanelChatWindow chat = go.AddComponent<PanelChatWindow>();
             chat.ChatWindowPanel = go.AddComponent<UIPanel>();
             chat.ChatPopupPrefab = chatPopup;

@@ -1311,7 +1311,8 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
                 if (JSONDecoder.BeginSerializeIn(gameData.SaveData))
                 {
                     replay = new Replay();
-                    JSONDecoder.SerializeObject(replayKey, replay);
+                    if (!JSONDecoder.SerializeObject(replayKey, replay))
+                        replay = null;
                 }
             }
             catch (Exception e)

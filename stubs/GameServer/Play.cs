@@ -100,8 +100,14 @@ namespace GameServer
             });
             On("*/endattack", r => { MyAttack(r); St.Attacks.Remove(r.Q("AttackId")); return null; });
             On("*/getattacktargetdata", r => DataOf(PlayerById(MyAttack(r).TargetId), r.Body));
-            // The attacker's result is stored on the defender, who sees it on the next load.
-            On("*/updateattacktargetdata", r => { MergeData(PlayerById(MyAttack(r).TargetId), r.Body); return null; });
+            // The attacker's result is stored on the defender under 3rdParty_<attacker id> (one per attacker,
+            // replaced by each update), which the defender reads on the next load.
+            On("*/updateattacktargetdata", r =>
+            {
+                Attack a = MyAttack(r);
+                PlayerById(a.TargetId).Data["3rdParty_" + a.AttackerId] = (r.Body?["Data"] as JsonObject ?? throw Http(400)).DeepClone();
+                return null;
+            });
             On("*/getobservedplayerdata", r =>
             {
                 Sess(r);

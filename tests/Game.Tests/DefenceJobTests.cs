@@ -1,0 +1,328 @@
+using System;
+using System.Collections.Generic;
+using PriteRen;
+using PriteRen.MUC;
+using UnityEngine;
+using Xunit;
+
+// Defence, replays and visits (issue 14, G1–G5), through the start's scene and the shared game server.
+public class DefenceJobTests
+{
+    const string List = "AttackList/Grid/DefenseListElement(Clone)9999";
+
+    // Boots the start as the player of this device id (a new one when not stored yet), until its base is shown.
+    static PlayerManager BootAs(string device)
+    {
+        Environment.SetEnvironmentVariable("UNITY_DEVICE_ID", device);
+        PlayerPrefs.SetString("ticket_live", "");
+        Engine.Reset();
+        Servers.NewProcess();
+        PlayerManager pm = Servers.Boot();
+        // A display name (multiplayer, the defence list and chat need one).
+        if (!UberNet.HasDisplayName)
+            Run(UberNet.UpdateDisplayName("P" + Guid.NewGuid().ToString("N").Substring(0, 8), false));
+        Save(pm);
+        return pm;
+    }
+
+    static void Run(System.Collections.IEnumerator routine)
+    {
+        bool done = false;
+        UberNet.CoroutineHost.StartCoroutine(Then(routine, () => done = true));
+        Assert.True(Servers.RunUntil(() => done), Servers.LogText);
+    }
+
+    static int Saves()
+    {
+        lock (Servers.Log)
+            return Servers.Log.FindAll(l => l.StartsWith("Save complete")).Count;
+    }
+
+    static void Save(PlayerManager pm)
+    {
+        int saves = Saves();
+        pm.Save();
+        Assert.True(Servers.RunUntil(() => Saves() > saves && UberNet.performingSaveCount == 0), Servers.LogText);
+    }
+
+    static GameObject Center(PlayerManager pm)
+    {
+        return pm.Buildings.Find(b => b.name == "CommandCenter(Clone)");
+    }
+
+    static string NewDevice(string prefix)
+    {
+        return prefix + "-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+    }
+
+    // As an attacker's client: an attack on the target through the server, the result written to the target
+    // (a Damage task on its command center, the defence record and a replay of the base), then the attack ended.
+    static string AttackAs(string device, string targetId, int buildingId, float seconds)
+    {
+        BootAs(device);
+        var attack = new UberNet.AttackClosestMatchingPlayerResult();
+        UberNet.CoroutineHost.StartCoroutine(UberNet.AttackPlayer(targetId, attack));
+        Assert.True(Servers.RunUntil(() => !string.IsNullOrEmpty(attack.AttackId)), Servers.LogText);
+
+        var result = new PlayerManager.ThirdPartySaveData("x");
+        result.tasks = new List<Task> { Task.Create3rdPartySaveTask(seconds, buildingId, "Damage", "100") };
+        result.defenseData.LanritroId = UberNet.GetUberId();
+        result.defenseData.DisplayName = "Raider";
+        result.defenseData.Tickets = 25;
+        result.defenseData.Timestamp = UberNet.UtcNow;
+        result.defenseData.AvatarImgAttacker = GameObject.Find("Player").GetComponent<AvatarManager>().CurrentAvatarImage;
+        // The attacker's client is in ATTACKING mode, where the record is written with its replay.
+        PlayerManager.CurrentGameMode = PlayerManager.EGameMode.ATTACKING;
+        ReplayManager.instance.BeginRecording();
+        new ReplayEventEnd(true, 25);
+        ReplayManager.instance.StopRecording();
+        ReplayManager.instance.CurrentReplay.timestamp = result.defenseData.Timestamp;
+        result.defenseData.replay = ReplayManager.instance.CurrentReplay;
+        JSONSerializeOut ctx = new JSONSerializeOut();
+        ctx.BeginSerializeOut();
+        result.Serialize(ctx);
+        string data;
+        ctx.EndSerializeOut(out data);
+        PlayerManager.CurrentGameMode = PlayerManager.EGameMode.NORMAL;
+
+        Run(UberNet.FinalizeAttack(UberNet.CoroutineHost, data));
+        return UberNet.GetUberId();
+    }
+
+    static System.Collections.IEnumerator Then(System.Collections.IEnumerator first, Action then)
+    {
+        yield return UberNet.CoroutineHost.StartCoroutine(first);
+        then();
+    }
+
+    // A defender (one who has played the first six campaign missions, unless a newcomer) attacked while away.
+    static PlayerManager DefenderAttackedWhileAway(string prefix, out string defender, out string attacker, bool newcomer = false, float seconds = 1f)
+    {
+        Servers.Fresh(prefix);
+        defender = NewDevice(prefix);
+        PlayerManager pm = BootAs(defender);
+        if (!newcomer)
+        {
+            foreach (GameStat.EStats stat in new[] { GameStat.EStats.NPCLootTickets00, GameStat.EStats.NPCLootTickets01, GameStat.EStats.NPCLootTickets02,
+                GameStat.EStats.NPCLootTickets03, GameStat.EStats.NPCLootTickets04, GameStat.EStats.NPCLootTickets05 })
+                StatManager.StatEventStatic(stat, 100);
+            Save(pm);
+        }
+        // The attack damages the command center, known by its repair's reference id.
+        int center = Center(pm).GetComponent<BuildingRepair>().SerializedReferenceId;
+        attacker = AttackAs(NewDevice(prefix + "-raider"), UberNet.GetUberId(), center, seconds);
+        return BootAs(defender);
+    }
+
+    [Fact]
+    public void G1_AttackWhileAwayIsShownAtLoad()
+    {
+        string defender, attacker;
+        PlayerManager pm = DefenderAttackedWhileAway("g1", out defender, out attacker);
+
+        // The record is in the defence list, the damage reached the command center, the dialog asks.
+        SavedDefenseData.DefenseData record = pm.GetComponent<SavedDefenseData>().DefenseList.Find(d => d.LanritroId == attacker);
+        Assert.True(record != null, Servers.LogText);
+        Assert.Equal("Raider", record.DisplayName);
+        Attackable center = Center(pm).GetComponent<Attackable>();
+        Assert.True(Servers.RunUntil(() => center.CurrentHealth < 500f), Servers.LogText);
+        Assert.True(PanelConfirmDialog.IsOpen(), Servers.LogText);
+        Assert.StartsWith("BaseWasAttackedPrompt", GameObject.Find("PanelConfirmDialog/Title").GetComponent<UILabel>().text);
+
+        // The save that follows consumes the attacker's entry and stores the replay in a slot of its own.
+        Assert.True(Servers.RunUntil(() => record.replayKey == "Replay_0" && UberNet.performingSaveCount == 0), Servers.LogText);
+        var saved = new UberNet.LoadedGameData();
+        UberNet.CoroutineHost.StartCoroutine(UberNet.GetCurrentPlayerData(UberNet.CoroutineHost, saved, null, null, new List<string>()));
+        Assert.True(Servers.RunUntil(() => saved.SaveData != null), Servers.LogText);
+        Assert.DoesNotContain("3rdParty_", saved.SaveData);
+        Assert.Contains("\"Replay_0\"", saved.SaveData);
+
+        // Accepting opens the defence list with the attacker's row.
+        Commands.Run("click PanelConfirmDialog/ButtonConfirm");
+        Assert.True(Servers.RunUntil(() => GameObject.Find(List) != null), Servers.LogText);
+        Assert.Equal("Raider", GameObject.Find(List + "/Name").GetComponent<UILabel>().text);
+    }
+
+    // The replay plays in REPLAY mode over the base it recorded; its summary closed, the player is home again.
+    static void WatchesReplayAndReturns(PlayerManager pm)
+    {
+        Commands.Run("click " + List + "/ButtonReplay");
+        Assert.True(Servers.RunUntil(() => ReplayManager.instance.IsPlaying), Servers.LogText);
+        Assert.Equal(PlayerManager.EGameMode.REPLAY, PlayerManager.CurrentGameMode);
+        Assert.Equal("Raider", ReplayManager.instance.ReplayAttackerName);
+        Assert.True(pm.GetComponent<UIPanelReferences>().ReplayUIPanel.gameObject.activeSelf);
+        Assert.True(Servers.RunUntil(() =>
+        {
+            if (PlayerManager.CurrentGameMode == PlayerManager.EGameMode.REPLAY && pm.GetComponent<UIPanelReferences>().CombatSummary.activeSelf)
+                Commands.Run("click ButtonSummaryClose");
+            return PlayerManager.CurrentGameMode == PlayerManager.EGameMode.NORMAL && !PlayerManager.IsLoading;
+        }, 60f), Servers.LogText);
+        Assert.True(ReplayManager.instance.AttackerWon);
+        Assert.Equal(4, pm.Buildings.Count);
+    }
+
+    [Fact]
+    public void G2_StoredReplayFromTheDefenceList()
+    {
+        string defender, attacker;
+        PlayerManager pm = DefenderAttackedWhileAway("g2", out defender, out attacker);
+        Commands.Run("click PanelConfirmDialog/ButtonConfirm");
+        Assert.True(Servers.RunUntil(() => GameObject.Find(List) != null), Servers.LogText);
+        WatchesReplayAndReturns(pm);
+    }
+
+    [Fact]
+    public void G2_ReplayFetchedByKeyAfterTheNextLoad()
+    {
+        string defender, attacker;
+        PlayerManager pm = DefenderAttackedWhileAway("g2key", out defender, out attacker);
+        Assert.True(Servers.RunUntil(() => UberNet.performingSaveCount == 0 && pm.GetComponent<SavedDefenseData>().DefenseList[0].replayKey != null), Servers.LogText);
+        pm = BootAs(defender);
+        Assert.True(pm.GetComponent<SavedDefenseData>().DefenseList[0].replay.IsEmpty);
+
+        // The battle menu's multiplayer tab shows the defence list.
+        Commands.Run("click ButtonBattle");
+        Commands.Run("click AttackUI/MultiPlayerButton");
+        Assert.True(Servers.RunUntil(() => GameObject.Find(List) != null), Servers.LogText);
+        WatchesReplayAndReturns(pm);
+    }
+
+    [Fact]
+    public void G5_VisitAnotherBaseAndReturnHome()
+    {
+        Servers.Fresh("g5");
+        BootAs(NewDevice("g5-host"));
+        string host = UberNet.GetUberId();
+        string hostTicket = PlayerPrefs.GetString("ticket_live");
+        PlayerManager pm = BootAs(NewDevice("g5"));
+        CardInfo house = CardLibrary.StringToCardChecked("CardStructHouseTech1");
+        CardInventory.instance.GiveCard(house);
+        Save(pm);
+
+        // The host is the visitor's Game Center friend, so the friends list shows it with a visit button.
+        using (var http = new System.Net.Http.HttpClient())
+            http.PostAsync(Servers.GameServerUrl + "/GameClient/RegisterGameCenter?GameCenterId=gc-" + host + "&ticket=" + hostTicket,
+                new System.Net.Http.StringContent("")).Result.EnsureSuccessStatusCode();
+        Run(UberNet.UpdateGameCenterFriends(new[] { "gc-" + host }));
+        Commands.Run("click PANEL_DYNAMIC/ButtonFriends");
+        const string Visit = "FriendsPanel/Grid/FriendElement(Clone)/ButtonObserve";
+        Assert.True(Servers.RunUntil(() => GameObject.Find(Visit) != null), Servers.LogText);
+        Commands.Run("click " + Visit);
+        Assert.True(Servers.RunUntil(() => GameObject.Find("PanelReturnHome/ButtonReturnHome") != null), Servers.LogText);
+        Assert.Equal(PlayerManager.EGameMode.VISITING, PlayerManager.CurrentGameMode);
+        Assert.Equal(host, GameObject.Find("ObservingPlayer").GetComponent<ObservingPlayer>().ObservedPlayerId);
+        Assert.Equal(4, pm.Buildings.Count);
+
+        Commands.Run("click PanelReturnHome/ButtonReturnHome");
+        Assert.True(Servers.RunUntil(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.NORMAL && !PlayerManager.IsLoading
+            && pm.GetComponent<UIPanelReferences>().QuickButtons.activeSelf), Servers.LogText);
+        Assert.Null(GameObject.Find("PanelReturnHome"));
+        Assert.Equal(1, CardInventory.instance.GetCardCount(house));
+    }
+
+    [Fact]
+    public void G1_NewcomerKeepsTheRecordUnasked_AndDamageDatedAheadIsRefused()
+    {
+        // Before the first six campaign missions the dialog is not shown; the record and the damage still come.
+        string defender, attacker;
+        PlayerManager pm = DefenderAttackedWhileAway("g1new", out defender, out attacker, newcomer: true);
+        Assert.Single(pm.GetComponent<SavedDefenseData>().DefenseList);
+        Assert.True(Servers.RunUntil(() => Center(pm).GetComponent<Attackable>().CurrentHealth < 500f), Servers.LogText);
+        Assert.False(PanelConfirmDialog.IsOpen());
+
+        // A result whose damage finishes more than 10 s ahead loses its damage (the record stays listed).
+        pm = DefenderAttackedWhileAway("g1future", out defender, out attacker, seconds: 120f);
+        Assert.Single(pm.GetComponent<SavedDefenseData>().DefenseList);
+        Assert.False(Servers.RunUntil(() => Center(pm).GetComponent<Attackable>().CurrentHealth < 500f, 2f));
+    }
+
+    [Fact]
+    public void G2G5_FailuresSaySoAndStayHome()
+    {
+        Servers.Fresh("g2fail");
+        PlayerManager pm = BootAs(NewDevice("g2fail"));
+
+        // A record whose replay slot holds nothing: the download fails, the dialog says so, the base comes back.
+        var record = new SavedDefenseData.DefenseData { LanritroId = "gone", DisplayName = "Gone", Timestamp = UberNet.UtcNow, replayKey = "Replay_7" };
+        pm.GetComponent<SavedDefenseData>().DefenseList.Add(record);
+        pm.GetComponent<UIPanelReferences>().AttackList.Show();
+        Commands.Run("click " + List + "/ButtonReplay");
+        Assert.True(Servers.RunUntil(() => PanelConfirmDialog.IsOpen()), Servers.LogText);
+        Assert.Equal("ReplayLoadFailedTitle", GameObject.Find("PanelConfirmDialog/Title").GetComponent<UILabel>().text);
+        Commands.Run("click PanelConfirmDialog/ButtonConfirm");
+
+        // Visiting a player without a base fails the same way, in NORMAL mode.
+        pm.ObservePlayer("Nobody", "no-such-player");
+        Assert.True(Servers.RunUntil(() => PanelConfirmDialog.IsOpen() && GameObject.Find("PanelConfirmDialog/Title").GetComponent<UILabel>().text == "ObserveFailedTitle"), Servers.LogText);
+        Assert.Equal(PlayerManager.EGameMode.NORMAL, PlayerManager.CurrentGameMode);
+        Assert.Equal(4, pm.Buildings.Count);
+    }
+
+    public class Host : MonoBehaviour { }
+
+    [Fact]
+    public void G3_ReplaySharedInChatIsWatched()
+    {
+        string defender, attacker;
+        PlayerManager pm = DefenderAttackedWhileAway("g3", out defender, out attacker);
+        SavedDefenseData.DefenseData record = pm.GetComponent<SavedDefenseData>().DefenseList[0];
+        Assert.True(Servers.RunUntil(() => record.replayKey != null && UberNet.performingSaveCount == 0), Servers.LogText);
+        string[] sharer = { UberNet.GetUberId(), PlayerPrefs.GetString("ticket_live") };
+
+        BootAs(NewDevice("g3-watch"));
+        Assert.True(Servers.RunUntil(() => UberNet.newxmpp.MucManager.rooms.Count > 0 && UberNet.newxmpp.MucManager.rooms.TrueForAll(r => r.IsJoined), 60f), Servers.LogText);
+
+        // The defender's client shares the replay in the global room, as PanelChatWindow.ShareReplay and OnSubmit send it.
+        var xmpp = new LanritroXMPP(new GameObject("Sharer").AddComponent<Host>());
+        xmpp.Connect(UberNet.xmppHost, 5222, sharer[0], sharer[1]);
+        MUC room = null;
+        Assert.True(Servers.RunUntil(() => xmpp.IsReady && (room = room ?? xmpp.MucManager.JoinRoom(PanelChatWindow.MUCRoom, "Defender")).IsJoined), Servers.LogText);
+        var replay = new XMLElement(null) { name = "replay" };
+        replay.attributes.Add("xmlns", "http://jabber.studio.example/protocol/replay");
+        replay.attributes.Add("timestamp", record.Timestamp.ToString());
+        replay.attributes.Add("key", record.replayKey);
+        replay.attributes.Add("attackername", record.DisplayName);
+        replay.attributes.Add("attackerImg", record.AvatarImgAttacker);
+        replay.attributes.Add("uberid", sharer[0]);
+        var id = new XMLElement(null) { name = "uberid", contentStr = sharer[0] };
+        id.attributes.Add("xmlns", "http://jabber.studio.example/protocol/uberid");
+        room.SendChat("watch this", new List<XMLElement> { replay, id });
+
+        // The watcher's chat shows the line with its replay button; the button plays the defender's stored replay.
+        Commands.Run("click ButtonMaximize");
+        Commands.Run("click TabGlobal");
+        ChatEntry entry = null;
+        Assert.True(Servers.RunUntil(() => (entry = Array.Find(GameObject.Find("PanelChatWindow/Window").GetComponentsInChildren<ChatEntry>(), e => e.BodyLabel.text == "watch this")) != null), Servers.LogText);
+        Assert.True(entry.ShareButton.activeSelf);
+        Assert.True(UICamera.Click(entry.ShareButton), Servers.LogText);
+        Assert.True(Servers.RunUntil(() => ReplayManager.instance.IsPlaying), Servers.LogText);
+        Assert.Equal("Raider", ReplayManager.instance.ReplayAttackerName);
+        xmpp.Disconnect();
+        Assert.True(Servers.RunUntil(() =>
+        {
+            if (PlayerManager.CurrentGameMode == PlayerManager.EGameMode.REPLAY && GameObject.Find("Player").GetComponent<UIPanelReferences>().CombatSummary.activeSelf)
+                Commands.Run("click ButtonSummaryClose");
+            return PlayerManager.CurrentGameMode == PlayerManager.EGameMode.NORMAL && !PlayerManager.IsLoading;
+        }, 60f), Servers.LogText);
+    }
+
+    // G3: a replay shared from the defence list into the global chat, then watched from its chat line.
+    [Fact]
+    public void G3_ShareFromTheDefenceListAndWatchIt()
+    {
+        string defender, attacker;
+        PlayerManager pm = DefenderAttackedWhileAway("g3share", out defender, out attacker);
+        SavedDefenseData.DefenseData record = pm.GetComponent<SavedDefenseData>().DefenseList[0];
+        Assert.True(Servers.RunUntil(() => record.replayKey != null && UberNet.performingSaveCount == 0), Servers.LogText);
+        Assert.True(Servers.RunUntil(() => UberNet.newxmpp.MucManager.rooms.Count > 0 && UberNet.newxmpp.MucManager.rooms.TrueForAll(r => r.IsJoined), 60f), Servers.LogText);
+        Commands.Run("click PanelConfirmDialog/ButtonConfirm");
+        Assert.True(Servers.RunUntil(() => GameObject.Find(List) != null), Servers.LogText);
+        Commands.Run("click " + List + "/ButtonShare");
+        Commands.Run("click TabGlobal");
+        Commands.Run("type PanelChatWindow/Window/Input watch mine");
+        ChatEntry entry = null;
+        Assert.True(Servers.RunUntil(() => (entry = Array.Find(GameObject.Find("PanelChatWindow/Window").GetComponentsInChildren<ChatEntry>(), e => e.BodyLabel.text == "watch mine")) != null), Servers.LogText);
+        Assert.True(UICamera.Click(entry.ShareButton), Servers.LogText);
+        Assert.True(Servers.RunUntil(() => ReplayManager.instance.IsPlaying), Servers.LogText);
+    }
+}
