@@ -1,0 +1,336 @@
+// Scene "Base", building area (issue 11): building components and pie buttons, the task-exception, info and builder panels, upgrade/speed-up cards (blank art).
+using UnityEngine;
+
+public static partial class BaseScene
+{
+    static partial void Building()
+    {
+        UIPanelReferences refs = PlayerObject.GetComponent<UIPanelReferences>();
+        BldBuildingPrefabs();
+
+        // The camera looks down on the base, so the icons and pie menus that follow buildings are on screen; it can be dragged.
+        GameObject camera = roots.Find(r => r.name == "MainCamera");
+        camera.transform.position = new Vector3(0f, 60f, -45f);
+        camera.transform.rotation = Quaternion.LookRotation(new Vector3(0f, -60f, 45f));
+        if (camera.GetComponent<UIDraggableCamera>() == null)
+            camera.AddComponent<UIDraggableCamera>();
+        BldCombatText(refs.CombatTextPrefab);
+        BldTaskExceptionPanel(refs);
+        // Upgrades are gated by the player's level (another area may set a fuller table).
+        ExperienceManager xp = PlayerObject.GetComponent<ExperienceManager>();
+        if (xp.ExpNextLevelRequirements == null || xp.ExpNextLevelRequirements.Length < 2)
+            xp.ExpNextLevelRequirements = new[] { 100, 250, 450, 700, 1000 };
+        if (xp.ExpEventPrefab == null)
+        {
+            if (bldExpEvent == null)
+            {
+                bldExpEvent = Engine.NewPrefab("ExpEvent");
+                bldExpEvent.AddComponent<ExpEvent>().amountLabel = Label(bldExpEvent, "Amount");
+            }
+            xp.ExpEventPrefab = bldExpEvent;
+            xp.ExpEventParent = PanelRoot;
+        }
+        BldInfoPanel(refs);
+        BldConfirmButtons(refs.ConfirmDialog);
+
+        BldObstacle();
+        BldEditMode();
+        BldThemes();
+
+        // Hiring builders: a button for BuilderManager.OnAddBuilderClick (found by name in its Awake).
+        BuilderManager builders = PlayerObject.GetComponent<BuilderManager>();
+        builders.MaximumPurchaseableBuilders = 4;
+        BldButton(PanelRoot, "AddBuilderButton", PlayerObject, "OnAddBuilderClick");
+    }
+
+    // A rock the player can clear: 50 wood and 2 s of a builder's time. Removables are not in the save
+    // (PlayerManager.SerializeRemovables has no caller) and loading clears them, so it is a prefab placed after load.
+    static void BldObstacle()
+    {
+        if (bldRock == null)
+        {
+            bldPieRemove = BldPieButton("PieRemove", "RemoveRemovable", 0);
+            bldRock = Engine.NewPrefab("Rock");
+            bldRock.AddComponent<BoxCollider>();
+            GameObject model = new GameObject("Model");
+            model.transform.parent = bldRock.transform;
+            model.AddComponent<MeshRenderer>();
+            Removable removable = bldRock.AddComponent<Removable>();
+            removable.RemoveCost = new[] { new ModifyCurrencyParam(GameCurrencyComponent.CurrencyTypes.WOOD, 50, "Remove") };
+            removable.RemoveTime = 2f;
+            removable.RemoveButtonPrefab = bldPieRemove;
+            removable.Prefab = bldRock;
+            bldRock.AddComponent<BuildingPieMenu>();
+            Inspector.Defaults(bldRock);
+            Resources.Register("Rock", bldRock);
+        }
+        PlayerManager pm = PlayerObject.GetComponent<PlayerManager>();
+        System.Collections.Generic.List<GameObject> removables = new System.Collections.Generic.List<GameObject>(pm.AllSaveableRemovablePrefabs ?? new GameObject[0]);
+        removables.Add(bldRock);
+        pm.AllSaveableRemovablePrefabs = removables.ToArray();
+    }
+
+    static GameObject bldPieRemove, bldRock;
+
+    // Edit mode: the toggle's icon sends OnClick to the toggle, which plays its animation and cues.
+    static void BldEditMode()
+    {
+        foreach (GameObject icon in new[] { Prefabs.ToggleIconNormal, Prefabs.ToggleIconEditMode })
+            if (string.IsNullOrEmpty(icon.GetComponent<UIButtonMessage>().functionName))
+                icon.GetComponent<UIButtonMessage>().functionName = "OnClick";
+        ConstructionToggle toggle = roots.Find(r => r.name == "ConstructionToggle").GetComponent<ConstructionToggle>();
+        Child(toggle.gameObject, "Model").AddComponent<Animation>();
+        toggle.ToggleOn = BldCue(toggle.gameObject, "ToggleOn");
+        toggle.ToggleOff = BldCue(toggle.gameObject, "ToggleOff");
+        PanelConstructionFailure failure = PlayerObject.GetComponent<UIPanelReferences>().ConstructionFailurePanel;
+        failure.labels = new[] { Label(failure.gameObject, "Reason0"), Label(failure.gameObject, "Reason1") };
+        if (bldFailureIndicator == null)
+        {
+            bldFailureIndicator = Engine.NewPrefab("ConstructionFailureIndicator");
+            bldFailureIndicator.AddComponent<UIFollowTarget>();
+        }
+        toggle.ConstructionFailureIndicatorPrefab = bldFailureIndicator;
+    }
+
+    static AudioCue BldCue(GameObject parent, string name)
+    {
+        GameObject go = Child(parent, name);
+        go.AddComponent<AudioSource>();
+        return go.AddComponent<AudioCue>();
+    }
+
+    // Themes: a button per theme in edit mode; Plush World is bought with caps through its card.
+    static void BldThemes()
+    {
+        ThemeManager themes = roots.Find(r => r.name == "ThemeManager").GetComponent<ThemeManager>();
+        if (bldThemeCard == null)
+        {
+            bldThemeCard = Engine.NewPrefab("CardThemePlushWorld");
+            CardInfo info = bldThemeCard.AddComponent<CardInfo>();
+            info.CardNameLocKey = bldThemeCard.name;
+            info.CardCategory = CardInfo.eCardCategory.C_STRUCTURE;
+            info.DirectPurchaseCost = new ModifyCurrencyParam(GameCurrencyComponent.CurrencyTypes.CREDITS, 300, "Theme");
+            CardChangeTheme change = bldThemeCard.AddComponent<CardChangeTheme>();
+            change.Theme = ThemeManager.eThemes.THEME_PLUSHWORLD;
+            change.ThemeName = "PlushWorld";
+            BldHandCard(info, Prefabs.Cards[0].HandUIPrefab);
+            Resources.Register(bldThemeCard.name, bldThemeCard);
+            bldThemeButtons = new[] { BldPieButton("ButtonThemeGrassland", "ChangeThemeGrassland", 0), BldPieButton("ButtonThemePlushWorld", "ChangeThemePlushWorld", 1) };
+        }
+        themes.Themes[0].ButtonPrefab = bldThemeButtons[0];
+        themes.Themes.Add(new ThemeManager.ThemeEnvironment
+        {
+            ThemeName = "PlushWorld", Theme = ThemeManager.eThemes.THEME_PLUSHWORLD, ThemeContainer = Child(themes.gameObject, "PlushWorld"),
+            ButtonPrefab = bldThemeButtons[1], CardToUnlockTheme = bldThemeCard.GetComponent<CardInfo>(),
+        });
+        themes.ButtonUILeft = Child(PanelRoot, "ThemeButtonsLeft");
+        themes.GridUILeft = themes.ButtonUILeft.AddComponent<UIGrid>();
+        themes.ButtonUIRight = Child(PanelRoot, "ThemeButtonsRight");
+        themes.GridUIRight = themes.ButtonUIRight.AddComponent<UIGrid>();
+    }
+
+    static GameObject bldFailureIndicator, bldThemeCard;
+    static GameObject[] bldThemeButtons;
+
+    // Made once per process, as the prefabs are: what a building needs to be built, upgraded, finished and repaired.
+    static GameObject bldPieUpgrade, bldPieInfo, bldPieFinish, bldPieRotate, bldPieAccept, bldPieCancel, bldRotateButton, bldTimeBar, bldExpEvent;
+
+    static void BldBuildingPrefabs()
+    {
+        if (bldPieUpgrade == null)
+        {
+            bldPieUpgrade = BldPieButton("PieUpgrade", "OnUpgradeButton", 1);
+            bldPieInfo = BldPieButton("PieInfo", "TryDisplayInfo", 0);
+            bldPieFinish = BldPieButton("PieFinishNow", "OnFinishNow", 2);
+            bldPieRotate = BldPieButton("PieRotate", "RotateCW", 3);
+            bldPieAccept = BldPieButton("PieAccept", "OnAccept", 4);
+            bldPieCancel = BldPieButton("PieCancel", "OnCancel", 5);
+            bldRotateButton = BldPieButton("ButtonRotate", "RotateCW", 0);
+            bldRotateButton.AddComponent<UIFollowTarget>();
+            bldTimeBar = Engine.NewPrefab("UITimeBar");
+            bldTimeBar.AddComponent<UILabel>();
+            bldTimeBar.AddComponent<UISlider>();
+            GameObject face = BldCardFace();
+            BldUpgradeCard("CardUpgradeStructure1", face).AddComponent<CardUpgradeBuilding>();
+            BldUpgradeCard("CardUpgradeAccel1", face).AddComponent<CardAccelerateConstruction>().Seconds = 3600;
+            foreach (CardInfo card in Prefabs.Cards)
+                BldHandCard(card, face);
+        }
+        foreach (GameObject b in Prefabs.Buildings)
+        {
+            if (b.GetComponent<Construction>() != null)
+                continue;
+            // Level 0 is the build (100 wood, 2 s); levels 1 and 2 are upgrades (200 wood, 1 h).
+            BuildingData data = b.GetComponent<BuildingData>();
+            data.DataInfo = new[] { BldLevel(2f, 100), BldLevel(3600f, 200), BldLevel(3600f, 200) };
+            // Off until SetConstructionMode(true) turns it on with a new task (unchecked in the inspector).
+            Construction construction = b.AddComponent<Construction>();
+            construction.UIBarPrefab = bldTimeBar;
+            construction.enabled = false;
+            BuildingUpgrade upgrade = b.AddComponent<BuildingUpgrade>();
+            upgrade.ButtonPrefab = bldPieUpgrade;
+            upgrade.UIBarPrefab = bldTimeBar;
+            upgrade.RequiredPlayerLevels = new int[(int)BuildingData.eBuildData.MAX];
+            upgrade.RequiredPlayerLevels[1] = 5;
+            b.AddComponent<FinishNow>().ButtonPrefab = bldPieFinish;
+            b.AddComponent<BuildingPieMenu>();
+            b.GetComponent<BuildingInfo>().ButtonPrefab = bldPieInfo;
+            BuildingPlacement placement = b.GetComponent<BuildingPlacement>();
+            placement.ButtonPrefabRotatePie = bldPieRotate;
+            placement.ButtonPrefabAccept = bldPieAccept;
+            placement.ButtonPrefabCancel = bldPieCancel;
+            placement.ButtonPrefabRotate = bldRotateButton;
+            if (b.GetComponent<Attackable>() == null)
+                b.AddComponent<Attackable>().MaxHealthAtLevel = new[] { 500f, 700f, 900f };
+            if (b.GetComponent<BuildingRepair>() == null)
+                b.AddComponent<BuildingRepair>().HealthPerSecond = 100f;
+            Inspector.Defaults(b);
+        }
+    }
+
+    static BuildingData.UpgradeData BldLevel(float seconds, int wood)
+    {
+        return new BuildingData.UpgradeData
+        {
+            BuildTime = seconds,
+            UpgradePrereqs = new BuildingPrereq[0],
+            BuildCost = new[] { new ModifyCurrencyParam(GameCurrencyComponent.CurrencyTypes.WOOD, wood, "Build") },
+        };
+    }
+
+    static GameObject BldPieButton(string name, string function, int order)
+    {
+        GameObject go = Engine.NewPrefab(name);
+        go.AddComponent<UISprite>();
+        go.AddComponent<BoxCollider>();
+        go.AddComponent<ButtonSortOrder>().SortValue = order;
+        go.AddComponent<UIButtonMessage>().functionName = function;
+        return go;
+    }
+
+    // A card's face in the hand and in panels (the info panel shows the building's level on it).
+    static GameObject BldCardFace()
+    {
+        GameObject go = Engine.NewPrefab("CardFace");
+        go.AddComponent<UIPanel>();
+        CardPackCard parts = go.AddComponent<CardPackCard>();
+        parts.CardName = Label(go, "CardName");
+        parts.CardRarity = Label(go, "CardRarity");
+        parts.CardsOwned = Label(go, "CardsOwned");
+        parts.CardValidPlacement = Child(go, "Valid");
+        parts.CardInvalidPlacement = Child(go, "Invalid");
+        Inspector.Defaults(go);
+        return go;
+    }
+
+    static GameObject BldUpgradeCard(string name, GameObject face)
+    {
+        GameObject go = Engine.NewPrefab(name);
+        CardInfo info = go.AddComponent<CardInfo>();
+        info.CardNameLocKey = name;
+        info.CardImageName = name;
+        info.CardCategory = CardInfo.eCardCategory.C_STRUCTURE;
+        BldHandCard(info, face);
+        Resources.Register(name, go);
+        return go;
+    }
+
+    // What a card needs in the hand: its face, its placement marker and the drag that carries it.
+    static void BldHandCard(CardInfo card, GameObject face)
+    {
+        if (card.HandUIPrefab == null)
+            card.HandUIPrefab = face;
+        if (card.PlacementUIPrefab == null)
+            card.PlacementUIPrefab = face;
+        if (card.GetComponent<UIDragObject>() == null)
+            card.gameObject.AddComponent<UIDragObject>();
+        if (card.GetComponent<Collider>() == null)
+            card.gameObject.AddComponent<BoxCollider>();
+    }
+
+    // Attackable.Start puts a HUDText that follows the building into the combat text panel.
+    static void BldCombatText(GameObject prefab)
+    {
+        if (prefab.GetComponent<HUDText>() == null)
+            prefab.AddComponent<HUDText>();
+        if (prefab.GetComponent<UIFollowTarget>() == null)
+            prefab.AddComponent<UIFollowTarget>();
+    }
+
+    // TaskExceptionUI.AddException finds "PanelTaskException" among the panels of Anchor - Center's PanelSelector.
+    static void BldTaskExceptionPanel(UIPanelReferences refs)
+    {
+        GameObject go = refs.TaskException;
+        go.name = "PanelTaskException";
+        GameObject center = PanelRoot.transform.parent.Find("Anchor - Center").gameObject;
+        PanelSelector selector = center.GetComponent<PanelSelector>() ?? center.AddComponent<PanelSelector>();
+        if (selector.panels == null)
+            selector.panels = new System.Collections.Generic.List<GameObject>();
+        selector.panels.Add(go);
+        TaskExceptionUI ui = go.AddComponent<TaskExceptionUI>();
+        go.AddComponent<TweenScale>();
+        ui.TitleLabel = Label(go, "Title");
+        ui.DescriptionLabel = Label(go, "Description");
+        ui.FinishLabel = Label(BldButton(go, "ButtonFinish", go, "Finish"), "Label");
+        ui.CancelLabel = Label(BldButton(go, "ButtonCancel", go, "Cancel"), "Label");
+        ui.LevelContainer = Child(go, "Level");
+        ui.LevelLabel = Label(ui.LevelContainer, "Label");
+        GameObject card = Child(go, "Card");
+        ui.CardParts = card.AddComponent<CardUIPartsReference>();
+        ui.CardParts.CardName = Label(card, "CardName");
+        ui.CapsIcon = Child(go, "CapsIcon");
+        ui.CurrencyCard = Child(go, "CurrencyCard");
+    }
+
+    // UIInfo on the InfoUI panel: the building's name, level, health with the next level's preview, its card, recycle.
+    static void BldInfoPanel(UIPanelReferences refs)
+    {
+        GameObject go = refs.InfoUI;
+        UIInfo info = go.AddComponent<UIInfo>();
+        go.AddComponent<TweenScale>();
+        info.CardLoc = Child(go, "CardLoc");
+        info.LabelName = Label(go, "Name");
+        info.LabelDesc = Label(go, "Desc");
+        info.LabelLevel = Label(go, "Level");
+        info.LabelHealth = Label(go, "Health");
+        info.SliderHealthCurrent = Child(go, "HealthCurrent").AddComponent<UISlider>();
+        info.SliderHealthNext = Child(go, "HealthNext").AddComponent<UISlider>();
+        info.LabelDamage = Label(go, "Damage");
+        info.SliderDamageCurrent = Child(go, "DamageCurrent").AddComponent<UISlider>();
+        info.SliderDamageNext = Child(go, "DamageNext").AddComponent<UISlider>();
+        info.LabelCurrencyGen = Label(go, "CurrencyGen");
+        info.SliderCurrencyGenCurrent = Child(go, "CurrencyGenCurrent").AddComponent<UISlider>();
+        info.SliderCurrencyGenNext = Child(go, "CurrencyGenNext").AddComponent<UISlider>();
+        info.LabelHealRate = Label(go, "HealRate");
+        info.SliderHealRateCurrent = Child(go, "HealRateCurrent").AddComponent<UISlider>();
+        info.SliderHealRateNext = Child(go, "HealRateNext").AddComponent<UISlider>();
+        info.RecycleButton = BldButton(go, "ButtonRecycle", go, "OnRecycle");
+        BldButton(go, "ButtonClose", go, "OnClose");
+    }
+
+    // The confirm dialog's buttons, unless another area wired them already.
+    static void BldConfirmButtons(GameObject dialog)
+    {
+        PanelConfirmDialog d = dialog.GetComponent<PanelConfirmDialog>();
+        if (d.ConfirmButton.GetComponent<UIButtonMessage>() != null)
+            return;
+        BldWire(d.ConfirmButton.gameObject, dialog, "OnAccept");
+        BldWire(d.CancelButton, dialog, "OnCancel");
+    }
+
+    static GameObject BldButton(GameObject parent, string name, GameObject target, string function)
+    {
+        GameObject go = Child(parent, name);
+        BldWire(go, target, function);
+        return go;
+    }
+
+    static void BldWire(GameObject go, GameObject target, string function)
+    {
+        if (go.GetComponent<BoxCollider>() == null)
+            go.AddComponent<BoxCollider>();
+        UIButtonMessage m = go.AddComponent<UIButtonMessage>();
+        m.target = target;
+        m.functionName = function;
+    }
+}

@@ -1,0 +1,249 @@
+using UnityEngine;
+using Xunit;
+
+// Jobs B1-B8, C1-C5 (issue 11): base building, upgrades and timers, through the start's scene and commands.
+public class BuildingJobTests
+{
+    static PlayerManager Boot(string name)
+    {
+        Servers.Fresh(name);
+        Servers.NewProcess();
+        PlayerPrefs.SetString("ticket_live", "");
+        return Servers.Boot();
+    }
+
+    static int Amount(PlayerManager pm, GameCurrencyComponent.CurrencyTypes type)
+    {
+        return pm.getCurrencyComponent((int)type).Amount;
+    }
+
+    static void Wood(PlayerManager pm, int amount)
+    {
+        pm.getCurrencyComponent(0).ModifyCurrency(new ModifyCurrencyParam(GameCurrencyComponent.CurrencyTypes.WOOD, amount, "Test"));
+    }
+
+    static int Saves()
+    {
+        lock (Servers.Log)
+            return Servers.Log.FindAll(l => l.StartsWith("Save complete")).Count;
+    }
+
+    static bool Open(string path)
+    {
+        return GameObject.Find(path) != null;
+    }
+
+    // A card held in the hand over its target, released there (the message the hand's release sends).
+    static void PlayCard(string card, GameObject target)
+    {
+        GameObject prefab = (GameObject)Resources.Load(card), go = (GameObject)Object.Instantiate(prefab);
+        go.GetComponent<CardInfo>().HandUIObj = new GameObject("HandUI");
+        go.GetComponent<CardInfo>().PlacementUIObj = new GameObject("PlacementUI");
+        go.SendMessage("SetPrefab", prefab);
+        go.SendMessage("UseCard", target);
+    }
+
+    // Building click, then one of its pie menu's buttons.
+    static void Pie(string building, string button)
+    {
+        Commands.Run("click " + building);
+        Servers.RunUntil(() => Open(button + "(Clone)"), 2);
+        Commands.Run("click " + button + "(Clone)");
+        Engine.Frame(0.05f);
+    }
+
+    [Fact]
+    public void B1_BuildFromCardPaysPlacesAndFinishes()
+    {
+        PlayerManager pm = Boot("b1");
+        Wood(pm, 500);
+        int wood = Amount(pm, GameCurrencyComponent.CurrencyTypes.WOOD);
+        PlayCard("CardStructGun1", GameObject.Find("BuildGridMain"));
+        Commands.Run("click PieRotate(Clone)");
+        Commands.Run("click PieAccept(Clone)");
+        Assert.Equal(5, pm.Buildings.Count);
+        Assert.Equal(90f, pm.Buildings[4].transform.eulerAngles.y, 1);
+        Assert.Equal(wood - 100, Amount(pm, GameCurrencyComponent.CurrencyTypes.WOOD));
+        Assert.Equal(0, CardInventory.instance.GetCardCount(CardLibrary.StringToCardChecked("CardStructGun1")));
+        GameObject tower = pm.Buildings[4];
+        Assert.True(tower.GetComponent<Construction>().IsConstructing());
+        Assert.True(Servers.RunUntil(() => tower.GetComponent<BuildingInfo>().bIsBuilt, 10), Servers.LogText);
+    }
+
+    [Fact]
+    public void C1_C2_UpgradeForCapsThenFinishNowCompletesIt()
+    {
+        PlayerManager pm = Boot("c1");
+        BuildingUpgrade upgrade = GameObject.Find("CommandCenter(Clone)").GetComponent<BuildingUpgrade>();
+        Pie("CommandCenter(Clone)", "PieUpgrade");
+        Commands.Run("click PanelTaskException/ButtonFinish");
+        Assert.Equal(1000 - 240, Amount(pm, GameCurrencyComponent.CurrencyTypes.CREDITS));
+        Assert.NotNull(upgrade.UpgradeTask);
+        Assert.Equal(0, upgrade.CurrentLevel);
+
+        Pie("CommandCenter(Clone)", "PieFinishNow");
+        Assert.Equal(28, CurrencyToSpeedUpInfo.GenericSpeedUpCapsCost(3600));
+        Commands.Run("click PanelTaskException/ButtonFinish");
+        Assert.Equal(1000 - 240 - 28, Amount(pm, GameCurrencyComponent.CurrencyTypes.CREDITS));
+        Assert.True(1 == upgrade.CurrentLevel, Servers.LogText);
+        Assert.Null(upgrade.UpgradeTask);
+    }
+
+    [Fact]
+    public void B8_B4_InfoShowsNextLevelThenRecycleReturnsTheCard()
+    {
+        PlayerManager pm = Boot("b8");
+        Pie("TowerGun1(Clone)", "PieInfo");
+        UIInfo info = GameObject.Find("InfoUI").GetComponent<UIInfo>();
+        Assert.Equal(500f / 900f, info.SliderHealthCurrent.sliderValue, 3);
+        Assert.Equal(700f / 900f, info.SliderHealthNext.sliderValue, 3);
+        Assert.True(info.SliderHealthNext.gameObject.activeSelf);
+
+        CardInfo card = CardLibrary.StringToCardChecked("CardStructGun1");
+        Commands.Run("click InfoUI/ButtonRecycle");
+        Engine.Frame(0.05f);
+        Commands.Run("click PanelConfirmDialog/ButtonConfirm");
+        Assert.True(Servers.RunUntil(() => pm.Buildings.Count == 3, 5), Servers.LogText);
+        Assert.Equal(2, CardInventory.instance.GetCardCount(card));
+        Assert.Null(GameObject.Find("TowerGun1(Clone)"));
+    }
+
+    [Fact]
+    public void B7_HireBuilderAfterConfirmUntilTheMaximumHidesTheButton()
+    {
+        PlayerManager pm = Boot("b7");
+        BuilderManager builders = pm.GetComponent<BuilderManager>();
+        Commands.Run("click AddBuilderButton");
+        Engine.Frame(0.05f);
+        Commands.Run("click PanelConfirmDialog/ButtonCancel");
+        Servers.RunUntil(() => !Open("PanelConfirmDialog"), 2);
+        Assert.Equal(0, builders.PurchasedBuilders);
+
+        builders.PurchasedBuilders = builders.MaximumPurchaseableBuilders - 1;
+        Commands.Run("click AddBuilderButton");
+        Engine.Frame(0.05f);
+        Commands.Run("click PanelConfirmDialog/ButtonConfirm");
+        Assert.True(Servers.RunUntil(() => builders.PurchasedBuilders == builders.MaximumPurchaseableBuilders, 5), Servers.LogText);
+        Assert.False(Open("AddBuilderButton"));
+    }
+
+    [Fact]
+    public void C5_ConstructionCatchesUpAfterReload()
+    {
+        PlayerManager pm = Boot("c5");
+        Wood(pm, 500);
+        PlayCard("CardStructGun1", GameObject.Find("BuildGridMain"));
+        Commands.Run("click PieAccept(Clone)");
+        Assert.True(Servers.RunUntil(() => UberNet.performingSaveCount == 0), Servers.LogText);
+        pm.Save();
+        Assert.True(Servers.RunUntil(() => UberNet.performingSaveCount == 0), Servers.LogText);
+        Engine.Reset();
+        Servers.NewProcess();
+        pm = Servers.Boot();
+        Assert.Equal(5, pm.Buildings.Count);
+        Construction tower = pm.Buildings[4].GetComponent<Construction>();
+        Assert.True(Servers.RunUntil(() => tower.GetComponent<BuildingInfo>().bIsBuilt, 10), Servers.LogText);
+        // Notifications: ScheduleNotification is empty in this code; GCM registration ends in the push stand-in's refusal.
+        Assert.Contains("GCM Registration failed", Servers.LogText);
+    }
+
+    [Fact]
+    public void B1_RefusedBuildShowsTheCostThenCancelOrPayWithCaps()
+    {
+        PlayerManager pm = Boot("b1r");
+        CardInfo card = CardLibrary.StringToCardChecked("CardStructGun1");
+        PlayCard("CardStructGun1", GameObject.Find("BuildGridMain"));
+        Commands.Run("click PieAccept(Clone)");
+        TaskExceptionUI ui = GameObject.Find("PanelTaskException").GetComponent<TaskExceptionUI>();
+        Assert.Equal("TaskExceptionCurrencyRequiredTitle", ui.TitleLabel.text);
+        Commands.Run("click PanelTaskException/ButtonCancel");
+        Engine.Frame(0.05f);
+        Assert.Equal(4, pm.Buildings.Count);
+        Assert.Equal(1, CardInventory.instance.GetCardCount(card));
+
+        PlayCard("CardStructGun1", GameObject.Find("BuildGridMain"));
+        Commands.Run("click PieAccept(Clone)");
+        int caps = pm.getCurrencyComponent(0).GetCreditCostToFillTo(100, true);
+        Assert.EndsWith(caps.ToString(), ui.FinishLabel.text);
+        Commands.Run("click PanelTaskException/ButtonFinish");
+        Assert.Equal(5, pm.Buildings.Count);
+        Assert.Equal(1000 - caps, Amount(pm, GameCurrencyComponent.CurrencyTypes.CREDITS));
+        Assert.Equal(0, CardInventory.instance.GetCardCount(card));
+    }
+
+    [Fact]
+    public void C3_C1_SpeedUpCardFinishesTheUpgradeAndTheNextLevelIsGated()
+    {
+        PlayerManager pm = Boot("c3");
+        BuildingUpgrade upgrade = GameObject.Find("HouseTech1(Clone)").GetComponent<BuildingUpgrade>();
+        Pie("HouseTech1(Clone)", "PieUpgrade");
+        Commands.Run("click PanelTaskException/ButtonFinish");
+        CardInfo accel = CardLibrary.StringToCardChecked("CardUpgradeAccel1");
+        CardInventory.instance.GiveCard(accel, 1);
+        PlayCard("CardUpgradeAccel1", upgrade.gameObject);
+        Assert.True(Servers.RunUntil(() => upgrade.CurrentLevel == 1, 5), Servers.LogText);
+        Assert.Equal(0, CardInventory.instance.GetCardCount(accel));
+
+        // Level 2 needs player level 5: the caps price adds 1 per 1,000 XP short.
+        Pie("HouseTech1(Clone)", "PieUpgrade");
+        TaskExceptionUI ui = GameObject.Find("PanelTaskException").GetComponent<TaskExceptionUI>();
+        long shortXp = ExperienceManager.GetTotalExpForLevel(5) - ExperienceManager.TotalExperience;
+        Assert.EndsWith((240 + (shortXp + 999) / 1000).ToString(), ui.FinishLabel.text);
+        Assert.Equal("6", ui.LevelLabel.text);
+    }
+
+    [Fact]
+    public void B6_B3_EditModeBuysAnUnownedThemeForCapsAndLeavingSaves()
+    {
+        PlayerManager pm = Boot("b6");
+        ThemeManager themes = GameObject.Find("ThemeManager").GetComponent<ThemeManager>();
+        ConstructionToggle toggle = GameObject.Find("ConstructionToggle").GetComponent<ConstructionToggle>();
+        Commands.Run("click ToggleIconEditMode(Clone)");
+        Assert.True(toggle.IsEditMode());
+        Commands.Run("click ButtonThemePlushWorld(Clone)");
+        Assert.False(themes.OwnsTheme(ThemeManager.eThemes.THEME_PLUSHWORLD));
+        Commands.Run("click PanelTaskException/ButtonFinish");
+        Assert.True(themes.OwnsTheme(ThemeManager.eThemes.THEME_PLUSHWORLD));
+        Assert.Equal(700, Amount(pm, GameCurrencyComponent.CurrencyTypes.CREDITS));
+        Assert.True(themes.transform.Find("PlushWorld").gameObject.activeSelf);
+        Assert.False(themes.transform.Find("Grassland").gameObject.activeSelf);
+
+        Commands.Run("click ButtonThemeGrassland(Clone)");
+        Assert.True(themes.transform.Find("Grassland").gameObject.activeSelf);
+        int saves = Saves();
+        Commands.Run("click ToggleIconNormal(Clone)");
+        Assert.False(toggle.IsEditMode());
+        Assert.True(Servers.RunUntil(() => Saves() > saves), Servers.LogText);
+    }
+
+    [Fact]
+    public void B5_ClearingTheRockCostsWoodAndABuildersTime()
+    {
+        PlayerManager pm = Boot("b5");
+        GameObject rock = (GameObject)Object.Instantiate(Resources.Load("Rock"), new Vector3(-10f, 0f, 10f), Quaternion.identity);
+        rock.name = "Rock";
+        Pie("Rock", "PieRemove");
+        Assert.Null(GameObject.Find("PieRemove(Clone)"));
+        Wood(pm, 500);
+        int wood = Amount(pm, GameCurrencyComponent.CurrencyTypes.WOOD);
+        Pie("Rock", "PieRemove");
+        Assert.Equal(wood - 50, Amount(pm, GameCurrencyComponent.CurrencyTypes.WOOD));
+        Assert.True(Servers.RunUntil(() => !Open("Rock"), 10), Servers.LogText);
+        Assert.Equal(wood - 50, Amount(pm, GameCurrencyComponent.CurrencyTypes.WOOD));
+    }
+
+    [Fact]
+    public void C4_DamagedBuildingIsRepairedAfterLoad()
+    {
+        PlayerManager pm = Boot("c4");
+        GameObject.Find("TowerGun1(Clone)").SendMessage("ReceiveAttack", new AttackInfo(null, 200f));
+        pm.Save();
+        Assert.True(Servers.RunUntil(() => UberNet.performingSaveCount == 0), Servers.LogText);
+        Engine.Reset();
+        Servers.NewProcess();
+        Servers.Boot();
+        Attackable tower = GameObject.Find("TowerGun1(Clone)").GetComponent<Attackable>();
+        Assert.True(tower.CurrentHealth < 500f, Servers.LogText);
+        Assert.True(Servers.RunUntil(() => tower.CurrentHealth == 500f, 10), Servers.LogText);
+    }
+}
