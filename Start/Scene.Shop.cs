@@ -12,6 +12,7 @@ public static partial class BaseScene
         ExperienceManager xp = PlayerObject.GetComponent<ExperienceManager>();
         xp.ExpNextLevelRequirements = new int[] { 100, 250, 450, 700, 1000 };
         xp.EventExperience = new int[] { 25 };
+        xp.ExpUI = refs.ExpUI;
 
         // The caps store: a pack button per real-money product, opened from the economy bar's button.
         Button(Child(PanelRoot, "ButtonBuyCaps"), PlayerObject, "PurchaseCredits");

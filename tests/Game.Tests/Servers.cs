@@ -47,6 +47,7 @@ public static class Servers
         Environment.SetEnvironmentVariable("GAME_XMPP_HOST", "localhost");
         Environment.SetEnvironmentVariable("UNITY_DEVICE_ID", deviceId + "-" + Guid.NewGuid().ToString("N").Substring(0, 8));
         Engine.Reset();
+        PlayerPrefs.SetString("ticket_live", ""); // a new device has no login ticket
         Log.Clear();
         Engine.LogSink = line => { lock (Log) Log.Add(line); };
     }
