@@ -97,7 +97,7 @@ public static class Prefabs
     ""TileManagers"": [],
     ""Transactions"": { ""NONE"": [], ""IOS"": [], ""ANDROID"": [], ""UBER"": [], ""missed"": 0, ""UberTimes"": [], ""PurchaseList"": [] },
     ""StatManager"": { " + stats + @" },
-    ""QuestManager"": { ""SentChat"": { ""C"": 0 } },
+    ""QuestManager"": { ""SentChat"": { ""C"": 0 }, ""BuildTower"": { ""C"": 0 } },
     ""CardInventory"": { ""CardStructGun1"": 1, ""newCards"": [], ""examinedCards"": [], ""ExtraCards"": 0 },
     ""IncomingGiftManager"": { ""IncomingGiftsSaved"": [] },
     ""OutgoingGiftManager"": { ""PendingGiftsSaved"": [] },

@@ -63,7 +63,7 @@ public class ShopJobTests
         Servers.Boot();
         Commands.Run("click ButtonOptions");
         Commands.Run("slide VolumeMUSIC 0.25");
-        Commands.Run("click ButtonClose");
+        Commands.Run("click OptionsPanel/ButtonClose");
         Assert.True(Servers.RunUntil(() => GameObject.Find("OptionsPanel") == null), Servers.LogText);
         Assert.Equal(0.25f, PlayerPrefs.GetFloat("volume_MUSIC", 1f));
     }
