@@ -11,6 +11,7 @@ public static partial class BaseScene
         {
             cdGenerator = CdGenerator("TicketGenerator1");
             cdVault = CdCardVault("CardVault1");
+            cdMasteryBuilding = CdMasteryBuilding("TechLab1");
             cdBottle = CdBottle();
             cdMonkey = CdMonkey();
             CdTicketDrop();
@@ -32,9 +33,9 @@ public static partial class BaseScene
             xp.ExpEventPrefab = cdExpEvent;
             xp.ExpEventParent = PanelRoot;
         }
-        pm.AllSaveableBuildingPrefabs = CdAppend(CdAppend(pm.AllSaveableBuildingPrefabs, cdGenerator), cdVault);
+        pm.AllSaveableBuildingPrefabs = CdAppend(CdAppend(CdAppend(pm.AllSaveableBuildingPrefabs, cdGenerator), cdVault), cdMasteryBuilding);
         BuildGrid grid = CdFindRoot("BuildGrids").transform.Find("BuildGridMain").GetComponent<BuildGrid>();
-        grid.BuildingTypes = CdAppend(CdAppend(grid.BuildingTypes, cdGenerator), cdVault);
+        grid.BuildingTypes = CdAppend(CdAppend(CdAppend(grid.BuildingTypes, cdGenerator), cdVault), cdMasteryBuilding);
 
         // Tap bonuses: bottles and the bad monkey spawn on the main grid's free spots.
         GameObject bottles = CdFindRoot("BottleGenerator");
@@ -46,7 +47,9 @@ public static partial class BaseScene
         monkeys.BadMonkeyPrefab = cdMonkey;
         monkeys.ValidBuildGrids = new List<GameObject> { grid.gameObject };
 
+        CdHand(refs);
         CdInventoryPanel(refs.PanelCardInventoryUI);
+        CdMasteryPanel(refs.MasteryPanel);
         CdBullseyePanel(refs.PanelBullseye.GetComponent<PanelBullseye>());
         GameObject camera = CdFindRoot("MainCamera");
         if (camera.GetComponent<UIDraggableCamera>() == null)
@@ -144,6 +147,192 @@ public static partial class BaseScene
         message.target = panel;
         message.functionName = "OnClose";
     }
+
+    // The card hand (built once; other areas' cards join it through CdHandCard): DraggableCardHandUI on Player
+    // over the PanelCardHandUI tree, category tabs, the owned cards in a drag list, the card detail.
+    static void CdHand(UIPanelReferences refs)
+    {
+        if (cdHandCategory == null)
+        {
+            cdHandCategory = Engine.NewPrefab("HandCategory");
+            cdHandCategory.AddComponent<BoxCollider>();
+            cdHandCategory.AddComponent<UIButton>();
+            cdHandCategory.AddComponent<UICheckbox>();
+            cdHandCategory.AddComponent<NotifyCentered>();
+            cdHandCategory.AddComponent<UIButtonMessage>().functionName = "CreateCardsInCategory";
+            CardUICategoryReference cat = cdHandCategory.AddComponent<CardUICategoryReference>();
+            cat.CatIcon = Child(cdHandCategory, "Icon").AddComponent<UISprite>();
+            cat.SpriteBackground = Child(cdHandCategory, "Background").AddComponent<UISprite>();
+            Inspector.Defaults(cdHandCategory);
+            cdHandFace = Engine.NewPrefab("CardHandUI");
+            cdHandFace.AddComponent<UIPanel>();
+            CardPackCard parts = cdHandFace.AddComponent<CardPackCard>();
+            parts.CardName = Label(cdHandFace, "CardName");
+            parts.CardsOwned = Label(cdHandFace, "CardsOwned");
+            parts.CardValidPlacement = Child(cdHandFace, "Valid");
+            parts.CardInvalidPlacement = Child(cdHandFace, "Invalid");
+            parts.CustomUIContainer = Child(cdHandFace, "Custom");
+            Inspector.Defaults(cdHandFace);
+            foreach (CardInfo card in Prefabs.Cards)
+                CdHandCard(card);
+            cdTicketCard = CdCard("CardGrantTickets1", CardInfo.eCardCategory.C_ECON);
+            CardGrantResources grant = cdTicketCard.gameObject.AddComponent<CardGrantResources>();
+            grant.CurrencyAward = new ModifyCurrencyParam(GameCurrencyComponent.CurrencyTypes.WOOD, 500, "Card");
+            grant.bActivatesAnywhere = true;
+            grant.ExpPlayValue = 5;
+            Inspector.Defaults(cdTicketCard.gameObject);
+            CdSuperUnit("SuperTechBot1");
+        }
+        // Category colours and rarity backgrounds, one per enum value (blank art).
+        CardInventory inventory = PlayerObject.GetComponent<CardInventory>();
+        inventory.CardCategoryColor = new Color[(int)CardInfo.eCardCategory.C_COUNT + 1];
+        for (int i = 0; i < inventory.CardCategoryColor.Length; i++)
+            inventory.CardCategoryColor[i] = Color.white;
+        inventory.CardRarityBGSpriteName = new string[System.Enum.GetValues(typeof(CardInfo.eCardRarity)).Length];
+        for (int i = 0; i < inventory.CardRarityBGSpriteName.Length; i++)
+            inventory.CardRarityBGSpriteName[i] = "RarityBG" + i;
+        GameObject hand = refs.PanelCardHandUI;
+        hand.SetActive(true);
+        hand.AddComponent<AudioSource>();
+        CardUIReference r = hand.GetComponent<CardUIReference>();
+        GameObject list = Child(hand, "CardList");
+        r.CardDragList = list.AddComponent<FastDragList>();
+        r.CardDragList.CellSize = 100;
+        r.CardGrid = list;
+        r.CategoryGrid = Child(hand, "Categories");
+        r.CategoryGrid.AddComponent<UITable>();
+        r.CategoryPrefab = cdHandCategory;
+        GameObject detail = Child(hand, "CardDetail");
+        r.CardDetail = detail.AddComponent<CardDetailUI>();
+        r.CardDetail.AttackInfoObj = Child(detail, "Attack");
+        r.CardDetail.AttackLabel = Label(r.CardDetail.AttackInfoObj, "Label");
+        r.CardDetail.HealthInfoObj = Child(detail, "Health");
+        r.CardDetail.HealthLabel = Label(r.CardDetail.HealthInfoObj, "Label");
+        r.CardDetail.CategorySprite = Child(detail, "Category").AddComponent<UISprite>();
+        r.CardDetail.DescriptionLabel = Label(detail, "Description");
+        r.IdleInstanceContainer = Child(hand, "Idle");
+        r.CategoryPopup = Child(hand, "CategoryPopup");
+        r.CategoryLabel = Label(r.CategoryPopup, "Label");
+        r.CategoryPopup.AddComponent<TweenScale>();
+        PlayerObject.AddComponent<DraggableCardHandUI>();
+    }
+
+    // A card that can be played from the hand, registered as a Resource under its name (CardLibrary finds it there).
+    static CardInfo CdCard(string name, CardInfo.eCardCategory category)
+    {
+        GameObject go = Engine.NewPrefab(name);
+        CardInfo info = go.AddComponent<CardInfo>();
+        info.CardNameLocKey = name;
+        info.CardImageName = name;
+        info.CardCategory = category;
+        CdHandCard(info);
+        Resources.Register(name, go);
+        return info;
+    }
+
+    // What a card needs in the hand: its face, its placement marker (both with the parts the hand fills),
+    // a collider for the touch and the drag that lifts it out of the hand.
+    static void CdHandCard(CardInfo card)
+    {
+        if (card.HandUIPrefab == null || card.HandUIPrefab.GetComponent<CardPackCard>() == null)
+            card.HandUIPrefab = cdHandFace;
+        if (card.PlacementUIPrefab == null || card.PlacementUIPrefab.GetComponent<UIPanel>() == null)
+            card.PlacementUIPrefab = cdHandFace;
+        if (card.GetComponent<Collider>() == null)
+            card.gameObject.AddComponent<BoxCollider>();
+        UIDragObject drag = card.GetComponent<UIDragObject>() ?? card.gameObject.AddComponent<UIDragObject>();
+        if (drag.target == null)
+            drag.target = card.transform;
+    }
+
+    static GameObject cdHandCategory, cdHandFace, cdMasteryBuilding;
+
+    // A super unit: the card that grants it (CardGrant<name>), its spawn card (Card<name>) with the wake UI
+    // shown on it while it is fatigued, and the unit with three ability slots.
+    static void CdSuperUnit(string name)
+    {
+        GameObject unit = CdPrefab(name);
+        UnitInfo info = unit.AddComponent<UnitInfo>();
+        info.UnitCategory = UnitInfo.eUnitCategory.CAT_TECH;
+        info.SpawnStat = GameStat.EStats.TechUnitsSpawned;
+        SuperUnitComponent component = unit.AddComponent<SuperUnitComponent>();
+        component.AvailableAbilities = new SuperUnitAbilitySpec[3];
+        for (int i = 0; i < 3; i++)
+        {
+            GameObject ability = Engine.NewPrefab("SuperUnitAbilityUselesslyDoNothing");
+            component.AvailableAbilities[i] = new SuperUnitAbilitySpec { AbilityPrefab = ability.AddComponent<SuperUnitAbilityUselesslyDoNothing>() };
+        }
+        GameObject wake = Engine.NewPrefab("CardWakeUI");
+        Label(wake, "Costlabel");
+        Button(Child(wake, "WakeButton"), null, "OnWakeClick");
+        CardInfo spawn = CdCard("Card" + name, CardInfo.eCardCategory.C_TECH);
+        CardSpawnSuperUnit spawnCard = spawn.gameObject.AddComponent<CardSpawnSuperUnit>();
+        spawnCard.SpawnPrefab = unit;
+        spawnCard.CardWakeUIPrefab = wake;
+        Inspector.Defaults(spawn.gameObject);
+        CardInfo grant = CdCard("CardGrant" + name, CardInfo.eCardCategory.C_STRUCTURE);
+        grant.gameObject.AddComponent<CardGrantSuperUnit>().SuperUnitCardPrefabSpawn = spawn;
+        Inspector.Defaults(grant.gameObject);
+    }
+
+    // A tech unit and its card, free at attack start once mastered (tech units spawned: 0 for the first card, 10 for the second).
+    static GameObject CdMasteryBuilding(string name)
+    {
+        GameObject unit = CdPrefab("TechSoldier1");
+        UnitInfo info = unit.AddComponent<UnitInfo>();
+        info.UnitCategory = UnitInfo.eUnitCategory.CAT_TECH;
+        info.SpawnStat = GameStat.EStats.TechUnitsSpawned;
+        unit.AddComponent<Animator>();
+        BuildingMastery.MasteryInfo mastery = new BuildingMastery.MasteryInfo { levels = new List<BuildingMastery.MasteryInfo.LevelInfo>(), ModelPrefab = unit };
+        foreach (int required in new[] { 0, 10 })
+        {
+            CardInfo card = CdCard("CardTechSoldier1Mastered" + required, CardInfo.eCardCategory.C_TECH);
+            CardSpawnUnit spawn = card.gameObject.AddComponent<CardSpawnUnit>();
+            spawn.SpawnPrefab = unit;
+            Inspector.Defaults(card.gameObject);
+            mastery.levels.Add(new BuildingMastery.MasteryInfo.LevelInfo { FreeUnitCard = spawn, RequiredStatVal = required });
+        }
+        GameObject go = CdBuilding(name);
+        BuildingMastery b = go.AddComponent<BuildingMastery>();
+        b.UnitCategory = UnitInfo.eUnitCategory.CAT_TECH;
+        b.MasteryUnits = new List<BuildingMastery.MasteryInfo> { mastery };
+        b.ButtonPrefabShowUI = Engine.NewPrefab("PieMastery");
+        b.ButtonPrefabShowUI.AddComponent<UISprite>();
+        b.ButtonPrefabShowUI.AddComponent<BoxCollider>();
+        b.ButtonPrefabShowUI.AddComponent<UIButtonMessage>().functionName = "OnOpenMasteryUI";
+        go.AddComponent<BuildingPieMenu>();
+        Inspector.Defaults(go);
+        return go;
+    }
+
+    // The mastery panel: one element per unit with its progress, badge, model and next free card.
+    static void CdMasteryPanel(PanelMastery panel)
+    {
+        GameObject go = panel.gameObject;
+        panel.TitleLabel = Label(go, "Title");
+        panel.BadgeSpriteStrings = new[] { "Badge1", "Badge2" };
+        panel.ThemeObjects = new[] { Child(go, "ThemeTech"), Child(go, "ThemePlush"), Child(go, "ThemeBeast") };
+        GameObject e = Child(go, "Element0");
+        MasteryElement element = e.AddComponent<MasteryElement>();
+        element.ProgressBar = Child(e, "Progress").AddComponent<UISlider>();
+        element.ProgressLabel = Label(e, "ProgressLabel");
+        element.UnitParent = Child(e, "Unit");
+        element.Badge = Child(e, "Badge").AddComponent<UISprite>();
+        element.MasteryCardObj = Child(e, "Card");
+        CardPackCard card = element.MasteryCardObj.AddComponent<CardPackCard>();
+        card.CardName = Label(element.MasteryCardObj, "CardName");
+        element.MasteryDetailObj = Child(e, "Detail");
+        CardDetailUI detail = element.MasteryDetailObj.AddComponent<CardDetailUI>();
+        detail.AttackInfoObj = Child(element.MasteryDetailObj, "Attack");
+        detail.AttackLabel = Label(detail.AttackInfoObj, "Label");
+        detail.HealthInfoObj = Child(element.MasteryDetailObj, "Health");
+        detail.HealthLabel = Label(detail.HealthInfoObj, "Label");
+        detail.CategorySprite = Child(element.MasteryDetailObj, "Category").AddComponent<UISprite>();
+        detail.DescriptionLabel = Label(element.MasteryDetailObj, "Description");
+        panel.Elements = new[] { element };
+        Button(Child(go, "ButtonClose"), go, "OnClose");
+    }
+    static CardInfo cdTicketCard;
 
     static GameObject cdGenerator, cdBottle, cdMonkey, cdExpEvent, cdVault, cdCategoryButton, cdCardFace, cdBullseye, cdTicketsButton, cdCapsButton;
 

@@ -181,4 +181,96 @@ public class CardsJobTests
         Assert.Equal(taps.ToString(), bullseye.CapsWonLabel.text);
         Assert.Equal(cards + 1, CardInventory.instance.NumberOfCards());
     }
+
+    // The player lifts a card out of the hand and lets go over the base.
+    static GameObject PlayFromHand(string card)
+    {
+        Engine.Frame(0.05f);
+        GameObject go = GameObject.Find("PanelCardHandUI/CardList/" + card);
+        Assert.True(go != null, Servers.LogText);
+        Assert.True(UICamera.Press(go));
+        for (int i = 0; i < 12; i++)
+        {
+            UICamera.Move(new Vector2(0f, 150f));
+            Engine.Frame(0.05f);
+        }
+        UICamera.Release();
+        Engine.Frame(0.05f);
+        return go;
+    }
+
+    [Fact]
+    public void E1_PlayingACardFromTheHandUsesItUp()
+    {
+        PlayerManager pm = Boot("e1");
+        Place(pm, "CardVault1");
+        CardInventory.instance.GiveCard(CardLibrary.StringToCardChecked("CardGrantTickets1"), 1);
+        long xp = ExperienceManager.TotalExperience;
+        PlayFromHand("CardGrantTickets1");
+        Assert.True(Servers.RunUntil(() => Amount(pm, TK) == 500), Servers.LogText);
+        Assert.Equal(0, CardInventory.instance.GetCardCount(CardLibrary.StringToCardChecked("CardGrantTickets1")));
+        // Card play gives experience in scarecrow mode only.
+        Assert.Equal(xp, ExperienceManager.TotalExperience);
+        Assert.True(Servers.RunUntil(() => UberNet.GetServerCurrency("TK") == 500), Servers.LogText);
+    }
+
+    [Fact]
+    public void E1_CardsOverTheLimitOrNotForHomeStayInTheHand()
+    {
+        PlayerManager pm = Boot("e1no");
+        CardInfo card = CardLibrary.StringToCardChecked("CardGrantTickets1");
+        CardInventory.instance.GiveCard(card, 1);
+        // No card vault: the card limit is 0, the card is held at the hand's edge.
+        PlayFromHand("CardGrantTickets1");
+        Place(pm, "CardVault1");
+        // Tech cards are not played at home.
+        card.CardCategory = CardInfo.eCardCategory.C_TECH;
+        try { pm.BroadcastMessage("RefreshCardUI"); PlayFromHand("CardGrantTickets1"); }
+        finally { card.CardCategory = CardInfo.eCardCategory.C_ECON; }
+        Servers.RunUntil(() => false, 0.5f);
+        Assert.Equal(0, Amount(pm, TK));
+        Assert.Equal(1, CardInventory.instance.GetCardCount(card));
+    }
+
+    [Fact]
+    public void E6_MasteryShowsProgressAndGivesFreeCardsAtAttackStart()
+    {
+        PlayerManager pm = Boot("e6m");
+        Place(pm, "TechLab1");
+        Commands.Run("send BuildingContainer/TechLab1(Clone) OnOpenMasteryUI");
+        PanelMastery panel = pm.GetComponent<UIPanelReferences>().MasteryPanel;
+        Assert.True(panel.gameObject.activeSelf);
+        // Level 1 (0 tech units) is reached: its badge shows, and the progress runs to the next level's 10.
+        Assert.Equal("0 / 10", panel.Elements[0].ProgressLabel.text);
+        Assert.Equal("Badge1", panel.Elements[0].Badge.spriteName);
+        Commands.Run("click MasteryPanel/ButtonClose");
+        Assert.False(panel.gameObject.activeSelf);
+        Commands.Run("click ButtonBattle");
+        Engine.Frame(0.05f);
+        Commands.Run("click ButtonAttackNPC");
+        Assert.True(Servers.RunUntil(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.ATTACKING), Servers.LogText);
+        Assert.Equal(1, CardInventory.instance.GetCardCount(CardLibrary.StringToCardChecked("CardTechSoldier1Mastered0")));
+        Assert.Equal(0, CardInventory.instance.GetCardCount(CardLibrary.StringToCardChecked("CardTechSoldier1Mastered10")));
+    }
+
+    [Fact]
+    public void E5_WakingAFatiguedSuperUnitInAttackPaysCapsOnTheServer()
+    {
+        PlayerManager pm = Boot("e5");
+        Place(pm, "CardVault1");
+        SuperUnit unit = new SuperUnit(CardLibrary.StringToCardChecked("CardGrantSuperTechBot1"));
+        pm.GetComponent<ArmyManager>().AddSuperUnit(unit);
+        unit.SetFatigueTask(UberNet.UtcNow.AddHours(1));
+        Commands.Run("click ButtonBattle");
+        Engine.Frame(0.05f);
+        Commands.Run("click ButtonAttackNPC");
+        Assert.True(Servers.RunUntil(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.ATTACKING), Servers.LogText);
+        Engine.Frame(0.05f);
+        string wake = "PanelCardHandUI/CardList/CardSuperTechBot1/CardHandUI(Clone)/Custom/CardWakeUI";
+        int cost = int.Parse(GameObject.Find(wake + "/Costlabel").GetComponent<UILabel>().text);
+        Assert.Equal(unit.AttackWakeCost, cost);
+        Commands.Run("click " + wake + "/WakeButton");
+        Assert.False(unit.IsFatigued);
+        Assert.True(Servers.RunUntil(() => UberNet.GetServerCurrency("BC") == 1000 - cost), Servers.LogText);
+    }
 }
