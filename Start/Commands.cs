@@ -4,7 +4,7 @@ using UnityEngine;
 
 public static class Commands
 {
-    // click <object path> | type <object path> <text> | slide <object path> <0..1> | key <KeyCode>
+    // click <object path> | drag <object path> <dx> <dy> | type <object path> <text> | slide <object path> <0..1> | key <KeyCode>
     // | send <object path> <message> [text] | quit
     public static void Run(string line)
     {
@@ -41,6 +41,10 @@ public static class Commands
                 }
                 input.Type(parts.Length > 2 ? parts[2] : "");
                 input.Submit();
+                break;
+            case "drag":
+                string[] delta = parts[2].Split(' ');
+                UICamera.Drag(target, new Vector2(float.Parse(delta[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(delta[1], System.Globalization.CultureInfo.InvariantCulture)));
                 break;
             case "slide":
                 target.GetComponent<UISlider>().sliderValue = float.Parse(parts[2], System.Globalization.CultureInfo.InvariantCulture);
