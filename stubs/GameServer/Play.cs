@@ -245,8 +245,8 @@ namespace GameServer
 
         List<BoardRow> PlayerRows(string stat)
         {
-            // A player who never wrote the statistic stands on the board with 0.
-            return St.Players.Values.Select(p => Row(p.Id, p.DisplayName, Stat(p, stat))).OrderByDescending(x => x.Value).ThenBy(x => x.Id).ToList();
+            return St.Players.Values.Where(p => p.Stats.ContainsKey(stat ?? ""))
+                .Select(p => Row(p.Id, p.DisplayName, p.Stats[stat])).OrderByDescending(x => x.Value).ThenBy(x => x.Id).ToList();
         }
 
         /// <summary>A clan's value is the sum of its active members' values.</summary>

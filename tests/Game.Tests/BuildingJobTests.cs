@@ -121,7 +121,7 @@ public class BuildingJobTests
 
         builders.PurchasedBuilders = builders.MaximumPurchaseableBuilders - 1;
         Commands.Run("click AddBuilderButton");
-        Engine.Frame(0.05f);
+        Assert.True(Servers.RunUntil(() => Open("PanelConfirmDialog"), 2), Servers.LogText);
         Commands.Run("click PanelConfirmDialog/ButtonConfirm");
         Assert.True(Servers.RunUntil(() => builders.PurchasedBuilders == builders.MaximumPurchaseableBuilders, 5), Servers.LogText);
         Assert.False(Open("AddBuilderButton"));

@@ -235,8 +235,12 @@ public class QuestsJobTests
     [Fact]
     public void L2FirstRankedLoadOpensTheLeaguePanelOnceAndSavesTheDivision()
     {
-        // A new player stands on the board (with 0 medals) from the first load.
-        NewPlayer("league");
+        PlayerManager pm = NewPlayer("league");
+        int saves = Saves();
+        Run(MedalManager.WriteMedalStats());
+        pm.Save();
+
+        Reboot(saves);
         PanelLeague league = Refs.LeaguePanel;
         Assert.True(Servers.RunUntil(() => league.gameObject.activeSelf), Servers.LogText);
         int rank = LeaderboardDivisionManager.GetRankIndex();
@@ -247,7 +251,7 @@ public class QuestsJobTests
         Assert.True(Servers.RunUntil(() => !league.gameObject.activeSelf), Servers.LogText);
 
         // The division goes with the next save: the same division on the next load opens nothing.
-        int saves = Saves();
+        saves = Saves();
         Player.GetComponent<PlayerManager>().Save();
         Reboot(saves);
         Assert.True(Servers.RunUntil(() => LeaderboardDivisionManager.GetRankIndex() >= 0), Servers.LogText);

@@ -78,7 +78,13 @@ public static class Servers
     // A new process: the client's static net state is gone; PlayerPrefs (the device's storage) stay.
     public static void NewProcess()
     {
-        typeof(UberNet).GetField("internalInstance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+        const System.Reflection.BindingFlags hidden = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+        typeof(UberNet).GetField("internalInstance", hidden).SetValue(null, null);
+        typeof(PlayerManager).GetField("internalGameMode", hidden).SetValue(null, PlayerManager.EGameMode.NORMAL);
+        UberNet.LoginForAccountTransfer = UberNet.CancelExtendSession = PlayerManager.DoNotCopyBase = false;
+        UberNet.ModifyVCBCount = 0;
+        typeof(UberNet).GetProperty("performingSaveCount").SetValue(null, 0);
+        IdleMonitor.bForceIdle = IdleMonitor.IsIdling = false;
     }
 
     // Runs frames until the condition holds (or the time is out), as the start's loop would.

@@ -23,9 +23,16 @@ public class ShopJobTests
         Commands.Run("click ButtonCAPS01");
         Assert.True(Servers.RunUntil(() => Servers.LogText.Contains("Purchase failed: unpaid")), Servers.LogText);
         GoogleIAB.TestCompletePurchase("caps01", "order-1", "token-1", "signature");
-        Assert.True(Servers.RunUntil(() => Servers.LogText.Contains("purchaseSucceededEvent caps01")), Servers.LogText);
-        Servers.RunUntil(() => false, 2f);
-        Assert.Equal(caps, Caps(pm));
+        try
+        {
+            Assert.True(Servers.RunUntil(() => Servers.LogText.Contains("purchaseSucceededEvent caps01")), Servers.LogText);
+            Servers.RunUntil(() => false, 2f);
+            Assert.Equal(caps, Caps(pm));
+        }
+        finally
+        {
+            GoogleIAB.consumeProduct("caps01"); // the store's account is this test's alone
+        }
     }
 
     // M3: Options → type the code and submit it: the server's coupon item is granted (an XP boost) and consumed.
