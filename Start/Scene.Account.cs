@@ -71,13 +71,7 @@ public static partial class BaseScene
     // A button: a collider for touches, and a message to target on click.
     static GameObject AccountButton(GameObject parent, string name, GameObject target, string function)
     {
-        GameObject go = Child(parent, name);
-        go.AddComponent<BoxCollider>();
-        go.AddComponent<UIButton>();
-        UIButtonMessage message = go.AddComponent<UIButtonMessage>();
-        message.target = target;
-        message.functionName = function;
-        return go;
+        return Button(Child(parent, name), target, function);
     }
 
     // A text field that reports each change to receiver.

@@ -36,15 +36,10 @@ public static partial class BaseScene
     // The area's pieces (named apart from the other areas' helpers in this partial class).
     static class FriendsArea
     {
-        // A button: collider for the touch, UIButton for isEnabled, UIButtonMessage sending function to target.
+        // A button, as BaseScene.Button makes it.
         public static GameObject Button(GameObject go, GameObject target, string function)
         {
-            go.AddComponent<BoxCollider>();
-            go.AddComponent<UIButton>();
-            UIButtonMessage message = go.AddComponent<UIButtonMessage>();
-            message.target = target;
-            message.functionName = function;
-            return go;
+            return BaseScene.Button(go, target, function);
         }
 
         static GameObject Button(GameObject parent, string name, GameObject target, string function, bool active = true)
