@@ -102,7 +102,7 @@ public static partial class BaseScene
         Root("FXContainer");
 
         // What each job area adds (Start/Scene.<Area>.cs).
-        Account(); Building(); Cards(); Attack(); Defence(); Clans(); Friends(); Quests(); Shop();
+        Account(); Building(); Cards(); Attack(); Defence(); Clans(); Friends(); Quests(); Shop(); Battle();
 
         foreach (GameObject root in roots)
             Inspector.Defaults(root);
@@ -122,6 +122,7 @@ public static partial class BaseScene
     static partial void Friends();
     static partial void Quests();
     static partial void Shop();
+    static partial void Battle();
 
     static void Player(GameObject panels, GameObject tutorial)
     {

@@ -125,15 +125,9 @@ public static partial class BaseScene
         menu.AttackSelfButton.AddComponent<ButtonMPAttack>().AttackYourself = true;
     }
 
-    // A button: a collider that UICamera can hit, and the message it sends on click.
     static GameObject AtkButton(GameObject parent, string name, GameObject target, string function)
     {
-        GameObject go = Child(parent, name);
-        go.AddComponent<BoxCollider>();
-        UIButtonMessage message = go.AddComponent<UIButtonMessage>();
-        message.target = target;
-        message.functionName = function;
-        return go;
+        return Button(Child(parent, name), target, function);
     }
 
     // A tween under the panel whose end calls back, as the panel's animations do.

@@ -50,15 +50,9 @@ public static partial class BaseScene
 
     static class Qst
     {
-        // A button: a collider UICamera can hit, sending functionName to target.
         public static GameObject Button(GameObject parent, string name, GameObject target, string functionName)
         {
-            GameObject go = Child(parent, name);
-            go.AddComponent<BoxCollider>();
-            UIButtonMessage message = go.AddComponent<UIButtonMessage>();
-            message.target = target;
-            message.functionName = functionName;
-            return go;
+            return BaseScene.Button(Child(parent, name), target, functionName);
         }
 
         // A horizontal list that builds only the cells in view.
