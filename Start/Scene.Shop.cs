@@ -61,5 +61,86 @@ public static partial class BaseScene
         Button(Child(go, "ButtonChangeUser"), go, "ChangeUserClick");
         go.AddComponent<HelpshiftInit>();
         Button(Child(go, "ButtonSupport"), go, "OpenHelpshift");
+
+        // The attack menu's avatar button sets the selected base's portrait, or buys it for caps first.
+        AvatarManager avatars = PlayerObject.GetComponent<AvatarManager>();
+        avatars.DefaultPortraitUnlockCost = 200;
+        avatars.DefaultQuoteUnlockCost = 100;
+        GameObject unlock = refs.AttackUI.GetComponent<AttackUI>().UnlockAvatarButton.gameObject;
+        unlock.AddComponent<BoxCollider>();
+        UIButtonMessage setAvatar = unlock.AddComponent<UIButtonMessage>();
+        setAvatar.target = refs.AttackUI;
+        setAvatar.functionName = "SetAvatar";
+
+        ExperienceBar(refs, boost);
+        Tutorial(PlayerObject.GetComponent<PlayerManager>());
+    }
+
+    // The HUD's experience bar (on the ExpUI panel, shown) and the level-up dialog with the cards it hands out.
+    static void ExperienceBar(UIPanelReferences refs, GameObject boost)
+    {
+        GameObject bar = refs.ExpUI;
+        bar.SetActive(true);
+        ExperienceUI ui = bar.AddComponent<ExperienceUI>();
+        ui.ExpUIName = Label(bar, "Name");
+        ui.ExpUILevel = Label(bar, "Level");
+        ui.ExpUISlider = Child(bar, "Slider").AddComponent<UISlider>();
+        ui.ExpUISlider.gameObject.AddComponent<TweenColor>();
+        GameObject fill = Child(ui.ExpUISlider.gameObject, "Foreground");
+        fill.AddComponent<UISprite>();
+        fill.AddComponent<TweenColor>();
+        ui.ExpUISlider.foreground = fill.transform;
+        ui.LevelUpObj = Child(bar, "LevelUp");
+        ui.LevelUpObj.AddComponent<TweenPosition>();
+        ui.LevelUpPS = Child(bar, "LevelUpFX").AddComponent<ParticleSystem>();
+        ui.XPBoostButton = boost;
+        ui.LeagueLoc = Child(bar, "LeagueLoc");
+
+        GameObject go = Panel(PanelRoot, "DialogLevelUpInfo");
+        DialogLevelUpInfo dialog = go.AddComponent<DialogLevelUpInfo>();
+        ui.LevelUpOverlayUI = go;
+        dialog.CurrentLevelGrid = Child(go, "Grid");
+        dialog.CurrentLevelGrid.AddComponent<UIGrid>();
+        dialog.CurrentLevelLabel = Label(go, "Level");
+        dialog.RewardsTitleLabel = Label(go, "RewardsTitle");
+        dialog.OpeningPS = Child(go, "OpeningFX").AddComponent<ParticleSystem>();
+        dialog.XPLevelUITransform = ui.ExpUILevel.transform;
+        dialog.LevelBoxUI = Child(go, "LevelBox");
+        dialog.LevelBoxUI.AddComponent<TweenPosition>();
+        // Past the levels that unlock cards, a level-up opens a pack of one card.
+        dialog.PostUnlockCPI = Child(go, "Pack").AddComponent<CardPackInfo>();
+        dialog.PostUnlockCPI.Cards = new[] { new CardPackInfo.CardSlot { Count = 1, options = new[] { new CardPackInfo.CardSlot.CardOption { Rarity = Prefabs.Cards[0].CardRarity, Weight = 1 } } } };
+        Button(Child(go, "ButtonClose"), go, "OnClose");
+
+        GameObject card = dialog.CardUIPrefab = Engine.NewPrefab("LevelUpCard");
+        card.AddComponent<BoxCollider>();
+        CardPackCard face = card.AddComponent<CardPackCard>();
+        face.CardName = Label(card, "CardName");
+        face.CardsOwned = Label(card, "CardsOwned");
+        face.CardsOwnedBG = Child(card, "CardsOwnedBG");
+        Inspector.Defaults(card);
+    }
+
+    // The tutorial's rails: step 0 welcomes the player, each step's panel goes on with a tap, the last one ends it.
+    // What the later steps show and wait for is the scene's data (blank here). GAME_TUTORIAL=1 gives a new player the
+    // tutorial from its start; otherwise the new player's save has it finished.
+    static void Tutorial(PlayerManager pm)
+    {
+        TutorialManager tutorial = pm.TutorialMan.GetComponent<TutorialManager>();
+        tutorial.TutorialUIPanel = Panel(PanelRoot, "TutorialUI");
+        GameObject chime = Child(tutorial.gameObject, "DocChimp");
+        chime.AddComponent<AudioSource>();
+        tutorial.DocChimpCue = chime.AddComponent<AudioCue>();
+        for (int i = 0; i < tutorial.Steps.Length; i++)
+        {
+            TutorialManager.TutorialStep step = tutorial.Steps[i];
+            step.StepName = step.RecordEventName = i == 0 ? "TWelcome" : "TStep" + i;
+            step.SceneToEnable = Panel(tutorial.TutorialUIPanel, step.StepName);
+            Button(Child(step.SceneToEnable, "ButtonContinue"), tutorial.gameObject, "TapToContinue");
+        }
+        tutorial.Steps[0].OnBeginStepFunc = "TWelcomeStart";
+        tutorial.Steps[0].OnEndStepFunc = "TWelcomeEnd";
+        if (System.Environment.GetEnvironmentVariable("GAME_TUTORIAL") == "1")
+            pm.StartingBaseTemplate = new TextAsset(Prefabs.StartingBase.Replace("\"CurrentStepIndex\": 26", "\"CurrentStepIndex\": -1"));
     }
 }

@@ -1,6 +1,7 @@
 using UnityEngine;
 using Xunit;
 
+// Issue 18: shop, tutorial, options, support and experience (jobs M1-M5, N1-N4), from the start's scene.
 public class ShopJobTests
 {
     static int Caps(PlayerManager pm)
@@ -8,14 +9,33 @@ public class ShopJobTests
         return pm.getCurrencyComponent((int)GameCurrencyComponent.CurrencyTypes.CREDITS).Amount;
     }
 
+    static PlayerManager Boot(string device)
+    {
+        Servers.Fresh(device);
+        Servers.NewProcess();
+        return Servers.Boot();
+    }
+
+    static int CardsHeld()
+    {
+        int n = 0;
+        foreach (CardInfo c in CardLibrary.AllCards)
+            n += CardInventory.instance.GetCardCount(c);
+        return n;
+    }
+
+    static void Run(string command, System.Func<bool> done)
+    {
+        Commands.Run(command);
+        Assert.True(Servers.RunUntil(done), Servers.LogText);
+    }
+
     // M1: the caps store's pack is bought with real money: the store answers unpaid and nothing is granted;
     // a purchase the store completes (the test's own call) is still refused by the server's validation.
     [Fact]
     public void CapsPackIsUnpaidAndGrantsNothing()
     {
-        Servers.Fresh("caps");
-        Servers.NewProcess();
-        PlayerManager pm = Servers.Boot();
+        PlayerManager pm = Boot("caps");
         int caps = Caps(pm);
         Commands.Run("click ButtonBuyCaps");
         UILabel name = GameObject.Find("ButtonCAPS01/Label").GetComponent<UILabel>();
@@ -39,9 +59,7 @@ public class ShopJobTests
     [Fact]
     public void RedeemedCouponGrantsItsItem()
     {
-        Servers.Fresh("coupon");
-        Servers.NewProcess();
-        Servers.Boot();
+        Boot("coupon");
         Commands.Run("click ButtonOptions");
         Commands.Run("type InputCode WELCOME");
         Assert.True(Servers.RunUntil(() => ExperienceManager.CurrentMultiplier > 1f), Servers.LogText);
@@ -52,9 +70,7 @@ public class ShopJobTests
     [Fact]
     public void XPBoostSpendsCapsAndDoublesExperience()
     {
-        Servers.Fresh("boost");
-        Servers.NewProcess();
-        PlayerManager pm = Servers.Boot();
+        PlayerManager pm = Boot("boost");
         int caps = Caps(pm);
         Commands.Run("click ButtonXPBoost");
         Assert.Equal(caps - 50, Caps(pm));
@@ -65,13 +81,161 @@ public class ShopJobTests
     [Fact]
     public void OptionsVolumeIsKeptWhenThePanelCloses()
     {
-        Servers.Fresh("volume");
-        Servers.NewProcess();
-        Servers.Boot();
+        Boot("volume");
         Commands.Run("click ButtonOptions");
         Commands.Run("slide VolumeMUSIC 0.25");
         Commands.Run("click OptionsPanel/ButtonClose");
         Assert.True(Servers.RunUntil(() => GameObject.Find("OptionsPanel") == null), Servers.LogText);
         Assert.Equal(0.25f, PlayerPrefs.GetFloat("volume_MUSIC", 1f));
+    }
+
+    // M5: battle menu → the selected base's avatar button → confirm: 200 caps spent, portrait unlocked and worn; the autosave keeps it.
+    [Fact]
+    public void M5_AvatarUnlockSpendsCapsAndIsSaved()
+    {
+        PlayerManager pm = Boot("avatar");
+        AvatarManager avatars = pm.GetComponent<AvatarManager>();
+        Commands.Run("click ButtonBattle");
+        Run("click AttackUI/UnlockAvatarButton", () => PanelConfirmDialog.IsOpen());
+        Run("click PanelConfirmDialog/ButtonConfirm", () => avatars.IsUnlocked("NPCBase0_image"));
+        Assert.Equal(1000 - 200, Caps(pm));
+        Assert.True(Servers.RunUntil(() => UberNet.GetServerCurrency("BC") == 800 && UberNet.performingSaveCount == 0), Servers.LogText);
+        Engine.Reset();
+        Servers.NewProcess();
+        avatars = Servers.Boot().GetComponent<AvatarManager>();
+        Assert.True(avatars.IsUnlocked("NPCBase0_image"));
+        Assert.Equal("NPCBase0_image", avatars.CurrentAvatarImage);
+    }
+
+    // M5's rules: without the caps the unlock offers the caps store instead; a declined unlock spends nothing.
+    [Fact]
+    public void M5_AvatarUnlockShortOfCapsOrDeclinedSpendsNothing()
+    {
+        PlayerManager pm = Boot("avatar2");
+        AvatarManager avatars = pm.GetComponent<AvatarManager>();
+        Commands.Run("click ButtonBattle");
+        Run("click AttackUI/UnlockAvatarButton", () => PanelConfirmDialog.IsOpen());
+        Run("click PanelConfirmDialog/ButtonCancel", () => !PanelConfirmDialog.IsOpen());
+        pm.BroadcastMessage("SpendCurrency", new ModifyCurrencyParam(GameCurrencyComponent.CurrencyTypes.CREDITS, 900, "Test"));
+        Run("click AttackUI/UnlockAvatarButton", () => PanelConfirmDialog.IsOpen());
+        Run("click PanelConfirmDialog/ButtonConfirm", () => pm.GetComponent<UIPanelReferences>().PanelBuyCredits.activeSelf);
+        Assert.False(avatars.IsUnlocked("NPCBase0_image"));
+        Assert.Equal(100, Caps(pm));
+    }
+
+    // N4: finishing the command center's upgrade (caps) gives 200 XP: level 2, its dialog hands out a card; closing it.
+    [Fact]
+    public void N4_UpgradeExperienceLevelsUpAndTheDialogCloses()
+    {
+        PlayerManager pm = Boot("levelup");
+        int cards = CardsHeld();
+        Commands.Run("click CommandCenter(Clone)");
+        Run("click PieUpgrade(Clone)", () => GameObject.Find("PanelTaskException") != null);
+        Commands.Run("click PanelTaskException/ButtonFinish");
+        Commands.Run("click CommandCenter(Clone)");
+        Run("click PieFinishNow(Clone)", () => GameObject.Find("PanelTaskException") != null);
+        Commands.Run("click PanelTaskException/ButtonFinish");
+        Assert.Equal(1, ExperienceManager.Level);
+        GameObject dialog = pm.GetComponent<UIPanelReferences>().ExpUI.GetComponent<ExperienceUI>().LevelUpOverlayUI;
+        Assert.True(Servers.RunUntil(() => dialog.activeSelf), Servers.LogText);
+        Assert.Equal("2", dialog.GetComponent<DialogLevelUpInfo>().CurrentLevelLabel.text);
+        Assert.Equal("2", GameObject.Find("ExpUI/Level").GetComponent<UILabel>().text);
+        Assert.Single(GameObject.Find("DialogLevelUpInfo/Grid").GetComponentsInChildren<CardPackCard>());
+        Assert.True(CardsHeld() > cards);
+        Run("click DialogLevelUpInfo/ButtonClose", () => !dialog.activeSelf);
+        Assert.Null(GameObject.Find("LevelUpCard(Clone)"));
+    }
+
+    // N1: with GAME_TUTORIAL=1 a new player's first start is on the tutorial's rails at its welcome; a tap goes on.
+    [Fact]
+    public void N1_NewPlayerEntersTheTutorialAndATapAdvancesIt()
+    {
+        System.Environment.SetEnvironmentVariable("GAME_TUTORIAL", "1");
+        try
+        {
+            Boot("tutorial");
+        }
+        finally
+        {
+            System.Environment.SetEnvironmentVariable("GAME_TUTORIAL", null);
+        }
+        Assert.True(GameObject.Find("Tutorial").GetComponent<TutorialManager>().IsOnRails());
+        Assert.NotNull(GameObject.Find("TutorialUI/TWelcome"));
+        Commands.Run("click TWelcome/ButtonContinue");
+        Assert.Null(GameObject.Find("TWelcome"));
+        Assert.NotNull(GameObject.Find("TutorialUI/TStep1"));
+        Assert.True(GameObject.Find("Tutorial").GetComponent<TutorialManager>().IsOnRails());
+    }
+
+    // N1's rule: the last step's tap ends the tutorial, and a save at that step starts off the rails.
+    [Fact]
+    public void N1_TheLastStepEndsTheTutorialForGood()
+    {
+        System.Environment.SetEnvironmentVariable("GAME_TUTORIAL", "1");
+        try
+        {
+            PlayerManager pm = Boot("tutorialend");
+            TutorialManager tutorial = GameObject.Find("Tutorial").GetComponent<TutorialManager>();
+            foreach (TutorialManager.TutorialStep step in tutorial.Steps)
+                Commands.Run("click " + step.StepName + "/ButtonContinue");
+            Assert.False(tutorial.IsOnRails());
+            Assert.Null(GameObject.Find("TStep26"));
+            pm.Save();
+            Assert.True(Servers.RunUntil(() => UberNet.performingSaveCount == 0), Servers.LogText);
+            Engine.Reset();
+            Servers.NewProcess();
+            Servers.Boot();
+            Assert.False(GameObject.Find("Tutorial").GetComponent<TutorialManager>().IsOnRails());
+            Assert.Null(GameObject.Find("TWelcome"));
+        }
+        finally
+        {
+            System.Environment.SetEnvironmentVariable("GAME_TUTORIAL", null);
+        }
+    }
+
+    // N4's rules: experience inside a level shows no dialog; a level-up away from home shows it once back in normal mode.
+    [Fact]
+    public void N4_LevelUpDialogWaitsForNormalMode()
+    {
+        PlayerManager pm = Boot("levelwait");
+        GameObject dialog = pm.GetComponent<UIPanelReferences>().ExpUI.GetComponent<ExperienceUI>().LevelUpOverlayUI;
+        ExperienceManager.ExpEvent(100, Vector3.zero, false);
+        Assert.False(Servers.RunUntil(() => dialog.activeSelf, 1f));
+        try
+        {
+            PlayerManager.CurrentGameMode = PlayerManager.EGameMode.ATTACKING;
+            ExperienceManager.ExpEvent(300, Vector3.zero, true, PlayerManager.EGameMode.ATTACKING);
+            Assert.Equal(2, ExperienceManager.Level);
+            Assert.False(Servers.RunUntil(() => dialog.activeSelf, 1f));
+        }
+        finally
+        {
+            PlayerManager.CurrentGameMode = PlayerManager.EGameMode.NORMAL;
+        }
+        Assert.True(Servers.RunUntil(() => dialog.activeSelf), Servers.LogText);
+        Assert.Equal("3", dialog.GetComponent<DialogLevelUpInfo>().CurrentLevelLabel.text);
+    }
+
+    // N3: Options (its opening goes to the server's event log) → support: the Helpshift stand-in opens (a no-op).
+    // The game server here is this test's own, keeping its state in a file the test reads: no route reads the event log.
+    [Fact]
+    public void N3_SupportOpensHelpshiftAndTheEventLogReachesTheServer()
+    {
+        var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        free.Start();
+        int port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
+        free.Stop();
+        string data = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "gs-events-" + System.Guid.NewGuid().ToString("N") + ".json");
+        new System.Threading.Thread(() => GameServer.Program.Main(new[] { port.ToString(), data })) { IsBackground = true }.Start();
+        Servers.Fresh("support");
+        System.Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:" + port);
+        Servers.NewProcess();
+        Servers.Boot();
+        Commands.Run("click ButtonOptions");
+        Engine.Frame(0.05f);
+        Commands.Run("click OptionsPanel/ButtonSupport");
+        Assert.DoesNotContain("Helpshift", Servers.LogText);
+        Assert.True(Servers.RunUntil(() => System.IO.File.Exists(data) && System.IO.File.ReadAllText(data).Contains("\"Context\":\"UI.Options.Open\"")), Servers.LogText);
     }
 }
