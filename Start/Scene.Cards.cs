@@ -1,4 +1,4 @@
-// Scene "Base", currency and cards (issue 12): ticket generator, card vault, tap bonuses, bullseye and card inventory panels, in their plainest working form.
+// Scene "Base", currency and cards (issue 12, and 18 M2): ticket generator, card vault, tap bonuses, bullseye, card inventory, booster shop and opened pack, super unit home and panel, in their plainest working form.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -48,9 +48,18 @@ public static partial class BaseScene
         monkeys.ValidBuildGrids = new List<GameObject> { grid.gameObject };
 
         CdHand(refs);
+        pm.AllSaveableBuildingPrefabs = CdAppend(pm.AllSaveableBuildingPrefabs, cdSuperHome);
+        grid.BuildingTypes = CdAppend(grid.BuildingTypes, cdSuperHome);
+        CdSuperUnitPanel(refs.SuperUnitManagerUI);
         CdInventoryPanel(refs.PanelCardInventoryUI);
         CdMasteryPanel(refs.MasteryPanel);
         CdBullseyePanel(refs.PanelBullseye.GetComponent<PanelBullseye>());
+        CdBoosterPanel(refs.BuyBoosterUI.GetComponent<PanelBuyBoosters>());
+        CdOpenBoosterPanel(refs.PanelOpenBoosterUI);
+        // The shop button opens the booster shop through BuildCards on Player (the card catalogue sends it the same message).
+        if (PlayerObject.GetComponent<BuildCards>() == null)
+            PlayerObject.AddComponent<BuildCards>();
+        Button(Child(PanelRoot, "ButtonShop"), PlayerObject, "DisplayBuyBoosterUI");
         GameObject camera = CdFindRoot("MainCamera");
         if (camera.GetComponent<UIDraggableCamera>() == null)
             camera.AddComponent<UIDraggableCamera>();
@@ -95,6 +104,115 @@ public static partial class BaseScene
         bullseye.CountdownCue = CdCue(go, "CountdownCue");
         bullseye.GoCue = CdCue(go, "GoCue");
         bullseye.PrizeCue = CdCue(go, "PrizeCue");
+    }
+
+    // The booster shop: three packs sold from the server's catalogue (a ticket pack, a caps pack, and a caps bundle whose
+    // contents the server's ApplyProduct grants), a price button each, and the fake pack the player taps to buy and open.
+    static void CdBoosterPanel(PanelBuyBoosters shop)
+    {
+        if (cdPacks == null)
+        {
+            cdPacks = new[]
+            {
+                CdPack("CARDSUNITS01", new ModifyCurrencyParam(GameCurrencyComponent.CurrencyTypes.WOOD, 500, "Booster"), 3),
+                CdPack("CARDSUNITS02", new ModifyCurrencyParam(GameCurrencyComponent.CurrencyTypes.CREDITS, 25, "Booster"), 6),
+                CdPack("BUNDLE02", new ModifyCurrencyParam(GameCurrencyComponent.CurrencyTypes.CREDITS, 40, "Booster"), 0),
+            };
+        }
+        GameObject go = shop.gameObject;
+        shop.Boosters = new PanelBuyBoosters.BoosterElement[cdPacks.Length];
+        for (int i = 0; i < cdPacks.Length; i++)
+        {
+            shop.Boosters[i] = new PanelBuyBoosters.BoosterElement { PackInfo = cdPacks[i], ProductId = cdPacks[i].ProductId };
+            ButtonCardPrices price = Button(Child(go, "ButtonBooster" + i), go, "BoosterClicked").AddComponent<ButtonCardPrices>();
+            price.ProductIndex = i;
+            price.PriceLabel = Label(price.gameObject, "Price");
+            price.PriceIcon = Child(price.gameObject, "Icon").AddComponent<UISprite>();
+        }
+        shop.BoosterSelector = Child(go, "BoosterSelector");
+        shop.BoosterOptionUIPanel = shop.BoosterSelector.AddComponent<UIPanel>();
+        GameObject pack = Child(Child(shop.BoosterSelector, "Slot0"), "Pack");
+        pack.AddComponent<BoxCollider>();
+        pack.AddComponent<TweenAlpha>();
+        pack.AddComponent<Animator>();
+        pack.AddComponent<AnimatorEvents>();
+        BoosterPackSelector selector = pack.AddComponent<BoosterPackSelector>();
+        selector.WholePack = Child(pack, "Whole").AddComponent<SkinnedMeshRenderer>();
+        selector.TornPack = Child(pack, "Torn").AddComponent<SkinnedMeshRenderer>();
+        selector.BoostFX = CdFx(pack, "BoostFX");
+        selector.UltraBoostFX = CdFx(pack, "UltraBoostFX");
+        CurrencyButton cost = Child(pack, "Cost").AddComponent<CurrencyButton>();
+        cost.costLabel = Label(cost.gameObject, "Label");
+        cost.costSprite = Child(cost.gameObject, "Icon").AddComponent<UISprite>();
+        shop.CardDetailObj = Child(go, "CardDetail");
+        shop.CardPackDetailObj = Child(go, "PackDetail");
+        CardPackDetailUI detail = shop.CardPackDetailObj.AddComponent<CardPackDetailUI>();
+        detail.Title = Label(shop.CardPackDetailObj, "Title");
+        detail.UpsellObj = Child(shop.CardPackDetailObj, "Upsell");
+        detail.UpsellLabel = Label(detail.UpsellObj, "Label");
+        shop.OpenPositionObject = Child(go, "OpenPosition");
+        shop.ExpSpawnLoc = Child(go, "ExpSpawn").transform;
+        shop.BankUpgradeHint = Child(go, "BankUpgradeHint");
+        shop.BoostParent0 = Child(go, "Boost0");
+        shop.BoostParent0.AddComponent<TweenScale>();
+        shop.BoostParent1 = Child(go, "Boost1");
+        shop.BoostParent1.AddComponent<TweenScale>();
+        shop.TitleField = Label(go, "Title");
+        shop.DisableIfTitleTooLong = Child(go, "Chiron");
+        shop.OpenBoosterSoundFlash = CdCue(go, "FlashCue");
+        shop.SpecialCardReveal = CdCue(go, "SpecialCue");
+        shop.PacksFalling = CdCue(go, "FallingCue");
+        shop.PreopenPack = CdCue(go, "PreopenCue");
+        // The shop's own card row (emptied when a pack is chosen) and where revealed cards fly from.
+        go.AddComponent<PanelOpenBooster>().CardPrefab = cdCardFace;
+        Child(go, "CardRow").AddComponent<UIGrid>();
+        Button(Child(go, "ButtonClose"), go, "ClosePanel");
+    }
+
+    // A booster pack sold under a catalogue product: count cards of rarity R_UNIT2 (the ticket card's).
+    static CardPackInfo CdPack(string productId, ModifyCurrencyParam cost, int count)
+    {
+        GameObject go = Engine.NewPrefab("Pack" + productId);
+        CardPackInfo pack = go.AddComponent<CardPackInfo>();
+        pack.ProductId = productId;
+        pack.Cost = cost;
+        pack.SecondaryCost = new ModifyCurrencyParam(GameCurrencyComponent.CurrencyTypes.CREDITS, 0, "Booster");
+        pack.ExperienceValue = 10;
+        pack.Cards = new CardPackInfo.CardSlot[count == 0 ? 0 : 1];
+        if (count > 0)
+            pack.Cards[0] = new CardPackInfo.CardSlot { Count = count, options = new[] { new CardPackInfo.CardSlot.CardOption { Rarity = CardInfo.eCardRarity.R_UNIT2, Weight = 1 } } };
+        Inspector.Defaults(go);
+        return pack;
+    }
+
+    // The opened pack: its cards in a drag list, face down until centred, with the card detail.
+    static void CdOpenBoosterPanel(GameObject panel)
+    {
+        PanelOpenBoosterFast reveal = panel.AddComponent<PanelOpenBoosterFast>();
+        GameObject list = Child(panel, "CardList");
+        FastDragList drag = list.AddComponent<FastDragList>();
+        drag.CellSize = 100;
+        drag.TotalWidth = 600;
+        list.AddComponent<DragListCenterOnChild>();
+        reveal.CardPrefab = cdCardFace;
+        reveal.CardDetailObj = Child(panel, "CardDetail");
+        CardDetailUI detail = reveal.CardDetailObj.AddComponent<CardDetailUI>();
+        detail.AttackInfoObj = Child(reveal.CardDetailObj, "Attack");
+        detail.AttackLabel = Label(detail.AttackInfoObj, "Label");
+        detail.HealthInfoObj = Child(reveal.CardDetailObj, "Health");
+        detail.HealthLabel = Label(detail.HealthInfoObj, "Label");
+        detail.CategorySprite = Child(reveal.CardDetailObj, "Category").AddComponent<UISprite>();
+        detail.DescriptionLabel = Label(reveal.CardDetailObj, "Description");
+        Button(Child(panel, "ButtonClose"), panel, "ClosePanel");
+    }
+
+    static CardPackInfo[] cdPacks;
+
+    static ParticleSystemAutoDeactivate CdFx(GameObject parent, string name)
+    {
+        GameObject go = Child(parent, name);
+        go.AddComponent<ParticleSystem>();
+        return go.AddComponent<ParticleSystemAutoDeactivate>();
     }
 
     // A reward the player taps in the mini-game (its button sends TestPress).
@@ -176,6 +294,7 @@ public static partial class BaseScene
             foreach (CardInfo card in Prefabs.Cards)
                 CdHandCard(card);
             cdTicketCard = CdCard("CardGrantTickets1", CardInfo.eCardCategory.C_ECON);
+            cdTicketCard.CardRarity = CardInfo.eCardRarity.R_UNIT2;
             CardGrantResources grant = cdTicketCard.gameObject.AddComponent<CardGrantResources>();
             grant.CurrencyAward = new ModifyCurrencyParam(GameCurrencyComponent.CurrencyTypes.WOOD, 500, "Card");
             grant.bActivatesAnywhere = true;
@@ -271,9 +390,115 @@ public static partial class BaseScene
         spawnCard.CardWakeUIPrefab = wake;
         Inspector.Defaults(spawn.gameObject);
         CardInfo grant = CdCard("CardGrant" + name, CardInfo.eCardCategory.C_STRUCTURE);
-        grant.gameObject.AddComponent<CardGrantSuperUnit>().SuperUnitCardPrefabSpawn = spawn;
+        CardGrantSuperUnit grantCard = grant.gameObject.AddComponent<CardGrantSuperUnit>();
+        grantCard.SuperUnitCardPrefabSpawn = spawn;
+        grantCard.SpawnPrefab = cdSuperHome = CdSuperUnitHome(name + "Home");
         Inspector.Defaults(grant.gameObject);
+        Inspector.Defaults(unit);
     }
+
+    // A super unit's home: its unit loiters there; the pie offers the unit's panel and, while it rests, the paid wake.
+    static GameObject CdSuperUnitHome(string name)
+    {
+        GameObject go = CdBuilding(name);
+        go.GetComponent<BuildingInfo>().bDisallowInfoButton = true;
+        go.AddComponent<BuildingPieMenu>();
+        BuildingSuperUnitManager home = go.AddComponent<BuildingSuperUnitManager>();
+        home.LoiterPrefab = Engine.NewPrefab(name + "Loiter");
+        home.LoiterPrefab.AddComponent<Animator>();
+        home.LoiterPrefab.AddComponent<LoiterAI>();
+        Inspector.Defaults(home.LoiterPrefab);
+        home.ButtonPrefab = CdPieButton("PieSuperUnit", "DisplaySuperUnitManagerUI", 1);
+        home.FeedMeVO = CdCue(go, "FeedMe");
+        home.ChompVO = CdCue(go, "Chomp");
+        home.LevelUpCue = CdCue(go, "LevelUp");
+        home.WakeUpCue = CdCue(go, "WakeUp");
+        home.UIBarPrefab = Engine.NewPrefab("SuperUnitTimeBar");
+        Label(home.UIBarPrefab, "Time");
+        Child(home.UIBarPrefab, "Bar").AddComponent<UISlider>();
+        home.SuperToyUIPrefab = Engine.NewPrefab(name + "Toy");
+        home.SuperToyUIPrefab.AddComponent<Animator>();
+        go.AddComponent<FinishNow>().ButtonPrefab = CdPieButton("PieWakeUp", "OnWakeUp", 2);
+        Inspector.Defaults(go);
+        return go;
+    }
+
+    static GameObject CdPieButton(string name, string function, int order)
+    {
+        GameObject go = Engine.NewPrefab(name);
+        go.AddComponent<UISprite>();
+        go.AddComponent<BoxCollider>();
+        go.AddComponent<ButtonSortOrder>().SortValue = order;
+        go.AddComponent<UIButtonMessage>().functionName = function;
+        return go;
+    }
+
+    // The super unit panel: stats, experience and abilities, the target cards are fed to, the name field
+    // (submitting it keeps the name: PanelSuperUnitManager on the same panel) and the close button.
+    static void CdSuperUnitPanel(PanelSuperUnitInfo info)
+    {
+        if (cdAbilityInfo == null)
+        {
+            cdAbilityInfo = Engine.NewPrefab("AbilityInfo");
+            SuperUnitAbilityInfo a = cdAbilityInfo.AddComponent<SuperUnitAbilityInfo>();
+            a.NameLabel = Label(cdAbilityInfo, "Name");
+            a.DescLabel = Label(cdAbilityInfo, "Desc");
+            a.LevelLabel = Label(cdAbilityInfo, "Level");
+            a.AbilitySprite = Child(cdAbilityInfo, "Icon").AddComponent<UISprite>();
+            a.LevelUpButton = Button(Child(cdAbilityInfo, "LevelUp"), cdAbilityInfo, "LevelUpClick");
+        }
+        GameObject go = info.gameObject;
+        go.AddComponent<TweenScale>();
+        info.CardLoc = Child(go, "CardLoc");
+        info.LabelDesc = Label(go, "Desc");
+        info.LabelLevel = Label(go, "Level");
+        info.LabelHealth = Label(go, "Health");
+        info.SliderHealthCurrent = Child(go, "HealthCurrent").AddComponent<UISlider>();
+        info.SliderHealthNext = Child(go, "HealthNext").AddComponent<UISlider>();
+        info.LabelDamage = Label(go, "Damage");
+        info.SliderDamageCurrent = Child(go, "DamageCurrent").AddComponent<UISlider>();
+        info.SliderDamageNext = Child(go, "DamageNext").AddComponent<UISlider>();
+        info.ExperienceLabel = Label(go, "Experience");
+        info.ExperienceSlider = Child(go, "ExperienceBar").AddComponent<UISlider>();
+        info.AbilityInfos = new AbilityStatus[3];
+        for (int i = 0; i < 3; i++)
+        {
+            AbilityStatus a = info.AbilityInfos[i] = Child(go, "Ability" + i).AddComponent<AbilityStatus>();
+            a.NameLabel = Label(a.gameObject, "Name");
+            a.StatLabel = Label(a.gameObject, "Stat");
+            a.BarContainer = Child(a.gameObject, "Bar");
+            a.CurrentSlider = Child(a.BarContainer, "Current").AddComponent<UISlider>();
+            a.CurrentSlider.foreground = Child(a.CurrentSlider.gameObject, "Foreground").transform;
+            a.NextSlider = Child(a.BarContainer, "Next").AddComponent<UISlider>();
+        }
+        // The target cards are dropped on: a collider on the layer the hand's drop looks for.
+        GameObject eat = Child(go, "EatTarget");
+        eat.layer = LayerMask.NameToLayer("UberUI");
+        eat.AddComponent<BoxCollider>();
+        info.eatCardTarget = eat.AddComponent<EatCardTarget>();
+        info.FeedToTitle = Label(go, "FeedTitle");
+        info.FeedUIHover = Child(go, "FeedHover");
+        info.FeedToXPAmount = Label(info.FeedUIHover, "Amount");
+        info.LevelUpObj = Child(go, "LevelUp");
+        info.LevelUpLevel = Label(info.LevelUpObj, "Level");
+        info.SuperToyLoc = Child(go, "SuperToy");
+        info.ExitButton = Button(Child(go, "ButtonClose"), go, "ClosePanel").GetComponent<UIButton>();
+        GameObject field = Child(go, "Name");
+        field.AddComponent<BoxCollider>();
+        UIInput input = field.AddComponent<UIInput>();
+        input.label = info.LabelName = Label(field, "Label");
+        input.eventReceiver = go;
+        input.functionName = "SaveChanges";
+        PanelSuperUnitManager manager = go.AddComponent<PanelSuperUnitManager>();
+        manager.LabelExp = Label(go, "Exp");
+        manager.LabelNumUnits = Label(go, "NumUnits");
+        manager.AbilityUIContainer = Child(go, "Abilities");
+        manager.AbilityGrid = Child(manager.AbilityUIContainer, "Grid").AddComponent<UIGrid>();
+        manager.AbilityPrefab = cdAbilityInfo;
+        manager.InfoUIContainer = Child(go, "Info");
+    }
+
+    static GameObject cdSuperHome, cdAbilityInfo;
 
     // A tech unit and its card, free at attack start once mastered (tech units spawned: 0 for the first card, 10 for the second).
     static GameObject CdMasteryBuilding(string name)

@@ -62,6 +62,7 @@ public class BuildingSuperUnitManager : MonoBehaviour, ISerializable, ITaskExcep
 	private void DisplaySuperUnitManagerUI()
 	{
 		goPlayer.GetComponent<UIPanelReferences>().SuperUnitManagerUI.DisplaySuperUnitUI(MyUnit, this);
+		goPlayer.GetComponent<UIPanelReferences>().SuperUnitManagerUI.SendMessage("DisplaySuperUnitUI", MyUnit, SendMessageOptions.DontRequireReceiver);
 	}
 	
 	public string SerializedName 

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// Issue 12: currency, cards and super units (jobs D1-D4, E1-E6), from the start's scene.
+// Issue 12: currency, cards and super units (jobs D1-D4, E1-E6), and issue 18 M2 (catalogue items), from the start's scene.
 public class CardsJobTests
 {
     const int TK = (int)GameCurrencyComponent.CurrencyTypes.WOOD, BC = (int)GameCurrencyComponent.CurrencyTypes.CREDITS;
@@ -272,5 +272,167 @@ public class CardsJobTests
         Commands.Run("click " + wake + "/WakeButton");
         Assert.False(unit.IsFatigued);
         Assert.True(Servers.RunUntil(() => UberNet.GetServerCurrency("BC") == 1000 - cost), Servers.LogText);
+    }
+
+    static bool Recorded(string product)
+    {
+        TransactionHistoryManager history = GameObject.Find("Monetization").GetComponent<TransactionHistoryManager>();
+        foreach (UberNet.ItemUnitSummary item in UberNet.InventoryItems.Values)
+            if (item.ObjectName == product && history.HasTransaction(TransactionHistoryManager.TransactionPlatform.UBER, item.ItemUnitId))
+                return true;
+        return false;
+    }
+
+    // The shop button, a pack's button, then the fake pack the player taps: the cart is paid on the server.
+    static void BuyPack(int index)
+    {
+        Commands.Run("click ButtonShop");
+        Engine.Frame(0.05f);
+        Commands.Run("click BuyBoosterUI/ButtonBooster" + index);
+        Engine.Frame(0.05f);
+        Commands.Run("click BuyBoosterUI/BoosterSelector/Slot0/Pack");
+    }
+
+    [Fact]
+    public void E3_BuyingABoosterPaysTheCartAndRevealsTheCards()
+    {
+        PlayerManager pm = Boot("e3");
+        int cards = CardInventory.instance.NumberOfCards();
+        // Unsent tickets are saved before the cart is paid.
+        pm.BroadcastMessage("ModifyCurrency", new ModifyCurrencyParam(GameCurrencyComponent.CurrencyTypes.WOOD, 1000, "Test"));
+        BuyPack(0);
+        Assert.Equal("500", GameObject.Find("BuyBoosterUI/ButtonBooster0/Price").GetComponent<UILabel>().text);
+        Assert.True(Servers.RunUntil(() => CardInventory.instance.NumberOfCards() == cards + 3), Servers.LogText);
+        Assert.Equal(500, Amount(pm, TK));
+        // Paid from the server balance; the bought item is recorded as granted (then consumed).
+        Assert.True(Servers.RunUntil(() => UberNet.GetServerCurrency("TK") == 500 && Recorded("CARDSUNITS01")), Servers.LogText);
+        // The pack animation's event opens it (no animation plays here); the three cards are shown.
+        Commands.Run("send BuyBoosterUI OpenTrigger");
+        Assert.True(Servers.RunUntil(() => pm.GetComponent<UIPanelReferences>().PanelOpenBoosterUI.activeSelf), Servers.LogText);
+        Assert.Equal(3, GameObject.Find("PanelOpenBoosterUI/CardList").GetComponentsInChildren<CardPackCard>().Length);
+    }
+
+    [Fact]
+    public void E3_WithoutTheCurrencyTheCapsShopOpensAndOverTheCardLimitThePlayerIsAsked()
+    {
+        PlayerManager pm = Boot("e3no");
+        UIPanelReferences refs = pm.GetComponent<UIPanelReferences>();
+        int cards = CardInventory.instance.NumberOfCards();
+        // No tickets for the ticket pack: nothing is bought, the caps shop opens.
+        BuyPack(0);
+        Assert.True(Servers.RunUntil(() => refs.PanelBuyCredits.activeSelf), Servers.LogText);
+        Assert.Equal(cards, CardInventory.instance.NumberOfCards());
+        // Six cards over the limit (no vault): the player is asked, accepts, and the cart is paid in caps.
+        CardInventory.instance.bEnableInventoryLimit = true;
+        BuyPack(1);
+        TaskExceptionUI ask = refs.TaskException.GetComponent<TaskExceptionUI>();
+        Assert.True(Servers.RunUntil(() => refs.TaskException.activeSelf), Servers.LogText);
+        Assert.Equal("TaskExceptionExceedLimitTitle", ask.TitleLabel.text);
+        Commands.Run("click PanelTaskException/ButtonFinish");
+        Assert.Equal(cards + 6, CardInventory.instance.NumberOfCards());
+        Assert.Equal(975, Amount(pm, BC));
+        Assert.True(Servers.RunUntil(() => UberNet.GetServerCurrency("BC") == 975 && Recorded("CARDSUNITS02")), Servers.LogText);
+    }
+
+    [Fact]
+    public void M2_CatalogueItemsAreAppliedWhenBoughtAndUnconsumedOnesAtStart()
+    {
+        PlayerManager pm = Boot("m2");
+        int cards = CardInventory.instance.NumberOfCards();
+        // A pack paid on the server whose grant never ran (the game stopped there).
+        UberNet.CreateCartResult cart = new UberNet.CreateCartResult();
+        UberNet.CoroutineHost.StartCoroutine(UberNet.CreateCart(new System.Collections.Generic.List<UberNet.CartItem> { new UberNet.CartItem { Name = "CARDSUNITS02", Quantity = 1 } }, cart));
+        Assert.True(Servers.RunUntil(() => cart.bSucceeded), Servers.LogText);
+        UberNet.BoolWrapper paid = new UberNet.BoolWrapper(), completed = new UberNet.BoolWrapper();
+        UberNet.CoroutineHost.StartCoroutine(UberNet.InitiatePurchase(cart.OrderId, "BC", paid, "VirtualCurrency"));
+        Assert.True(Servers.RunUntil(() => paid.val));
+        UberNet.CoroutineHost.StartCoroutine(UberNet.CompletePurchase(cart.OrderId, completed, new UberNet.CompletePurchaseResult()));
+        Assert.True(Servers.RunUntil(() => completed.val));
+        Engine.Reset();
+        Servers.NewProcess();
+        pm = Servers.Boot();
+        Assert.True(Servers.RunUntil(() => CardInventory.instance.NumberOfCards() == cards + 6 && Recorded("CARDSUNITS02")), Servers.LogText);
+        // The bundle: its card list and XP boost are applied from the server's catalogue.
+        int gun = CardInventory.instance.GetCardCount(CardLibrary.StringToCardChecked("CardStructGun1"));
+        Commands.Run("click PanelOpenBoosterUI/ButtonClose");
+        BuyPack(2);
+        Assert.True(Servers.RunUntil(() => ExperienceManager.CurrentMultiplier == 1.5f), Servers.LogText);
+        Assert.Equal(gun + 1, CardInventory.instance.GetCardCount(CardLibrary.StringToCardChecked("CardStructGun1")));
+        Assert.Equal(cards + 8, CardInventory.instance.NumberOfCards());
+        Assert.True(Servers.RunUntil(() => UberNet.GetServerCurrency("BC") == 1000 - 25 - 40 && Recorded("BUNDLE02")), Servers.LogText);
+    }
+
+    // A super unit living in its home building (as a load sets its id).
+    static SuperUnit Home(PlayerManager pm)
+    {
+        SuperUnit unit = new SuperUnit(CardLibrary.StringToCardChecked("CardGrantSuperTechBot1"));
+        pm.GetComponent<ArmyManager>().AddSuperUnit(unit);
+        Place(pm, "SuperTechBot1Home").SendMessage("SetSuperUnitId", unit.UnitId);
+        return unit;
+    }
+
+    static void Pie(string button)
+    {
+        Commands.Run("click BuildingContainer/SuperTechBot1Home(Clone)");
+        Assert.True(Servers.RunUntil(() => GameObject.Find(button + "(Clone)") != null, 2), Servers.LogText);
+        Commands.Run("click " + button + "(Clone)");
+    }
+
+    [Fact]
+    public void E4_FeedingCardsLevelsTheSuperUnitAndItsAbilitiesAndItCanBeRenamed()
+    {
+        PlayerManager pm = Boot("e4");
+        SuperUnit unit = Home(pm);
+        CardInfo tickets = CardLibrary.StringToCardChecked("CardGrantTickets1");
+        CardInventory.instance.GiveCard(tickets, 3);
+        Pie("PieSuperUnit");
+        PanelSuperUnitInfo panel = pm.GetComponent<UIPanelReferences>().SuperUnitManagerUI;
+        Assert.True(panel.gameObject.activeSelf);
+        // Each card dropped from the hand on the panel's target (the hand claims the card, then sends UseCardOn) is eaten:
+        // 10 XP a card, level 1 at 25.
+        for (int i = 0; i < 3; i++)
+        {
+            Engine.Frame(0.05f);
+            CardBaseUsage card = GameObject.Find("PanelCardHandUI/CardList/CardGrantTickets1").GetComponent<CardBaseUsage>();
+            card.IncrementCardUsage();
+            GameObject.Find("SuperUnitManagerUI/EatTarget").SendMessage("UseCardOn", card);
+        }
+        Assert.Equal(0, CardInventory.instance.GetCardCount(tickets));
+        Assert.Equal(30.0, unit.TotalExperience);
+        Assert.Equal(1, unit.CurrentLevel);
+        Assert.All(unit.Abilities, a => Assert.Equal(1, a.Level));
+        Assert.Equal("2", panel.LevelUpLevel.text);
+        Commands.Run("type SuperUnitManagerUI/Name Rex");
+        Assert.Equal("Rex", unit.PlayerSpecifiedName);
+        // The level-up show keeps the panel open for a while.
+        Assert.False(panel.ExitButton.isEnabled);
+        Assert.True(Servers.RunUntil(() => panel.ExitButton.isEnabled, 5f));
+        Commands.Run("click SuperUnitManagerUI/ButtonClose");
+        Assert.False(panel.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void E5_AtHomeTheRestingSuperUnitIsWokenForCapsWhenThePlayerHasThem()
+    {
+        PlayerManager pm = Boot("e5h");
+        SuperUnit unit = Home(pm);
+        unit.SetFatigueTask(UberNet.UtcNow.AddHours(1));
+        Pie("PieWakeUp");
+        TaskExceptionUI ask = pm.GetComponent<UIPanelReferences>().TaskException.GetComponent<TaskExceptionUI>();
+        Assert.True(Servers.RunUntil(() => ask.gameObject.activeSelf), Servers.LogText);
+        Assert.Equal("TaskExceptionWakeUpTitle", ask.TitleLabel.text);
+        Commands.Run("click PanelTaskException/ButtonFinish");
+        Assert.False(unit.IsFatigued);
+        int cost = CurrencyToSpeedUpInfo.GenericSpeedUpCapsCost(3600);
+        Assert.Equal(1000 - cost, Amount(pm, BC));
+        Assert.True(Servers.RunUntil(() => UberNet.GetServerCurrency("BC") == 1000 - cost), Servers.LogText);
+        // Resting again with too few caps: the wake is refused.
+        unit.SetFatigueTask(UberNet.UtcNow.AddHours(1));
+        pm.BroadcastMessage("SpendCurrency", new ModifyCurrencyParam(GameCurrencyComponent.CurrencyTypes.CREDITS, 1000 - cost - 5, "Test"));
+        Pie("PieWakeUp");
+        Assert.True(Servers.RunUntil(() => ask.gameObject.activeSelf), Servers.LogText);
+        Commands.Run("click PanelTaskException/ButtonFinish");
+        Assert.True(unit.IsFatigued);
+        Assert.Equal(5, Amount(pm, BC));
     }
 }
