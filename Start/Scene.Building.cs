@@ -1,4 +1,4 @@
-// Scene "Base", building area (issue 11): building components and pie buttons, the task-exception, info and builder panels, upgrade/speed-up cards (blank art).
+// Scene "Base", building area (issue 11): building components and pie buttons, the main grid's collider for dragged buildings, the task-exception, info and builder panels, upgrade/speed-up cards (blank art).
 using UnityEngine;
 
 public static partial class BaseScene
@@ -35,12 +35,13 @@ public static partial class BaseScene
 
         BldObstacle();
         BldEditMode();
+        BldGridCollider();
         BldThemes();
 
         // Hiring builders: a button for BuilderManager.OnAddBuilderClick (found by name in its Awake).
         BuilderManager builders = PlayerObject.GetComponent<BuilderManager>();
         builders.MaximumPurchaseableBuilders = 4;
-        BldButton(PanelRoot, "AddBuilderButton", PlayerObject, "OnAddBuilderClick");
+        Button(Child(PanelRoot, "AddBuilderButton"), PlayerObject, "OnAddBuilderClick");
     }
 
     // A rock the player can clear: 50 wood and 2 s of a builder's time. Removables are not in the save
@@ -90,6 +91,14 @@ public static partial class BaseScene
             bldFailureIndicator.AddComponent<UIFollowTarget>();
         }
         toggle.ConstructionFailureIndicatorPrefab = bldFailureIndicator;
+    }
+
+    // The main grid takes the ray of a dragged building (BuildingPlacement.MoveBuilding): its plane spans -5..5 locally.
+    static void BldGridCollider()
+    {
+        GameObject grid = roots.Find(r => r.name == "BuildGrids").transform.Find("BuildGridMain").gameObject;
+        if (grid.GetComponent<Collider>() == null)
+            grid.AddComponent<BoxCollider>().size = new Vector3(10f, 0f, 10f);
     }
 
     static AudioCue BldCue(GameObject parent, string name)
@@ -271,8 +280,8 @@ public static partial class BaseScene
         go.AddComponent<TweenScale>();
         ui.TitleLabel = Label(go, "Title");
         ui.DescriptionLabel = Label(go, "Description");
-        ui.FinishLabel = Label(BldButton(go, "ButtonFinish", go, "Finish"), "Label");
-        ui.CancelLabel = Label(BldButton(go, "ButtonCancel", go, "Cancel"), "Label");
+        ui.FinishLabel = Label(Button(Child(go, "ButtonFinish"), go, "Finish"), "Label");
+        ui.CancelLabel = Label(Button(Child(go, "ButtonCancel"), go, "Cancel"), "Label");
         ui.LevelContainer = Child(go, "Level");
         ui.LevelLabel = Label(ui.LevelContainer, "Label");
         GameObject card = Child(go, "Card");
@@ -304,8 +313,8 @@ public static partial class BaseScene
         info.LabelHealRate = Label(go, "HealRate");
         info.SliderHealRateCurrent = Child(go, "HealRateCurrent").AddComponent<UISlider>();
         info.SliderHealRateNext = Child(go, "HealRateNext").AddComponent<UISlider>();
-        info.RecycleButton = BldButton(go, "ButtonRecycle", go, "OnRecycle");
-        BldButton(go, "ButtonClose", go, "OnClose");
+        info.RecycleButton = Button(Child(go, "ButtonRecycle"), go, "OnRecycle");
+        Button(Child(go, "ButtonClose"), go, "OnClose");
     }
 
     // The confirm dialog's buttons, unless another area wired them already.
@@ -314,23 +323,7 @@ public static partial class BaseScene
         PanelConfirmDialog d = dialog.GetComponent<PanelConfirmDialog>();
         if (d.ConfirmButton.GetComponent<UIButtonMessage>() != null)
             return;
-        BldWire(d.ConfirmButton.gameObject, dialog, "OnAccept");
-        BldWire(d.CancelButton, dialog, "OnCancel");
-    }
-
-    static GameObject BldButton(GameObject parent, string name, GameObject target, string function)
-    {
-        GameObject go = Child(parent, name);
-        BldWire(go, target, function);
-        return go;
-    }
-
-    static void BldWire(GameObject go, GameObject target, string function)
-    {
-        if (go.GetComponent<BoxCollider>() == null)
-            go.AddComponent<BoxCollider>();
-        UIButtonMessage m = go.AddComponent<UIButtonMessage>();
-        m.target = target;
-        m.functionName = function;
+        Button(d.ConfirmButton.gameObject, dialog, "OnAccept");
+        Button(d.CancelButton, dialog, "OnCancel");
     }
 }

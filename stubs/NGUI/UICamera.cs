@@ -158,6 +158,7 @@ public class UICamera : MonoBehaviour
         {
             Vector3 sp = cam.WorldToScreenPoint(center);
             sTouch.pos = new Vector2(sp.x, sp.y);
+            Input.mousePosition = sTouch.pos; // the mouse follows the first touch
             col.Raycast(cam.ScreenPointToRay(sTouch.pos), out hit, float.MaxValue);
         }
         if (hit.collider == null) hit.point = center;
@@ -184,6 +185,7 @@ public class UICamera : MonoBehaviour
         Begin(0);
         sTouch.delta = delta;
         sTouch.pos += delta;
+        Input.mousePosition = sTouch.pos;
         sTouch.current = Under(sTouch.pressed, sTouch.pos) ? sTouch.pressed : null;
         float drag = (sTouchCam != null) ? sTouchCam.touchDragThreshold : 40f;
         float click = (sTouchCam != null) ? sTouchCam.touchClickThreshold : 40f;

@@ -52,6 +52,51 @@ public class BuildingJobTests
         Engine.Frame(0.05f);
     }
 
+    // A finger drag from the building to a point on the ground (the pointer is where the finger is).
+    static void DragTo(string building, Vector3 ground)
+    {
+        Vector3 from = Camera.main.WorldToScreenPoint(GameObject.Find(building).collider.bounds.center), to = Camera.main.WorldToScreenPoint(ground);
+        Commands.Run(string.Format(System.Globalization.CultureInfo.InvariantCulture, "drag {0} {1} {2}", building, to.x - from.x, to.y - from.y));
+    }
+
+    [Fact]
+    public void B2_MoveAndRotateInEditModeIsSaved()
+    {
+        Boot("b2");
+        Commands.Run("click ToggleIconEditMode(Clone)");
+        DragTo("TowerGun1(Clone)", new Vector3(100f, 0f, -100f));
+        Commands.Run("click TowerGun1(Clone)");
+        Commands.Run("click ButtonRotate(Clone)");
+        int saves = Saves();
+        Commands.Run("click ToggleIconNormal(Clone)");
+        Assert.True(Servers.RunUntil(() => Saves() > saves), Servers.LogText);
+        Engine.Reset();
+        Servers.NewProcess();
+        Servers.Boot();
+        Transform tower = GameObject.Find("TowerGun1(Clone)").transform;
+        Assert.Equal(new Vector3(100f, 0f, -100f), tower.position);
+        Assert.Equal(90f, tower.eulerAngles.y, 1);
+    }
+
+    // A save made mid-move (a pending autosave firing in edit mode) writes the building where it last stood.
+    [Fact]
+    public void B2_ASaveMidMoveKeepsTheLastPlacedSpot()
+    {
+        PlayerManager pm = Boot("b2s");
+        Transform tower = GameObject.Find("TowerGun1(Clone)").transform;
+        Vector3 old = tower.position;
+        Commands.Run("click ToggleIconEditMode(Clone)");
+        DragTo("TowerGun1(Clone)", new Vector3(100f, 0f, -100f));
+        Assert.NotEqual(old, tower.position);
+        int saves = Saves();
+        pm.Save();
+        Assert.True(Servers.RunUntil(() => Saves() > saves), Servers.LogText);
+        Engine.Reset();
+        Servers.NewProcess();
+        Servers.Boot();
+        Assert.Equal(old, GameObject.Find("TowerGun1(Clone)").transform.position);
+    }
+
     [Fact]
     public void B1_BuildFromCardPaysPlacesAndFinishes()
     {

@@ -85,6 +85,8 @@ public static class Servers
         UberNet.ModifyVCBCount = 0;
         typeof(UberNet).GetProperty("performingSaveCount").SetValue(null, 0);
         IdleMonitor.bForceIdle = IdleMonitor.IsIdling = false;
+        typeof(UIManager).GetField("internalInstance", hidden).SetValue(null, null);
+        typeof(ApproachTileManager).GetField("bIsEditMode", hidden).SetValue(null, false);
     }
 
     // Runs frames until the condition holds (or the time is out), as the start's loop would.
