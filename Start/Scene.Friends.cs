@@ -12,6 +12,8 @@ public static partial class BaseScene
         FriendsArea.BrowseTradePanel(refs.TradeBrowsePanel);
         FriendsArea.ReceiveGiftPanel(refs.ReceiveGiftPanel);
         FriendsArea.GiveGiftPanel(refs.GiveGiftPanel);
+        FriendsArea.TradePublishPanel(refs.TradePublishPanel);
+        FriendsArea.CardCatalog(Panel(PanelRoot, "PanelCardCatalog"));
 
         // The badge the gift and trade managers report to (PanelGiftStatus finds them by name in its Start).
         GameObject status = Child(PanelRoot, "PanelGiftStatus");
@@ -31,6 +33,19 @@ public static partial class BaseScene
         foreach (CardInfo card in Prefabs.Cards)
             if (card.GiftPurchaseCost == null)
                 card.GiftPurchaseCost = new ModifyCurrencyParam(GameCurrencyComponent.CurrencyTypes.CREDITS, 10, "Gift");
+        // The catalog reads both costs of every card it shows; Unity's serializer leaves none null (0: not offered).
+        foreach (Object o in Resources.LoadAll("", typeof(GameObject)))
+        {
+            CardInfo card = ((GameObject)o).GetComponent<CardInfo>();
+            if (card != null && card.DirectPurchaseCost == null)
+                card.DirectPurchaseCost = new ModifyCurrencyParam(GameCurrencyComponent.CurrencyTypes.CREDITS, 0, "BuyNow");
+            if (card != null && card.GiftPurchaseCost == null)
+                card.GiftPurchaseCost = new ModifyCurrencyParam(GameCurrencyComponent.CurrencyTypes.CREDITS, 0, "Gift");
+        }
+
+        // The command center's pie menu offers the trade button (CommandCenterPopUp.OpenTradePublishUI opens the publish panel).
+        CommandCenterPopUp popUp = Prefabs.Buildings[0].GetComponent<CommandCenterPopUp>() ?? Prefabs.Buildings[0].AddComponent<CommandCenterPopUp>();
+        popUp.TradeButtonPrefab = FriendsArea.PieTrade();
     }
 
     // The area's pieces (named apart from the other areas' helpers in this partial class).
@@ -111,7 +126,111 @@ public static partial class BaseScene
         }
 
         // Prefabs are assets: made once per process.
-        static GameObject recipient, giftBox, friendRow, selectableFriendRow;
+        static GameObject recipient, giftBox, friendRow, selectableFriendRow, pieTrade, catalogCard, catalogColumn, catalogCategory;
+
+        public static GameObject PieTrade()
+        {
+            if (pieTrade == null)
+            {
+                pieTrade = Engine.NewPrefab("PieTrade");
+                pieTrade.AddComponent<UISprite>();
+                pieTrade.AddComponent<BoxCollider>();
+                pieTrade.AddComponent<ButtonSortOrder>().SortValue = 7;
+                pieTrade.AddComponent<UIButtonMessage>().functionName = "OpenTradePublishUI";
+            }
+            return pieTrade;
+        }
+
+        // The trade being made or viewed: offered and requested cards (hand cards dropped on either list), publish/cancel and paging.
+        public static void TradePublishPanel(PanelTradePublish panel)
+        {
+            GameObject go = panel.gameObject;
+            panel.OfferList = CardList(go, "Offered");
+            panel.OfferList.UseTarget = go;
+            panel.OfferList.UseFunction = "UseCardOnOffered";
+            panel.OfferList.CanAcceptFunction = "CanAcceptOffered";
+            panel.OfferList.transform.localPosition = new Vector3(-300f, 0f, 0f);
+            panel.RequestList = CardList(go, "Requested");
+            panel.RequestList.UseTarget = go;
+            panel.RequestList.UseFunction = "UseCardOnRequested";
+            panel.RequestList.CanAcceptFunction = "CanAcceptRequested";
+            panel.RequestList.transform.localPosition = new Vector3(300f, 0f, 0f);
+            foreach (CardScrollList list in new[] { panel.OfferList, panel.RequestList })
+            {
+                // A drop target for hand cards: UI-layer collider (CardBaseUsage casts for it on release).
+                list.gameObject.layer = LayerMask.NameToLayer("UberUI");
+                list.gameObject.AddComponent<BoxCollider>().size = new Vector3(500f, 400f, 1f);
+            }
+            panel.SendButton = Button(go, "ButtonSend", go, "OnAcceptClick").GetComponent<UIButton>();
+            Label(panel.SendButton.gameObject, "Label");
+            panel.NextButton = Button(go, "ButtonNext", go, "OnNext").GetComponent<UIButton>();
+            panel.PrevButton = Button(go, "ButtonPrev", go, "OnPrev").GetComponent<UIButton>();
+            panel.OfferButton = Button(go, "ButtonOffer", go, "OnOfferClick").GetComponent<UIButton>();
+            panel.RequestButton = Button(go, "ButtonRequest", go, "OnRequestClick").GetComponent<UIButton>();
+            Button(go, "ButtonClose", go, "OnClose");
+        }
+
+        // The card catalogue: the library in columns of three slots (CatalogCardSlot), category buttons, the selected card's
+        // face and detail, Buy Now and Gift (its price on each), the count of owned cards.
+        public static void CardCatalog(GameObject go)
+        {
+            if (catalogCard == null)
+            {
+                catalogCard = Engine.NewPrefab("CatalogCard");
+                catalogCard.AddComponent<BoxCollider>();
+                catalogCard.AddComponent<DragListContents>();
+                CatalogCardSlot slot = catalogCard.AddComponent<CatalogCardSlot>();
+                slot.CardImage = Child(catalogCard, "Image").AddComponent<UISprite>();
+                slot.CountLabel = Label(catalogCard, "Count");
+                slot.NewBadge = Child(catalogCard, "New");
+                slot.Blocker = Child(catalogCard, "Blocker");
+                slot.ShowWhenRevealed = Child(catalogCard, "Revealed");
+                slot.RequiredLevel = Child(catalogCard, "RequiredLevel");
+                slot.LevelLabel = Label(slot.RequiredLevel, "Label");
+                Inspector.Defaults(catalogCard);
+                catalogColumn = Engine.NewPrefab("CatalogColumn");
+                for (int i = 0; i < 3; i++)
+                    Child(catalogColumn, i.ToString()).transform.localPosition = new Vector3(0f, -100f * i, 0f);
+                catalogCategory = Engine.NewPrefab("CatalogCategory");
+                catalogCategory.AddComponent<BoxCollider>();
+                catalogCategory.AddComponent<UIButton>();
+                catalogCategory.AddComponent<UIButtonMessage>().functionName = "OnClickCategory";
+                catalogCategory.AddComponent<CardUICategoryReference>().CatIcon = Child(catalogCategory, "Icon").AddComponent<UISprite>();
+                Inspector.Defaults(catalogCategory);
+            }
+            PanelCardCatalog catalog = go.AddComponent<PanelCardCatalog>();
+            catalog.numCardsPerColumn = 3;
+            catalog.CardPrefab = catalogCard;
+            catalog.containerPrefab = catalogColumn;
+            catalog.CategoryPrefab = catalogCategory;
+            GameObject list = Child(go, "CardList");
+            catalog.dragList = list.AddComponent<FastDragList>();
+            catalog.dragList.CellSize = 100;
+            catalog.dragList.TotalWidth = 600;
+            list.AddComponent<DragListCenterOnChild>();
+            catalog.CategoryGrid = Child(go, "Categories").AddComponent<UIGrid>();
+            catalog.LabelNumCards = Label(go, "NumCards");
+            catalog.FullCardLoc = Child(go, "FullCard");
+            GameObject detail = Child(go, "CardDetail");
+            catalog.CardDetail = detail.AddComponent<CardDetailUI>();
+            catalog.CardDetail.AttackInfoObj = Child(detail, "Attack");
+            catalog.CardDetail.AttackLabel = Label(catalog.CardDetail.AttackInfoObj, "Label");
+            catalog.CardDetail.HealthInfoObj = Child(detail, "Health");
+            catalog.CardDetail.HealthLabel = Label(catalog.CardDetail.HealthInfoObj, "Label");
+            catalog.CardDetail.CategorySprite = Child(detail, "Category").AddComponent<UISprite>();
+            catalog.CardDetail.DescriptionLabel = Label(detail, "Description");
+            catalog.NewIndicator = Child(go, "New");
+            catalog.BuyNowButton = Button(go, "ButtonBuyNow", go, "BuyNow");
+            catalog.BuyNowButtonLabel = Label(catalog.BuyNowButton, "Label");
+            catalog.BuyNowButtonIcon = Child(catalog.BuyNowButton, "Icon").AddComponent<UISprite>();
+            catalog.GiftButton = Button(go, "ButtonGift", go, "GiveAsGift");
+            catalog.GiftButtonLabel = Label(catalog.GiftButton, "Label");
+            catalog.GiftButtonIcon = Child(catalog.GiftButton, "Icon").AddComponent<UISprite>();
+            GameObject mode = Child(go, "CheckboxInventoryMode");
+            mode.AddComponent<BoxCollider>();
+            catalog.InventoryModeCheckbox = mode.AddComponent<UICheckbox>();
+            Button(go, "ButtonClose", go, "OnClose");
+        }
 
         public static void ReceiveGiftPanel(PanelReceiveGift panel)
         {

@@ -22,6 +22,7 @@ public class CommandCenterPopUp : MonoBehaviour {
 				bpm.RecievePieMenuButtons(AttackButtonPrefab);
 			
 			bpm.RecievePieMenuButtons(ClanButtonPrefab);
+			bpm.RecievePieMenuButtons(TradeButtonPrefab);
 			
 			// The Facebook button appears in the editor for testing, or otherwise only when logged
 			// in.

@@ -286,7 +286,7 @@ public class TradePublishManager : MonoBehaviour, ISerializable {
 				return d.TradeId == TradeId;
 			});
 			if( idx != -1 ) {
-				data.ReturnCards();
+				PublishedTradeDataPendingRepublish[idx].ReturnCards();
 				PublishedTradeDataPendingRepublish.RemoveAt(idx);
 				PublishedTradeData.RemoveAll((TradeData d) => {
 					return d.TradeId == TradeId;

@@ -75,15 +75,24 @@ public class FriendsJobTests : IDisposable
     }
 
     // A named player in a clan (gift and trade nodes are set up only then), booted on this device.
-    static PlayerManager BootInClan(string prefix)
+    static PlayerManager BootInClan(string prefix, params string[][] members)
+    {
+        ClanLeader(prefix, members);
+        return Servers.Boot();
+    }
+
+    // This device's player, named and leading a public clan that the members join; its login ticket.
+    static string ClanLeader(string prefix, params string[][] members)
     {
         Servers.Fresh(prefix);
         Servers.NewProcess();
         PlayerPrefs.SetString("ticket_live", "");
         string ticket = (string)Call("/GameClient/LoginFromAndroidDevice", null, "{\"AndroidDeviceId\":\"" + Environment.GetEnvironmentVariable("UNITY_DEVICE_ID") + "\"}")["SessionTicket"];
         Call("/GameClient/UpdateUserTitleDisplayName", ticket, "{\"DisplayName\":\"" + prefix + Guid.NewGuid().ToString("N").Substring(0, 6) + "\"}");
-        Call("/Clan/Create", ticket, "{\"ClanName\":\"" + prefix + Guid.NewGuid().ToString("N").Substring(0, 8) + "\",\"InviteMode\":\"Public\"}");
-        return Servers.Boot();
+        string clan = (string)Call("/Clan/Create", ticket, "{\"ClanName\":\"" + prefix + Guid.NewGuid().ToString("N").Substring(0, 8) + "\",\"InviteMode\":\"Public\"}")["ClanId"];
+        foreach (string[] m in members)
+            Call("/Clan/RequestJoin", m[1], "{\"ClanId\":\"" + clan + "\"}");
+        return ticket;
     }
 
     static void Click(string path)
@@ -145,38 +154,83 @@ public class FriendsJobTests : IDisposable
         Assert.True(refs.LoginPanel.activeSelf);
     }
 
-    // What the gift recipient row starts (GiftRecipient.OnGift, PanelCardCatalog.Give): one gun for player id.
-    static OutgoingGiftManager Give(string id)
+    // The card catalogue, opened as the inventory message opens its panel (CardInventory.DisplayCardInventoryUI).
+    static PanelCardCatalog OpenCatalog()
     {
-        OutgoingGiftManager outgoing = GameObject.Find("GiftManager").GetComponent<OutgoingGiftManager>();
-        Assert.True(Servers.RunUntil(() => outgoing.GiftNodeReady), Servers.LogText);
-        outgoing.StartCoroutine(outgoing.SendGifts(id, new Dictionary<CardInfo, int> { { Card("CardStructGun1"), 1 } }));
-        return outgoing;
+        GameObject go = GameObject.Find("PANEL_DYNAMIC").transform.Find("PanelCardCatalog").gameObject;
+        go.SetActive(true);
+        go.SendMessage("ShowInventory", "Shop");
+        Engine.Frame(0.05f);
+        return go.GetComponent<PanelCardCatalog>();
+    }
+
+    // The catalogue's slot showing a card (its image is named after the card).
+    static CatalogCardSlot Slot(PanelCardCatalog catalog, string card)
+    {
+        return Array.Find(catalog.GetComponentsInChildren<CatalogCardSlot>(), s => s.CardImage.spriteName == card);
     }
 
     [Fact]
-    public void J2_GiftReachesTheClanMatesNodeAfterItsPendingEntry()
+    public void E2_CatalogShowsTheLibraryWithTheOwnedCounts()
     {
-        PlayerManager pm = BootInClan("gift-out");
+        Boot("catalog");
+        CardInventory.instance.GiveCard(Card("CardStructGun1"), 2);
+        PanelCardCatalog catalog = OpenCatalog();
+        CatalogCardSlot gun = Slot(catalog, "CardStructGun1"), house = Slot(catalog, "CardStructHouseTech1");
+        Assert.Equal("3", gun.CountLabel.text);
+        Assert.True(house.Blocker.activeSelf);
+        Assert.Equal(CardInventory.instance.NumberOfCards().ToString(), catalog.LabelNumCards.text);
+        Assert.True(UICamera.Click(gun.gameObject));
+        Assert.True(catalog.GiftButton.activeSelf && !catalog.BuyNowButton.activeSelf);
+        Assert.Equal("10", catalog.GiftButtonLabel.text);
+        Assert.False(CardInventory.instance.CardIsNew(Card("CardStructGun1")));
+        Click(Panels + "PanelCardCatalog/ButtonClose");
+        Assert.False(catalog.gameObject.activeSelf);
+    }
+
+    // From the catalogue: the gun's slot, Gift, then the clan mate's row.
+    static void GiftFromCatalog()
+    {
+        OutgoingGiftManager outgoing = GameObject.Find("GiftManager").GetComponent<OutgoingGiftManager>();
+        Assert.True(Servers.RunUntil(() => outgoing.GiftNodeReady), Servers.LogText);
+        Assert.True(UICamera.Click(Slot(OpenCatalog(), "CardStructGun1").gameObject));
+        Click(Panels + "PanelCardCatalog/ButtonGift");
+        Click(Panels + "GiveGiftPanel/List/Grid/GiftRecipient(Clone)/ButtonGift");
+    }
+
+    [Fact]
+    public void J2_CatalogGiftReachesTheClanMatesNodeAfterItsPendingEntry()
+    {
+        string[] b = OtherPlayer("Mate B");
+        PlayerManager pm = BootInClan("gift-out", b);
         GameCurrencyComponent caps = pm.getCurrencyComponent((int)GameCurrencyComponent.CurrencyTypes.CREDITS);
         int before = caps.Amount;
-        string[] b = OtherPlayer("Mate B");
         PubsubNode node = OwnNode(Connect(b), IncomingGiftManager.GetUserGiftNode(b[0]));
         var seen = new List<string>();
         node.ItemUpdateEvent += (n, item, isNew) => seen.Add(item.subject + ":" + item.fromUberId + ":" + item.body);
-        Give(b[0]);
+        GiftFromCatalog();
         Assert.True(Servers.RunUntil(() => seen.Exists(x => x.StartsWith("GIFT:" + UberNet.GetUberId()) && x.Contains("\"CardStructGun1\":1"))), Servers.LogText);
         Assert.StartsWith("PENDING:", seen[0]);
         Assert.Equal(before - 10, caps.Amount);
     }
 
     [Fact]
-    public void J2_GiftToAPlayerWithoutAGiftNodeIsRefused()
+    public void J2_GiftIsRefusedWithoutTheCapsOrTheMatesGiftNode()
     {
-        BootInClan("gift-nonode");
-        Give(OtherPlayer("Nobody")[0]);
-        GameObject dialog = GameObject.Find("Player").GetComponent<UIPanelReferences>().ConfirmDialog;
-        Assert.True(Servers.RunUntil(() => dialog.activeSelf), Servers.LogText);
+        BootInClan("gift-refused", OtherPlayer("Nobody"));
+        UIPanelReferences refs = GameObject.Find("Player").GetComponent<UIPanelReferences>();
+        CardInfo gun = Card("CardStructGun1");
+        gun.GiftPurchaseCost.DeltaAmount = 1000000;
+        try
+        {
+            Assert.True(UICamera.Click(Slot(OpenCatalog(), "CardStructGun1").gameObject));
+            Click(Panels + "PanelCardCatalog/ButtonGift");
+        }
+        finally { gun.GiftPurchaseCost.DeltaAmount = 10; }
+        Assert.True(refs.PanelBuyCredits.activeSelf);
+        Assert.False(refs.GiveGiftPanel.gameObject.activeSelf);
+        GiftFromCatalog();
+        Assert.True(Servers.RunUntil(() => refs.ConfirmDialog.activeSelf), Servers.LogText);
     }
 
     [Fact]
@@ -252,17 +306,36 @@ public class FriendsJobTests : IDisposable
         Assert.DoesNotContain("COMPLETED:t1", posts);
     }
 
-    // What the trade panel's Publish sends (PanelTradePublish.OnTryPublishTrade): a gun offered for a house.
-    static TradeData Publish(TradePublishManager trades)
+    // What letting a hand card go over one of the trade panel's lists sends (CardBaseUsage, on release over a UI target).
+    // The lift itself cannot be played here: with no UI camera, a lifted hand card is behind the scene's camera.
+    static void DropOn(string card, CardScrollList list)
     {
-        Assert.True(Servers.RunUntil(() => trades.TradeNodeReady), Servers.LogText);
-        CardInventory.instance.GiveCard(Card("CardStructGun1"));
-        var trade = new TradeData();
-        trade.OfferedCards["CardStructGun1"] = 1;
-        trade.DesiredCards["CardStructHouseTech1"] = 1;
-        Assert.True(trades.TryPublishTrade(trade));
-        Assert.False(trades.TryPublishTrade(trade));
-        return trade;
+        Engine.Frame(0.05f);
+        GameObject go = GameObject.Find("PanelCardHandUI/CardList/" + card);
+        Assert.True(go != null, Servers.LogText);
+        CardBaseUsage usage = go.GetComponent<CardBaseUsage>();
+        Assert.True(list.CanAcceptCard(usage));
+        usage.IncrementCardUsage();
+        list.gameObject.SendMessage("UseCardOn", usage);
+        Assert.False(usage.CardInUse);
+    }
+
+    // From the command center's trade button: the one gun owned offered (at most once) for a house, then Publish.
+    static PanelTradePublish Publish()
+    {
+        Click("CommandCenter(Clone)");
+        Click("PieTrade(Clone)");
+        PanelTradePublish panel = GameObject.Find("Player").GetComponent<UIPanelReferences>().TradePublishPanel;
+        Assert.True(Servers.RunUntil(() => panel.OfferButton.isEnabled), Servers.LogText);
+        DropOn("CardStructGun1", panel.OfferList);
+        DropOn("CardStructGun1", panel.OfferList);
+        Assert.Equal(1, panel.OfferList.NumCard(Card("CardStructGun1")));
+        Assert.False(panel.SendButton.isEnabled);
+        Click(Panels + "TradePublishPanel/ButtonRequest");
+        DropOn("CardStructHouseTech1", panel.RequestList);
+        Assert.True(panel.SendButton.isEnabled);
+        Click(Panels + "TradePublishPanel/ButtonSend");
+        return panel;
     }
 
     [Fact]
@@ -271,19 +344,21 @@ public class FriendsJobTests : IDisposable
         BootInClan("trade-publish");
         TradePublishManager trades = GameObject.Find("TradeManager").GetComponent<TradePublishManager>();
         int guns = CardInventory.instance.GetCardCount(Card("CardStructGun1")), houses = CardInventory.instance.GetCardCount(Card("CardStructHouseTech1"));
-        TradeData trade = Publish(trades);
-        Assert.Equal(guns, CardInventory.instance.GetCardCount(Card("CardStructGun1")));
+        Publish();
+        Assert.Equal(1, trades.NumOfferedTrades);
+        Assert.Equal(guns - 1, CardInventory.instance.GetCardCount(Card("CardStructGun1")));
 
         // B sees it on A's node, then posts the completion as TradeBrowsingManager.PostCompletion does.
         string[] b = OtherPlayer("Taker B");
         LanritroXMPP other = Connect(b);
         PubsubNode node = other.PubSubManager.GetNode(TradePublishManager.GetUserTradeNode(UberNet.GetUberId()));
         var seen = new List<string>();
-        node.ItemUpdateEvent += (n, item, isNew) => seen.Add(item.subject);
+        node.ItemUpdateEvent += (n, item, isNew) => seen.Add(item.subject + ":" + item.body);
         Assert.True(Done(node.SubscribeCoroutine(other.CoroutineHost)), Servers.LogText);
         node.GetItemList();
-        Assert.True(Servers.RunUntil(() => seen.Contains("TRADE")), Servers.LogText);
-        node.PostMessage(b[2], b[0], "COMPLETED", trade.TradeId, "done" + b[0]);
+        Assert.True(Servers.RunUntil(() => seen.Exists(x => x.StartsWith("TRADE:"))), Servers.LogText);
+        Assert.Contains("\"Desired\":{\"CardStructHouseTech1\":1}", seen.Find(x => x.StartsWith("TRADE:")));
+        node.PostMessage(b[2], b[0], "COMPLETED", trades.GetTrade(0).TradeId, "done" + b[0]);
 
         Assert.True(Servers.RunUntil(() => CardInventory.instance.GetCardCount(Card("CardStructHouseTech1")) == houses + 1), Servers.LogText);
         Assert.Equal(0, trades.NumOfferedTrades);
@@ -295,9 +370,30 @@ public class FriendsJobTests : IDisposable
         BootInClan("trade-cancel");
         TradePublishManager trades = GameObject.Find("TradeManager").GetComponent<TradePublishManager>();
         int guns = CardInventory.instance.GetCardCount(Card("CardStructGun1"));
-        TradeData trade = Publish(trades);
-        Assert.True(Servers.RunUntil(() => { trades.CancelTrade(trade.TradeId); return trades.IsCancelling(trade); }), Servers.LogText);
+        PanelTradePublish panel = Publish();
+        // Cancel (the same button, now on the published trade) takes once the trade is back from the node.
+        Assert.True(Servers.RunUntil(() => { Commands.Run("click " + Panels + "TradePublishPanel/ButtonSend"); return !panel.SendButton.isEnabled; }), Servers.LogText);
         Assert.True(Servers.RunUntil(() => trades.NumOfferedTrades == 0), Servers.LogText);
+        Assert.Equal(guns, CardInventory.instance.GetCardCount(Card("CardStructGun1")));
+    }
+
+    [Fact]
+    public void J4_SavedTradeMissingFromTheNodeIsCancelledBeforeItsRepublish()
+    {
+        // A save holding a published trade (a gun for a house) whose item is not on the player's trade node.
+        string ticket = ClanLeader("trade-republish");
+        Call("/GameClient/UserCustomData", ticket, Prefabs.StartingBase.Replace("\"PublishedTradeData\": []",
+            "\"PublishedTradeData\": [ { \"TradeId\": \"t9\", \"DesiredCards\": { \"CardStructHouseTech1\": 1 }, \"OfferedCards\": { \"CardStructGun1\": 1 } } ]"));
+        Servers.Boot();
+        TradePublishManager trades = GameObject.Find("TradeManager").GetComponent<TradePublishManager>();
+        int guns = CardInventory.instance.GetCardCount(Card("CardStructGun1"));
+        Click("CommandCenter(Clone)");
+        Click("PieTrade(Clone)");
+        PanelTradePublish panel = GameObject.Find("Player").GetComponent<UIPanelReferences>().TradePublishPanel;
+        Assert.True(Servers.RunUntil(() => panel.SendButton.isEnabled), Servers.LogText);
+        Assert.Equal("t9", trades.GetTrade(0).TradeId);
+        Click(Panels + "TradePublishPanel/ButtonSend");
+        Assert.Equal(0, trades.NumOfferedTrades);
         Assert.Equal(guns + 1, CardInventory.instance.GetCardCount(Card("CardStructGun1")));
     }
 
