@@ -397,6 +397,19 @@ public class FriendsJobTests : IDisposable
         Assert.Equal(guns + 1, CardInventory.instance.GetCardCount(Card("CardStructGun1")));
     }
 
+    // The next start finds the nodes the first one made among the player's own (owner affiliations).
+    [Fact]
+    public void GiftAndTradeNodesAreFoundAgainAtTheNextStart()
+    {
+        BootInClan("nodes-again");
+        Assert.True(Servers.RunUntil(() => GameObject.Find("TradeManager").GetComponent<TradePublishManager>().TradeNodeReady), Servers.LogText);
+        Engine.Reset();
+        Servers.NewProcess();
+        Servers.Boot();
+        Assert.True(Servers.RunUntil(() => GameObject.Find("TradeManager").GetComponent<TradePublishManager>().TradeNodeReady
+            && GameObject.Find("GiftManager").GetComponent<IncomingGiftManager>().GiftNodeReady), Servers.LogText);
+    }
+
     [Fact]
     public void GiftAndTradeNodesWaitForAClan()
     {

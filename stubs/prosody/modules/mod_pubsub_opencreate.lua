@@ -1,4 +1,4 @@
--- Stand-in server fix for the game's XMPP client: ordinary users may create pubsub nodes (clan, gift and trade nodes; Prosody 0.12 lets only admins) and retract items on open-publish nodes.
+-- Stand-in server fix for the game's XMPP client: ordinary users may create pubsub nodes (clan, gift and trade nodes; Prosody 0.12 lets only admins) retract items on open-publish nodes, and learn their own affiliations.
 local service = module:depends("pubsub").service;
 
 local capabilities = {};
@@ -21,3 +21,22 @@ function service:may(node, actor, action)
 	end
 	return may(self, node, actor, action);
 end
+
+-- A user's own affiliations across all nodes (XEP-0060 5.7, which Prosody 0.12 leaves unanswered): the game finds the nodes it owns by them.
+local st = require "util.stanza";
+local jid_bare = require "util.jid".bare;
+module:hook("iq-get/host/http://jabber.org/protocol/pubsub:pubsub", function (event)
+	local origin, stanza = event.origin, event.stanza;
+	if not stanza.tags[1]:get_child("affiliations") then
+		return;
+	end
+	local actor = jid_bare(stanza.attr.from);
+	local reply = st.reply(stanza):tag("pubsub", { xmlns = "http://jabber.org/protocol/pubsub" }):tag("affiliations");
+	for node, node_obj in pairs(service.nodes) do
+		if node_obj.affiliations[actor] then
+			reply:tag("affiliation", { node = node, affiliation = node_obj.affiliations[actor] }):up();
+		end
+	end
+	origin.send(reply);
+	return true;
+end, 10);
