@@ -1,4 +1,4 @@
--- Stand-in server fix for the game's XMPP client: ordinary users may create pubsub nodes (clan, gift and trade nodes; Prosody 0.12 lets only admins) retract items on open-publish nodes, and learn their own affiliations.
+-- Stand-in server fix for the game's XMPP client: ordinary users may create pubsub nodes (clan, gift and trade nodes; Prosody 0.12 lets only admins), retract items on open-publish nodes, and learn their own affiliations.
 local service = module:depends("pubsub").service;
 
 local capabilities = {};
