@@ -1,0 +1,232 @@
+// Scene "Base", battle area (issues 11 B3, 13 F6-F7): the attackers' approach tiles with their spawner and path nodes, units that walk, detect and fire, buildings that can fall and be looted (blank art).
+using System.Collections.Generic;
+using UnityEngine;
+using Regex = System.Text.RegularExpressions.Regex;
+
+public static partial class BaseScene
+{
+    // The approach strip west of the base (the main grid, x and z -200..200): two columns of 40-unit tiles
+    // (x -230 beside the base, x -270 outside; they block no grid cell), rows z 40, 0, -40.
+    static readonly Vector3[] btTilePositions =
+    {
+        new Vector3(-230f, 0f, 40f), new Vector3(-230f, 0f, 0f), new Vector3(-230f, 0f, -40f),
+        new Vector3(-270f, 0f, 40f), new Vector3(-270f, 0f, 0f), new Vector3(-270f, 0f, -40f),
+    };
+
+    // The starting path in the save's encoding (ApproachTileManager.EncodeTiles): the middle row, from the edge to the base.
+    const string BtStartingTiles = "0A20";
+
+    static partial void Battle()
+    {
+        if (btSpawner == null)
+            BtPrefabs();
+        PlayerManager pm = PlayerObject.GetComponent<PlayerManager>();
+
+        // The base the tiles lead to (the main grid's area), and the minimap toggle, which ApproachTile also counts as the base.
+        GameObject baseArea = Root("PlaceableGridBase");
+        BoxCollider baseBox = baseArea.AddComponent<BoxCollider>();
+        baseBox.size = new Vector3(400f, 1f, 400f);
+        baseBox.isTrigger = true;
+        GameObject toggle = roots.Find(r => r.name == "ConstructionToggle");
+        if (toggle.GetComponent<Collider>() == null)
+            toggle.AddComponent<BoxCollider>();
+
+        ApproachTileManager tiles = Root("ApproachTiles").AddComponent<ApproachTileManager>();
+        tiles.SpawnerPrefab = btSpawner;
+        tiles.PathNodePrefab = btPathNode;
+        Child(tiles.gameObject, "Navigation");
+        for (int i = 0; i < btTilePositions.Length; i++)
+            BtTile(tiles.gameObject, "Tile" + i, btTilePositions[i]);
+        pm.tileManagers = new[] { tiles };
+
+        // Each theme dresses the tiles: one setting per tile type (blank meshes).
+        ThemeManager themes = roots.Find(r => r.name == "ThemeManager").GetComponent<ThemeManager>();
+        themes.TileManagers = new[] { tiles.gameObject };
+        foreach (ThemeManager.ThemeEnvironment theme in themes.Themes)
+        {
+            theme.TileSettings = new ApproachTileManager.TileSetting[(int)ApproachTileManager.TileTypes.MAX];
+            for (int i = 0; i < theme.TileSettings.Length; i++)
+            {
+                ApproachTileManager.TileSetting.TileOption option = new ApproachTileManager.TileSetting.TileOption { mesh = new Mesh(), materials = new Material[0] };
+                theme.TileSettings[i] = new ApproachTileManager.TileSetting { Options = new[] { option } };
+            }
+        }
+
+        // A new base and the campaign base carry the starting path and their buildings stand where their grid cells are;
+        // the campaign's storage holds lost-and-found tickets and its command center a card to loot.
+        pm.StartingBaseTemplate = new TextAsset(BtLayout(pm.StartingBaseTemplate.text));
+        foreach (NPCBaseManager.BaseData npc in Prefabs.NPCBases)
+        {
+            if (npc.BaseFile.text.Contains("EncodedTiles"))
+                continue;
+            string name = npc.BaseFile.name;
+            npc.BaseFile = new TextAsset(BtLayout(npc.BaseFile.text)
+                .Replace("\"BuildingPlacement\": { \"GridX\": 12, \"GridZ\": 18", "\"CurrencyStorage_WOOD\": { \"SinglePlayerTickets\": 100 }, \"BuildingPlacement\": { \"GridX\": 12, \"GridZ\": 18")
+                .Replace("\"BuildingPlacement\": { \"GridX\": 18, \"GridZ\": 18", "\"BuildingLoot\": { \"Cards\": [ \"" + cdTicketCard.name + "\" ], \"I\": 0 }, \"BuildingPlacement\": { \"GridX\": 18, \"GridZ\": 18"));
+            npc.BaseFile.name = name;
+        }
+
+        // Loot thresholds for the defender's shields: what is left of the lootable tickets.
+        AttackingArmyManager army = roots.Find(r => r.name == "AttackingPlayer").GetComponent<AttackingArmyManager>();
+        army.ShieldValues = new[]
+        {
+            new AttackingArmyManager.ShieldValue { percentActivation = 0.9, hours = 1 },
+            new AttackingArmyManager.ShieldValue { percentActivation = 0.5, hours = 4 },
+            new AttackingArmyManager.ShieldValue { percentActivation = 0.2, hours = 12 },
+        };
+    }
+
+    static string BtLayout(string layout)
+    {
+        return BtPlaced(layout).Replace("\"TileManagers\": []", "\"TileManagers\": [ { \"EncodedTiles\": \"" + BtStartingTiles + "\" } ]");
+    }
+
+    // A layout's buildings saved at the origin are put where BuildGrid.GetGridPosition puts their cells on the main grid
+    // (40 cells of 10 units from -200), as a save made in the game holds them.
+    static string BtPlaced(string layout)
+    {
+        string[] names = Regex.Match(layout, "\"BuildingPrefabs\": \\[([^\\]]*)\\]").Groups[1].Value.Replace("\"", "").Replace(" ", "").Split(',');
+        return Regex.Replace(layout,
+            "\"px\": 0, \"py\": 0, \"pz\": 0(?<rest>[^}]*\\} \\}, \"BuildingPlacement\": \\{ \"GridX\": (?<x>\\d+), \"GridZ\": (?<z>\\d+), \"rotations\": (?<r>\\d+))",
+            m =>
+            {
+                // The n-th instance is of the n-th prefab named in BuildingPrefabs.
+                int n = Regex.Matches(layout.Substring(0, m.Index), "\"BuildingInfo\"").Count - 1;
+                BuildingPlacement b = ((GameObject)Resources.Load(names[n])).GetComponent<BuildingPlacement>();
+                bool turned = int.Parse(m.Groups["r"].Value) % 2 == 1;
+                float x = (int.Parse(m.Groups["x"].Value) + (turned ? b.Height : b.Width) / 2f) * 10f - 200f;
+                float z = (int.Parse(m.Groups["z"].Value) + (turned ? b.Width : b.Height) / 2f) * 10f - 200f;
+                return "\"px\": " + x.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", \"py\": 0, \"pz\": "
+                    + z.ToString(System.Globalization.CultureInfo.InvariantCulture) + m.Groups["rest"].Value;
+            });
+    }
+
+    // A path tile: a flat 40-unit collider (its size is the neighbour distance), a grid blocker while it is a path,
+    // the flipping mesh and its cue.
+    static void BtTile(GameObject parent, string name, Vector3 position)
+    {
+        GameObject go = Child(parent, name);
+        go.transform.position = position;
+        go.AddComponent<BoxCollider>().size = new Vector3(40f, 0.1f, 40f);
+        go.AddComponent<BuildGridBlocker>().enabled = false;
+        go.AddComponent<AudioSource>();
+        go.AddComponent<AudioCue>();
+        GameObject mesh = Child(go, "Mesh");
+        mesh.AddComponent<MeshFilter>();
+        mesh.AddComponent<MeshRenderer>();
+        mesh.AddComponent<Animation>();
+        go.AddComponent<ApproachTile>();
+    }
+
+    static GameObject btSpawner, btPathNode, btHealthBar, btDeckCard;
+
+    // Made once per process, as the prefabs are.
+    static void BtPrefabs()
+    {
+        // A path node: the trigger a walking unit touches to go on to the next one.
+        btPathNode = Engine.NewPrefab("PathNode");
+        BoxCollider node = btPathNode.AddComponent<BoxCollider>();
+        node.size = new Vector3(10f, 10f, 10f);
+        node.isTrigger = true;
+
+        // A played unit card waiting in the spawner's deck: its name.
+        btDeckCard = Engine.NewPrefab("SpawnDeckCard");
+        btDeckCard.AddComponent<CardUIPartsReference>().CardName = Label(btDeckCard, "CardName");
+
+        btHealthBar = Engine.NewPrefab("HealthBar");
+        btHealthBar.AddComponent<UISlider>();
+        btHealthBar.AddComponent<UIFollowTarget>();
+        Label(btHealthBar, "Level");
+
+        // Every unit a card spawns can walk the path, find buildings, fire and be hit.
+        List<GameObject> units = new List<GameObject>();
+        foreach (GameObject card in (GameObject[])Resources.LoadAll("", typeof(GameObject)))
+        {
+            CardSpawnUnit spawn = card.GetComponent<CardSpawnUnit>();
+            if (spawn == null || spawn.SpawnPrefab == null)
+                continue;
+            // Its face in the hand (a card made before the hand's face existed has none) and in the spawner's deck.
+            CdHandCard(spawn.Info);
+            if (spawn.Info.SpawnDeckUIPrefab == null)
+                spawn.Info.SpawnDeckUIPrefab = btDeckCard;
+            if (!units.Contains(spawn.SpawnPrefab))
+            {
+                units.Add(spawn.SpawnPrefab);
+                BtUnit(spawn.SpawnPrefab);
+            }
+        }
+
+        // The spawner stands on the path's last tile; units come out a unit above the ground.
+        btSpawner = Engine.NewPrefab("Spawner");
+        GameObject point = Child(btSpawner, "GroundSpawner");
+        point.transform.localPosition = new Vector3(0f, 1f, 0f);
+        point.tag = "EnemySpawnPoint";
+        BoxCollider area = point.AddComponent<BoxCollider>();
+        area.size = new Vector3(10f, 2f, 10f);
+        area.isTrigger = true;
+        point.AddComponent<MeshRenderer>();
+        AttackerSpawnPoint spawner = point.AddComponent<AttackerSpawnPoint>();
+        spawner.ThingsToSpawn = units.ToArray();
+        spawner.SpawnDeck = Child(point, "SpawnDeck");
+        spawner.SpawnTarget = Child(point, "SpawnTarget");
+        spawner.cardShield = Child(point, "CardShield");
+        Inspector.Defaults(btSpawner);
+
+        // Buildings: tagged for the attackers' AI, a health bar when hit, experience when they fall;
+        // the command center can hold cards to loot, the ticket storage tickets.
+        foreach (GameObject b in PlayerObject.GetComponent<PlayerManager>().AllSaveableBuildingPrefabs)
+        {
+            if (b.GetComponent<Attackable>() == null)
+                continue;
+            b.tag = "Building";
+            b.GetComponent<Attackable>().HealthBarPrefab = btHealthBar;
+            BuildingInfo info = b.GetComponent<BuildingInfo>();
+            if (info.DestroyedXp == null || info.DestroyedXp.Length == 0)
+                info.DestroyedXp = new[] { 10, 20, 30 };
+        }
+        Prefabs.Buildings[0].AddComponent<BuildingLoot>().SpecificCards = new List<CardInfo>();
+        CurrencyStorage storage = Prefabs.Buildings[1].AddComponent<CurrencyStorage>();
+        storage.CurrencyType = GameCurrencyComponent.CurrencyTypes.WOOD;
+        storage.Amount = new[] { 1000, 2000, 3000 };
+    }
+
+    // A unit: a body pushed by its rigidbody, the path follower with its movers, the building AI once the path ends,
+    // a detection sphere, an instant-hit gun and health.
+    static void BtUnit(GameObject unit)
+    {
+        Rigidbody body = unit.AddComponent<Rigidbody>();
+        body.useGravity = false;
+        unit.AddComponent<SphereCollider>();
+        UnitAttackable health = unit.AddComponent<UnitAttackable>();
+        health.MaxHealthAtLevel = new[] { 100f, 150f, 200f };
+        health.HealthBarPrefab = btHealthBar;
+        WeaponInstantHit gun = unit.AddComponent<WeaponInstantHit>();
+        gun.DamageLevels = new[] { 100f, 150f, 200f };
+        gun.AttackDelayLevels = new[] { 0.5f, 0.5f, 0.5f };
+        gun.ValidTargetLayers = -1;
+        unit.GetComponent<UnitInfo>().PrimaryWeapon = gun;
+        BuildingAttackerAI ai = unit.AddComponent<BuildingAttackerAI>();
+        ai.AttackableTags = new[] { "Building" };
+        ai.ControlledObject = unit;
+        ai.enabled = false;
+        MoveDirectlyToPos toNode = unit.AddComponent<MoveDirectlyToPos>();
+        toNode.speed = 20;
+        toNode.turnSpeed = 10;
+        toNode.enabled = false;
+        MoveDirectlyToTarget toTarget = unit.AddComponent<MoveDirectlyToTarget>();
+        toTarget.speed = 20;
+        toTarget.turnSpeed = 10;
+        toTarget.enabled = false;
+        PathFollowerAI path = unit.AddComponent<PathFollowerAI>();
+        path.ControlledObject = unit;
+        path.AIToEnableOnFinish = ai;
+        GameObject detection = Child(unit, "Detection");
+        SphereCollider range = detection.AddComponent<SphereCollider>();
+        range.isTrigger = true;
+        EnemyDetection detect = detection.AddComponent<EnemyDetection>();
+        detect.RangeLevels = new[] { 30, 30, 30 };
+        detect.InnerRangeLevels = new[] { 0, 0, 0 };
+        detect.DetectingUnit = unit;
+        Inspector.Defaults(unit);
+    }
+}

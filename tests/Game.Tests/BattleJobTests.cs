@@ -1,0 +1,200 @@
+using UnityEngine;
+using Xunit;
+
+// Issues 11 (B3's path tiles) and 13 (F6 battle, F7 live upload), from the player's input in the start's scene.
+public class BattleJobTests
+{
+    static UIPanelReferences Refs { get { return GameObject.Find("Player").GetComponent<UIPanelReferences>(); } }
+
+    static void Until(System.Func<bool> done, float seconds = 20f)
+    {
+        Assert.True(Servers.RunUntil(done, seconds), Servers.LogText);
+    }
+
+    static PlayerManager NewPlayer(string device)
+    {
+        Servers.Fresh(device);
+        Servers.NewProcess();
+        return Servers.Boot();
+    }
+
+    static ApproachTile Tile(int i) { return GameObject.Find("ApproachTiles/Tile" + i).GetComponent<ApproachTile>(); }
+
+    // The player's own save as the server holds it.
+    static string ServerSave()
+    {
+        UberNet.LoadedGameData data = new UberNet.LoadedGameData();
+        UberNet.CoroutineHost.StartCoroutine(UberNet.LoadGame(data));
+        Until(() => data.SaveData != null || data.bFailed);
+        return data.SaveData.Replace(" ", "");
+    }
+
+    [Fact]
+    public void B3_EditModeTileClickExtendsThePathAndLeavingSavesIt()
+    {
+        NewPlayer("b3");
+        // The starting path: the middle row from the edge (Tile4) to the base (Tile1), a spawner on Tile4.
+        Assert.True(Tile(1).PathMode && Tile(4).PathMode && Tile(4).IsSpawner);
+        Until(() => ServerSave().Contains("\"EncodedTiles\":\"0A20\""));
+        // Outside edit mode a click does nothing.
+        Commands.Run("click ApproachTiles/Tile3");
+        Assert.False(Tile(3).PathMode);
+        Commands.Run("click ToggleIconEditMode(Clone)");
+        Commands.Run("click ApproachTiles/Tile3");
+        Assert.True(Tile(3).PathMode && Tile(3).IsSpawner && !Tile(4).IsSpawner);
+        Commands.Run("click ToggleIconNormal(Clone)");
+        Until(() => ServerSave().Contains("\"EncodedTiles\":\"0A340\""));
+        AttackerSpawnPoint spawner = GameObject.Find("ApproachTiles/Navigation").GetComponentInChildren<AttackerSpawnPoint>();
+        Assert.Equal(Tile(3).gameObject, spawner.OwningTile);
+        Assert.Equal(3, spawner.PathNodes.Count);
+    }
+
+    [Fact]
+    public void B3_CuttingThePathClearsTheCutOffPartAndAnOverlapKeepsEditMode()
+    {
+        NewPlayer("b3cut");
+        ConstructionToggle toggle = GameObject.Find("ConstructionToggle").GetComponent<ConstructionToggle>();
+        Commands.Run("click ToggleIconEditMode(Clone)");
+        Commands.Run("click ApproachTiles/Tile3");
+        // Taking out the middle tile leaves Tile3 cut off from the base: it goes too; Tile1 is the spawner now.
+        Commands.Run("click ApproachTiles/Tile4");
+        Assert.False(Tile(4).PathMode || Tile(3).PathMode);
+        Assert.True(Tile(1).IsSpawner);
+        // A building left on another: leaving is refused with the reason shown, until it is moved back.
+        GameObject storage = GameObject.Find("WoodStorage1(Clone)");
+        Vector3 home = storage.transform.position;
+        storage.transform.position = GameObject.Find("HouseTech1(Clone)").transform.position;
+        Commands.Run("click ToggleIconNormal(Clone)");
+        Assert.True(toggle.IsEditMode());
+        Assert.Equal("BuildingPlacementOverlap", Refs.ConstructionFailurePanel.labels[0].text);
+        Assert.True(Refs.ConstructionFailurePanel.gameObject.activeSelf);
+        storage.transform.position = home;
+        Commands.Run("click ToggleIconNormal(Clone)");
+        Assert.False(toggle.IsEditMode() || Refs.ConstructionFailurePanel.gameObject.activeSelf);
+    }
+
+    // Frames of a tenth of a second (units walk 2 units a frame) until the condition holds.
+    static void Battle(System.Func<bool> done, float seconds = 60f)
+    {
+        for (float t = 0f; !done(); t += 0.1f)
+        {
+            Assert.True(t < seconds, Servers.LogText);
+            Engine.Frame(0.1f);
+        }
+    }
+
+    static AttackingArmyManager Army { get { return GameObject.Find("AttackingPlayer").GetComponent<AttackingArmyManager>(); } }
+
+    // A player with a unit card and a card vault's limit starts the campaign attack from the battle menu.
+    static PlayerManager NpcAttackWithASoldier(string device)
+    {
+        PlayerManager pm = NewPlayer(device);
+        CardInventory.instance.GiveCard(CardLibrary.StringToCardChecked("CardTechSoldier1Mastered0"), 1);
+        CardInventory.instance.CardMaximum = 10;
+        Commands.Run("click ButtonBattle");
+        Engine.Frame(0.05f);
+        Commands.Run("click ButtonAttackNPC");
+        Until(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.ATTACKING && Refs.PanelAttack.activeSelf);
+        Engine.Frame(0.05f);
+        return pm;
+    }
+
+    [Fact]
+    public void F6_SoldierFromTheSpawnerWalksThePathDestroysTheBaseAndLoots()
+    {
+        PlayerManager pm = NpcAttackWithASoldier("f6");
+        AttackerSpawnPoint spawner = Army.SelectedSpawner.GetComponent<AttackerSpawnPoint>();
+        Assert.Equal(new Vector3(-270f, 1f, 0f), spawner.transform.position);
+        Commands.Run("click PanelCardHandUI/CardList/CardTechSoldier1Mastered0");
+        Battle(() => Army.ActiveDeployedUnits.Count == 1);
+        GameObject unit = Army.ActiveDeployedUnits[0];
+        Assert.Equal(1, StatManager.GetStatValueStatic(GameStat.EStats.UnitsBuilt));
+        // Past the path's last node (the base's edge) the unit's building AI takes over.
+        Battle(() => unit.transform.position.x > -210f);
+        Assert.True(unit.GetComponent<BuildingAttackerAI>().enabled);
+        Battle(() => Refs.CombatSummary.activeSelf);
+        Assert.True(Army.AttackData.AllCriticalBuildingsDestroyed);
+        Assert.True(GameObject.Find("CommandCenter(Clone)").GetComponent<BuildingInfo>().IsDead());
+        // The storage fell first (the nearest): its lost-and-found tickets are the loot, and the command center's card;
+        // both are brought home.
+        Assert.True(GameObject.Find("WoodStorage1(Clone)").GetComponent<BuildingInfo>().IsDead());
+        int loot = pm.getCurrencyComponent(0).AttackResourcesGained;
+        Assert.Equal(100, loot);
+        Assert.Single(Army.AttackData.LootedBuilding);
+        Commands.Run("click ButtonSummaryClose");
+        Until(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.NORMAL && !PlayerManager.IsLoading && !PanelBlockingDialog.IsOpen());
+        Assert.Equal(loot, pm.getCurrencyComponent(0).Amount);
+        Assert.Equal(1, CardInventory.instance.GetCardCount(CardLibrary.StringToCardChecked("CardGrantTickets1")));
+    }
+
+    [Fact]
+    public void F6_AtTheBattlesCardLimitTheUnitCardStaysInTheHand()
+    {
+        NpcAttackWithASoldier("f6lim");
+        CardInventory.instance.CardMaximum = 0;
+        Commands.Run("click PanelCardHandUI/CardList/CardTechSoldier1Mastered0");
+        for (int i = 0; i < 30; i++)
+            Engine.Frame(0.1f);
+        Assert.Empty(Army.ActiveDeployedUnits);
+        Assert.Equal(1, CardInventory.instance.GetCardCount(CardLibrary.StringToCardChecked("CardTechSoldier1Mastered0")));
+    }
+
+    static System.Collections.IEnumerator Then(System.Collections.IEnumerator first, System.Action next)
+    {
+        yield return UberNet.CoroutineHost.StartCoroutine(first);
+        next();
+    }
+
+    static void Run(System.Collections.IEnumerator routine)
+    {
+        bool done = false;
+        UberNet.CoroutineHost.StartCoroutine(Then(routine, () => done = true));
+        Until(() => done && UberNet.performingSaveCount == 0);
+    }
+
+    // What the server holds for another player, and that player's shields.
+    static string ServerData(string id)
+    {
+        UberNet.LoadedGameData data = new UberNet.LoadedGameData();
+        Run(UberNet.GetObservedPlayerData(id, data));
+        return data.SaveData;
+    }
+
+    static int ServerShields(string id)
+    {
+        var shields = new System.Collections.Generic.List<UberNet.ShieldInfo>();
+        Run(UberNet.GetShields(shields, id));
+        return shields.Count;
+    }
+
+    [Fact]
+    public void F7_LiveUploadReachesTheDefenderAndLootGrantsItAShield()
+    {
+        // A defender with tickets in store, saved on the server.
+        PlayerManager pm = NewPlayer("f7def");
+        string defender = UberNet.GetUberId();
+        pm.SendMessage("ModifyCurrency", new ModifyCurrencyParam(GameCurrencyComponent.CurrencyTypes.WOOD, 10000, "Test"));
+        pm.Save();
+        Until(() => UberNet.performingSaveCount == 0 && ServerData(defender).Contains("\"Amount\":10000"));
+        // Its attacker takes revenge (F4), with a soldier card.
+        pm = NewPlayer("f7att");
+        string attacker = UberNet.GetUberId();
+        Run(UberNet.UpdateDisplayName("Atk" + attacker.Substring(0, 6)));
+        CardInventory.instance.GiveCard(CardLibrary.StringToCardChecked("CardTechSoldier1Mastered0"), 1);
+        CardInventory.instance.CardMaximum = 10;
+        Refs.AttackList.RevengeAttack(new SavedDefenseData.DefenseData { LanritroId = defender, DisplayName = "Def" });
+        Until(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.ATTACKING && Refs.PanelAttack.activeSelf);
+        Engine.Frame(0.05f);
+        Assert.Equal(0, ServerShields(defender));
+        Commands.Run("click PanelCardHandUI/CardList/CardTechSoldier1Mastered0");
+        // The card played is uploaded a second later: the attacker's AttackData and the defender's live entry.
+        Battle(() => Army.ActiveDeployedUnits.Count == 1);
+        Until(() => ServerData(attacker).Replace(" ", "").Contains("\"usedcards\":{\"CardTechSoldier1Mastered0\":1}") && ServerData(defender).Contains("3rdParty_" + attacker));
+        Assert.False(Army.AttackTerminationInProgress);
+        // Hits on the storage take its tickets: the first loot threshold shields the defender.
+        Attackable storage = GameObject.Find("WoodStorage1(Clone)").GetComponent<Attackable>();
+        Battle(() => storage.CurrentHealth < storage.MaxHealth);
+        Until(() => ServerShields(defender) > 0);
+        Assert.False(Army.AttackTerminationInProgress);
+    }
+}
