@@ -84,7 +84,9 @@ public static class Prefabs
         return new NPCBaseManager.BaseData { BaseFile = file, BaseName = name, Portrait = new Texture2D(1, 1) };
     }
 
-    // The new player's base, in the save's own format: the managers' empty state and a few buildings on the main grid.
+    // The new player's base, in the save's own format: the managers' empty state, a two-tile attackers' path (the middle row
+    // of Scene.Battle's tiles, from the edge to the base, in ApproachTileManager.EncodeTiles' encoding) and a few
+    // buildings on the main grid.
     public static string StartingBase
     {
         get
@@ -94,7 +96,7 @@ public static class Prefabs
                 stats += (stats.Length > 0 ? ", " : "") + "\"" + stat + "\": { \"amount\": 0 }";
             return @"{ ""Data"": { ""Player"": {
     ""CurrencyComponents"": [ { ""Amount"": 0 }, { ""Amount"": 1000 } ],
-    ""TileManagers"": [],
+    ""TileManagers"": [ { ""EncodedTiles"": ""0A20"" } ],
     ""Transactions"": { ""NONE"": [], ""IOS"": [], ""ANDROID"": [], ""UBER"": [], ""missed"": 0, ""UberTimes"": [], ""PurchaseList"": [] },
     ""StatManager"": { " + stats + @" },
     ""QuestManager"": { ""SentChat"": { ""C"": 0 }, ""BuildTower"": { ""C"": 0 } },
@@ -113,10 +115,10 @@ public static class Prefabs
     ""NPCBaseManager"": { ""NPCBase0"": { ""lb"": [] } },
     ""BuildingPrefabs"": [ ""CommandCenter"", ""WoodStorage1"", ""TowerGun1"", ""HouseTech1"" ],
     ""BuildingInstances"": [
-        { ""BuildingInfo"": " + Built + @", ""BuildingPlacement"": { ""GridX"": 18, ""GridZ"": 18, ""rotations"": 0, ""GridName"": ""BuildGridMain"", ""TaskRefId"": 2 } },
-        { ""BuildingInfo"": " + Built + @", ""BuildingPlacement"": { ""GridX"": 12, ""GridZ"": 18, ""rotations"": 0, ""GridName"": ""BuildGridMain"", ""TaskRefId"": 3 } },
-        { ""BuildingInfo"": " + Built + @", ""BuildingPlacement"": { ""GridX"": 24, ""GridZ"": 24, ""rotations"": 0, ""GridName"": ""BuildGridMain"", ""TaskRefId"": 4 } },
-        { ""BuildingInfo"": " + Built + @", ""BuildingPlacement"": { ""GridX"": 12, ""GridZ"": 24, ""rotations"": 1, ""GridName"": ""BuildGridMain"", ""TaskRefId"": 5 } }
+        { ""BuildingInfo"": " + Built(0, 0) + @", ""BuildingPlacement"": { ""GridX"": 18, ""GridZ"": 18, ""rotations"": 0, ""GridName"": ""BuildGridMain"", ""TaskRefId"": 2 } },
+        { ""BuildingInfo"": " + Built(-70, -10) + @", ""BuildingPlacement"": { ""GridX"": 12, ""GridZ"": 18, ""rotations"": 0, ""GridName"": ""BuildGridMain"", ""TaskRefId"": 3 } },
+        { ""BuildingInfo"": " + Built(50, 50) + @", ""BuildingPlacement"": { ""GridX"": 24, ""GridZ"": 24, ""rotations"": 0, ""GridName"": ""BuildGridMain"", ""TaskRefId"": 4 } },
+        { ""BuildingInfo"": " + Built(-65, 55) + @", ""BuildingPlacement"": { ""GridX"": 12, ""GridZ"": 24, ""rotations"": 1, ""GridName"": ""BuildGridMain"", ""TaskRefId"": 5 } }
     ],
     ""BadMonkeyManager"": { ""TaskRefId"": 1, ""num"": 0 },
     ""ArmyManager"": { ""SuperUnits"": [] },
@@ -129,5 +131,9 @@ public static class Prefabs
         }
     }
 
-    const string Built = @"{ ""bIsBuilt"": true, ""bHealthDepleted"": false, ""position"": { ""px"": 0, ""py"": 0, ""pz"": 0, ""rx"": 0, ""ry"": 0, ""rz"": 0, ""rw"": 1 } }";
+    // A built building standing on its grid cells (the centre of its cells on the main grid: 40 cells of 10 units from -200).
+    static string Built(int x, int z)
+    {
+        return @"{ ""bIsBuilt"": true, ""bHealthDepleted"": false, ""position"": { ""px"": " + x + @", ""py"": 0, ""pz"": " + z + @", ""rx"": 0, ""ry"": 0, ""rz"": 0, ""rw"": 1 } }";
+    }
 }

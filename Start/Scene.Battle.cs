@@ -1,7 +1,6 @@
 // Scene "Base", battle area (issues 11 B3, 13 F6-F7): the attackers' approach tiles with their spawner and path nodes, units that walk, detect and fire, buildings that can fall and be looted (blank art).
 using System.Collections.Generic;
 using UnityEngine;
-using Regex = System.Text.RegularExpressions.Regex;
 
 public static partial class BaseScene
 {
@@ -12,9 +11,6 @@ public static partial class BaseScene
         new Vector3(-230f, 0f, 40f), new Vector3(-230f, 0f, 0f), new Vector3(-230f, 0f, -40f),
         new Vector3(-270f, 0f, 40f), new Vector3(-270f, 0f, 0f), new Vector3(-270f, 0f, -40f),
     };
-
-    // The starting path in the save's encoding (ApproachTileManager.EncodeTiles): the middle row, from the edge to the base.
-    const string BtStartingTiles = "0A20";
 
     static partial void Battle()
     {
@@ -52,15 +48,13 @@ public static partial class BaseScene
             }
         }
 
-        // A new base and the campaign base carry the starting path and their buildings stand where their grid cells are;
-        // the campaign's storage holds lost-and-found tickets and its command center a card to loot.
-        pm.StartingBaseTemplate = new TextAsset(BtLayout(pm.StartingBaseTemplate.text));
+        // The campaign base's storage holds lost-and-found tickets and its command center a card to loot.
         foreach (NPCBaseManager.BaseData npc in Prefabs.NPCBases)
         {
-            if (npc.BaseFile.text.Contains("EncodedTiles"))
+            if (npc.BaseFile.text.Contains("CurrencyStorage_WOOD"))
                 continue;
             string name = npc.BaseFile.name;
-            npc.BaseFile = new TextAsset(BtLayout(npc.BaseFile.text)
+            npc.BaseFile = new TextAsset(npc.BaseFile.text
                 .Replace("\"BuildingPlacement\": { \"GridX\": 12, \"GridZ\": 18", "\"CurrencyStorage_WOOD\": { \"SinglePlayerTickets\": 100 }, \"BuildingPlacement\": { \"GridX\": 12, \"GridZ\": 18")
                 .Replace("\"BuildingPlacement\": { \"GridX\": 18, \"GridZ\": 18", "\"BuildingLoot\": { \"Cards\": [ \"" + cdTicketCard.name + "\" ], \"I\": 0 }, \"BuildingPlacement\": { \"GridX\": 18, \"GridZ\": 18"));
             npc.BaseFile.name = name;
@@ -74,31 +68,6 @@ public static partial class BaseScene
             new AttackingArmyManager.ShieldValue { percentActivation = 0.5, hours = 4 },
             new AttackingArmyManager.ShieldValue { percentActivation = 0.2, hours = 12 },
         };
-    }
-
-    static string BtLayout(string layout)
-    {
-        return BtPlaced(layout).Replace("\"TileManagers\": []", "\"TileManagers\": [ { \"EncodedTiles\": \"" + BtStartingTiles + "\" } ]");
-    }
-
-    // A layout's buildings saved at the origin are put where BuildGrid.GetGridPosition puts their cells on the main grid
-    // (40 cells of 10 units from -200), as a save made in the game holds them.
-    static string BtPlaced(string layout)
-    {
-        string[] names = Regex.Match(layout, "\"BuildingPrefabs\": \\[([^\\]]*)\\]").Groups[1].Value.Replace("\"", "").Replace(" ", "").Split(',');
-        return Regex.Replace(layout,
-            "\"px\": 0, \"py\": 0, \"pz\": 0(?<rest>[^}]*\\} \\}, \"BuildingPlacement\": \\{ \"GridX\": (?<x>\\d+), \"GridZ\": (?<z>\\d+), \"rotations\": (?<r>\\d+))",
-            m =>
-            {
-                // The n-th instance is of the n-th prefab named in BuildingPrefabs.
-                int n = Regex.Matches(layout.Substring(0, m.Index), "\"BuildingInfo\"").Count - 1;
-                BuildingPlacement b = ((GameObject)Resources.Load(names[n])).GetComponent<BuildingPlacement>();
-                bool turned = int.Parse(m.Groups["r"].Value) % 2 == 1;
-                float x = (int.Parse(m.Groups["x"].Value) + (turned ? b.Height : b.Width) / 2f) * 10f - 200f;
-                float z = (int.Parse(m.Groups["z"].Value) + (turned ? b.Width : b.Height) / 2f) * 10f - 200f;
-                return "\"px\": " + x.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", \"py\": 0, \"pz\": "
-                    + z.ToString(System.Globalization.CultureInfo.InvariantCulture) + m.Groups["rest"].Value;
-            });
     }
 
     // A path tile: a flat 40-unit collider (its size is the neighbour distance), a grid blocker while it is a path,

@@ -87,6 +87,10 @@ public static class Servers
         IdleMonitor.bForceIdle = IdleMonitor.IsIdling = false;
         typeof(UIManager).GetField("internalInstance", hidden).SetValue(null, null);
         typeof(ApproachTileManager).GetField("bIsEditMode", hidden).SetValue(null, false);
+        CardHandUI.bIsWorldMode = true;
+        CardHandUI.bIsLibraryMode = false;
+        typeof(CardBaseUsage).GetProperty("bCardUseMode").SetValue(null, true);
+        typeof(CardSpawnBuilding).GetProperty("bBuildingPending").SetValue(null, false);
     }
 
     // Runs frames until the condition holds (or the time is out), as the start's loop would.
