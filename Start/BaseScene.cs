@@ -29,12 +29,24 @@ public static partial class BaseScene
         music.MusicCues = Cues(audio.gameObject, "Music", (int)AudioMusicManager.MusicModes.MAX);
         music.AmbientSounds = Cues(audio.gameObject, "Ambient", (int)ThemeManager.eThemes.MAX);
 
+        // NGUI's 2D root with its own orthographic camera, one screen pixel to a unit, drawn over the world's camera: it wakes
+        // first, so UICamera.mainCamera is it; it takes the touches on the UI layers, the world camera's UICamera the rest.
+        int uiLayers = LayerMask.GetMask("UI", "UberUI");
+        GameObject ui = Root("UI Root (2D)");
+        Camera uiCamera = Child(ui, "Camera").AddComponent<Camera>();
+        uiCamera.orthographic = true;
+        uiCamera.orthographicSize = Screen.height / 2f;
+        uiCamera.nearClipPlane = -1000f;
+        uiCamera.farClipPlane = 1000f;
+        uiCamera.depth = 1f;
+        uiCamera.cullingMask = uiLayers;
+        uiCamera.gameObject.AddComponent<UICamera>().eventReceiverMask = uiLayers;
+
         GameObject camera = Root("MainCamera");
         camera.tag = "MainCamera";
-        camera.AddComponent<Camera>();
-        camera.AddComponent<UICamera>();
+        camera.AddComponent<Camera>().cullingMask = ~uiLayers;
+        camera.AddComponent<UICamera>().eventReceiverMask = ~uiLayers;
 
-        GameObject ui = Root("UI Root (2D)");
         GameObject anchor = Child(ui, "Anchor");
         Child(anchor, "Anchor - Left");
         Child(anchor, "Anchor - Center");

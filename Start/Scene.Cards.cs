@@ -51,7 +51,7 @@ public static partial class BaseScene
         pm.AllSaveableBuildingPrefabs = CdAppend(pm.AllSaveableBuildingPrefabs, cdSuperHome);
         grid.BuildingTypes = CdAppend(grid.BuildingTypes, cdSuperHome);
         CdSuperUnitPanel(refs.SuperUnitManagerUI);
-        CdInventoryPanel(refs.PanelCardInventoryUI);
+        CdCardFace();
         CdMasteryPanel(refs.MasteryPanel);
         CdBullseyePanel(refs.PanelBullseye.GetComponent<PanelBullseye>());
         CdBoosterPanel(refs.BuyBoosterUI.GetComponent<PanelBuyBoosters>());
@@ -167,6 +167,8 @@ public static partial class BaseScene
         go.AddComponent<PanelOpenBooster>().CardPrefab = cdCardFace;
         Child(go, "CardRow").AddComponent<UIGrid>();
         Button(Child(go, "ButtonClose"), go, "ClosePanel");
+        // The player's card inventory (CardInventory on Player opens it and closes the shop).
+        Button(Child(go, "ButtonInventory"), PlayerObject, "DisplayCardInventoryUI");
     }
 
     // A booster pack sold under a catalogue product: count cards of rarity R_UNIT2 (the ticket card's).
@@ -229,41 +231,19 @@ public static partial class BaseScene
         return go;
     }
 
-    // The card inventory: a drag list of owned cards with counts, category buttons and the total.
-    static void CdInventoryPanel(GameObject panel)
+    // A card face with its name and count (the booster panels show their cards with it).
+    static void CdCardFace()
     {
-        if (cdCategoryButton == null)
-        {
-            cdCategoryButton = Engine.NewPrefab("InventoryCategory");
-            cdCategoryButton.AddComponent<BoxCollider>();
-            cdCategoryButton.AddComponent<UIButton>();
-            cdCategoryButton.AddComponent<UIButtonMessage>().functionName = "OnClickCategory";
-            cdCategoryButton.AddComponent<CardUICategoryReference>().CatIcon = Child(cdCategoryButton, "Icon").AddComponent<UISprite>();
-            cdCardFace = Engine.NewPrefab("InventoryCard");
-            cdCardFace.AddComponent<BoxCollider>();
-            cdCardFace.AddComponent<DragListContents>();
-            CardPackCard face = cdCardFace.AddComponent<CardPackCard>();
-            face.CardName = Label(cdCardFace, "CardName");
-            face.CardsOwned = Label(cdCardFace, "CardsOwned");
-            face.BlockerSprite = Child(cdCardFace, "Blocker");
-            Inspector.Defaults(cdCategoryButton);
-            Inspector.Defaults(cdCardFace);
-        }
-        PanelCardInventory inventory = panel.AddComponent<PanelCardInventory>();
-        GameObject list = Child(panel, "CardList");
-        FastDragList drag = list.AddComponent<FastDragList>();
-        drag.CellSize = 100;
-        drag.TotalWidth = 600;
-        list.AddComponent<DragListCenterOnChild>();
-        inventory.CardPrefab = cdCardFace;
-        inventory.CategoryGrid = Child(panel, "Categories").AddComponent<UIGrid>();
-        inventory.CategoryPrefab = cdCategoryButton;
-        inventory.LabelNumCards = Label(panel, "NumCards");
-        GameObject close = Child(panel, "ButtonClose");
-        close.AddComponent<BoxCollider>();
-        UIButtonMessage message = close.AddComponent<UIButtonMessage>();
-        message.target = panel;
-        message.functionName = "OnClose";
+        if (cdCardFace != null)
+            return;
+        cdCardFace = Engine.NewPrefab("InventoryCard");
+        cdCardFace.AddComponent<BoxCollider>();
+        cdCardFace.AddComponent<DragListContents>();
+        CardPackCard face = cdCardFace.AddComponent<CardPackCard>();
+        face.CardName = Label(cdCardFace, "CardName");
+        face.CardsOwned = Label(cdCardFace, "CardsOwned");
+        face.BlockerSprite = Child(cdCardFace, "Blocker");
+        Inspector.Defaults(cdCardFace);
     }
 
     // The card hand (built once; other areas' cards join it through CdHandCard): DraggableCardHandUI on Player
@@ -282,15 +262,6 @@ public static partial class BaseScene
             cat.CatIcon = Child(cdHandCategory, "Icon").AddComponent<UISprite>();
             cat.SpriteBackground = Child(cdHandCategory, "Background").AddComponent<UISprite>();
             Inspector.Defaults(cdHandCategory);
-            cdHandFace = Engine.NewPrefab("CardHandUI");
-            cdHandFace.AddComponent<UIPanel>();
-            CardPackCard parts = cdHandFace.AddComponent<CardPackCard>();
-            parts.CardName = Label(cdHandFace, "CardName");
-            parts.CardsOwned = Label(cdHandFace, "CardsOwned");
-            parts.CardValidPlacement = Child(cdHandFace, "Valid");
-            parts.CardInvalidPlacement = Child(cdHandFace, "Invalid");
-            parts.CustomUIContainer = Child(cdHandFace, "Custom");
-            Inspector.Defaults(cdHandFace);
             foreach (CardInfo card in Prefabs.Cards)
                 CdHandCard(card);
             cdTicketCard = CdCard("CardGrantTickets1", CardInfo.eCardCategory.C_ECON);
@@ -314,7 +285,9 @@ public static partial class BaseScene
         hand.SetActive(true);
         hand.AddComponent<AudioSource>();
         CardUIReference r = hand.GetComponent<CardUIReference>();
+        // The cards take the touches through the UI camera (their layer is the list's).
         GameObject list = Child(hand, "CardList");
+        list.layer = LayerMask.NameToLayer("UI");
         r.CardDragList = list.AddComponent<FastDragList>();
         r.CardDragList.CellSize = 100;
         r.CardGrid = list;
@@ -353,10 +326,26 @@ public static partial class BaseScene
     // a collider for the touch and the drag that lifts it out of the hand.
     static void CdHandCard(CardInfo card)
     {
+        if (cdHandFace == null)
+        {
+            cdHandFace = Engine.NewPrefab("CardHandUI");
+            cdHandFace.AddComponent<UIPanel>();
+            CardPackCard parts = cdHandFace.AddComponent<CardPackCard>();
+            parts.CardName = Label(cdHandFace, "CardName");
+            parts.CardsOwned = Label(cdHandFace, "CardsOwned");
+            parts.CardValidPlacement = Child(cdHandFace, "Valid");
+            parts.CardInvalidPlacement = Child(cdHandFace, "Invalid");
+            parts.CustomUIContainer = Child(cdHandFace, "Custom");
+            Inspector.Defaults(cdHandFace);
+        }
         if (card.HandUIPrefab == null || card.HandUIPrefab.GetComponent<CardPackCard>() == null)
             card.HandUIPrefab = cdHandFace;
         if (card.PlacementUIPrefab == null || card.PlacementUIPrefab.GetComponent<UIPanel>() == null)
             card.PlacementUIPrefab = cdHandFace;
+        // The count's backing, which the catalogue's full card shows.
+        CardPackCard face = card.HandUIPrefab.GetComponent<CardPackCard>();
+        if (face.CardsOwnedBG == null)
+            face.CardsOwnedBG = Child(card.HandUIPrefab, "CardsOwnedBG");
         if (card.GetComponent<Collider>() == null)
             card.gameObject.AddComponent<BoxCollider>();
         UIDragObject drag = card.GetComponent<UIDragObject>() ?? card.gameObject.AddComponent<UIDragObject>();
@@ -384,7 +373,9 @@ public static partial class BaseScene
         GameObject wake = Engine.NewPrefab("CardWakeUI");
         Label(wake, "Costlabel");
         Button(Child(wake, "WakeButton"), null, "OnWakeClick");
+        // The spawn card stands for one owned unit: it cannot be traded.
         CardInfo spawn = CdCard("Card" + name, CardInfo.eCardCategory.C_TECH);
+        spawn.bCannotTrade = true;
         CardSpawnSuperUnit spawnCard = spawn.gameObject.AddComponent<CardSpawnSuperUnit>();
         spawnCard.SpawnPrefab = unit;
         spawnCard.CardWakeUIPrefab = wake;
@@ -471,10 +462,11 @@ public static partial class BaseScene
             a.CurrentSlider.foreground = Child(a.CurrentSlider.gameObject, "Foreground").transform;
             a.NextSlider = Child(a.BarContainer, "Next").AddComponent<UISlider>();
         }
-        // The target cards are dropped on: a collider on the layer the hand's drop looks for.
+        // The target cards are dropped on, above the hand: a collider on the layer the hand's drop looks for.
         GameObject eat = Child(go, "EatTarget");
         eat.layer = LayerMask.NameToLayer("UberUI");
-        eat.AddComponent<BoxCollider>();
+        eat.transform.localPosition = new Vector3(0f, 250f, 0f);
+        eat.AddComponent<BoxCollider>().size = new Vector3(500f, 300f, 1f);
         info.eatCardTarget = eat.AddComponent<EatCardTarget>();
         info.FeedToTitle = Label(go, "FeedTitle");
         info.FeedUIHover = Child(go, "FeedHover");
@@ -559,7 +551,7 @@ public static partial class BaseScene
     }
     static CardInfo cdTicketCard;
 
-    static GameObject cdGenerator, cdBottle, cdMonkey, cdExpEvent, cdVault, cdCategoryButton, cdCardFace, cdBullseye, cdTicketsButton, cdCapsButton;
+    static GameObject cdGenerator, cdBottle, cdMonkey, cdExpEvent, cdVault, cdCardFace, cdBullseye, cdTicketsButton, cdCapsButton;
 
     static GameObject CdFindRoot(string name)
     {
@@ -621,12 +613,14 @@ public static partial class BaseScene
         return go;
     }
 
-    // A card vault: raises the card limit to 40 at level 0.
+    // A card vault: raises the card limit to 40 at level 0; its pie offers the card inventory (the catalogue panel).
     static GameObject CdCardVault(string name)
     {
         GameObject go = CdBuilding(name);
         go.AddComponent<CardStorage>().Amount = new[] { 40, 60 };
-        go.AddComponent<BuildingCardInventory>();
+        go.GetComponent<BuildingInfo>().bDisallowInfoButton = true;
+        go.AddComponent<BuildingPieMenu>();
+        go.AddComponent<BuildingCardInventory>().ButtonPrefab = CdPieButton("PieCardInventory", "DisplayCardInventoryUI", 3);
         Inspector.Defaults(go);
         return go;
     }

@@ -13,7 +13,9 @@ public static partial class BaseScene
         FriendsArea.ReceiveGiftPanel(refs.ReceiveGiftPanel);
         FriendsArea.GiveGiftPanel(refs.GiveGiftPanel);
         FriendsArea.TradePublishPanel(refs.TradePublishPanel);
-        FriendsArea.CardCatalog(Panel(PanelRoot, "PanelCardCatalog"));
+        // The card inventory is the catalogue: the slot's panel, under the name GiftRecipient and ExperienceUI look for.
+        refs.PanelCardInventoryUI.name = "PanelCardCatalog";
+        FriendsArea.CardCatalog(refs.PanelCardInventoryUI);
 
         // The badge the gift and trade managers report to (PanelGiftStatus finds them by name in its Start).
         GameObject status = Child(PanelRoot, "PanelGiftStatus");
@@ -141,7 +143,8 @@ public static partial class BaseScene
             return pieTrade;
         }
 
-        // The trade being made or viewed: offered and requested cards (hand cards dropped on either list), publish/cancel and paging.
+        // The trade being made or viewed: offered and requested cards (hand cards dropped on either list, above the hand),
+        // publish/cancel and paging.
         public static void TradePublishPanel(PanelTradePublish panel)
         {
             GameObject go = panel.gameObject;
@@ -149,12 +152,12 @@ public static partial class BaseScene
             panel.OfferList.UseTarget = go;
             panel.OfferList.UseFunction = "UseCardOnOffered";
             panel.OfferList.CanAcceptFunction = "CanAcceptOffered";
-            panel.OfferList.transform.localPosition = new Vector3(-300f, 0f, 0f);
+            panel.OfferList.transform.localPosition = new Vector3(-300f, 250f, 0f);
             panel.RequestList = CardList(go, "Requested");
             panel.RequestList.UseTarget = go;
             panel.RequestList.UseFunction = "UseCardOnRequested";
             panel.RequestList.CanAcceptFunction = "CanAcceptRequested";
-            panel.RequestList.transform.localPosition = new Vector3(300f, 0f, 0f);
+            panel.RequestList.transform.localPosition = new Vector3(300f, 250f, 0f);
             foreach (CardScrollList list in new[] { panel.OfferList, panel.RequestList })
             {
                 // A drop target for hand cards: UI-layer collider (CardBaseUsage casts for it on release).

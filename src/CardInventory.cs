@@ -588,7 +588,7 @@ public class CardInventory : MonoBehaviour, ISerializable
         // Waiting one frame lets the inventory panel activate before the booster panel closes.
         yield return 0;
 
-        GetComponent<UIPanelReferences>().PanelOpenBoosterUI.GetComponent<PanelBuyBoosters>().ClosePanel();
+        GetComponent<UIPanelReferences>().BuyBoosterUI.GetComponent<PanelBuyBoosters>().ClosePanel();
     }
 
     public void OverSp(CardInfo info)

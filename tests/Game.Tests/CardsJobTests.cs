@@ -134,30 +134,28 @@ public class CardsJobTests
         Assert.Equal(40, CardInventory.instance.CardMaximum);
     }
 
+    // The vault's pie opens the card inventory, which is the catalogue: the whole library with the owned counts.
     [Fact]
-    public void E2_InventoryShowsOwnedCardsByCategory()
+    public void E2_VaultOpensTheCatalogWithTheOwnedCounts()
     {
         PlayerManager pm = Boot("e2");
-        CardInventory.instance.GiveCard(CardLibrary.StringToCardChecked("CardStructHouseTech1"), 2);
+        CardInfo gun = CardLibrary.StringToCardChecked("CardStructGun1");
+        CardInventory.instance.GiveCard(gun, 2);
         Place(pm, "CardVault1");
-        Commands.Run("send BuildingContainer/CardVault1(Clone) DisplayCardInventoryUI");
+        Pie("PieCardInventory", "CardVault1");
         Engine.Frame(0.05f);
-        GameObject panel = GameObject.Find("PanelCardInventoryUI");
-        Assert.Equal("3", panel.transform.Find("NumCards").GetComponent<UILabel>().text);
-        Assert.Equal(2, panel.GetComponentsInChildren<CardPackCard>().Length);
-        // Only categories the player owns cards of can be picked; C_DEFENSE holds the one gun.
-        GameObject defense = null;
-        foreach (CardUICategoryReference c in panel.GetComponentsInChildren<CardUICategoryReference>())
-        {
-            if (c.CatIcon.spriteName == CardInfo.GetCategoryIconName(CardInfo.eCardCategory.C_DEFENSE))
-                defense = c.gameObject;
-            else if (c.CatIcon.spriteName == CardInfo.GetCategoryIconName(CardInfo.eCardCategory.C_TECH))
-                Assert.False(c.GetComponent<UIButton>().isEnabled);
-        }
-        Assert.True(UICamera.Click(defense));
-        Assert.Equal("1", panel.transform.Find("NumCards").GetComponent<UILabel>().text);
-        Commands.Run("click PanelCardInventoryUI/ButtonClose");
-        Assert.False(panel.activeSelf);
+        PanelCardCatalog catalog = pm.GetComponent<UIPanelReferences>().PanelCardInventoryUI.GetComponent<PanelCardCatalog>();
+        CatalogCardSlot[] slots = catalog.GetComponentsInChildren<CatalogCardSlot>();
+        CatalogCardSlot gunSlot = System.Array.Find(slots, s => s.CardImage.spriteName == "CardStructGun1");
+        Assert.Equal("3", gunSlot.CountLabel.text);
+        Assert.True(System.Array.Find(slots, s => s.CardImage.spriteName == "CardStructHouseTech1").Blocker.activeSelf);
+        Assert.Equal(CardInventory.instance.NumberOfCards().ToString(), catalog.LabelNumCards.text);
+        Assert.True(UICamera.Click(gunSlot.gameObject));
+        Assert.True(catalog.GiftButton.activeSelf && !catalog.BuyNowButton.activeSelf);
+        Assert.Equal("10", catalog.GiftButtonLabel.text);
+        Assert.False(CardInventory.instance.CardIsNew(gun));
+        Commands.Run("click PanelCardCatalog/ButtonClose");
+        Assert.False(catalog.gameObject.activeSelf);
     }
 
     [Fact]
@@ -182,21 +180,29 @@ public class CardsJobTests
         Assert.Equal(cards + 1, CardInventory.instance.NumberOfCards());
     }
 
-    // The player lifts a card out of the hand and lets go over the base.
-    static GameObject PlayFromHand(string card)
+    // The player lifts a card out of the hand (past the hand line: the card is played, no longer sorted), drags it on
+    // and lets go: over the base, or over a UI target (the finger moves to where the UI camera shows the target).
+    static GameObject PlayFromHand(string card, GameObject target = null)
     {
+        // Two frames: a card the hand has just made starts (takes its place in the list) on the next.
+        Engine.Frame(0.05f);
         Engine.Frame(0.05f);
         GameObject go = GameObject.Find("PanelCardHandUI/CardList/" + card);
         Assert.True(go != null, Servers.LogText);
         Assert.True(UICamera.Press(go));
-        for (int i = 0; i < 12; i++)
-        {
-            UICamera.Move(new Vector2(0f, 150f));
-            Engine.Frame(0.05f);
-        }
+        UICamera.Move(new Vector2(0f, 150f));
+        Engine.Frame(0.05f);
+        UICamera.Move(target == null ? new Vector2(0f, 150f) : OnScreen(target) - OnScreen(go));
+        Engine.Frame(0.05f);
         UICamera.Release();
         Engine.Frame(0.05f);
         return go;
+    }
+
+    static Vector2 OnScreen(GameObject go)
+    {
+        Vector3 p = UICamera.mainCamera.WorldToScreenPoint(go.transform.position);
+        return new Vector2(p.x, p.y);
     }
 
     [Fact]
@@ -371,9 +377,9 @@ public class CardsJobTests
         return unit;
     }
 
-    static void Pie(string button)
+    static void Pie(string button, string building = "SuperTechBot1Home")
     {
-        Commands.Run("click BuildingContainer/SuperTechBot1Home(Clone)");
+        Commands.Run("click BuildingContainer/" + building + "(Clone)");
         Assert.True(Servers.RunUntil(() => GameObject.Find(button + "(Clone)") != null, 2), Servers.LogText);
         Commands.Run("click " + button + "(Clone)");
     }
@@ -388,15 +394,9 @@ public class CardsJobTests
         Pie("PieSuperUnit");
         PanelSuperUnitInfo panel = pm.GetComponent<UIPanelReferences>().SuperUnitManagerUI;
         Assert.True(panel.gameObject.activeSelf);
-        // Each card dropped from the hand on the panel's target (the hand claims the card, then sends UseCardOn) is eaten:
-        // 10 XP a card, level 1 at 25.
+        // Each card dragged from the hand onto the panel's target is eaten: 10 XP a card, level 1 at 25.
         for (int i = 0; i < 3; i++)
-        {
-            Engine.Frame(0.05f);
-            CardBaseUsage card = GameObject.Find("PanelCardHandUI/CardList/CardGrantTickets1").GetComponent<CardBaseUsage>();
-            card.IncrementCardUsage();
-            GameObject.Find("SuperUnitManagerUI/EatTarget").SendMessage("UseCardOn", card);
-        }
+            PlayFromHand("CardGrantTickets1", GameObject.Find("SuperUnitManagerUI/EatTarget"));
         Assert.Equal(0, CardInventory.instance.GetCardCount(tickets));
         Assert.Equal(30.0, unit.TotalExperience);
         Assert.Equal(1, unit.CurrentLevel);

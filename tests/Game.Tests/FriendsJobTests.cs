@@ -154,38 +154,20 @@ public class FriendsJobTests : IDisposable
         Assert.True(refs.LoginPanel.activeSelf);
     }
 
-    // The card catalogue, opened as the inventory message opens its panel (CardInventory.DisplayCardInventoryUI).
+    // The card inventory (the catalogue), opened from the booster shop's inventory button (CardInventory.DisplayCardInventoryUI).
     static PanelCardCatalog OpenCatalog()
     {
-        GameObject go = GameObject.Find("PANEL_DYNAMIC").transform.Find("PanelCardCatalog").gameObject;
-        go.SetActive(true);
-        go.SendMessage("ShowInventory", "Shop");
+        Click(Panels + "ButtonShop");
         Engine.Frame(0.05f);
-        return go.GetComponent<PanelCardCatalog>();
+        Click(Panels + "BuyBoosterUI/ButtonInventory");
+        Engine.Frame(0.05f);
+        return GameObject.Find("Player").GetComponent<UIPanelReferences>().PanelCardInventoryUI.GetComponent<PanelCardCatalog>();
     }
 
     // The catalogue's slot showing a card (its image is named after the card).
     static CatalogCardSlot Slot(PanelCardCatalog catalog, string card)
     {
         return Array.Find(catalog.GetComponentsInChildren<CatalogCardSlot>(), s => s.CardImage.spriteName == card);
-    }
-
-    [Fact]
-    public void E2_CatalogShowsTheLibraryWithTheOwnedCounts()
-    {
-        Boot("catalog");
-        CardInventory.instance.GiveCard(Card("CardStructGun1"), 2);
-        PanelCardCatalog catalog = OpenCatalog();
-        CatalogCardSlot gun = Slot(catalog, "CardStructGun1"), house = Slot(catalog, "CardStructHouseTech1");
-        Assert.Equal("3", gun.CountLabel.text);
-        Assert.True(house.Blocker.activeSelf);
-        Assert.Equal(CardInventory.instance.NumberOfCards().ToString(), catalog.LabelNumCards.text);
-        Assert.True(UICamera.Click(gun.gameObject));
-        Assert.True(catalog.GiftButton.activeSelf && !catalog.BuyNowButton.activeSelf);
-        Assert.Equal("10", catalog.GiftButtonLabel.text);
-        Assert.False(CardInventory.instance.CardIsNew(Card("CardStructGun1")));
-        Click(Panels + "PanelCardCatalog/ButtonClose");
-        Assert.False(catalog.gameObject.activeSelf);
     }
 
     // From the catalogue: the gun's slot, Gift, then the clan mate's row.
@@ -306,18 +288,23 @@ public class FriendsJobTests : IDisposable
         Assert.DoesNotContain("COMPLETED:t1", posts);
     }
 
-    // What letting a hand card go over one of the trade panel's lists sends (CardBaseUsage, on release over a UI target).
-    // The lift itself cannot be played here: with no UI camera, a lifted hand card is behind the scene's camera.
+    // The player lifts a hand card past the hand line and drags it onto one of the trade panel's lists, where the UI
+    // camera shows it.
     static void DropOn(string card, CardScrollList list)
     {
+        // Two frames: a card the hand has just made starts (takes its place in the list) on the next.
+        Engine.Frame(0.05f);
         Engine.Frame(0.05f);
         GameObject go = GameObject.Find("PanelCardHandUI/CardList/" + card);
         Assert.True(go != null, Servers.LogText);
-        CardBaseUsage usage = go.GetComponent<CardBaseUsage>();
-        Assert.True(list.CanAcceptCard(usage));
-        usage.IncrementCardUsage();
-        list.gameObject.SendMessage("UseCardOn", usage);
-        Assert.False(usage.CardInUse);
+        Assert.True(UICamera.Press(go));
+        UICamera.Move(new Vector2(0f, 150f));
+        Engine.Frame(0.05f);
+        Vector3 from = UICamera.mainCamera.WorldToScreenPoint(go.transform.position), to = UICamera.mainCamera.WorldToScreenPoint(list.transform.position);
+        UICamera.Move(new Vector2(to.x - from.x, to.y - from.y));
+        Engine.Frame(0.05f);
+        UICamera.Release();
+        Engine.Frame(0.05f);
     }
 
     // From the command center's trade button: the one gun owned offered (at most once) for a house, then Publish.
