@@ -29,8 +29,8 @@ public static partial class BaseScene
         music.MusicCues = Cues(audio.gameObject, "Music", (int)AudioMusicManager.MusicModes.MAX);
         music.AmbientSounds = Cues(audio.gameObject, "Ambient", (int)ThemeManager.eThemes.MAX);
 
-        // NGUI's 2D root with its own orthographic camera, one screen pixel to a unit, drawn over the world's camera: it wakes
-        // first, so UICamera.mainCamera is it; it takes the touches on the UI layers, the world camera's UICamera the rest.
+        // NGUI's 2D root with its own orthographic camera, one screen pixel to a unit, drawn over the world's camera (deeper),
+        // so UICamera.mainCamera is it; it takes the touches on the UI layers, the world camera's UICamera the rest.
         int uiLayers = LayerMask.GetMask("UI", "UberUI");
         GameObject ui = Root("UI Root (2D)");
         Camera uiCamera = Child(ui, "Camera").AddComponent<Camera>();

@@ -49,7 +49,7 @@ public class UICamera : MonoBehaviour
 
     public Camera cachedCamera { get { if (mCam == null) mCam = camera; return mCam; } }
 
-    /// <summary>The first enabled UICamera's camera (null when the scene has none).</summary>
+    /// <summary>The deepest enabled UICamera's camera (null when the scene has none).</summary>
     public static Camera mainCamera
     {
         get { UICamera ev = eventHandler; return (ev != null) ? ev.cachedCamera : null; }
@@ -99,6 +99,7 @@ public class UICamera : MonoBehaviour
     void Awake()
     {
         mList.Add(this);
+        mList.Sort((a, b) => b.cachedCamera.depth.CompareTo(a.cachedCamera.depth)); // the deepest camera first
     }
 
     void OnDestroy()
