@@ -114,8 +114,7 @@ public static partial class BaseScene
             CardSpawnUnit spawn = card.GetComponent<CardSpawnUnit>();
             if (spawn == null || spawn.SpawnPrefab == null)
                 continue;
-            // Its face in the hand (a card made before the hand's face existed has none) and in the spawner's deck.
-            CdHandCard(spawn.Info);
+            // Its face in the spawner's deck.
             if (spawn.Info.SpawnDeckUIPrefab == null)
                 spawn.Info.SpawnDeckUIPrefab = btDeckCard;
             if (!units.Contains(spawn.SpawnPrefab))
