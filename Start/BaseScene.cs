@@ -333,6 +333,22 @@ public static partial class BaseScene
         return go;
     }
 
+    // What a UIInfo panel shows of every card: its place, texts, and the current and next health and damage.
+    static void InfoStats(UIInfo info)
+    {
+        GameObject go = info.gameObject;
+        go.AddComponent<TweenScale>();
+        info.CardLoc = Child(go, "CardLoc");
+        info.LabelDesc = Label(go, "Desc");
+        info.LabelLevel = Label(go, "Level");
+        info.LabelHealth = Label(go, "Health");
+        info.SliderHealthCurrent = Child(go, "HealthCurrent").AddComponent<UISlider>();
+        info.SliderHealthNext = Child(go, "HealthNext").AddComponent<UISlider>();
+        info.LabelDamage = Label(go, "Damage");
+        info.SliderDamageCurrent = Child(go, "DamageCurrent").AddComponent<UISlider>();
+        info.SliderDamageNext = Child(go, "DamageNext").AddComponent<UISlider>();
+    }
+
     static UILabel Label(GameObject parent, string name)
     {
         return Child(parent, name).AddComponent<UILabel>();

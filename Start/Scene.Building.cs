@@ -296,17 +296,8 @@ public static partial class BaseScene
     {
         GameObject go = refs.InfoUI;
         UIInfo info = go.AddComponent<UIInfo>();
-        go.AddComponent<TweenScale>();
-        info.CardLoc = Child(go, "CardLoc");
+        InfoStats(info);
         info.LabelName = Label(go, "Name");
-        info.LabelDesc = Label(go, "Desc");
-        info.LabelLevel = Label(go, "Level");
-        info.LabelHealth = Label(go, "Health");
-        info.SliderHealthCurrent = Child(go, "HealthCurrent").AddComponent<UISlider>();
-        info.SliderHealthNext = Child(go, "HealthNext").AddComponent<UISlider>();
-        info.LabelDamage = Label(go, "Damage");
-        info.SliderDamageCurrent = Child(go, "DamageCurrent").AddComponent<UISlider>();
-        info.SliderDamageNext = Child(go, "DamageNext").AddComponent<UISlider>();
         info.LabelCurrencyGen = Label(go, "CurrencyGen");
         info.SliderCurrencyGenCurrent = Child(go, "CurrencyGenCurrent").AddComponent<UISlider>();
         info.SliderCurrencyGenNext = Child(go, "CurrencyGenNext").AddComponent<UISlider>();

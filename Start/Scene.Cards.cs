@@ -439,16 +439,7 @@ public static partial class BaseScene
             a.LevelUpButton = Button(Child(cdAbilityInfo, "LevelUp"), cdAbilityInfo, "LevelUpClick");
         }
         GameObject go = info.gameObject;
-        go.AddComponent<TweenScale>();
-        info.CardLoc = Child(go, "CardLoc");
-        info.LabelDesc = Label(go, "Desc");
-        info.LabelLevel = Label(go, "Level");
-        info.LabelHealth = Label(go, "Health");
-        info.SliderHealthCurrent = Child(go, "HealthCurrent").AddComponent<UISlider>();
-        info.SliderHealthNext = Child(go, "HealthNext").AddComponent<UISlider>();
-        info.LabelDamage = Label(go, "Damage");
-        info.SliderDamageCurrent = Child(go, "DamageCurrent").AddComponent<UISlider>();
-        info.SliderDamageNext = Child(go, "DamageNext").AddComponent<UISlider>();
+        InfoStats(info);
         info.ExperienceLabel = Label(go, "Experience");
         info.ExperienceSlider = Child(go, "ExperienceBar").AddComponent<UISlider>();
         info.AbilityInfos = new AbilityStatus[3];

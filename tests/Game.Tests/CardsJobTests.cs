@@ -180,31 +180,6 @@ public class CardsJobTests
         Assert.Equal(cards + 1, CardInventory.instance.NumberOfCards());
     }
 
-    // The player lifts a card out of the hand (past the hand line: the card is played, no longer sorted), drags it on
-    // and lets go: over the base, or over a UI target (the finger moves to where the UI camera shows the target).
-    static GameObject PlayFromHand(string card, GameObject target = null)
-    {
-        // Two frames: a card the hand has just made starts (takes its place in the list) on the next.
-        Engine.Frame(0.05f);
-        Engine.Frame(0.05f);
-        GameObject go = GameObject.Find("PanelCardHandUI/CardList/" + card);
-        Assert.True(go != null, Servers.LogText);
-        Assert.True(UICamera.Press(go));
-        UICamera.Move(new Vector2(0f, 150f));
-        Engine.Frame(0.05f);
-        UICamera.Move(target == null ? new Vector2(0f, 150f) : OnScreen(target) - OnScreen(go));
-        Engine.Frame(0.05f);
-        UICamera.Release();
-        Engine.Frame(0.05f);
-        return go;
-    }
-
-    static Vector2 OnScreen(GameObject go)
-    {
-        Vector3 p = UICamera.mainCamera.WorldToScreenPoint(go.transform.position);
-        return new Vector2(p.x, p.y);
-    }
-
     [Fact]
     public void E1_PlayingACardFromTheHandUsesItUp()
     {
@@ -212,7 +187,7 @@ public class CardsJobTests
         Place(pm, "CardVault1");
         CardInventory.instance.GiveCard(CardLibrary.StringToCardChecked("CardGrantTickets1"), 1);
         long xp = ExperienceManager.TotalExperience;
-        PlayFromHand("CardGrantTickets1");
+        Scenes.PlayFromHand("CardGrantTickets1");
         Assert.True(Servers.RunUntil(() => Amount(pm, TK) == 500), Servers.LogText);
         Assert.Equal(0, CardInventory.instance.GetCardCount(CardLibrary.StringToCardChecked("CardGrantTickets1")));
         // Card play gives experience in scarecrow mode only.
@@ -227,11 +202,11 @@ public class CardsJobTests
         CardInfo card = CardLibrary.StringToCardChecked("CardGrantTickets1");
         CardInventory.instance.GiveCard(card, 1);
         // No card vault: the card limit is 0, the card is held at the hand's edge.
-        PlayFromHand("CardGrantTickets1");
+        Scenes.PlayFromHand("CardGrantTickets1");
         Place(pm, "CardVault1");
         // Tech cards are not played at home.
         card.CardCategory = CardInfo.eCardCategory.C_TECH;
-        try { pm.BroadcastMessage("RefreshCardUI"); PlayFromHand("CardGrantTickets1"); }
+        try { pm.BroadcastMessage("RefreshCardUI"); Scenes.PlayFromHand("CardGrantTickets1"); }
         finally { card.CardCategory = CardInfo.eCardCategory.C_ECON; }
         Servers.RunUntil(() => false, 0.5f);
         Assert.Equal(0, Amount(pm, TK));
@@ -396,7 +371,7 @@ public class CardsJobTests
         Assert.True(panel.gameObject.activeSelf);
         // Each card dragged from the hand onto the panel's target is eaten: 10 XP a card, level 1 at 25.
         for (int i = 0; i < 3; i++)
-            PlayFromHand("CardGrantTickets1", GameObject.Find("SuperUnitManagerUI/EatTarget"));
+            Scenes.PlayFromHand("CardGrantTickets1", GameObject.Find("SuperUnitManagerUI/EatTarget"));
         Assert.Equal(0, CardInventory.instance.GetCardCount(tickets));
         Assert.Equal(30.0, unit.TotalExperience);
         Assert.Equal(1, unit.CurrentLevel);

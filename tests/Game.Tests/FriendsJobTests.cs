@@ -288,25 +288,6 @@ public class FriendsJobTests : IDisposable
         Assert.DoesNotContain("COMPLETED:t1", posts);
     }
 
-    // The player lifts a hand card past the hand line and drags it onto one of the trade panel's lists, where the UI
-    // camera shows it.
-    static void DropOn(string card, CardScrollList list)
-    {
-        // Two frames: a card the hand has just made starts (takes its place in the list) on the next.
-        Engine.Frame(0.05f);
-        Engine.Frame(0.05f);
-        GameObject go = GameObject.Find("PanelCardHandUI/CardList/" + card);
-        Assert.True(go != null, Servers.LogText);
-        Assert.True(UICamera.Press(go));
-        UICamera.Move(new Vector2(0f, 150f));
-        Engine.Frame(0.05f);
-        Vector3 from = UICamera.mainCamera.WorldToScreenPoint(go.transform.position), to = UICamera.mainCamera.WorldToScreenPoint(list.transform.position);
-        UICamera.Move(new Vector2(to.x - from.x, to.y - from.y));
-        Engine.Frame(0.05f);
-        UICamera.Release();
-        Engine.Frame(0.05f);
-    }
-
     // From the command center's trade button: the one gun owned offered (at most once) for a house, then Publish.
     static PanelTradePublish Publish()
     {
@@ -314,12 +295,12 @@ public class FriendsJobTests : IDisposable
         Click("PieTrade(Clone)");
         PanelTradePublish panel = GameObject.Find("Player").GetComponent<UIPanelReferences>().TradePublishPanel;
         Assert.True(Servers.RunUntil(() => panel.OfferButton.isEnabled), Servers.LogText);
-        DropOn("CardStructGun1", panel.OfferList);
-        DropOn("CardStructGun1", panel.OfferList);
+        Scenes.PlayFromHand("CardStructGun1", panel.OfferList.gameObject);
+        Scenes.PlayFromHand("CardStructGun1", panel.OfferList.gameObject);
         Assert.Equal(1, panel.OfferList.NumCard(Card("CardStructGun1")));
         Assert.False(panel.SendButton.isEnabled);
         Click(Panels + "TradePublishPanel/ButtonRequest");
-        DropOn("CardStructHouseTech1", panel.RequestList);
+        Scenes.PlayFromHand("CardStructHouseTech1", panel.RequestList.gameObject);
         Assert.True(panel.SendButton.isEnabled);
         Click(Panels + "TradePublishPanel/ButtonSend");
         return panel;

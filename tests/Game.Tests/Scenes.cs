@@ -78,4 +78,29 @@ public static class Scenes
         label = Child<UILabel>(message.gameObject, "Label");
         return message.gameObject;
     }
+
+    // The player lifts a card out of the hand (past the hand line: the card is played, no longer sorted), drags it on
+    // and lets go: over the base, or over a UI target (the finger moves to where the UI camera shows the target).
+    public static GameObject PlayFromHand(string card, GameObject target = null)
+    {
+        // Two frames: a card the hand has just made starts (takes its place in the list) on the next.
+        Engine.Frame(0.05f);
+        Engine.Frame(0.05f);
+        GameObject go = GameObject.Find("PanelCardHandUI/CardList/" + card);
+        Assert.True(go != null, Servers.LogText);
+        Assert.True(UICamera.Press(go));
+        UICamera.Move(new Vector2(0f, 150f));
+        Engine.Frame(0.05f);
+        UICamera.Move(target == null ? new Vector2(0f, 150f) : OnScreen(target) - OnScreen(go));
+        Engine.Frame(0.05f);
+        UICamera.Release();
+        Engine.Frame(0.05f);
+        return go;
+    }
+
+    static Vector2 OnScreen(GameObject go)
+    {
+        Vector3 p = UICamera.mainCamera.WorldToScreenPoint(go.transform.position);
+        return new Vector2(p.x, p.y);
+    }
 }
