@@ -349,6 +349,20 @@ public static partial class BaseScene
         info.SliderDamageNext = Child(go, "DamageNext").AddComponent<UISlider>();
     }
 
+    // A card's detail: attack, health, category and description.
+    static CardDetailUI CardDetail(GameObject parent, string name)
+    {
+        GameObject go = Child(parent, name);
+        CardDetailUI detail = go.AddComponent<CardDetailUI>();
+        detail.AttackInfoObj = Child(go, "Attack");
+        detail.AttackLabel = Label(detail.AttackInfoObj, "Label");
+        detail.HealthInfoObj = Child(go, "Health");
+        detail.HealthLabel = Label(detail.HealthInfoObj, "Label");
+        detail.CategorySprite = Child(go, "Category").AddComponent<UISprite>();
+        detail.DescriptionLabel = Label(go, "Description");
+        return detail;
+    }
+
     static UILabel Label(GameObject parent, string name)
     {
         return Child(parent, name).AddComponent<UILabel>();

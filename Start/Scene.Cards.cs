@@ -197,14 +197,7 @@ public static partial class BaseScene
         drag.TotalWidth = 600;
         list.AddComponent<DragListCenterOnChild>();
         reveal.CardPrefab = cdCardFace;
-        reveal.CardDetailObj = Child(panel, "CardDetail");
-        CardDetailUI detail = reveal.CardDetailObj.AddComponent<CardDetailUI>();
-        detail.AttackInfoObj = Child(reveal.CardDetailObj, "Attack");
-        detail.AttackLabel = Label(detail.AttackInfoObj, "Label");
-        detail.HealthInfoObj = Child(reveal.CardDetailObj, "Health");
-        detail.HealthLabel = Label(detail.HealthInfoObj, "Label");
-        detail.CategorySprite = Child(reveal.CardDetailObj, "Category").AddComponent<UISprite>();
-        detail.DescriptionLabel = Label(reveal.CardDetailObj, "Description");
+        reveal.CardDetailObj = CardDetail(panel, "CardDetail").gameObject;
         Button(Child(panel, "ButtonClose"), panel, "ClosePanel");
     }
 
@@ -294,14 +287,7 @@ public static partial class BaseScene
         r.CategoryGrid = Child(hand, "Categories");
         r.CategoryGrid.AddComponent<UITable>();
         r.CategoryPrefab = cdHandCategory;
-        GameObject detail = Child(hand, "CardDetail");
-        r.CardDetail = detail.AddComponent<CardDetailUI>();
-        r.CardDetail.AttackInfoObj = Child(detail, "Attack");
-        r.CardDetail.AttackLabel = Label(r.CardDetail.AttackInfoObj, "Label");
-        r.CardDetail.HealthInfoObj = Child(detail, "Health");
-        r.CardDetail.HealthLabel = Label(r.CardDetail.HealthInfoObj, "Label");
-        r.CardDetail.CategorySprite = Child(detail, "Category").AddComponent<UISprite>();
-        r.CardDetail.DescriptionLabel = Label(detail, "Description");
+        r.CardDetail = CardDetail(hand, "CardDetail");
         r.IdleInstanceContainer = Child(hand, "Idle");
         r.CategoryPopup = Child(hand, "CategoryPopup");
         r.CategoryLabel = Label(r.CategoryPopup, "Label");
@@ -529,14 +515,7 @@ public static partial class BaseScene
         element.MasteryCardObj = Child(e, "Card");
         CardPackCard card = element.MasteryCardObj.AddComponent<CardPackCard>();
         card.CardName = Label(element.MasteryCardObj, "CardName");
-        element.MasteryDetailObj = Child(e, "Detail");
-        CardDetailUI detail = element.MasteryDetailObj.AddComponent<CardDetailUI>();
-        detail.AttackInfoObj = Child(element.MasteryDetailObj, "Attack");
-        detail.AttackLabel = Label(detail.AttackInfoObj, "Label");
-        detail.HealthInfoObj = Child(element.MasteryDetailObj, "Health");
-        detail.HealthLabel = Label(detail.HealthInfoObj, "Label");
-        detail.CategorySprite = Child(element.MasteryDetailObj, "Category").AddComponent<UISprite>();
-        detail.DescriptionLabel = Label(element.MasteryDetailObj, "Description");
+        element.MasteryDetailObj = CardDetail(e, "Detail").gameObject;
         panel.Elements = new[] { element };
         Button(Child(go, "ButtonClose"), go, "OnClose");
     }

@@ -214,14 +214,7 @@ public static partial class BaseScene
             catalog.CategoryGrid = Child(go, "Categories").AddComponent<UIGrid>();
             catalog.LabelNumCards = Label(go, "NumCards");
             catalog.FullCardLoc = Child(go, "FullCard");
-            GameObject detail = Child(go, "CardDetail");
-            catalog.CardDetail = detail.AddComponent<CardDetailUI>();
-            catalog.CardDetail.AttackInfoObj = Child(detail, "Attack");
-            catalog.CardDetail.AttackLabel = Label(catalog.CardDetail.AttackInfoObj, "Label");
-            catalog.CardDetail.HealthInfoObj = Child(detail, "Health");
-            catalog.CardDetail.HealthLabel = Label(catalog.CardDetail.HealthInfoObj, "Label");
-            catalog.CardDetail.CategorySprite = Child(detail, "Category").AddComponent<UISprite>();
-            catalog.CardDetail.DescriptionLabel = Label(detail, "Description");
+            catalog.CardDetail = CardDetail(go, "CardDetail");
             catalog.NewIndicator = Child(go, "New");
             catalog.BuyNowButton = Button(go, "ButtonBuyNow", go, "BuyNow");
             catalog.BuyNowButtonLabel = Label(catalog.BuyNowButton, "Label");
