@@ -349,6 +349,44 @@ public static partial class BaseScene
         info.SliderDamageNext = Child(go, "DamageNext").AddComponent<UISlider>();
     }
 
+    static GameObject cardFace;
+
+    // A card's face in the hand and in panels, with the parts the hand and the info panel fill (made once: prefabs outlive
+    // the scene).
+    static GameObject CardFace()
+    {
+        if (cardFace == null)
+        {
+            cardFace = Engine.NewPrefab("CardFace");
+            cardFace.AddComponent<UIPanel>();
+            CardPackCard parts = cardFace.AddComponent<CardPackCard>();
+            parts.CardName = Label(cardFace, "CardName");
+            parts.CardRarity = Label(cardFace, "CardRarity");
+            parts.CardsOwned = Label(cardFace, "CardsOwned");
+            parts.CardsOwnedBG = Child(cardFace, "CardsOwnedBG");
+            parts.CardValidPlacement = Child(cardFace, "Valid");
+            parts.CardInvalidPlacement = Child(cardFace, "Invalid");
+            parts.CustomUIContainer = Child(cardFace, "Custom");
+            Inspector.Defaults(cardFace);
+        }
+        return cardFace;
+    }
+
+    // What a card needs in the hand: its face, its placement marker (both with the parts the hand fills),
+    // a collider for the touch and the drag that lifts it out of the hand.
+    static void HandCard(CardInfo card)
+    {
+        if (card.HandUIPrefab == null || card.HandUIPrefab.GetComponent<CardPackCard>() == null)
+            card.HandUIPrefab = CardFace();
+        if (card.PlacementUIPrefab == null || card.PlacementUIPrefab.GetComponent<UIPanel>() == null)
+            card.PlacementUIPrefab = CardFace();
+        if (card.GetComponent<Collider>() == null)
+            card.gameObject.AddComponent<BoxCollider>();
+        UIDragObject drag = card.GetComponent<UIDragObject>() ?? card.gameObject.AddComponent<UIDragObject>();
+        if (drag.target == null)
+            drag.target = card.transform;
+    }
+
     // A card's detail: attack, health, category and description.
     static CardDetailUI CardDetail(GameObject parent, string name)
     {

@@ -122,7 +122,7 @@ public static partial class BaseScene
             CardChangeTheme change = bldThemeCard.AddComponent<CardChangeTheme>();
             change.Theme = ThemeManager.eThemes.THEME_PLUSHWORLD;
             change.ThemeName = "PlushWorld";
-            BldHandCard(info, Prefabs.Cards[0].HandUIPrefab);
+            HandCard(info);
             Resources.Register(bldThemeCard.name, bldThemeCard);
             bldThemeButtons = new[] { BldPieButton("ButtonThemeGrassland", "ChangeThemeGrassland", 0), BldPieButton("ButtonThemePlushWorld", "ChangeThemePlushWorld", 1) };
         }
@@ -159,11 +159,10 @@ public static partial class BaseScene
             bldTimeBar = Engine.NewPrefab("UITimeBar");
             bldTimeBar.AddComponent<UILabel>();
             bldTimeBar.AddComponent<UISlider>();
-            GameObject face = BldCardFace();
-            BldUpgradeCard("CardUpgradeStructure1", face).AddComponent<CardUpgradeBuilding>();
-            BldUpgradeCard("CardUpgradeAccel1", face).AddComponent<CardAccelerateConstruction>().Seconds = 3600;
+            BldUpgradeCard("CardUpgradeStructure1").AddComponent<CardUpgradeBuilding>();
+            BldUpgradeCard("CardUpgradeAccel1").AddComponent<CardAccelerateConstruction>().Seconds = 3600;
             foreach (CardInfo card in Prefabs.Cards)
-                BldHandCard(card, face);
+                HandCard(card);
         }
         foreach (GameObject b in Prefabs.Buildings)
         {
@@ -217,44 +216,16 @@ public static partial class BaseScene
         return go;
     }
 
-    // A card's face in the hand and in panels (the info panel shows the building's level on it).
-    static GameObject BldCardFace()
-    {
-        GameObject go = Engine.NewPrefab("CardFace");
-        go.AddComponent<UIPanel>();
-        CardPackCard parts = go.AddComponent<CardPackCard>();
-        parts.CardName = Label(go, "CardName");
-        parts.CardRarity = Label(go, "CardRarity");
-        parts.CardsOwned = Label(go, "CardsOwned");
-        parts.CardValidPlacement = Child(go, "Valid");
-        parts.CardInvalidPlacement = Child(go, "Invalid");
-        Inspector.Defaults(go);
-        return go;
-    }
-
-    static GameObject BldUpgradeCard(string name, GameObject face)
+    static GameObject BldUpgradeCard(string name)
     {
         GameObject go = Engine.NewPrefab(name);
         CardInfo info = go.AddComponent<CardInfo>();
         info.CardNameLocKey = name;
         info.CardImageName = name;
         info.CardCategory = CardInfo.eCardCategory.C_STRUCTURE;
-        BldHandCard(info, face);
+        HandCard(info);
         Resources.Register(name, go);
         return go;
-    }
-
-    // What a card needs in the hand: its face, its placement marker and the drag that carries it.
-    static void BldHandCard(CardInfo card, GameObject face)
-    {
-        if (card.HandUIPrefab == null)
-            card.HandUIPrefab = face;
-        if (card.PlacementUIPrefab == null)
-            card.PlacementUIPrefab = face;
-        if (card.GetComponent<UIDragObject>() == null)
-            card.gameObject.AddComponent<UIDragObject>();
-        if (card.GetComponent<Collider>() == null)
-            card.gameObject.AddComponent<BoxCollider>();
     }
 
     // Attackable.Start puts a HUDText that follows the building into the combat text panel.

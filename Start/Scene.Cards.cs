@@ -256,7 +256,7 @@ public static partial class BaseScene
             cat.SpriteBackground = Child(cdHandCategory, "Background").AddComponent<UISprite>();
             Inspector.Defaults(cdHandCategory);
             foreach (CardInfo card in Prefabs.Cards)
-                CdHandCard(card);
+                HandCard(card);
             cdTicketCard = CdCard("CardGrantTickets1", CardInfo.eCardCategory.C_ECON);
             cdTicketCard.CardRarity = CardInfo.eCardRarity.R_UNIT2;
             CardGrantResources grant = cdTicketCard.gameObject.AddComponent<CardGrantResources>();
@@ -303,43 +303,12 @@ public static partial class BaseScene
         info.CardNameLocKey = name;
         info.CardImageName = name;
         info.CardCategory = category;
-        CdHandCard(info);
+        HandCard(info);
         Resources.Register(name, go);
         return info;
     }
 
-    // What a card needs in the hand: its face, its placement marker (both with the parts the hand fills),
-    // a collider for the touch and the drag that lifts it out of the hand.
-    static void CdHandCard(CardInfo card)
-    {
-        if (cdHandFace == null)
-        {
-            cdHandFace = Engine.NewPrefab("CardHandUI");
-            cdHandFace.AddComponent<UIPanel>();
-            CardPackCard parts = cdHandFace.AddComponent<CardPackCard>();
-            parts.CardName = Label(cdHandFace, "CardName");
-            parts.CardsOwned = Label(cdHandFace, "CardsOwned");
-            parts.CardValidPlacement = Child(cdHandFace, "Valid");
-            parts.CardInvalidPlacement = Child(cdHandFace, "Invalid");
-            parts.CustomUIContainer = Child(cdHandFace, "Custom");
-            Inspector.Defaults(cdHandFace);
-        }
-        if (card.HandUIPrefab == null || card.HandUIPrefab.GetComponent<CardPackCard>() == null)
-            card.HandUIPrefab = cdHandFace;
-        if (card.PlacementUIPrefab == null || card.PlacementUIPrefab.GetComponent<UIPanel>() == null)
-            card.PlacementUIPrefab = cdHandFace;
-        // The count's backing, which the catalogue's full card shows.
-        CardPackCard face = card.HandUIPrefab.GetComponent<CardPackCard>();
-        if (face.CardsOwnedBG == null)
-            face.CardsOwnedBG = Child(card.HandUIPrefab, "CardsOwnedBG");
-        if (card.GetComponent<Collider>() == null)
-            card.gameObject.AddComponent<BoxCollider>();
-        UIDragObject drag = card.GetComponent<UIDragObject>() ?? card.gameObject.AddComponent<UIDragObject>();
-        if (drag.target == null)
-            drag.target = card.transform;
-    }
-
-    static GameObject cdHandCategory, cdHandFace, cdMasteryBuilding;
+    static GameObject cdHandCategory, cdMasteryBuilding;
 
     // A super unit: the card that grants it (CardGrant<name>), its spawn card (Card<name>) with the wake UI
     // shown on it while it is fatigued, and the unit with three ability slots.

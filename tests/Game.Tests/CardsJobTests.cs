@@ -247,7 +247,7 @@ public class CardsJobTests
         Commands.Run("click ButtonAttackNPC");
         Assert.True(Servers.RunUntil(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.ATTACKING), Servers.LogText);
         Engine.Frame(0.05f);
-        string wake = "PanelCardHandUI/CardList/CardSuperTechBot1/CardHandUI(Clone)/Custom/CardWakeUI";
+        string wake = "PanelCardHandUI/CardList/CardSuperTechBot1/CardFace(Clone)/Custom/CardWakeUI";
         int cost = int.Parse(GameObject.Find(wake + "/Costlabel").GetComponent<UILabel>().text);
         Assert.Equal(unit.AttackWakeCost, cost);
         Commands.Run("click " + wake + "/WakeButton");
