@@ -118,8 +118,7 @@ public static partial class BaseScene
 
         foreach (GameObject root in roots)
             Inspector.Defaults(root);
-        foreach (GameObject root in roots)
-            root.SetActive(true);
+        Engine.LoadScene(roots);
     }
 
     // PANEL_DYNAMIC, where the panels stand, and the Player object, while the scene is built.

@@ -204,6 +204,22 @@ namespace UnityEngine
                 Deactivate(go);
         }
 
+        // A scene's load: its inactive roots all become active first, then their scripts wake, so an Awake finds
+        // every object of the scene.
+        public static void LoadScene(IEnumerable<GameObject> roots)
+        {
+            List<GameObject> woken = new List<GameObject>();
+            foreach (GameObject root in roots)
+                if (!root.m_active)
+                {
+                    root.m_active = true;
+                    woken.Add(root);
+                }
+            foreach (GameObject root in woken)
+                if (root.LiveActive)
+                    Activate(root);
+        }
+
         internal static void Activate(GameObject go)
         {
             foreach (Component c in go.m_components.ToArray())
