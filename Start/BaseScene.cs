@@ -348,6 +348,17 @@ public static partial class BaseScene
         info.SliderDamageNext = Child(go, "DamageNext").AddComponent<UISlider>();
     }
 
+    // A pie menu button prefab: the building's pie menu orders its buttons and they send function to the building.
+    static GameObject PieButton(string name, string function, int order)
+    {
+        GameObject go = Engine.NewPrefab(name);
+        go.AddComponent<UISprite>();
+        go.AddComponent<BoxCollider>();
+        go.AddComponent<ButtonSortOrder>().SortValue = order;
+        go.AddComponent<UIButtonMessage>().functionName = function;
+        return go;
+    }
+
     static GameObject cardFace;
 
     // A card's face in the hand and in panels, with the parts the hand and the info panel fill (made once: prefabs outlive

@@ -41,7 +41,7 @@ public static class Prefabs
         return go;
     }
 
-    static GameObject Building(string name, int width, int height)
+    public static GameObject Building(string name, int width, int height)
     {
         GameObject go = Engine.NewPrefab(name);
         go.AddComponent<BoxCollider>();

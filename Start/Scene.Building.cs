@@ -50,7 +50,7 @@ public static partial class BaseScene
     {
         if (bldRock == null)
         {
-            bldPieRemove = BldPieButton("PieRemove", "RemoveRemovable", 0);
+            bldPieRemove = PieButton("PieRemove", "RemoveRemovable", 0);
             bldRock = Engine.NewPrefab("Rock");
             bldRock.AddComponent<BoxCollider>();
             GameObject model = new GameObject("Model");
@@ -124,7 +124,7 @@ public static partial class BaseScene
             change.ThemeName = "PlushWorld";
             HandCard(info);
             Resources.Register(bldThemeCard.name, bldThemeCard);
-            bldThemeButtons = new[] { BldPieButton("ButtonThemeGrassland", "ChangeThemeGrassland", 0), BldPieButton("ButtonThemePlushWorld", "ChangeThemePlushWorld", 1) };
+            bldThemeButtons = new[] { PieButton("ButtonThemeGrassland", "ChangeThemeGrassland", 0), PieButton("ButtonThemePlushWorld", "ChangeThemePlushWorld", 1) };
         }
         themes.Themes[0].ButtonPrefab = bldThemeButtons[0];
         themes.Themes.Add(new ThemeManager.ThemeEnvironment
@@ -148,13 +148,13 @@ public static partial class BaseScene
     {
         if (bldPieUpgrade == null)
         {
-            bldPieUpgrade = BldPieButton("PieUpgrade", "OnUpgradeButton", 1);
-            bldPieInfo = BldPieButton("PieInfo", "TryDisplayInfo", 0);
-            bldPieFinish = BldPieButton("PieFinishNow", "OnFinishNow", 2);
-            bldPieRotate = BldPieButton("PieRotate", "RotateCW", 3);
-            bldPieAccept = BldPieButton("PieAccept", "OnAccept", 4);
-            bldPieCancel = BldPieButton("PieCancel", "OnCancel", 5);
-            bldRotateButton = BldPieButton("ButtonRotate", "RotateCW", 0);
+            bldPieUpgrade = PieButton("PieUpgrade", "OnUpgradeButton", 1);
+            bldPieInfo = PieButton("PieInfo", "TryDisplayInfo", 0);
+            bldPieFinish = PieButton("PieFinishNow", "OnFinishNow", 2);
+            bldPieRotate = PieButton("PieRotate", "RotateCW", 3);
+            bldPieAccept = PieButton("PieAccept", "OnAccept", 4);
+            bldPieCancel = PieButton("PieCancel", "OnCancel", 5);
+            bldRotateButton = PieButton("ButtonRotate", "RotateCW", 0);
             bldRotateButton.AddComponent<UIFollowTarget>();
             bldTimeBar = Engine.NewPrefab("UITimeBar");
             bldTimeBar.AddComponent<UILabel>();
@@ -204,16 +204,6 @@ public static partial class BaseScene
             UpgradePrereqs = new BuildingPrereq[0],
             BuildCost = new[] { new ModifyCurrencyParam(GameCurrencyComponent.CurrencyTypes.WOOD, wood, "Build") },
         };
-    }
-
-    static GameObject BldPieButton(string name, string function, int order)
-    {
-        GameObject go = Engine.NewPrefab(name);
-        go.AddComponent<UISprite>();
-        go.AddComponent<BoxCollider>();
-        go.AddComponent<ButtonSortOrder>().SortValue = order;
-        go.AddComponent<UIButtonMessage>().functionName = function;
-        return go;
     }
 
     static GameObject BldUpgradeCard(string name)

@@ -354,7 +354,7 @@ public static partial class BaseScene
         home.LoiterPrefab.AddComponent<Animator>();
         home.LoiterPrefab.AddComponent<LoiterAI>();
         Inspector.Defaults(home.LoiterPrefab);
-        home.ButtonPrefab = CdPieButton("PieSuperUnit", "DisplaySuperUnitManagerUI", 1);
+        home.ButtonPrefab = PieButton("PieSuperUnit", "DisplaySuperUnitManagerUI", 1);
         home.FeedMeVO = CdCue(go, "FeedMe");
         home.ChompVO = CdCue(go, "Chomp");
         home.LevelUpCue = CdCue(go, "LevelUp");
@@ -364,18 +364,8 @@ public static partial class BaseScene
         Child(home.UIBarPrefab, "Bar").AddComponent<UISlider>();
         home.SuperToyUIPrefab = Engine.NewPrefab(name + "Toy");
         home.SuperToyUIPrefab.AddComponent<Animator>();
-        go.AddComponent<FinishNow>().ButtonPrefab = CdPieButton("PieWakeUp", "OnWakeUp", 2);
+        go.AddComponent<FinishNow>().ButtonPrefab = PieButton("PieWakeUp", "OnWakeUp", 2);
         Inspector.Defaults(go);
-        return go;
-    }
-
-    static GameObject CdPieButton(string name, string function, int order)
-    {
-        GameObject go = Engine.NewPrefab(name);
-        go.AddComponent<UISprite>();
-        go.AddComponent<BoxCollider>();
-        go.AddComponent<ButtonSortOrder>().SortValue = order;
-        go.AddComponent<UIButtonMessage>().functionName = function;
         return go;
     }
 
@@ -537,18 +527,9 @@ public static partial class BaseScene
     // A plain 2x2 building that can be hit, registered under its name.
     static GameObject CdBuilding(string name)
     {
-        GameObject go = Engine.NewPrefab(name);
-        go.AddComponent<BoxCollider>();
-        go.AddComponent<BuildingInfo>().DisplayName = name;
-        BuildingPlacement placement = go.AddComponent<BuildingPlacement>();
-        placement.Width = 2;
-        placement.Height = 2;
-        GameObject mesh = Child(go, "PlacementMesh");
-        mesh.AddComponent<MeshRenderer>();
-        placement.PlacementMeshObject = mesh;
-        go.GetComponent<BuildingData>().DataInfo = new[] { new BuildingData.UpgradeData() };
+        GameObject go = Prefabs.Building(name, 2, 2);
+        go.GetComponent<BuildingPlacement>().CanRotate = false;
         go.AddComponent<Attackable>();
-        Resources.Register(name, go);
         return go;
     }
 
@@ -559,7 +540,7 @@ public static partial class BaseScene
         go.AddComponent<CardStorage>().Amount = new[] { 40, 60 };
         go.GetComponent<BuildingInfo>().bDisallowInfoButton = true;
         go.AddComponent<BuildingPieMenu>();
-        go.AddComponent<BuildingCardInventory>().ButtonPrefab = CdPieButton("PieCardInventory", "DisplayCardInventoryUI", 3);
+        go.AddComponent<BuildingCardInventory>().ButtonPrefab = PieButton("PieCardInventory", "DisplayCardInventoryUI", 3);
         Inspector.Defaults(go);
         return go;
     }

@@ -28,13 +28,7 @@ public static partial class BaseScene
             GameObject center = global::Prefabs.Buildings[0];
             CommandCenterPopUp popUp = center.GetComponent<CommandCenterPopUp>() ?? center.AddComponent<CommandCenterPopUp>();
             if (pieClan == null)
-            {
-                pieClan = Engine.NewPrefab("PieClan");
-                pieClan.AddComponent<UISprite>();
-                pieClan.AddComponent<BoxCollider>();
-                pieClan.AddComponent<ButtonSortOrder>().SortValue = 6;
-                pieClan.AddComponent<UIButtonMessage>().functionName = "OpenClanUI";
-            }
+                pieClan = PieButton("PieClan", "OpenClanUI", 6);
             popUp.ClanButtonPrefab = pieClan;
         }
 

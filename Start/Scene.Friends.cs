@@ -133,13 +133,7 @@ public static partial class BaseScene
         public static GameObject PieTrade()
         {
             if (pieTrade == null)
-            {
-                pieTrade = Engine.NewPrefab("PieTrade");
-                pieTrade.AddComponent<UISprite>();
-                pieTrade.AddComponent<BoxCollider>();
-                pieTrade.AddComponent<ButtonSortOrder>().SortValue = 7;
-                pieTrade.AddComponent<UIButtonMessage>().functionName = "OpenTradePublishUI";
-            }
+                pieTrade = PieButton("PieTrade", "OpenTradePublishUI", 7);
             return pieTrade;
         }
 
