@@ -27,7 +27,7 @@ public static class Prefabs
         };
         ToggleIconNormal = Icon("ToggleIconNormal");
         ToggleIconEditMode = Icon("ToggleIconEditMode");
-        NPCBases = new[] { NPCBase("NPCBase0", StartingBase) };
+        NPCBases = new[] { NPCBase("NPCBase0", Layout(true)) };
     }
 
     // A world-following UI icon that is also a button.
@@ -87,14 +87,15 @@ public static class Prefabs
     // The new player's base, in the save's own format: the managers' empty state, a two-tile attackers' path (the middle row
     // of Scene.Battle's tiles, from the edge to the base, in ApproachTileManager.EncodeTiles' encoding) and a few
     // buildings on the main grid.
-    public static string StartingBase
+    public static string StartingBase { get { return Layout(false); } }
+
+    // That layout; a campaign's also has lost-and-found tickets in its storage and a ticket card to loot in its command center.
+    static string Layout(bool campaign)
     {
-        get
-        {
-            string stats = "";
-            foreach (string stat in System.Enum.GetNames(typeof(GameStat.EStats)))
-                stats += (stats.Length > 0 ? ", " : "") + "\"" + stat + "\": { \"amount\": 0 }";
-            return @"{ ""Data"": { ""Player"": {
+        string stats = "";
+        foreach (string stat in System.Enum.GetNames(typeof(GameStat.EStats)))
+            stats += (stats.Length > 0 ? ", " : "") + "\"" + stat + "\": { \"amount\": 0 }";
+        return @"{ ""Data"": { ""Player"": {
     ""CurrencyComponents"": [ { ""Amount"": 0 }, { ""Amount"": 1000 } ],
     ""TileManagers"": [ { ""EncodedTiles"": ""0A20"" } ],
     ""Transactions"": { ""NONE"": [], ""IOS"": [], ""ANDROID"": [], ""UBER"": [], ""missed"": 0, ""UberTimes"": [], ""PurchaseList"": [] },
@@ -115,8 +116,8 @@ public static class Prefabs
     ""NPCBaseManager"": { ""NPCBase0"": { ""lb"": [] } },
     ""BuildingPrefabs"": [ ""CommandCenter"", ""WoodStorage1"", ""TowerGun1"", ""HouseTech1"" ],
     ""BuildingInstances"": [
-        { ""BuildingInfo"": " + Built(0, 0) + @", ""BuildingPlacement"": { ""GridX"": 18, ""GridZ"": 18, ""rotations"": 0, ""GridName"": ""BuildGridMain"", ""TaskRefId"": 2 } },
-        { ""BuildingInfo"": " + Built(-70, -10) + @", ""BuildingPlacement"": { ""GridX"": 12, ""GridZ"": 18, ""rotations"": 0, ""GridName"": ""BuildGridMain"", ""TaskRefId"": 3 } },
+        { ""BuildingInfo"": " + Built(0, 0) + @", " + (campaign ? @"""BuildingLoot"": { ""Cards"": [ ""CardGrantTickets1"" ], ""I"": 0 }, " : "") + @"""BuildingPlacement"": { ""GridX"": 18, ""GridZ"": 18, ""rotations"": 0, ""GridName"": ""BuildGridMain"", ""TaskRefId"": 2 } },
+        { ""BuildingInfo"": " + Built(-70, -10) + @", " + (campaign ? @"""CurrencyStorage_WOOD"": { ""SinglePlayerTickets"": 100 }, " : "") + @"""BuildingPlacement"": { ""GridX"": 12, ""GridZ"": 18, ""rotations"": 0, ""GridName"": ""BuildGridMain"", ""TaskRefId"": 3 } },
         { ""BuildingInfo"": " + Built(50, 50) + @", ""BuildingPlacement"": { ""GridX"": 24, ""GridZ"": 24, ""rotations"": 0, ""GridName"": ""BuildGridMain"", ""TaskRefId"": 4 } },
         { ""BuildingInfo"": " + Built(-65, 55) + @", ""BuildingPlacement"": { ""GridX"": 12, ""GridZ"": 24, ""rotations"": 1, ""GridName"": ""BuildGridMain"", ""TaskRefId"": 5 } }
     ],
@@ -128,7 +129,6 @@ public static class Prefabs
     ""MedalManager"": { ""medals"": 0 },
     ""SavedDefenseData"": { ""DefenseData"": [], ""RecentAttackIds"": [] }
 } } }";
-        }
     }
 
     // A built building standing on its grid cells (the centre of its cells on the main grid: 40 cells of 10 units from -200).

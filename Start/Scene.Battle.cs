@@ -48,18 +48,6 @@ public static partial class BaseScene
             }
         }
 
-        // The campaign base's storage holds lost-and-found tickets and its command center a card to loot.
-        foreach (NPCBaseManager.BaseData npc in Prefabs.NPCBases)
-        {
-            if (npc.BaseFile.text.Contains("CurrencyStorage_WOOD"))
-                continue;
-            string name = npc.BaseFile.name;
-            npc.BaseFile = new TextAsset(npc.BaseFile.text
-                .Replace("\"BuildingPlacement\": { \"GridX\": 12, \"GridZ\": 18", "\"CurrencyStorage_WOOD\": { \"SinglePlayerTickets\": 100 }, \"BuildingPlacement\": { \"GridX\": 12, \"GridZ\": 18")
-                .Replace("\"BuildingPlacement\": { \"GridX\": 18, \"GridZ\": 18", "\"BuildingLoot\": { \"Cards\": [ \"" + cdTicketCard.name + "\" ], \"I\": 0 }, \"BuildingPlacement\": { \"GridX\": 18, \"GridZ\": 18"));
-            npc.BaseFile.name = name;
-        }
-
         // Loot thresholds for the defender's shields: what is left of the lootable tickets.
         AttackingArmyManager army = roots.Find(r => r.name == "AttackingPlayer").GetComponent<AttackingArmyManager>();
         army.ShieldValues = new[]
