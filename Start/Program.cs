@@ -25,8 +25,9 @@ public static class Program
         double last = 0;
         while (!Engine.QuitRequested)
         {
+            // A finger does one thing at a time: the next command waits until a drag has let go.
             string command;
-            while (commands.TryDequeue(out command))
+            while (UICamera.touchCount == 0 && commands.TryDequeue(out command))
                 Commands.Run(command);
             double now = clock.Elapsed.TotalSeconds;
             Engine.Frame((float)(now - last));

@@ -44,6 +44,9 @@ public class UICamera : MonoBehaviour
     // The stand-in's finger between Press and Release (null when up).
     static MouseOrTouch sTouch;
     static UICamera sTouchCam;
+    // The rest of a Drag's finger path, one step a frame (run by UICamera.Update), and the frame of the last step.
+    static readonly Queue<System.Action> sPath = new Queue<System.Action>();
+    static int sStepFrame = -1;
 
     Camera mCam;
 
@@ -107,6 +110,13 @@ public class UICamera : MonoBehaviour
         mList.Remove(this);
     }
 
+    void Update()
+    {
+        if (sPath.Count == 0 || sStepFrame == Time.frameCount) return;
+        sStepFrame = Time.frameCount;
+        sPath.Dequeue()();
+    }
+
     /// <summary>The UICamera whose event mask includes the layer.</summary>
     public static UICamera FindCameraForLayer(int layer)
     {
@@ -145,6 +155,7 @@ public class UICamera : MonoBehaviour
     /// <summary>Finger down on go: OnPress(true) (and OnSelect(false) to the old selection). False when go cannot receive touches.</summary>
     public static bool Press(GameObject go)
     {
+        sPath.Clear();
         if (sTouch != null) Release();
         if (!CanReceive(go)) return false;
         sTouch = new MouseOrTouch();
@@ -251,12 +262,18 @@ public class UICamera : MonoBehaviour
         return true;
     }
 
-    /// <summary>Press on go, move by delta, release.</summary>
+    /// <summary>
+    /// A finger's drag by delta from go: pressed now, then on the following frames moved up or down (a hand card is
+    /// lifted), moved across, held still one frame, and released, so scripts' Update runs between the steps.
+    /// The finger is down (touchCount 1) until the release.
+    /// </summary>
     public static bool Drag(GameObject go, Vector2 delta)
     {
         if (!Press(go)) return false;
-        Move(delta);
-        Release();
+        sPath.Enqueue(() => Move(new Vector2(0f, delta.y)));
+        sPath.Enqueue(() => Move(new Vector2(delta.x, 0f)));
+        sPath.Enqueue(() => { });
+        sPath.Enqueue(Release);
         return true;
     }
 

@@ -17,6 +17,8 @@ public class UIInput : MonoBehaviour
 
     string mText = "";
     bool mSelected = false;
+    // Whether the text shown was typed, not set by the game (its default, which typing replaces).
+    bool mTyped = false;
 
     public string text
     {
@@ -24,6 +26,7 @@ public class UIInput : MonoBehaviour
         set
         {
             mText = value ?? "";
+            mTyped = false;
             if (label != null) label.text = mText;
         }
     }
@@ -36,18 +39,22 @@ public class UIInput : MonoBehaviour
 
     void OnSelect(bool isSelected) { mSelected = isSelected; }
 
-    /// <summary>Stand-in extra: types chars at the end of the text (up to maxChars), then sends OnInputChanged(this) on the object.</summary>
+    /// <summary>
+    /// Stand-in extra: types chars at the end of the text (up to maxChars), then sends OnInputChanged(this) on the object.
+    /// Text that the game set and nobody typed into is the input's default: typing replaces it.
+    /// </summary>
     public void Type(string chars)
     {
         if (!enabled || !NGUITools.GetActive(gameObject) || string.IsNullOrEmpty(chars)) return;
         string before = mText;
-        string s = mText;
+        string s = mTyped ? mText : "";
         foreach (char c in chars)
         {
             if (c == '\b') { if (s.Length > 0) s = s.Substring(0, s.Length - 1); }
             else if (c >= ' ' && (maxChars <= 0 || s.Length < maxChars)) s += c;
         }
         text = s;
+        mTyped = true;
         if (mText != before) SendMessage("OnInputChanged", this, SendMessageOptions.DontRequireReceiver);
     }
 

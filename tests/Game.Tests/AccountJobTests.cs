@@ -110,7 +110,8 @@ public class AccountJobTests : IDisposable
         Boot("a2");
         string name = Unique("Ann");
         OpenLogin();
-        Type("InputDisplayName", name);
+        // The field shows the default name: typing replaces it.
+        Commands.Run("type InputDisplayName " + name);
         Run("click ButtonDisplayNameSet", () => UberNet.DisplayName == name);
         Assert.Contains("\"DisplayName\":\"" + name + "\"", Server("/GC/UserInfo?ticket=" + Ticket));
     }

@@ -57,6 +57,7 @@ public class BuildingJobTests
     {
         Vector3 from = Camera.main.WorldToScreenPoint(GameObject.Find(building).collider.bounds.center), to = Camera.main.WorldToScreenPoint(ground);
         Commands.Run(string.Format(System.Globalization.CultureInfo.InvariantCulture, "drag {0} {1} {2}", building, to.x - from.x, to.y - from.y));
+        Assert.True(Servers.RunUntil(() => UICamera.touchCount == 0, 2f), Servers.LogText);
     }
 
     [Fact]

@@ -79,21 +79,19 @@ public static class Scenes
         return message.gameObject;
     }
 
-    // The player lifts a card out of the hand (past the hand line: the card is played, no longer sorted), drags it on
-    // and lets go: over the base, or over a UI target (the finger moves to where the UI camera shows the target).
+    // The player drags a card out of the hand by the start's drag command (lifted past the hand line, so it is played,
+    // then on) and lets go: over the base, or over a UI target (the finger moves to where the UI camera shows the target).
     public static GameObject PlayFromHand(string card, GameObject target = null)
     {
         // Two frames: a card the hand has just made starts (takes its place in the list) on the next.
         Engine.Frame(0.05f);
         Engine.Frame(0.05f);
-        GameObject go = GameObject.Find("PanelCardHandUI/CardList/" + card);
+        string path = "PanelCardHandUI/CardList/" + card;
+        GameObject go = GameObject.Find(path);
         Assert.True(go != null, Servers.LogText);
-        Assert.True(UICamera.Press(go));
-        UICamera.Move(new Vector2(0f, 150f));
-        Engine.Frame(0.05f);
-        UICamera.Move(target == null ? new Vector2(0f, 150f) : OnScreen(target) - OnScreen(go));
-        Engine.Frame(0.05f);
-        UICamera.Release();
+        Vector2 by = target == null ? new Vector2(0f, 300f) : OnScreen(target) - OnScreen(go);
+        Commands.Run(string.Format(System.Globalization.CultureInfo.InvariantCulture, "drag {0} {1} {2}", path, by.x, by.y));
+        Assert.True(Servers.RunUntil(() => UICamera.touchCount == 0, 2f), Servers.LogText);
         Engine.Frame(0.05f);
         return go;
     }
