@@ -39,6 +39,7 @@ public static class Commands
                     Debug.LogWarning("no input at " + parts[1]);
                     break;
                 }
+                UICamera.selectedObject = target;
                 input.Type(parts.Length > 2 ? parts[2] : "");
                 input.Submit();
                 break;

@@ -86,10 +86,12 @@ public static class Prefabs
 
     // The new player's base, in the save's own format: the managers' empty state, a two-tile attackers' path (the middle row
     // of Scene.Battle's tiles, from the edge to the base, in ApproachTileManager.EncodeTiles' encoding) and a few
-    // buildings on the main grid.
+    // buildings on the main grid; around the command center, in the camera's view, its ticket generator, card vault, tech lab
+    // and super unit home with its super unit, and in its hand building, unit, ticket, bullseye and speed-up cards.
     public static string StartingBase { get { return Layout(false); } }
 
-    // That layout; a campaign's also has lost-and-found tickets in its storage and a ticket card to loot in its command center.
+    // That layout; a campaign's also has lost-and-found tickets in its storage and a ticket card to loot in its command center,
+    // and has neither the new player's further buildings nor its cards.
     static string Layout(bool campaign)
     {
         string stats = "";
@@ -101,7 +103,7 @@ public static class Prefabs
     ""Transactions"": { ""NONE"": [], ""IOS"": [], ""ANDROID"": [], ""UBER"": [], ""missed"": 0, ""UberTimes"": [], ""PurchaseList"": [] },
     ""StatManager"": { " + stats + @" },
     ""QuestManager"": { ""SentChat"": { ""C"": 0 }, ""BuildTower"": { ""C"": 0 } },
-    ""CardInventory"": { ""CardStructGun1"": 1, ""newCards"": [], ""examinedCards"": [], ""ExtraCards"": 0 },
+    ""CardInventory"": { ""CardStructGun1"": 1, " + (campaign ? "" : @"""CardTechSoldier1"": 3, ""CardGrantTickets1"": 3, ""CardOpenBullseye1"": 1, ""CardUpgradeAccel1"": 1, ") + @"""newCards"": [], ""examinedCards"": [], ""ExtraCards"": 0 },
     ""IncomingGiftManager"": { ""IncomingGiftsSaved"": [] },
     ""OutgoingGiftManager"": { ""PendingGiftsSaved"": [] },
     ""TradePublishManager"": { ""PublishedTradeData"": [] },
@@ -114,15 +116,19 @@ public static class Prefabs
     ""LeaderboardDivisionMgr"": { ""div"": 9999999 },
     ""Defense"": { ""Completed"": [] },
     ""NPCBaseManager"": { ""NPCBase0"": { ""lb"": [] } },
-    ""BuildingPrefabs"": [ ""CommandCenter"", ""WoodStorage1"", ""TowerGun1"", ""HouseTech1"" ],
+    ""BuildingPrefabs"": [ ""CommandCenter"", ""WoodStorage1"", ""TowerGun1"", ""HouseTech1""" + (campaign ? "" : @", ""TicketGenerator1"", ""CardVault1"", ""TechLab1"", ""SuperTechBot1Home""") + @" ],
     ""BuildingInstances"": [
         { ""BuildingInfo"": " + Built(0, 0) + @", " + (campaign ? @"""BuildingLoot"": { ""Cards"": [ ""CardGrantTickets1"" ], ""I"": 0 }, " : "") + @"""BuildingPlacement"": { ""GridX"": 18, ""GridZ"": 18, ""rotations"": 0, ""GridName"": ""BuildGridMain"", ""TaskRefId"": 2 } },
         { ""BuildingInfo"": " + Built(-70, -10) + @", " + (campaign ? @"""CurrencyStorage_WOOD"": { ""SinglePlayerTickets"": 100 }, " : "") + @"""BuildingPlacement"": { ""GridX"": 12, ""GridZ"": 18, ""rotations"": 0, ""GridName"": ""BuildGridMain"", ""TaskRefId"": 3 } },
         { ""BuildingInfo"": " + Built(50, 50) + @", ""BuildingPlacement"": { ""GridX"": 24, ""GridZ"": 24, ""rotations"": 0, ""GridName"": ""BuildGridMain"", ""TaskRefId"": 4 } },
-        { ""BuildingInfo"": " + Built(-65, 55) + @", ""BuildingPlacement"": { ""GridX"": 12, ""GridZ"": 24, ""rotations"": 1, ""GridName"": ""BuildGridMain"", ""TaskRefId"": 5 } }
+        { ""BuildingInfo"": " + Built(-65, 55) + @", ""BuildingPlacement"": { ""GridX"": 12, ""GridZ"": 24, ""rotations"": 1, ""GridName"": ""BuildGridMain"", ""TaskRefId"": 5 } }" + (campaign ? "" : @",
+        { ""BuildingInfo"": " + Built(-40, -10) + @", ""BuildingPlacement"": { ""GridX"": 15, ""GridZ"": 18, ""rotations"": 0, ""GridName"": ""BuildGridMain"", ""TaskRefId"": 7 } },
+        { ""BuildingInfo"": " + Built(-40, 50) + @", ""BuildingPlacement"": { ""GridX"": 15, ""GridZ"": 24, ""rotations"": 0, ""GridName"": ""BuildGridMain"", ""TaskRefId"": 8 } },
+        { ""BuildingInfo"": " + Built(20, 50) + @", ""BuildingPlacement"": { ""GridX"": 21, ""GridZ"": 24, ""rotations"": 0, ""GridName"": ""BuildGridMain"", ""TaskRefId"": 9 } },
+        { ""BuildingInfo"": " + Built(50, 20) + @", ""BuildingPlacement"": { ""GridX"": 24, ""GridZ"": 21, ""rotations"": 0, ""GridName"": ""BuildGridMain"", ""TaskRefId"": 10 }, ""BuildingSuperUnitManager"": { ""UnitId"": 1 } }") + @"
     ],
     ""BadMonkeyManager"": { ""TaskRefId"": 1, ""num"": 0 },
-    ""ArmyManager"": { ""SuperUnits"": [] },
+    ""ArmyManager"": { ""SuperUnits"": [" + (campaign ? "" : @" { ""UnitName"": """", ""CardOrigin"": ""CardGrantSuperTechBot1"", ""TaskRefId"": 11, ""TotalExperience"": 0, ""UnitId"": 1 } ") + @"] },
     ""DailyRewardManager"": { ""TaskRefId"": 6 },
     ""TaskManager"": { ""TaskList"": [], ""SuspendedTasks"": [] },
     ""ThemeManager"": { ""CurrentTheme"": ""THEME_GRASSLAND"", ""OwnedThemes"": [ ""THEME_GRASSLAND"" ] },

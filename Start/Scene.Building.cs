@@ -142,7 +142,7 @@ public static partial class BaseScene
     static GameObject[] bldThemeButtons;
 
     // Made once per process, as the prefabs are: what a building needs to be built, upgraded, finished and repaired.
-    static GameObject bldPieUpgrade, bldPieInfo, bldPieFinish, bldPieRotate, bldPieAccept, bldPieCancel, bldRotateButton, bldTimeBar, bldExpEvent;
+    static GameObject bldPieUpgrade, bldPieInfo, bldPieFinish, bldPieRotate, bldPieAccept, bldPieCancel, bldRotateButton, bldTimeBar, bldExpEvent, bldUpgradeIcon;
 
     static void BldBuildingPrefabs()
     {
@@ -159,41 +159,53 @@ public static partial class BaseScene
             bldTimeBar = Engine.NewPrefab("UITimeBar");
             bldTimeBar.AddComponent<UILabel>();
             bldTimeBar.AddComponent<UISlider>();
+            // The arrow or lock over a building while an upgrade card is held.
+            bldUpgradeIcon = Engine.NewPrefab("UpgradeIcon");
+            bldUpgradeIcon.AddComponent<UISprite>();
+            bldUpgradeIcon.AddComponent<UIFollowTarget>();
             BldUpgradeCard("CardUpgradeStructure1").AddComponent<CardUpgradeBuilding>();
             BldUpgradeCard("CardUpgradeAccel1").AddComponent<CardAccelerateConstruction>().Seconds = 3600;
             foreach (CardInfo card in Prefabs.Cards)
                 HandCard(card);
         }
         foreach (GameObject b in Prefabs.Buildings)
-        {
-            if (b.GetComponent<Construction>() != null)
-                continue;
-            // Level 0 is the build (100 wood, 2 s); levels 1 and 2 are upgrades (200 wood, 1 h).
-            BuildingData data = b.GetComponent<BuildingData>();
-            data.DataInfo = new[] { BldLevel(2f, 100), BldLevel(3600f, 200), BldLevel(3600f, 200) };
-            // Off until SetConstructionMode(true) turns it on with a new task (unchecked in the inspector).
-            Construction construction = b.AddComponent<Construction>();
-            construction.UIBarPrefab = bldTimeBar;
-            construction.enabled = false;
-            BuildingUpgrade upgrade = b.AddComponent<BuildingUpgrade>();
-            upgrade.ButtonPrefab = bldPieUpgrade;
-            upgrade.UIBarPrefab = bldTimeBar;
-            upgrade.RequiredPlayerLevels = new int[(int)BuildingData.eBuildData.MAX];
-            upgrade.RequiredPlayerLevels[1] = 5;
+            BldParts(b);
+    }
+
+    // A building's parts for being built, upgraded, finished, selected and repaired (once: the prefab keeps them).
+    static void BldParts(GameObject b)
+    {
+        if (b.GetComponent<Construction>() != null)
+            return;
+        // Level 0 is the build (100 wood, 2 s); levels 1 and 2 are upgrades (200 wood, 1 h).
+        BuildingData data = b.GetComponent<BuildingData>();
+        data.DataInfo = new[] { BldLevel(2f, 100), BldLevel(3600f, 200), BldLevel(3600f, 200) };
+        // Off until SetConstructionMode(true) turns it on with a new task (unchecked in the inspector).
+        Construction construction = b.AddComponent<Construction>();
+        construction.UIBarPrefab = bldTimeBar;
+        construction.enabled = false;
+        BuildingUpgrade upgrade = b.AddComponent<BuildingUpgrade>();
+        upgrade.ButtonPrefab = bldPieUpgrade;
+        upgrade.UIBarPrefab = bldTimeBar;
+        upgrade.RequiredPlayerLevels = new int[(int)BuildingData.eBuildData.MAX];
+        upgrade.RequiredPlayerLevels[1] = 5;
+        upgrade.upgradeIconPrefab = bldUpgradeIcon;
+        upgrade.IconLocObj = Child(b, "UpgradeIconLoc");
+        if (b.GetComponent<FinishNow>() == null)
             b.AddComponent<FinishNow>().ButtonPrefab = bldPieFinish;
+        if (b.GetComponent<BuildingPieMenu>() == null)
             b.AddComponent<BuildingPieMenu>();
-            b.GetComponent<BuildingInfo>().ButtonPrefab = bldPieInfo;
-            BuildingPlacement placement = b.GetComponent<BuildingPlacement>();
-            placement.ButtonPrefabRotatePie = bldPieRotate;
-            placement.ButtonPrefabAccept = bldPieAccept;
-            placement.ButtonPrefabCancel = bldPieCancel;
-            placement.ButtonPrefabRotate = bldRotateButton;
-            if (b.GetComponent<Attackable>() == null)
-                b.AddComponent<Attackable>().MaxHealthAtLevel = new[] { 500f, 700f, 900f };
-            if (b.GetComponent<BuildingRepair>() == null)
-                b.AddComponent<BuildingRepair>().HealthPerSecond = 100f;
-            Inspector.Defaults(b);
-        }
+        b.GetComponent<BuildingInfo>().ButtonPrefab = bldPieInfo;
+        BuildingPlacement placement = b.GetComponent<BuildingPlacement>();
+        placement.ButtonPrefabRotatePie = bldPieRotate;
+        placement.ButtonPrefabAccept = bldPieAccept;
+        placement.ButtonPrefabCancel = bldPieCancel;
+        placement.ButtonPrefabRotate = bldRotateButton;
+        if (b.GetComponent<Attackable>() == null)
+            b.AddComponent<Attackable>().MaxHealthAtLevel = new[] { 500f, 700f, 900f };
+        if (b.GetComponent<BuildingRepair>() == null)
+            b.AddComponent<BuildingRepair>().HealthPerSecond = 100f;
+        Inspector.Defaults(b);
     }
 
     static BuildingData.UpgradeData BldLevel(float seconds, int wood)

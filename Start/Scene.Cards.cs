@@ -48,6 +48,9 @@ public static partial class BaseScene
         monkeys.ValidBuildGrids = new List<GameObject> { grid.gameObject };
 
         CdHand(refs);
+        // They are built, upgraded, selected and repaired as the building area's buildings are.
+        foreach (GameObject b in new[] { cdGenerator, cdVault, cdMasteryBuilding, cdSuperHome })
+            BldParts(b);
         pm.AllSaveableBuildingPrefabs = CdAppend(pm.AllSaveableBuildingPrefabs, cdSuperHome);
         grid.BuildingTypes = CdAppend(grid.BuildingTypes, cdSuperHome);
         CdSuperUnitPanel(refs.SuperUnitManagerUI);
@@ -70,6 +73,10 @@ public static partial class BaseScene
     {
         if (cdBullseye == null)
         {
+            // The card that opens the mini-game where it is played.
+            GameObject opener = CdCard("CardOpenBullseye1", CardInfo.eCardCategory.C_ECON).gameObject;
+            opener.AddComponent<CardOpenBullseyeUI>();
+            Inspector.Defaults(opener);
             cdBullseye = Engine.NewPrefab("Bullseye");
             cdBullseye.AddComponent<Animator>();
             cdTicketsButton = CdRewardButton("BullseyeTickets", new ModifyCurrencyParam(GameCurrencyComponent.CurrencyTypes.WOOD, 25, "Bullseye"));
@@ -293,6 +300,8 @@ public static partial class BaseScene
         r.CategoryLabel = Label(r.CategoryPopup, "Label");
         r.CategoryPopup.AddComponent<TweenScale>();
         PlayerObject.AddComponent<DraggableCardHandUI>();
+        // At the bottom of the screen, below the base: a card is lifted out of it onto its target.
+        hand.transform.localPosition = new Vector3(0f, -300f, 0f);
     }
 
     // A card that can be played from the hand, registered as a Resource under its name (CardLibrary finds it there).
@@ -353,6 +362,7 @@ public static partial class BaseScene
         home.LoiterPrefab = Engine.NewPrefab(name + "Loiter");
         home.LoiterPrefab.AddComponent<Animator>();
         home.LoiterPrefab.AddComponent<LoiterAI>();
+        home.LoiterPrefab.AddComponent<UnitInfo>();
         Inspector.Defaults(home.LoiterPrefab);
         home.ButtonPrefab = PieButton("PieSuperUnit", "DisplaySuperUnitManagerUI", 1);
         home.FeedMeVO = CdCue(go, "FeedMe");
@@ -436,7 +446,10 @@ public static partial class BaseScene
         info.UnitCategory = UnitInfo.eUnitCategory.CAT_TECH;
         info.SpawnStat = GameStat.EStats.TechUnitsSpawned;
         unit.AddComponent<Animator>();
-        BuildingMastery.MasteryInfo mastery = new BuildingMastery.MasteryInfo { levels = new List<BuildingMastery.MasteryInfo.LevelInfo>(), ModelPrefab = unit };
+        // The panel shows the unit's model, not the unit itself (which would walk a path).
+        GameObject model = Engine.NewPrefab("TechSoldier1Model");
+        model.AddComponent<Animator>();
+        BuildingMastery.MasteryInfo mastery = new BuildingMastery.MasteryInfo { levels = new List<BuildingMastery.MasteryInfo.LevelInfo>(), ModelPrefab = model };
         foreach (int required in new[] { 0, 10 })
         {
             CardInfo card = CdCard("CardTechSoldier1Mastered" + required, CardInfo.eCardCategory.C_TECH);
@@ -445,14 +458,15 @@ public static partial class BaseScene
             Inspector.Defaults(card.gameObject);
             mastery.levels.Add(new BuildingMastery.MasteryInfo.LevelInfo { FreeUnitCard = spawn, RequiredStatVal = required });
         }
+        // The unit's own card, which the player owns and plays.
+        CardInfo soldier = CdCard("CardTechSoldier1", CardInfo.eCardCategory.C_TECH);
+        soldier.gameObject.AddComponent<CardSpawnUnit>().SpawnPrefab = unit;
+        Inspector.Defaults(soldier.gameObject);
         GameObject go = CdBuilding(name);
         BuildingMastery b = go.AddComponent<BuildingMastery>();
         b.UnitCategory = UnitInfo.eUnitCategory.CAT_TECH;
         b.MasteryUnits = new List<BuildingMastery.MasteryInfo> { mastery };
-        b.ButtonPrefabShowUI = Engine.NewPrefab("PieMastery");
-        b.ButtonPrefabShowUI.AddComponent<UISprite>();
-        b.ButtonPrefabShowUI.AddComponent<BoxCollider>();
-        b.ButtonPrefabShowUI.AddComponent<UIButtonMessage>().functionName = "OnOpenMasteryUI";
+        b.ButtonPrefabShowUI = PieButton("PieMastery", "OnOpenMasteryUI", 3);
         go.AddComponent<BuildingPieMenu>();
         Inspector.Defaults(go);
         return go;
@@ -529,7 +543,7 @@ public static partial class BaseScene
     {
         GameObject go = Prefabs.Building(name, 2, 2);
         go.GetComponent<BuildingPlacement>().CanRotate = false;
-        go.AddComponent<Attackable>();
+        go.AddComponent<Attackable>().MaxHealthAtLevel = new[] { 500f, 700f, 900f };
         return go;
     }
 
@@ -545,13 +559,18 @@ public static partial class BaseScene
         return go;
     }
 
-    // A ticket generator: 1000 tickets per level-0 store, filling at 500 a second.
+    // A ticket generator: 1000 tickets per level-0 store, filling at 500 a second (more at levels 1 and 2).
     static GameObject CdGenerator(string name)
     {
         GameObject go = CdBuilding(name);
         CurrencyGenerator gen = go.AddComponent<CurrencyGenerator>();
         gen.GeneratesType = GameCurrencyComponent.CurrencyTypes.WOOD;
-        gen.GenerationInfo = new[] { new CurrencyGenerator.LevelGenerationInfo { MaximumCapacity = 1000, GenerationRate = 500 } };
+        gen.GenerationInfo = new[]
+        {
+            new CurrencyGenerator.LevelGenerationInfo { MaximumCapacity = 1000, GenerationRate = 500 },
+            new CurrencyGenerator.LevelGenerationInfo { MaximumCapacity = 2000, GenerationRate = 600 },
+            new CurrencyGenerator.LevelGenerationInfo { MaximumCapacity = 3000, GenerationRate = 700 },
+        };
         gen.ShowIconMult = 0.1f;
         gen.FloatingTextDuration = 0.5f;
         gen.IconLocObj = Child(go, "IconLoc");

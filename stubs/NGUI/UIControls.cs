@@ -37,7 +37,12 @@ public class UIInput : MonoBehaviour
         set { if (UICamera.selectedObject == gameObject && !value) UICamera.selectedObject = null; mSelected = value; }
     }
 
-    void OnSelect(bool isSelected) { mSelected = isSelected; }
+    // Selected, the label shows the input's own text (whatever else was written to the label).
+    void OnSelect(bool isSelected)
+    {
+        mSelected = isSelected;
+        if (isSelected && label != null) label.text = mText;
+    }
 
     /// <summary>
     /// Stand-in extra: types chars at the end of the text (up to maxChars), then sends OnInputChanged(this) on the object.

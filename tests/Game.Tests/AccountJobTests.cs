@@ -271,7 +271,7 @@ public class AccountJobTests : IDisposable
         Run("click ButtonOptions", () => GameObject.Find("ButtonStartOver") != null);
         Run("click ButtonStartOver", () => PanelConfirmDialog.IsOpen());
         Run("click PanelConfirmDialog/ButtonConfirm", () => !PanelBlockingDialog.IsOpen() && CardInventory.instance.GetCardCount(house) == 0);
-        Assert.Equal(4, pm.Buildings.Count);
+        Assert.Equal(8, pm.Buildings.Count);
         Assert.True(Servers.RunUntil(() => Server("/GC/UserInfo?ticket=" + Ticket).Contains("\"VirtualCurrency\":{\"TK\":0,\"BC\":1000}")), Server("/GC/UserInfo?ticket=" + Ticket));
         Assert.Equal(1000, pm.getCurrencyComponent((int)GameCurrencyComponent.CurrencyTypes.CREDITS).Amount);
     }

@@ -49,7 +49,7 @@ public class AttackJobTests
         Click("ButtonSummaryClose");
         Until((() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.NORMAL && !PlayerManager.IsLoading && !PanelBlockingDialog.IsOpen()));
         Assert.Equal(1, StatManager.GetStatValueStatic(GameStat.EStats.CompletedAttacks));
-        Assert.Equal(4, pm.Buildings.Count);
+        Assert.Equal(8, pm.Buildings.Count);
     }
 
     [Fact]

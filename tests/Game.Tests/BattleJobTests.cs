@@ -85,12 +85,10 @@ public class BattleJobTests
 
     static AttackingArmyManager Army { get { return GameObject.Find("AttackingPlayer").GetComponent<AttackingArmyManager>(); } }
 
-    // A player with a unit card and a card vault's limit starts the campaign attack from the battle menu.
+    // A new player (its starting hand has unit cards, its card vault the card limit) starts the campaign attack from the battle menu.
     static PlayerManager NpcAttackWithASoldier(string device)
     {
         PlayerManager pm = NewPlayer(device);
-        CardInventory.instance.GiveCard(CardLibrary.StringToCardChecked("CardTechSoldier1Mastered0"), 1);
-        CardInventory.instance.CardMaximum = 10;
         Commands.Run("click ButtonBattle");
         Engine.Frame(0.05f);
         Commands.Run("click ButtonAttackNPC");
@@ -105,7 +103,7 @@ public class BattleJobTests
         PlayerManager pm = NpcAttackWithASoldier("f6");
         AttackerSpawnPoint spawner = Army.SelectedSpawner.GetComponent<AttackerSpawnPoint>();
         Assert.Equal(new Vector3(-270f, 1f, 0f), spawner.transform.position);
-        Commands.Run("click PanelCardHandUI/CardList/CardTechSoldier1Mastered0");
+        Commands.Run("click PanelCardHandUI/CardList/CardTechSoldier1");
         Battle(() => Army.ActiveDeployedUnits.Count == 1);
         GameObject unit = Army.ActiveDeployedUnits[0];
         Assert.Equal(1, StatManager.GetStatValueStatic(GameStat.EStats.UnitsBuilt));
@@ -124,7 +122,7 @@ public class BattleJobTests
         Commands.Run("click ButtonSummaryClose");
         Until(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.NORMAL && !PlayerManager.IsLoading && !PanelBlockingDialog.IsOpen());
         Assert.Equal(loot, pm.getCurrencyComponent(0).Amount);
-        Assert.Equal(1, CardInventory.instance.GetCardCount(CardLibrary.StringToCardChecked("CardGrantTickets1")));
+        Assert.Equal(3 + 1, CardInventory.instance.GetCardCount(CardLibrary.StringToCardChecked("CardGrantTickets1")));
     }
 
     [Fact]
@@ -132,11 +130,11 @@ public class BattleJobTests
     {
         NpcAttackWithASoldier("f6lim");
         CardInventory.instance.CardMaximum = 0;
-        Commands.Run("click PanelCardHandUI/CardList/CardTechSoldier1Mastered0");
+        Commands.Run("click PanelCardHandUI/CardList/CardTechSoldier1");
         for (int i = 0; i < 30; i++)
             Engine.Frame(0.1f);
         Assert.Empty(Army.ActiveDeployedUnits);
-        Assert.Equal(1, CardInventory.instance.GetCardCount(CardLibrary.StringToCardChecked("CardTechSoldier1Mastered0")));
+        Assert.Equal(3, CardInventory.instance.GetCardCount(CardLibrary.StringToCardChecked("CardTechSoldier1")));
     }
 
     static System.Collections.IEnumerator Then(System.Collections.IEnumerator first, System.Action next)
@@ -180,16 +178,14 @@ public class BattleJobTests
         pm = NewPlayer("f7att");
         string attacker = UberNet.GetUberId();
         Run(UberNet.UpdateDisplayName("Atk" + attacker.Substring(0, 6)));
-        CardInventory.instance.GiveCard(CardLibrary.StringToCardChecked("CardTechSoldier1Mastered0"), 1);
-        CardInventory.instance.CardMaximum = 10;
         Refs.AttackList.RevengeAttack(new SavedDefenseData.DefenseData { LanritroId = defender, DisplayName = "Def" });
         Until(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.ATTACKING && Refs.PanelAttack.activeSelf);
         Engine.Frame(0.05f);
         Assert.Equal(0, ServerShields(defender));
-        Commands.Run("click PanelCardHandUI/CardList/CardTechSoldier1Mastered0");
+        Commands.Run("click PanelCardHandUI/CardList/CardTechSoldier1");
         // The card played is uploaded a second later: the attacker's AttackData and the defender's live entry.
         Battle(() => Army.ActiveDeployedUnits.Count == 1);
-        Until(() => ServerData(attacker).Replace(" ", "").Contains("\"usedcards\":{\"CardTechSoldier1Mastered0\":1}") && ServerData(defender).Contains("3rdParty_" + attacker));
+        Until(() => ServerData(attacker).Replace(" ", "").Contains("\"usedcards\":{\"CardTechSoldier1\":1}") && ServerData(defender).Contains("3rdParty_" + attacker));
         Assert.False(Army.AttackTerminationInProgress);
         // Hits on the storage take its tickets: the first loot threshold shields the defender.
         Attackable storage = GameObject.Find("WoodStorage1(Clone)").GetComponent<Attackable>();

@@ -18,11 +18,15 @@ public class BootTests
         PlayerManager pm = Servers.Boot();
 
         Assert.True(UberNet.IsLoggedIn);
-        Assert.Equal(new[] { "CommandCenter(Clone)", "WoodStorage1(Clone)", "TowerGun1(Clone)", "HouseTech1(Clone)" },
+        Assert.Equal(new[] { "CommandCenter(Clone)", "WoodStorage1(Clone)", "TowerGun1(Clone)", "HouseTech1(Clone)",
+            "TicketGenerator1(Clone)", "CardVault1(Clone)", "TechLab1(Clone)", "SuperTechBot1Home(Clone)" },
             pm.Buildings.ConvertAll(b => b.name).ToArray());
         Assert.All(pm.Buildings, b => Assert.Equal("BuildingContainer", b.transform.parent.name));
         BuildGrid grid = GameObject.Find("BuildGridMain").GetComponent<BuildGrid>();
-        Assert.Equal(40 * 40 - (16 + 4 + 4 + 9), grid.GetEmptySpots().Count);
+        Assert.Equal(40 * 40 - (16 + 4 + 4 + 9 + 4 * 4), grid.GetEmptySpots().Count);
+        // The card vault sets the card limit; the super unit is the army's.
+        Assert.Equal(40, CardInventory.instance.CardMaximum);
+        Assert.Single(pm.GetComponent<ArmyManager>().SuperUnits);
         Assert.Equal(1000, pm.getCurrencyComponent((int)GameCurrencyComponent.CurrencyTypes.CREDITS).Amount);
         Assert.False(PlayerManager.IsLoading);
     }
@@ -48,6 +52,6 @@ public class BootTests
 
         Assert.Equal(id, UberNet.GetUberId());
         Assert.Equal(1, CardInventory.instance.GetCardCount(house));
-        Assert.Equal(4, pm.Buildings.Count);
+        Assert.Equal(8, pm.Buildings.Count);
     }
 }

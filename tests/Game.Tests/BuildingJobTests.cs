@@ -33,16 +33,6 @@ public class BuildingJobTests
         return GameObject.Find(path) != null;
     }
 
-    // A card held in the hand over its target, released there (the message the hand's release sends).
-    static void PlayCard(string card, GameObject target)
-    {
-        GameObject prefab = (GameObject)Resources.Load(card), go = (GameObject)Object.Instantiate(prefab);
-        go.GetComponent<CardInfo>().HandUIObj = new GameObject("HandUI");
-        go.GetComponent<CardInfo>().PlacementUIObj = new GameObject("PlacementUI");
-        go.SendMessage("SetPrefab", prefab);
-        go.SendMessage("UseCard", target);
-    }
-
     // Building click, then one of its pie menu's buttons.
     static void Pie(string building, string button)
     {
@@ -104,14 +94,14 @@ public class BuildingJobTests
         PlayerManager pm = Boot("b1");
         Wood(pm, 500);
         int wood = Amount(pm, GameCurrencyComponent.CurrencyTypes.WOOD);
-        PlayCard("CardStructGun1", GameObject.Find("BuildGridMain"));
+        Scenes.PlayFromHand("CardStructGun1", GameObject.Find("BuildGridMain"));
         Commands.Run("click PieRotate(Clone)");
         Commands.Run("click PieAccept(Clone)");
-        Assert.Equal(5, pm.Buildings.Count);
-        Assert.Equal(90f, pm.Buildings[4].transform.eulerAngles.y, 1);
+        Assert.Equal(9, pm.Buildings.Count);
+        Assert.Equal(90f, pm.Buildings[8].transform.eulerAngles.y, 1);
         Assert.Equal(wood - 100, Amount(pm, GameCurrencyComponent.CurrencyTypes.WOOD));
         Assert.Equal(0, CardInventory.instance.GetCardCount(CardLibrary.StringToCardChecked("CardStructGun1")));
-        GameObject tower = pm.Buildings[4];
+        GameObject tower = pm.Buildings[8];
         Assert.True(tower.GetComponent<Construction>().IsConstructing());
         Assert.True(Servers.RunUntil(() => tower.GetComponent<BuildingInfo>().bIsBuilt, 10), Servers.LogText);
     }
@@ -149,7 +139,7 @@ public class BuildingJobTests
         Commands.Run("click InfoUI/ButtonRecycle");
         Engine.Frame(0.05f);
         Commands.Run("click PanelConfirmDialog/ButtonConfirm");
-        Assert.True(Servers.RunUntil(() => pm.Buildings.Count == 3, 5), Servers.LogText);
+        Assert.True(Servers.RunUntil(() => pm.Buildings.Count == 7, 5), Servers.LogText);
         Assert.Equal(2, CardInventory.instance.GetCardCount(card));
         Assert.Null(GameObject.Find("TowerGun1(Clone)"));
     }
@@ -178,7 +168,7 @@ public class BuildingJobTests
     {
         PlayerManager pm = Boot("c5");
         Wood(pm, 500);
-        PlayCard("CardStructGun1", GameObject.Find("BuildGridMain"));
+        Scenes.PlayFromHand("CardStructGun1", GameObject.Find("BuildGridMain"));
         Commands.Run("click PieAccept(Clone)");
         Assert.True(Servers.RunUntil(() => UberNet.performingSaveCount == 0), Servers.LogText);
         pm.Save();
@@ -186,8 +176,8 @@ public class BuildingJobTests
         Engine.Reset();
         Servers.NewProcess();
         pm = Servers.Boot();
-        Assert.Equal(5, pm.Buildings.Count);
-        Construction tower = pm.Buildings[4].GetComponent<Construction>();
+        Assert.Equal(9, pm.Buildings.Count);
+        Construction tower = pm.Buildings[8].GetComponent<Construction>();
         Assert.True(Servers.RunUntil(() => tower.GetComponent<BuildingInfo>().bIsBuilt, 10), Servers.LogText);
         // Notifications: ScheduleNotification is empty in this code; GCM registration ends in the push stand-in's refusal.
         Assert.Contains("GCM Registration failed", Servers.LogText);
@@ -198,21 +188,21 @@ public class BuildingJobTests
     {
         PlayerManager pm = Boot("b1r");
         CardInfo card = CardLibrary.StringToCardChecked("CardStructGun1");
-        PlayCard("CardStructGun1", GameObject.Find("BuildGridMain"));
+        Scenes.PlayFromHand("CardStructGun1", GameObject.Find("BuildGridMain"));
         Commands.Run("click PieAccept(Clone)");
         TaskExceptionUI ui = GameObject.Find("PanelTaskException").GetComponent<TaskExceptionUI>();
         Assert.Equal("TaskExceptionCurrencyRequiredTitle", ui.TitleLabel.text);
         Commands.Run("click PanelTaskException/ButtonCancel");
         Engine.Frame(0.05f);
-        Assert.Equal(4, pm.Buildings.Count);
+        Assert.Equal(8, pm.Buildings.Count);
         Assert.Equal(1, CardInventory.instance.GetCardCount(card));
 
-        PlayCard("CardStructGun1", GameObject.Find("BuildGridMain"));
+        Scenes.PlayFromHand("CardStructGun1", GameObject.Find("BuildGridMain"));
         Commands.Run("click PieAccept(Clone)");
         int caps = pm.getCurrencyComponent(0).GetCreditCostToFillTo(100, true);
         Assert.EndsWith(caps.ToString(), ui.FinishLabel.text);
         Commands.Run("click PanelTaskException/ButtonFinish");
-        Assert.Equal(5, pm.Buildings.Count);
+        Assert.Equal(9, pm.Buildings.Count);
         Assert.Equal(1000 - caps, Amount(pm, GameCurrencyComponent.CurrencyTypes.CREDITS));
         Assert.Equal(0, CardInventory.instance.GetCardCount(card));
     }
@@ -224,9 +214,9 @@ public class BuildingJobTests
         BuildingUpgrade upgrade = GameObject.Find("HouseTech1(Clone)").GetComponent<BuildingUpgrade>();
         Pie("HouseTech1(Clone)", "PieUpgrade");
         Commands.Run("click PanelTaskException/ButtonFinish");
+        // The starting hand's speed-up card, dragged onto the building being upgraded.
         CardInfo accel = CardLibrary.StringToCardChecked("CardUpgradeAccel1");
-        CardInventory.instance.GiveCard(accel, 1);
-        PlayCard("CardUpgradeAccel1", upgrade.gameObject);
+        Scenes.PlayFromHand("CardUpgradeAccel1", upgrade.gameObject);
         Assert.True(Servers.RunUntil(() => upgrade.CurrentLevel == 1, 5), Servers.LogText);
         Assert.Equal(0, CardInventory.instance.GetCardCount(accel));
 

@@ -16,32 +16,11 @@ public class CardsJobTests
 
     static int Amount(PlayerManager pm, int type) { return pm.getCurrencyComponent(type).Amount; }
 
-    static void Load(ISerializable part, string json)
-    {
-        JSONSerializeIn ctx = new JSONSerializeIn();
-        ctx.BeginSerializeIn(json);
-        part.Serialize(ctx);
-    }
-
-    // A built building on the main grid, read in as PlayerManager loads one, then brought online.
-    static GameObject Place(PlayerManager pm, string name, int x = 2)
-    {
-        GameObject prefab = (GameObject)Resources.Load(name);
-        GameObject go = NGUITools.AddChild(GameObject.Find("BuildingContainer"), prefab);
-        go.GetComponent<BuildingInfo>().Prefab = prefab;
-        pm.BroadcastMessage("AddBuilding", go);
-        Load(go.GetComponent<BuildingInfo>(), "{ \"bIsBuilt\": true, \"bHealthDepleted\": false, \"position\": { \"px\": 0, \"py\": 0, \"pz\": 0, \"rx\": 0, \"ry\": 0, \"rz\": 0, \"rw\": 1 } }");
-        Load(go.GetComponent<BuildingPlacement>(), "{ \"GridX\": " + x + ", \"GridZ\": 2, \"rotations\": 0, \"GridName\": \"BuildGridMain\" }");
-        go.BroadcastMessage("PostLoadBuilding", go);
-        go.BroadcastMessage("SetBuildingOnline", true);
-        return go;
-    }
-
     [Fact]
     public void D1_CollectFromGeneratorGivesTicketsAndXPAndSaves()
     {
+        // The starting base's generator.
         PlayerManager pm = Boot("d1");
-        Place(pm, "TicketGenerator1");
         long xp = ExperienceManager.TotalExperience;
         System.Threading.Thread.Sleep(2100);
         Engine.Frame(0.05f);
@@ -55,10 +34,9 @@ public class CardsJobTests
     public void D1_CollectIsCappedByStorageAndKeepsTheRest()
     {
         PlayerManager pm = Boot("d1cap");
-        GameObject gen = Place(pm, "TicketGenerator1");
+        GameObject gen = GameObject.Find("TicketGenerator1(Clone)");
         pm.getCurrencyComponent(TK).Maximum = 300;
-        // Too little stored yet, then away from home: a click collects nothing.
-        gen.SendMessage("OnClick");
+        // Away from home a click collects nothing.
         System.Threading.Thread.Sleep(2100);
         PlayerManager.CurrentGameMode = PlayerManager.EGameMode.VISITING;
         gen.SendMessage("OnClick");
@@ -124,9 +102,8 @@ public class CardsJobTests
     [Fact]
     public void E6_CardStorageSetsTheCardLimitInNormalModeOnly()
     {
+        // The starting base's vault.
         PlayerManager pm = Boot("e6");
-        Place(pm, "CardVault1");
-        Engine.Frame(0.05f);
         Assert.Equal(40, CardInventory.instance.CardMaximum);
         PlayerManager.CurrentGameMode = PlayerManager.EGameMode.ATTACKING;
         pm.BroadcastMessage("ModifyCardStorage", 60);
@@ -140,14 +117,12 @@ public class CardsJobTests
     {
         PlayerManager pm = Boot("e2");
         CardInfo gun = CardLibrary.StringToCardChecked("CardStructGun1");
-        CardInventory.instance.GiveCard(gun, 2);
-        Place(pm, "CardVault1");
         Pie("PieCardInventory", "CardVault1");
         Engine.Frame(0.05f);
         PanelCardCatalog catalog = pm.GetComponent<UIPanelReferences>().PanelCardInventoryUI.GetComponent<PanelCardCatalog>();
         CatalogCardSlot[] slots = catalog.GetComponentsInChildren<CatalogCardSlot>();
         CatalogCardSlot gunSlot = System.Array.Find(slots, s => s.CardImage.spriteName == "CardStructGun1");
-        Assert.Equal("3", gunSlot.CountLabel.text);
+        Assert.Equal("1", gunSlot.CountLabel.text);
         Assert.True(System.Array.Find(slots, s => s.CardImage.spriteName == "CardStructHouseTech1").Blocker.activeSelf);
         Assert.Equal(CardInventory.instance.NumberOfCards().ToString(), catalog.LabelNumCards.text);
         Assert.True(UICamera.Click(gunSlot.gameObject));
@@ -162,10 +137,12 @@ public class CardsJobTests
     public void D3_BullseyeGivesTappedRewardsAndACard()
     {
         PlayerManager pm = Boot("d3");
-        int cards = CardInventory.instance.NumberOfCards();
         PanelBullseye bullseye = pm.GetComponent<UIPanelReferences>().PanelBullseye.GetComponent<PanelBullseye>();
         bullseye.TicketWeight = 0;
-        bullseye.Open(Vector3.zero);
+        // The starting hand's bullseye card, played over the base, opens the mini-game.
+        Scenes.PlayFromHand("CardOpenBullseye1");
+        Assert.True(bullseye.gameObject.activeSelf);
+        int cards = CardInventory.instance.NumberOfCards();
         int taps = 0;
         Assert.True(Servers.RunUntil(() =>
         {
@@ -184,41 +161,29 @@ public class CardsJobTests
     public void E1_PlayingACardFromTheHandUsesItUp()
     {
         PlayerManager pm = Boot("e1");
-        Place(pm, "CardVault1");
-        CardInventory.instance.GiveCard(CardLibrary.StringToCardChecked("CardGrantTickets1"), 1);
         long xp = ExperienceManager.TotalExperience;
         Scenes.PlayFromHand("CardGrantTickets1");
         Assert.True(Servers.RunUntil(() => Amount(pm, TK) == 500), Servers.LogText);
-        Assert.Equal(0, CardInventory.instance.GetCardCount(CardLibrary.StringToCardChecked("CardGrantTickets1")));
+        Assert.Equal(2, CardInventory.instance.GetCardCount(CardLibrary.StringToCardChecked("CardGrantTickets1")));
         // Card play gives experience in scarecrow mode only.
         Assert.Equal(xp, ExperienceManager.TotalExperience);
         Assert.True(Servers.RunUntil(() => UberNet.GetServerCurrency("TK") == 500), Servers.LogText);
     }
 
     [Fact]
-    public void E1_CardsOverTheLimitOrNotForHomeStayInTheHand()
+    public void E1_UnitCardsAreNotPlayedAtHome()
     {
         PlayerManager pm = Boot("e1no");
-        CardInfo card = CardLibrary.StringToCardChecked("CardGrantTickets1");
-        CardInventory.instance.GiveCard(card, 1);
-        // No card vault: the card limit is 0, the card is held at the hand's edge.
-        Scenes.PlayFromHand("CardGrantTickets1");
-        Place(pm, "CardVault1");
-        // Tech cards are not played at home.
-        card.CardCategory = CardInfo.eCardCategory.C_TECH;
-        try { pm.BroadcastMessage("RefreshCardUI"); Scenes.PlayFromHand("CardGrantTickets1"); }
-        finally { card.CardCategory = CardInfo.eCardCategory.C_ECON; }
+        Scenes.PlayFromHand("CardTechSoldier1");
         Servers.RunUntil(() => false, 0.5f);
-        Assert.Equal(0, Amount(pm, TK));
-        Assert.Equal(1, CardInventory.instance.GetCardCount(card));
+        Assert.Equal(3, CardInventory.instance.GetCardCount(CardLibrary.StringToCardChecked("CardTechSoldier1")));
     }
 
     [Fact]
     public void E6_MasteryShowsProgressAndGivesFreeCardsAtAttackStart()
     {
         PlayerManager pm = Boot("e6m");
-        Place(pm, "TechLab1");
-        Commands.Run("send BuildingContainer/TechLab1(Clone) OnOpenMasteryUI");
+        Pie("PieMastery", "TechLab1");
         PanelMastery panel = pm.GetComponent<UIPanelReferences>().MasteryPanel;
         Assert.True(panel.gameObject.activeSelf);
         // Level 1 (0 tech units) is reached: its badge shows, and the progress runs to the next level's 10.
@@ -238,15 +203,8 @@ public class CardsJobTests
     public void E5_WakingAFatiguedSuperUnitInAttackPaysCapsOnTheServer()
     {
         PlayerManager pm = Boot("e5");
-        Place(pm, "CardVault1");
-        SuperUnit unit = new SuperUnit(CardLibrary.StringToCardChecked("CardGrantSuperTechBot1"));
-        pm.GetComponent<ArmyManager>().AddSuperUnit(unit);
-        unit.SetFatigueTask(UberNet.UtcNow.AddHours(1));
-        Commands.Run("click ButtonBattle");
-        Engine.Frame(0.05f);
-        Commands.Run("click ButtonAttackNPC");
-        Assert.True(Servers.RunUntil(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.ATTACKING), Servers.LogText);
-        Engine.Frame(0.05f);
+        SuperUnit unit = Deployed(pm);
+        Attack(pm.GetComponent<UIPanelReferences>());
         string wake = "PanelCardHandUI/CardList/CardSuperTechBot1/CardFace(Clone)/Custom/CardWakeUI";
         int cost = int.Parse(GameObject.Find(wake + "/Costlabel").GetComponent<UILabel>().text);
         Assert.Equal(unit.AttackWakeCost, cost);
@@ -303,8 +261,10 @@ public class CardsJobTests
         BuyPack(0);
         Assert.True(Servers.RunUntil(() => refs.PanelBuyCredits.activeSelf), Servers.LogText);
         Assert.Equal(cards, CardInventory.instance.NumberOfCards());
-        // Six cards over the limit (no vault): the player is asked, accepts, and the cart is paid in caps.
+        // With the inventory limit on (off in this scene) and a pack past the card limit: the player is asked, accepts,
+        // and the cart is paid in caps.
         CardInventory.instance.bEnableInventoryLimit = true;
+        CardInventory.instance.CardMaximum = cards;
         BuyPack(1);
         TaskExceptionUI ask = refs.TaskException.GetComponent<TaskExceptionUI>();
         Assert.True(Servers.RunUntil(() => refs.TaskException.activeSelf), Servers.LogText);
@@ -343,15 +303,6 @@ public class CardsJobTests
         Assert.True(Servers.RunUntil(() => UberNet.GetServerCurrency("BC") == 1000 - 25 - 40 && Recorded("BUNDLE02")), Servers.LogText);
     }
 
-    // A super unit living in its home building (as a load sets its id).
-    static SuperUnit Home(PlayerManager pm)
-    {
-        SuperUnit unit = new SuperUnit(CardLibrary.StringToCardChecked("CardGrantSuperTechBot1"));
-        pm.GetComponent<ArmyManager>().AddSuperUnit(unit);
-        Place(pm, "SuperTechBot1Home").SendMessage("SetSuperUnitId", unit.UnitId);
-        return unit;
-    }
-
     static void Pie(string button, string building = "SuperTechBot1Home")
     {
         Commands.Run("click BuildingContainer/" + building + "(Clone)");
@@ -362,10 +313,10 @@ public class CardsJobTests
     [Fact]
     public void E4_FeedingCardsLevelsTheSuperUnitAndItsAbilitiesAndItCanBeRenamed()
     {
+        // The starting base's super unit in its home, fed the starting hand's three ticket cards.
         PlayerManager pm = Boot("e4");
-        SuperUnit unit = Home(pm);
+        SuperUnit unit = pm.GetComponent<ArmyManager>().SuperUnits[0];
         CardInfo tickets = CardLibrary.StringToCardChecked("CardGrantTickets1");
-        CardInventory.instance.GiveCard(tickets, 3);
         Pie("PieSuperUnit");
         PanelSuperUnitInfo panel = pm.GetComponent<UIPanelReferences>().SuperUnitManagerUI;
         Assert.True(panel.gameObject.activeSelf);
@@ -386,24 +337,53 @@ public class CardsJobTests
         Assert.False(panel.gameObject.activeSelf);
     }
 
+    // The starting super unit played in a campaign attack, which the player then ends: back home (the base loaded
+    // again) it rests.
+    static SuperUnit Deployed(PlayerManager pm)
+    {
+        UIPanelReferences refs = pm.GetComponent<UIPanelReferences>();
+        Attack(refs);
+        Commands.Run("click PanelCardHandUI/CardList/CardSuperTechBot1");
+        AttackingArmyManager army = GameObject.Find("AttackingPlayer").GetComponent<AttackingArmyManager>();
+        Assert.True(Servers.RunUntil(() => army.ActiveDeployedUnits.Count == 1), Servers.LogText);
+        Commands.Run("click ButtonEndAttack");
+        Engine.Frame(0.05f);
+        Commands.Run("click ButtonEndAttackConfirm");
+        Assert.True(Servers.RunUntil(() => refs.CombatSummary.activeSelf), Servers.LogText);
+        Commands.Run("click ButtonSummaryClose");
+        Assert.True(Servers.RunUntil(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.NORMAL && !PlayerManager.IsLoading && !PanelBlockingDialog.IsOpen()), Servers.LogText);
+        SuperUnit unit = pm.GetComponent<ArmyManager>().SuperUnits[0];
+        Assert.NotNull(unit.GetFatigueTask());
+        return unit;
+    }
+
+    static void Attack(UIPanelReferences refs)
+    {
+        Commands.Run("click ButtonBattle");
+        Engine.Frame(0.05f);
+        Commands.Run("click ButtonAttackNPC");
+        Assert.True(Servers.RunUntil(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.ATTACKING && refs.PanelAttack.activeSelf), Servers.LogText);
+        Engine.Frame(0.05f);
+    }
+
     [Fact]
     public void E5_AtHomeTheRestingSuperUnitIsWokenForCapsWhenThePlayerHasThem()
     {
         PlayerManager pm = Boot("e5h");
-        SuperUnit unit = Home(pm);
-        unit.SetFatigueTask(UberNet.UtcNow.AddHours(1));
+        SuperUnit unit = Deployed(pm);
+        double rest = unit.GetFatigueTask().TimeLeft;
         Pie("PieWakeUp");
         TaskExceptionUI ask = pm.GetComponent<UIPanelReferences>().TaskException.GetComponent<TaskExceptionUI>();
         Assert.True(Servers.RunUntil(() => ask.gameObject.activeSelf), Servers.LogText);
         Assert.Equal("TaskExceptionWakeUpTitle", ask.TitleLabel.text);
         Commands.Run("click PanelTaskException/ButtonFinish");
         Assert.False(unit.IsFatigued);
-        int cost = CurrencyToSpeedUpInfo.GenericSpeedUpCapsCost(3600);
-        Assert.Equal(1000 - cost, Amount(pm, BC));
-        Assert.True(Servers.RunUntil(() => UberNet.GetServerCurrency("BC") == 1000 - cost), Servers.LogText);
+        int cost = CurrencyToSpeedUpInfo.GenericSpeedUpCapsCost((float)rest);
+        Assert.True(System.Math.Abs(1000 - cost - Amount(pm, BC)) <= 1, Servers.LogText);
+        Assert.True(Servers.RunUntil(() => UberNet.GetServerCurrency("BC") == Amount(pm, BC)), Servers.LogText);
         // Resting again with too few caps: the wake is refused.
-        unit.SetFatigueTask(UberNet.UtcNow.AddHours(1));
-        pm.BroadcastMessage("SpendCurrency", new ModifyCurrencyParam(GameCurrencyComponent.CurrencyTypes.CREDITS, 1000 - cost - 5, "Test"));
+        unit = Deployed(pm);
+        pm.BroadcastMessage("SpendCurrency", new ModifyCurrencyParam(GameCurrencyComponent.CurrencyTypes.CREDITS, Amount(pm, BC) - 5, "Test"));
         Pie("PieWakeUp");
         Assert.True(Servers.RunUntil(() => ask.gameObject.activeSelf), Servers.LogText);
         Commands.Run("click PanelTaskException/ButtonFinish");

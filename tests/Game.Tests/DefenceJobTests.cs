@@ -55,8 +55,9 @@ public class DefenceJobTests
         return prefix + "-" + Guid.NewGuid().ToString("N").Substring(0, 8);
     }
 
-    // As an attacker's client: an attack on the target through the server, the result written to the target
-    // (a Damage task on its command center, the defence record and a replay of the base), then the attack ended.
+    // As an attacker's client, a crafted result: an attack on the target through the server, the result written to the
+    // target (a Damage task on its command center finishing the given seconds ahead, the defence record and a replay of
+    // the base), then the attack ended.
     static string AttackAs(string device, string targetId, int buildingId, float seconds)
     {
         BootAs(device);
@@ -95,12 +96,14 @@ public class DefenceJobTests
         then();
     }
 
-    // A defender (one who has played the first six campaign missions, unless a newcomer) attacked while away.
-    static PlayerManager DefenderAttackedWhileAway(string prefix, out string defender, out string attacker, bool newcomer = false, float seconds = 1f)
+    // A defender (one who has played the first six campaign missions, unless a newcomer) attacked while away: another new
+    // player takes revenge on it (F4) with a soldier from its starting hand and wins; then the defender's next start.
+    static PlayerManager DefenderAttackedWhileAway(string prefix, out string defender, out string attacker, bool newcomer = false)
     {
         Servers.Fresh(prefix);
         defender = NewDevice(prefix);
         PlayerManager pm = BootAs(defender);
+        string target = UberNet.GetUberId();
         if (!newcomer)
         {
             foreach (GameStat.EStats stat in new[] { GameStat.EStats.NPCLootTickets00, GameStat.EStats.NPCLootTickets01, GameStat.EStats.NPCLootTickets02,
@@ -108,9 +111,15 @@ public class DefenceJobTests
                 StatManager.StatEventStatic(stat, 100);
             Save(pm);
         }
-        // The attack damages the command center, known by its repair's reference id.
-        int center = Center(pm).GetComponent<BuildingRepair>().SerializedReferenceId;
-        attacker = AttackAs(NewDevice(prefix + "-raider"), UberNet.GetUberId(), center, seconds);
+        UIPanelReferences refs = BootAs(NewDevice(prefix + "-raider")).GetComponent<UIPanelReferences>();
+        attacker = UberNet.DisplayName;
+        refs.AttackList.RevengeAttack(new SavedDefenseData.DefenseData { LanritroId = target, DisplayName = "Def" });
+        Assert.True(Servers.RunUntil(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.ATTACKING && refs.PanelAttack.activeSelf), Servers.LogText);
+        Engine.Frame(0.05f);
+        Commands.Run("click PanelCardHandUI/CardList/CardTechSoldier1");
+        Assert.True(Servers.RunUntil(() => refs.CombatSummary.activeSelf, 60f), Servers.LogText);
+        Commands.Run("click ButtonSummaryClose");
+        Assert.True(Servers.RunUntil(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.NORMAL && !PlayerManager.IsLoading && UberNet.performingSaveCount == 0), Servers.LogText);
         return BootAs(defender);
     }
 
@@ -121,9 +130,8 @@ public class DefenceJobTests
         PlayerManager pm = DefenderAttackedWhileAway("g1", out defender, out attacker);
 
         // The record is in the defence list, the damage reached the command center, the dialog asks.
-        SavedDefenseData.DefenseData record = pm.GetComponent<SavedDefenseData>().DefenseList.Find(d => d.LanritroId == attacker);
+        SavedDefenseData.DefenseData record = pm.GetComponent<SavedDefenseData>().DefenseList.Find(d => d.DisplayName == attacker);
         Assert.True(record != null, Servers.LogText);
-        Assert.Equal("Raider", record.DisplayName);
         Attackable center = Center(pm).GetComponent<Attackable>();
         Assert.True(Servers.RunUntil(() => center.CurrentHealth < 500f), Servers.LogText);
         Assert.True(PanelConfirmDialog.IsOpen(), Servers.LogText);
@@ -140,16 +148,16 @@ public class DefenceJobTests
         // Accepting opens the defence list with the attacker's row.
         Commands.Run("click PanelConfirmDialog/ButtonConfirm");
         Assert.True(Servers.RunUntil(() => GameObject.Find(List) != null), Servers.LogText);
-        Assert.Equal("Raider", GameObject.Find(List + "/Name").GetComponent<UILabel>().text);
+        Assert.Equal(attacker, GameObject.Find(List + "/Name").GetComponent<UILabel>().text);
     }
 
     // The replay plays in REPLAY mode over the base it recorded; its summary closed, the player is home again.
-    static void WatchesReplayAndReturns(PlayerManager pm)
+    static void WatchesReplayAndReturns(PlayerManager pm, string attacker)
     {
         Commands.Run("click " + List + "/ButtonReplay");
         Assert.True(Servers.RunUntil(() => ReplayManager.instance.IsPlaying), Servers.LogText);
         Assert.Equal(PlayerManager.EGameMode.REPLAY, PlayerManager.CurrentGameMode);
-        Assert.Equal("Raider", ReplayManager.instance.ReplayAttackerName);
+        Assert.Equal(attacker, ReplayManager.instance.ReplayAttackerName);
         Assert.True(pm.GetComponent<UIPanelReferences>().ReplayUIPanel.gameObject.activeSelf);
         Assert.True(Servers.RunUntil(() =>
         {
@@ -158,7 +166,7 @@ public class DefenceJobTests
             return PlayerManager.CurrentGameMode == PlayerManager.EGameMode.NORMAL && !PlayerManager.IsLoading;
         }, 60f), Servers.LogText);
         Assert.True(ReplayManager.instance.AttackerWon);
-        Assert.Equal(4, pm.Buildings.Count);
+        Assert.Equal(8, pm.Buildings.Count);
     }
 
     [Fact]
@@ -168,7 +176,7 @@ public class DefenceJobTests
         PlayerManager pm = DefenderAttackedWhileAway("g2", out defender, out attacker);
         Commands.Run("click PanelConfirmDialog/ButtonConfirm");
         Assert.True(Servers.RunUntil(() => GameObject.Find(List) != null), Servers.LogText);
-        WatchesReplayAndReturns(pm);
+        WatchesReplayAndReturns(pm, attacker);
     }
 
     [Fact]
@@ -184,7 +192,7 @@ public class DefenceJobTests
         Commands.Run("click ButtonBattle");
         Commands.Run("click AttackUI/MultiPlayerButton");
         Assert.True(Servers.RunUntil(() => GameObject.Find(List) != null), Servers.LogText);
-        WatchesReplayAndReturns(pm);
+        WatchesReplayAndReturns(pm, attacker);
     }
 
     [Fact]
@@ -211,7 +219,7 @@ public class DefenceJobTests
         Assert.True(Servers.RunUntil(() => GameObject.Find("PanelReturnHome/ButtonReturnHome") != null), Servers.LogText);
         Assert.Equal(PlayerManager.EGameMode.VISITING, PlayerManager.CurrentGameMode);
         Assert.Equal(host, GameObject.Find("ObservingPlayer").GetComponent<ObservingPlayer>().ObservedPlayerId);
-        Assert.Equal(4, pm.Buildings.Count);
+        Assert.Equal(8, pm.Buildings.Count);
 
         Commands.Run("click PanelReturnHome/ButtonReturnHome");
         Assert.True(Servers.RunUntil(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.NORMAL && !PlayerManager.IsLoading
@@ -231,7 +239,11 @@ public class DefenceJobTests
         Assert.False(PanelConfirmDialog.IsOpen());
 
         // A result whose damage finishes more than 10 s ahead loses its damage (the record stays listed).
-        pm = DefenderAttackedWhileAway("g1future", out defender, out attacker, seconds: 120f);
+        Servers.Fresh("g1future");
+        defender = NewDevice("g1future");
+        pm = BootAs(defender);
+        AttackAs(NewDevice("g1future-raider"), UberNet.GetUberId(), Center(pm).GetComponent<BuildingRepair>().SerializedReferenceId, 120f);
+        pm = BootAs(defender);
         Assert.Single(pm.GetComponent<SavedDefenseData>().DefenseList);
         Assert.False(Servers.RunUntil(() => Center(pm).GetComponent<Attackable>().CurrentHealth < 500f, 2f));
     }
@@ -255,7 +267,7 @@ public class DefenceJobTests
         pm.ObservePlayer("Nobody", "no-such-player");
         Assert.True(Servers.RunUntil(() => PanelConfirmDialog.IsOpen() && GameObject.Find("PanelConfirmDialog/Title").GetComponent<UILabel>().text == "ObserveFailedTitle"), Servers.LogText);
         Assert.Equal(PlayerManager.EGameMode.NORMAL, PlayerManager.CurrentGameMode);
-        Assert.Equal(4, pm.Buildings.Count);
+        Assert.Equal(8, pm.Buildings.Count);
     }
 
     public class Host : MonoBehaviour { }
@@ -296,7 +308,7 @@ public class DefenceJobTests
         Assert.True(entry.ShareButton.activeSelf);
         Assert.True(UICamera.Click(entry.ShareButton), Servers.LogText);
         Assert.True(Servers.RunUntil(() => ReplayManager.instance.IsPlaying), Servers.LogText);
-        Assert.Equal("Raider", ReplayManager.instance.ReplayAttackerName);
+        Assert.Equal(attacker, ReplayManager.instance.ReplayAttackerName);
         xmpp.Disconnect();
         Assert.True(Servers.RunUntil(() =>
         {

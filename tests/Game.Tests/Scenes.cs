@@ -80,7 +80,7 @@ public static class Scenes
     }
 
     // The player drags a card out of the hand by the start's drag command (lifted past the hand line, so it is played,
-    // then on) and lets go: over the base, or over a UI target (the finger moves to where the UI camera shows the target).
+    // then on) and lets go: over the base, or over a target in the world or the UI (where its camera shows it).
     public static GameObject PlayFromHand(string card, GameObject target = null)
     {
         // Two frames: a card the hand has just made starts (takes its place in the list) on the next.
@@ -96,9 +96,10 @@ public static class Scenes
         return go;
     }
 
+    // Where the camera that takes the object's touches shows it.
     static Vector2 OnScreen(GameObject go)
     {
-        Vector3 p = UICamera.mainCamera.WorldToScreenPoint(go.transform.position);
+        Vector3 p = UICamera.FindCameraForLayer(go.layer).cachedCamera.WorldToScreenPoint(go.transform.position);
         return new Vector2(p.x, p.y);
     }
 }
