@@ -27,6 +27,15 @@ public static partial class BaseScene
         }
         PlayerObject.GetComponent<ArmyManager>().DefaultMultiplayerAttackCost = new ModifyCurrencyParam(GameCurrencyComponent.CurrencyTypes.WOOD, 50, "BattleCost");
 
+        // A battle swaps 20 to 29 medals; the side with fewer gets 1 more for each 100 between them (10 at most).
+        MedalManager medals = PlayerObject.GetComponent<MedalManager>();
+        medals.BaseMedalSwap = 20;
+        medals.MedalSwapRandomRange = 10;
+        medals.UnderdogBonusModifier = 0.01f;
+        medals.UnderdogBonusCap = 10;
+        // Matchmaking skips the last 5 players attacked.
+        PlayerObject.GetComponent<SavedDefenseData>().MaxToAvoid = 5;
+
         // The command center is the base's critical building: the attack is won when it falls.
         if (Prefabs.Buildings[0].GetComponent<BuildingDestroyEndsAttack>() == null)
             Prefabs.Buildings[0].AddComponent<BuildingDestroyEndsAttack>();

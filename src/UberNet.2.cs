@@ -787,7 +787,7 @@ public partial class UberNet {
 
                 if (w.error != null && w.error.Contains("409"))
                 {
-                    if (error != null)
+                    if (error != null && !autoFixup)
                     {
                         error.str = Localization.instance.Get("DisplayNameConflict");
                     }

@@ -110,7 +110,7 @@ namespace GameServer
                 return null;
             });
 
-            // Leaving hands the lead to the longest-standing member; the last one out closes the clan. Leaving a pending invite or request declines it.
+            // The leader leaving (the client disbands: it deletes the clan's node) or the last one out closes the clan. Leaving a pending invite or request declines it.
             On("/clan/leave", r =>
             {
                 Player me = Login(r);
@@ -120,9 +120,7 @@ namespace GameServer
                 if (!c.Members.TryGetValue(me.Id, out m) || m.State == "Banned") throw Http(400);
                 c.Members.Remove(me.Id);
                 if (m.State != "Active") return null;
-                var rest = ActiveMembers(c).OrderBy(x => x.Value.Since).ToList();
-                if (rest.Count == 0) St.Clans.Remove(id);
-                else if (m.Rank == Ranks[0][0] && !rest.Any(x => x.Value.Rank == Ranks[0][0])) rest[0].Value.Rank = Ranks[0][0];
+                if (m.Rank == Ranks[0][0] || !ActiveMembers(c).Any()) St.Clans.Remove(id);
                 return null;
             });
 

@@ -243,10 +243,10 @@ namespace GameServer
             return new BoardRow { Id = id, Name = name ?? "", Value = value };
         }
 
+        /// <summary>Every player is on a board, at 0 where the statistic was never written.</summary>
         List<BoardRow> PlayerRows(string stat)
         {
-            return St.Players.Values.Where(p => p.Stats.ContainsKey(stat ?? ""))
-                .Select(p => Row(p.Id, p.DisplayName, p.Stats[stat])).OrderByDescending(x => x.Value).ThenBy(x => x.Id).ToList();
+            return St.Players.Values.Select(p => Row(p.Id, p.DisplayName, Stat(p, stat))).OrderByDescending(x => x.Value).ThenBy(x => x.Id).ToList();
         }
 
         /// <summary>A clan's value is the sum of its active members' values.</summary>

@@ -131,7 +131,7 @@ public class AccountJobTests : IDisposable
         Run("click ButtonDisplayNameSet", () => Login.LblNameStatus.text == "DisplayNameConflict");
         Assert.False(UberNet.HasDisplayName);
         Type("InputDisplayName", name);
-        Run("click ButtonJustPlay", () => UberNet.HasDisplayName);
+        Run("click ButtonJustPlay", () => UberNet.HasDisplayName && !Login.gameObject.activeSelf);
         Assert.StartsWith(name, UberNet.DisplayName);
         Assert.NotEqual(name, UberNet.DisplayName);
     }

@@ -153,6 +153,8 @@ public class AttackJobTests
     public void F3F8F9_MatchmadeAttackNextOpponentThenEndReachesTheDefender()
     {
         PlayerManager pm;
+        NewPlayer("f3other"); // another target for F8, once its base is saved
+        Until(() => Servers.LogText.Contains("Save complete"));
         DefenderThenAttacker("f3", out pm);
         pm.SendMessage("ModifyCurrency", new ModifyCurrencyParam(GameCurrencyComponent.CurrencyTypes.WOOD, 130, "Test"));
         Click("ButtonBattle");

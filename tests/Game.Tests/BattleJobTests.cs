@@ -182,6 +182,8 @@ public class BattleJobTests
         Run(UberNet.UpdateDisplayName("Atk" + attacker.Substring(0, 6)));
         CardInventory.instance.GiveCard(CardLibrary.StringToCardChecked("CardTechSoldier1Mastered0"), 1);
         CardInventory.instance.CardMaximum = 10;
+        int medals = MedalManager.CurrentPlayerMedals;
+        Until(() => LeaderboardDivisionManager.GetRankIndex() >= 0); // the division paying the reward
         Refs.AttackList.RevengeAttack(new SavedDefenseData.DefenseData { LanritroId = defender, DisplayName = "Def" });
         Until(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.ATTACKING && Refs.PanelAttack.activeSelf);
         Engine.Frame(0.05f);
@@ -196,5 +198,16 @@ public class BattleJobTests
         Battle(() => storage.CurrentHealth < storage.MaxHealth);
         Until(() => ServerShields(defender) > 0);
         Assert.False(Army.AttackTerminationInProgress);
+        // F9: the base falls; at home the division's reward is paid and both players' medals have moved.
+        Battle(() => Refs.CombatSummary.activeSelf);
+        int loot = pm.getCurrencyComponent(0).AttackResourcesGained;
+        Commands.Run("click ButtonSummaryClose");
+        Until(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.NORMAL && !PlayerManager.IsLoading && !PanelBlockingDialog.IsOpen());
+        Assert.Equal(loot + 100, pm.getCurrencyComponent(0).Amount);
+        int won = MedalManager.CurrentPlayerMedals - medals;
+        var board = new System.Collections.Generic.List<UberNet.LeaderboardEntryData>();
+        Run(UberNet.GetGlobalLeaderboard("Medals", board, 0, defender, 1));
+        Assert.InRange(won, 20, 29);
+        Assert.Equal(medals - won, board[0].Value); // both started with a new player's medals
     }
 }

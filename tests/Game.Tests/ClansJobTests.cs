@@ -254,6 +254,20 @@ public class ClansJobTests : IDisposable
     }
 
     [Fact]
+    public void I3_LeaderLeavingEndsTheClanForItsMembers()
+    {
+        ClanManager clans = Boot("clan-i3l");
+        string id = CreateClan(clans, ClanName());
+        Other b = NewOther("leftb");
+        Join(b, id);
+
+        Commands.Run("click GroupClanNav/ButtonLeave");
+        Assert.True(Servers.RunUntil(() => !clans.HasMyClan && b.Seen.Contains("DISBAND:" + UberNet.GetUberId())), Servers.LogText);
+        Assert.Null(State(b, id));
+        Assert.Null(Call("/Clan/Details?ClanId=" + id, b.Ticket));
+    }
+
+    [Fact]
     public void I4_AdminKicksBansAndUnbans()
     {
         ClanManager clans = Boot("clan-i4");

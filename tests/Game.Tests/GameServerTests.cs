@@ -84,8 +84,29 @@ public class GameServerTests
         requester = LogIn();
         var error = new UberNet.StringWrapper();
         Run(requester, UberNet.UpdateDisplayName(name, true, error));
-        Assert.False(string.IsNullOrEmpty(error.str), Servers.LogText);
+        Assert.True(string.IsNullOrEmpty(error.str), error.str);
         Assert.StartsWith(name, UberNet.DisplayName);
         Assert.NotEqual(name, UberNet.DisplayName);
+    }
+
+    // Every player is on the boards: a new player who never wrote its medals has a rank, its league and its row.
+    [Fact]
+    public void NewPlayerHasARankOnTheMedalsBoard()
+    {
+        Servers.Fresh("rank");
+        Servers.NewProcess();
+        Servers.Boot();
+        string name = "Rank" + System.Guid.NewGuid().ToString("N").Substring(0, 6);
+        Run(new GameObject("Requester").AddComponent<Requester>(), UberNet.UpdateDisplayName(name, false));
+        Assert.True(Servers.RunUntil(() => LeaderboardDivisionManager.GetDivision() != null), Servers.LogText);
+
+        Commands.Run("click ButtonBattle");
+        Commands.Run("click AttackUI/ButtonLeaderboard");
+        PanelLeaderboard board = GameObject.Find("Player").GetComponent<UIPanelReferences>().Leaderboard;
+        LeaderboardElement row = null;
+        Assert.True(Servers.RunUntil(() => (row = System.Array.Find(board.GetComponentsInChildren<LeaderboardElement>(), r => r.DisplayNameLabel.text == name)) != null), Servers.LogText);
+        Assert.Equal((LeaderboardDivisionManager.GetRankIndex() + 1).ToString(), row.RankLabel[0].text);
+        Assert.Equal("0", row.ValueLabel.text);
+        Assert.DoesNotContain("Exception", Servers.LogText);
     }
 }
