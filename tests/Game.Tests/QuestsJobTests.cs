@@ -235,12 +235,8 @@ public class QuestsJobTests
     [Fact]
     public void L2FirstRankedLoadOpensTheLeaguePanelOnceAndSavesTheDivision()
     {
-        PlayerManager pm = NewPlayer("league");
-        int saves = Saves();
-        Run(MedalManager.WriteMedalStats());
-        pm.Save();
-
-        Reboot(saves);
+        // A new player is ranked (at 0 medals on the server's board) from its first load.
+        NewPlayer("league");
         PanelLeague league = Refs.LeaguePanel;
         Assert.True(Servers.RunUntil(() => league.gameObject.activeSelf), Servers.LogText);
         int rank = LeaderboardDivisionManager.GetRankIndex();
@@ -251,7 +247,7 @@ public class QuestsJobTests
         Assert.True(Servers.RunUntil(() => !league.gameObject.activeSelf), Servers.LogText);
 
         // The division goes with the next save: the same division on the next load opens nothing.
-        saves = Saves();
+        int saves = Saves();
         Player.GetComponent<PlayerManager>().Save();
         Reboot(saves);
         Assert.True(Servers.RunUntil(() => LeaderboardDivisionManager.GetRankIndex() >= 0), Servers.LogText);
