@@ -151,7 +151,7 @@ public static partial class BaseScene
         player.AddComponent<CardInventory>();
         player.AddComponent<ArmyManager>();
         player.AddComponent<StatManager>().stats = Stats();
-        player.AddComponent<QuestManager>().quests = new List<QuestManager.QuestData> { Quest("SentChat") };
+        player.AddComponent<QuestManager>().quests = new List<QuestManager.QuestData> { Quest("SentChat", GameStat.EStats.INVALID) };
         player.AddComponent<ExperienceManager>();
         player.AddComponent<ShieldManager>();
         player.AddComponent<AvatarManager>().defaultAvatarImage = Prefabs.NPCBases[0].AvatarImageString;
@@ -236,11 +236,14 @@ public static partial class BaseScene
         return stats;
     }
 
-    static QuestManager.QuestData Quest(string name)
+    // A quest and its reward; its one requirement is a stat to reach 1 (no stat counts INVALID: such a quest is
+    // completed by name, by its own event).
+    static QuestManager.QuestData Quest(string name, GameStat.EStats stat)
     {
         QuestManager.QuestData quest = new QuestManager.QuestData();
         quest.InternalName = name;
         quest.Reward = new[] { new ModifyCurrencyParam(GameCurrencyComponent.CurrencyTypes.WOOD, 100, "Quest" + name) };
+        quest.requirements = new List<QuestManager.QuestData.QuestRequirement> { new QuestManager.QuestData.QuestRequirement { stat = stat, amount = 1 } };
         return quest;
     }
 

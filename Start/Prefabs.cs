@@ -20,6 +20,7 @@ public static class Prefabs
             Building("TowerGun1", 2, 2),
             Building("HouseTech1", 3, 3),
         };
+        Buildings[2].GetComponent<BuildingInfo>().bIsTower = true;
         Cards = new[]
         {
             BuildingCard("CardStructGun1", Buildings[2], CardInfo.eCardCategory.C_DEFENSE),

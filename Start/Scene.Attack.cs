@@ -123,6 +123,9 @@ public static partial class BaseScene
         // Testing one's own base is a debug build's button.
         menu.AttackSelfButton.AddComponent<BoxCollider>();
         menu.AttackSelfButton.AddComponent<ButtonMPAttack>().AttackYourself = true;
+        // Its close button and the back key close it (the key closes the defence history first).
+        AtkButton(refs.AttackUI, "ButtonClose", refs.AttackUI, "CloseAttackUI");
+        refs.AttackUI.AddComponent<BackButtonHandler>();
     }
 
     static GameObject AtkButton(GameObject parent, string name, GameObject target, string function)

@@ -9,12 +9,7 @@ public static partial class BaseScene
         UIPanelReferences refs = PlayerObject.GetComponent<UIPanelReferences>();
 
         // A quest that a game event completes: the first tower built.
-        QuestManager.QuestData tower = Quest("BuildTower");
-        QuestManager.QuestData.QuestRequirement req = new QuestManager.QuestData.QuestRequirement();
-        req.stat = GameStat.EStats.TowersBuilt;
-        req.amount = 1;
-        tower.requirements = new List<QuestManager.QuestData.QuestRequirement> { req };
-        PlayerObject.GetComponent<QuestManager>().quests.Add(tower);
+        PlayerObject.GetComponent<QuestManager>().quests.Add(Quest("BuildTower", GameStat.EStats.TowersBuilt));
 
         // The challenge being played: its rules checked in battle, its rewards on the way home.
         if (PlayerObject.GetComponent<ActiveChallengeManager>() == null)

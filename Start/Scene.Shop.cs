@@ -1,4 +1,5 @@
 // Scene "Base", shop, options, tutorial and experience: the panels' fields their scripts read (blank art).
+using System.Collections.Generic;
 using UnityEngine;
 
 public static partial class BaseScene
@@ -13,6 +14,16 @@ public static partial class BaseScene
         xp.ExpNextLevelRequirements = new int[] { 100, 250, 450, 700, 1000 };
         xp.EventExperience = new int[] { 25 };
         xp.ExpUI = refs.ExpUI;
+        // The experience popup's amount fades out, then the popup goes back to the pool (ExpEvent.FinishTween).
+        ExpEvent popup = xp.ExpEventPrefab.GetComponent<ExpEvent>();
+        if (popup.amountLabel.GetComponent<TweenAlpha>() == null)
+        {
+            TweenAlpha fade = popup.amountLabel.gameObject.AddComponent<TweenAlpha>();
+            fade.to = 0f;
+            fade.eventReceiver = popup.gameObject;
+            fade.callWhenFinished = "FinishTween";
+            fade.enabled = false;
+        }
 
         // The caps store: a pack button per real-money product, opened from the economy bar's button.
         Button(Child(PanelRoot, "ButtonBuyCaps"), PlayerObject, "PurchaseCredits");
@@ -26,6 +37,9 @@ public static partial class BaseScene
         caps.DescBonusBG = Child(caps.gameObject, "DescBonusBG");
         foreach (string name in new[] { "Label", "Price", "Desc", "DescBonus" })
             Label(caps.gameObject, name);
+        // Its close button and the back key close it (PanelBuyCredits.OnClose).
+        Button(Child(store, "ButtonClose"), store, "OnClose");
+        store.AddComponent<BackButtonHandler>().method = "OnClose";
 
         // An hour of double experience for 50 caps.
         GameObject boost = Child(PanelRoot, "ButtonXPBoost");
@@ -61,6 +75,9 @@ public static partial class BaseScene
         Button(Child(go, "ButtonChangeUser"), go, "ChangeUserClick");
         go.AddComponent<HelpshiftInit>();
         Button(Child(go, "ButtonSupport"), go, "OpenHelpshift");
+        Button(Child(go, "ButtonCredits"), go, "CreditsClick");
+        go.AddComponent<BackButtonHandler>();
+        Credits(refs.Credits);
 
         // The attack menu's avatar button sets the selected base's portrait, or buys it for caps first.
         AvatarManager avatars = PlayerObject.GetComponent<AvatarManager>();
@@ -76,11 +93,46 @@ public static partial class BaseScene
         Tutorial(PlayerObject.GetComponent<PlayerManager>());
     }
 
-    // The HUD's experience bar (on the ExpUI panel, shown) and the level-up dialog with the cards it hands out.
+    static readonly Dictionary<string, CardInfo> creditsCards = new Dictionary<string, CardInfo>();
+
+    // The credits (from the options panel): a section's cards in a drag list like an opened pack, a tab per section
+    // (CreditsUI's deck fields), each section's card a blank one (made once: prefabs outlive the scene).
+    static void Credits(GameObject go)
+    {
+        CreditsUI credits = go.GetComponent<CreditsUI>();
+        go.AddComponent<TweenScale>();
+        GameObject list = Child(go, "CardList");
+        FastDragList drag = list.AddComponent<FastDragList>();
+        drag.CellSize = 100;
+        drag.TotalWidth = 600;
+        list.AddComponent<DragListCenterOnChild>();
+        credits.CardPrefab = cdCardFace;
+        credits.CardDetailObj = CardDetail(go, "CardDetail").gameObject;
+        foreach (System.Reflection.FieldInfo f in typeof(CreditsUI).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly))
+        {
+            if (f.FieldType != typeof(Transform))
+                continue;
+            CardInfo card;
+            if (!creditsCards.TryGetValue(f.Name, out card))
+            {
+                card = creditsCards[f.Name] = Engine.NewPrefab("Credits" + f.Name).AddComponent<CardInfo>();
+                card.CardNameLocKey = card.name;
+                Inspector.Defaults(card.gameObject);
+            }
+            f.SetValue(credits, Child(go, f.Name).transform);
+            typeof(CreditsUI).GetField(f.Name + "Cards").SetValue(credits, new List<CardInfo> { card });
+            Button(Child(go, "Button" + f.Name), go, "Show" + f.Name);
+        }
+        Button(Child(go, "ButtonClose"), go, "OnClose");
+    }
+
+    // The HUD's experience bar (on the ExpUI panel, shown, moved off screen while a shop covers it) and the level-up
+    // dialog with the cards it hands out.
     static void ExperienceBar(UIPanelReferences refs, GameObject boost)
     {
         GameObject bar = refs.ExpUI;
         bar.SetActive(true);
+        bar.AddComponent<UIHide>().TargetPos = new Vector3(0f, 200f, 0f);
         ExperienceUI ui = bar.AddComponent<ExperienceUI>();
         ui.ExpUIName = Label(bar, "Name");
         ui.ExpUILevel = Label(bar, "Level");

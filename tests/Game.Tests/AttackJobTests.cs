@@ -61,6 +61,15 @@ public class AttackJobTests
         Assert.Equal("1", Refs.AttackUI.GetComponent<AttackUI>().BaseNumLabel.text);
         // F5: testing one's own base is a debug build's button, hidden in this release build.
         Assert.False(Refs.AttackUI.GetComponent<AttackUI>().AttackSelfButton.activeSelf);
+        // The menu closes by the back key (not opening the exit panel) and by its close button.
+        Commands.Run("key Escape");
+        Engine.Frame(0.05f);
+        Assert.False(Refs.AttackUI.activeSelf);
+        Assert.False(Refs.ExitPanel.activeSelf);
+        Click("ButtonBattle");
+        Click("AttackUI/ButtonClose");
+        Assert.False(Refs.AttackUI.activeSelf);
+        Click("ButtonBattle");
         // Multiplayer needs a display name: without one the login panel opens instead.
         Click("MultiPlayerButton");
         Assert.True(Refs.LoginPanel.activeSelf);

@@ -114,6 +114,8 @@ public class BuildingJobTests
         GameObject tower = pm.Buildings[4];
         Assert.True(tower.GetComponent<Construction>().IsConstructing());
         Assert.True(Servers.RunUntil(() => tower.GetComponent<BuildingInfo>().bIsBuilt, 10), Servers.LogText);
+        // K1: the first tower built completes its quest.
+        Assert.Equal(QuestManager.QuestData.ECompletionState.COMPLETE, pm.GetComponent<QuestManager>().quests.Find(q => q.InternalName == "BuildTower").CompletionState);
     }
 
     [Fact]

@@ -282,12 +282,13 @@ public class ClansJobTests : IDisposable
         Other b = NewOther("rankb"), c = NewOther("rejc", false);
         Call("/Clan/RequestJoin", b.Ticket, "{\"ClanId\":\"" + id + "\"}");
         Call("/Clan/RequestJoin", c.Ticket, "{\"ClanId\":\"" + id + "\"}");
-        Run(clans.GetJoinList());
+        // No panel lists join requests: the README's messages to Player do, as a UI message would.
+        Commands.Run("send Player GetJoinList");
+        Assert.True(Servers.RunUntil(() => clans.JoinList != null && clans.JoinList.IsDone), Servers.LogText);
         Assert.Equal(new[] { b.Id, c.Id }, clans.JoinList.Requests.Select(r => r.UberId));
-        Run(clans.ClanAcceptJoin(b.Id));
-        Run(clans.ClanRejectJoin(c.Id));
-        Assert.Equal("Active", State(b, id));
-        Assert.Null(State(c, id));
+        Commands.Run("send Player ClanAcceptJoin " + b.Id);
+        Commands.Run("send Player ClanRejectJoin " + c.Id);
+        Assert.True(Servers.RunUntil(() => State(b, id) == "Active" && State(c, id) == null), Servers.LogText);
 
         Node(b, id).PostMessage(b.Name, b.Id, "JOIN", "unused");
         GameObject popup = Row("GroupClanMembers/Scroll/Grid", b.Name).transform.Find("PopupRank").gameObject;

@@ -76,6 +76,7 @@ public class QuestsJobTests
 
         Commands.Run("click " + Panels + "MiniQuestUI");
         Assert.True(Refs.QuestUI.activeSelf, Servers.LogText);
+        Assert.DoesNotContain("QuestPercentComplete", Servers.LogText);
         Assert.True(Servers.RunUntil(() => GameObject.Find("QuestUI/List/QuestListEntry(Clone)/ButtonCollect") != null), Servers.LogText);
         Commands.Run("click QuestUI/List/QuestListEntry(Clone)/ButtonCollect");
 

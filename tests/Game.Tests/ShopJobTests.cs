@@ -42,6 +42,13 @@ public class ShopJobTests
         Assert.True(Servers.RunUntil(() => name.text == "caps01"), Servers.LogText);
         Commands.Run("click ButtonCAPS01");
         Assert.True(Servers.RunUntil(() => Servers.LogText.Contains("Purchase failed: unpaid")), Servers.LogText);
+        // The store closes by its button and by the back key; the XP bar moves aside while it is open.
+        GameObject store = pm.GetComponent<UIPanelReferences>().PanelBuyCredits;
+        Run("click PanelBuyCredits/ButtonClose", () => !store.activeSelf && !PanelBlockingDialog.IsOpen());
+        Commands.Run("click ButtonBuyCaps");
+        Commands.Run("key Escape");
+        Assert.True(Servers.RunUntil(() => !store.activeSelf), Servers.LogText);
+        Assert.DoesNotContain("has no receiver! (ExpUI)", Servers.LogText);
         GoogleIAB.TestCompletePurchase("caps01", "order-1", "token-1", "signature");
         try
         {
@@ -77,7 +84,8 @@ public class ShopJobTests
         Assert.Equal(2f, ExperienceManager.CurrentMultiplier);
     }
 
-    // N2: the options panel's music slider sets the volume, kept on the device when the panel closes.
+    // N2: the options panel's music slider sets the volume, kept on the device when the panel closes; its credits
+    // show a section's card, close by their button, and the back key closes the options then.
     [Fact]
     public void OptionsVolumeIsKeptWhenThePanelCloses()
     {
@@ -87,6 +95,16 @@ public class ShopJobTests
         Commands.Run("click OptionsPanel/ButtonClose");
         Assert.True(Servers.RunUntil(() => GameObject.Find("OptionsPanel") == null), Servers.LogText);
         Assert.Equal(0.25f, PlayerPrefs.GetFloat("volume_MUSIC", 1f));
+
+        Commands.Run("click ButtonOptions");
+        Run("click OptionsPanel/ButtonCredits", () => GameObject.Find("Credits/CardList").GetComponentInChildren<CardPackCard>() != null);
+        Commands.Run("key Escape");
+        Engine.Frame(0.05f);
+        Run("click Credits/ButtonClose", () => GameObject.Find("Credits") == null);
+        Assert.NotNull(GameObject.Find("OptionsPanel"));
+        Commands.Run("key Escape");
+        Assert.True(Servers.RunUntil(() => GameObject.Find("OptionsPanel") == null), Servers.LogText);
+        Assert.Null(GameObject.Find("ExitPanel"));
     }
 
     // M5: battle menu → the selected base's avatar button → confirm: 200 caps spent, portrait unlocked and worn; the autosave keeps it.
@@ -202,6 +220,8 @@ public class ShopJobTests
         GameObject dialog = pm.GetComponent<UIPanelReferences>().ExpUI.GetComponent<ExperienceUI>().LevelUpOverlayUI;
         ExperienceManager.ExpEvent(100, Vector3.zero, false);
         Assert.False(Servers.RunUntil(() => dialog.activeSelf, 1f));
+        // Its popup has faded and gone back to the pool.
+        Assert.True(Servers.RunUntil(() => GameObject.Find("ExpEvent(Clone)") == null), Servers.LogText);
         try
         {
             PlayerManager.CurrentGameMode = PlayerManager.EGameMode.ATTACKING;
