@@ -362,27 +362,27 @@ public static partial class BaseScene
         return go;
     }
 
-    static GameObject cardFace;
+    static GameObject cardFace, placementFace;
 
-    // A card's face in the hand and in panels, with the parts the hand and the info panel fill (made once: prefabs outlive
-    // the scene).
-    static GameObject CardFace()
+    // A card's face in the hand and in panels, or the one shown where it is placed, with the parts the hand and the info
+    // panel fill (each made once: prefabs outlive the scene; the hand keeps idle ones per prefab, so the two are apart).
+    static GameObject CardFace(ref GameObject face, string name)
     {
-        if (cardFace == null)
+        if (face == null)
         {
-            cardFace = Engine.NewPrefab("CardFace");
-            cardFace.AddComponent<UIPanel>();
-            CardPackCard parts = cardFace.AddComponent<CardPackCard>();
-            parts.CardName = Label(cardFace, "CardName");
-            parts.CardRarity = Label(cardFace, "CardRarity");
-            parts.CardsOwned = Label(cardFace, "CardsOwned");
-            parts.CardsOwnedBG = Child(cardFace, "CardsOwnedBG");
-            parts.CardValidPlacement = Child(cardFace, "Valid");
-            parts.CardInvalidPlacement = Child(cardFace, "Invalid");
-            parts.CustomUIContainer = Child(cardFace, "Custom");
-            Inspector.Defaults(cardFace);
+            face = Engine.NewPrefab(name);
+            face.AddComponent<UIPanel>();
+            CardPackCard parts = face.AddComponent<CardPackCard>();
+            parts.CardName = Label(face, "CardName");
+            parts.CardRarity = Label(face, "CardRarity");
+            parts.CardsOwned = Label(face, "CardsOwned");
+            parts.CardsOwnedBG = Child(face, "CardsOwnedBG");
+            parts.CardValidPlacement = Child(face, "Valid");
+            parts.CardInvalidPlacement = Child(face, "Invalid");
+            parts.CustomUIContainer = Child(face, "Custom");
+            Inspector.Defaults(face);
         }
-        return cardFace;
+        return face;
     }
 
     // What a card needs in the hand: its face, its placement marker (both with the parts the hand fills),
@@ -390,9 +390,9 @@ public static partial class BaseScene
     static void HandCard(CardInfo card)
     {
         if (card.HandUIPrefab == null || card.HandUIPrefab.GetComponent<CardPackCard>() == null)
-            card.HandUIPrefab = CardFace();
+            card.HandUIPrefab = CardFace(ref cardFace, "CardFace");
         if (card.PlacementUIPrefab == null || card.PlacementUIPrefab.GetComponent<UIPanel>() == null)
-            card.PlacementUIPrefab = CardFace();
+            card.PlacementUIPrefab = CardFace(ref placementFace, "CardPlacementFace");
         if (card.GetComponent<Collider>() == null)
             card.gameObject.AddComponent<BoxCollider>();
         UIDragObject drag = card.GetComponent<UIDragObject>() ?? card.gameObject.AddComponent<UIDragObject>();

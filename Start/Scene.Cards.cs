@@ -239,9 +239,12 @@ public static partial class BaseScene
         cdCardFace = Engine.NewPrefab("InventoryCard");
         cdCardFace.AddComponent<BoxCollider>();
         cdCardFace.AddComponent<DragListContents>();
+        // Centred in a drag list it grows.
+        cdCardFace.AddComponent<TweenScale>();
         CardPackCard face = cdCardFace.AddComponent<CardPackCard>();
         face.CardName = Label(cdCardFace, "CardName");
         face.CardsOwned = Label(cdCardFace, "CardsOwned");
+        face.CardsOwnedBG = Child(cdCardFace, "CardsOwnedBG");
         face.BlockerSprite = Child(cdCardFace, "Blocker");
         Inspector.Defaults(cdCardFace);
     }
