@@ -99,8 +99,8 @@ public static partial class BaseScene
         };
         GameObject bottles = Root("BottleGenerator");
         BottleGenerator bottleGenerator = bottles.AddComponent<BottleGenerator>();
-        bottleGenerator.MinSeconds = 600;
-        bottleGenerator.MaxSeconds = 1200;
+        bottleGenerator.MinSeconds = 60;
+        bottleGenerator.MaxSeconds = 120;
         BadMonkeyManager monkeys = bottles.AddComponent<BadMonkeyManager>();
         monkeys.MinSeconds = 600;
         monkeys.MaxSeconds = 1200;

@@ -121,6 +121,7 @@ public static class Prefabs
         { ""BuildingInfo"": " + Built(50, 50) + @", ""BuildingPlacement"": { ""GridX"": 24, ""GridZ"": 24, ""rotations"": 0, ""GridName"": ""BuildGridMain"", ""TaskRefId"": 4 } },
         { ""BuildingInfo"": " + Built(-65, 55) + @", ""BuildingPlacement"": { ""GridX"": 12, ""GridZ"": 24, ""rotations"": 1, ""GridName"": ""BuildGridMain"", ""TaskRefId"": 5 } }
     ],
+    ""BotGen"": { ""TaskRefId"": 7 }, ""RemovablePrefabs"": [], ""RemovableInstances"": [],
     ""BadMonkeyManager"": { ""TaskRefId"": 1, ""num"": 0 },
     ""ArmyManager"": { ""SuperUnits"": [] },
     ""DailyRewardManager"": { ""TaskRefId"": 6 },

@@ -156,6 +156,9 @@ public static partial class BaseScene
         UnitAttackable health = unit.AddComponent<UnitAttackable>();
         health.MaxHealthAtLevel = new[] { 100f, 150f, 200f };
         health.HealthBarPrefab = btHealthBar;
+        // Killed in a defence, it drops a ticket to tap.
+        health.TicketRewardPrefab = (GameObject)Resources.Load("TicketDrop");
+        health.KillTickets = new[] { 10, 15, 20 };
         WeaponInstantHit gun = unit.AddComponent<WeaponInstantHit>();
         gun.DamageLevels = new[] { 100f, 150f, 200f };
         gun.AttackDelayLevels = new[] { 0.5f, 0.5f, 0.5f };

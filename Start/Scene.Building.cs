@@ -33,7 +33,6 @@ public static partial class BaseScene
         BldInfoPanel(refs);
         BldConfirmButtons(refs.ConfirmDialog);
 
-        BldObstacle();
         BldEditMode();
         BldGridCollider();
         BldThemes();
@@ -43,35 +42,6 @@ public static partial class BaseScene
         builders.MaximumPurchaseableBuilders = 4;
         Button(Child(PanelRoot, "AddBuilderButton"), PlayerObject, "OnAddBuilderClick");
     }
-
-    // A rock the player can clear: 50 wood and 2 s of a builder's time. Removables are not in the save
-    // (PlayerManager.SerializeRemovables has no caller) and loading clears them, so it is a prefab placed after load.
-    static void BldObstacle()
-    {
-        if (bldRock == null)
-        {
-            bldPieRemove = PieButton("PieRemove", "RemoveRemovable", 0);
-            bldRock = Engine.NewPrefab("Rock");
-            bldRock.AddComponent<BoxCollider>();
-            GameObject model = new GameObject("Model");
-            model.transform.parent = bldRock.transform;
-            model.AddComponent<MeshRenderer>();
-            Removable removable = bldRock.AddComponent<Removable>();
-            removable.RemoveCost = new[] { new ModifyCurrencyParam(GameCurrencyComponent.CurrencyTypes.WOOD, 50, "Remove") };
-            removable.RemoveTime = 2f;
-            removable.RemoveButtonPrefab = bldPieRemove;
-            removable.Prefab = bldRock;
-            bldRock.AddComponent<BuildingPieMenu>();
-            Inspector.Defaults(bldRock);
-            Resources.Register("Rock", bldRock);
-        }
-        PlayerManager pm = PlayerObject.GetComponent<PlayerManager>();
-        System.Collections.Generic.List<GameObject> removables = new System.Collections.Generic.List<GameObject>(pm.AllSaveableRemovablePrefabs ?? new GameObject[0]);
-        removables.Add(bldRock);
-        pm.AllSaveableRemovablePrefabs = removables.ToArray();
-    }
-
-    static GameObject bldPieRemove, bldRock;
 
     // Edit mode: the toggle's icon sends OnClick to the toggle, which plays its animation and cues.
     static void BldEditMode()

@@ -42,6 +42,9 @@ public static partial class BaseScene
         BottleGenerator bottleGenerator = bottles.GetComponent<BottleGenerator>();
         bottleGenerator.MaxBottles = 3;
         bottleGenerator.BottlePrefab = cdBottle;
+        // The bottles are kept in the save under the generator (PlayerManager.SerializeRemovables).
+        pm.RemovableContainer = bottles;
+        pm.AllSaveableRemovablePrefabs = CdAppend(pm.AllSaveableRemovablePrefabs, cdBottle);
         BadMonkeyManager monkeys = bottles.GetComponent<BadMonkeyManager>();
         monkeys.MaxMonkeys = 1;
         monkeys.BadMonkeyPrefab = cdMonkey;
@@ -570,7 +573,7 @@ public static partial class BaseScene
         return go;
     }
 
-    // A bottle: a removable on a free grid spot.
+    // A bottle: a removable on a free grid spot, cleared from its pie for 10 tickets and 1 s of a builder's time.
     static GameObject CdBottle()
     {
         GameObject go = CdPrefab("Bottle");
@@ -579,6 +582,8 @@ public static partial class BaseScene
         Removable removable = go.AddComponent<Removable>();
         removable.RemoveCost = new[] { new ModifyCurrencyParam(GameCurrencyComponent.CurrencyTypes.WOOD, 10, "Bottle") };
         removable.RemoveTime = 1;
+        removable.RemoveButtonPrefab = PieButton("PieRemove", "RemoveRemovable", 0);
+        go.AddComponent<BuildingPieMenu>();
         go.AddComponent<BuildGridBlocker>().enabled = false;
         Inspector.Defaults(go);
         return go;

@@ -1,4 +1,4 @@
-// Scene "Base", defence, replays and visits: the defence list and its rows, the replay and visit players (blank art).
+// Scene "Base", defence, replays and visits: the defence list and its rows, the replay and visit players, the NPC defence mission and the tower that fights it (blank art).
 using UnityEngine;
 
 public static partial class BaseScene
@@ -53,6 +53,26 @@ public static partial class BaseScene
             attackable.HealthBarPrefab = healthBar;
         }
 
+        // The NPC defence mission (G4): its player, one mission of soldiers from the attackers' spawner, and the
+        // player's tower that fights them. GAME_DEFENCE_MISSION=<index> starts that mission once the base has loaded.
+        GameObject defenseData = roots.Find(r => r.name == "NPCDefenseData");
+        if (defenseData.GetComponent<NPCDefensePlayer>() == null)
+            defenseData.AddComponent<NPCDefensePlayer>();
+        NPCDefenseData missions = defenseData.GetComponent<NPCDefenseData>();
+        missions.Missions = new[] { DefenceArea.Mission() };
+        string mission = System.Environment.GetEnvironmentVariable("GAME_DEFENCE_MISSION");
+        if (!string.IsNullOrEmpty(mission))
+        {
+            missions.bDebugStartMission = true;
+            missions.nDebugMission = int.Parse(mission);
+        }
+        DefenceArea.TowerGun(Prefabs.Buildings[2]);
+        // The combat summary's victory and defeat banners go on to its summary page (the tickets) when tapped.
+        PanelCombatSummary summary = refs.CombatSummary.GetComponent<PanelCombatSummary>();
+        foreach (GameObject banner in new[] { summary.VictorySubObj, summary.DefeatSubObj })
+            if (banner.GetComponent<UIButtonMessage>() == null)
+                Button(banner, summary.gameObject, "OnSummaryClick");
+
         // Visiting: the return-home panel with its button, and the label naming the visited player.
         ObservingPlayer observing = roots.Find(r => r.name == "ObservingPlayer").GetComponent<ObservingPlayer>();
         if (observing.ReturnHomePanel == null)
@@ -80,6 +100,42 @@ public static partial class BaseScene
 
         // Made once per process: prefabs are assets and outlive scene loads.
         static GameObject row;
+        static Texture2D portrait;
+
+        // A soldier, a pause of three seconds, then another soldier.
+        public static NPCDefenseData.NPCDefenseMission Mission()
+        {
+            NPCDefenseData.NPCDefenseAction soldier = new NPCDefenseData.NPCDefenseAction
+            {
+                actionType = NPCDefenseData.NPCDefenseAction.DefenseActionType.SPAWN_UNIT,
+                card = ((GameObject)Resources.Load("CardTechSoldier1Mastered0")).GetComponent<CardInfo>(),
+            };
+            NPCDefenseData.NPCDefenseAction pause = new NPCDefenseData.NPCDefenseAction { actionType = NPCDefenseData.NPCDefenseAction.DefenseActionType.PAUSE, extraData = 3f };
+            return new NPCDefenseData.NPCDefenseMission
+            {
+                Portrait = portrait ?? (portrait = new Texture2D(1, 1)), internalName = "Defense0", MissionLocKey = "Defense0",
+                Actions = new[] { soldier, pause, soldier },
+            };
+        }
+
+        // A gun tower: it fires at what its detection sphere (range 60) finds, 100 damage a second at level 0.
+        public static void TowerGun(GameObject tower)
+        {
+            if (tower.GetComponent<WeaponBase>() != null)
+                return;
+            WeaponInstantHit gun = tower.AddComponent<WeaponInstantHit>();
+            gun.DamageLevels = new[] { 100f, 150f, 200f };
+            gun.AttackDelayLevels = new[] { 1f, 1f, 1f };
+            gun.ValidTargetLayers = -1;
+            GameObject detection = Child(tower, "Detection");
+            SphereCollider range = detection.AddComponent<SphereCollider>();
+            range.isTrigger = true;
+            EnemyDetection detect = detection.AddComponent<EnemyDetection>();
+            detect.RangeLevels = new[] { 60, 60, 60 };
+            detect.InnerRangeLevels = new[] { 0, 0, 0 };
+            detect.DetectingUnit = tower;
+            Inspector.Defaults(tower);
+        }
 
         static GameObject Row()
         {

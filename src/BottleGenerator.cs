@@ -27,6 +27,11 @@ public class BottleGenerator : MonoBehaviour, ISerializable, ITaskable {
 		}
 	}
 	
+	void LoadComplete()
+	{
+		VerifyTaskExists();
+	}
+	
 	public void CreateBottle()
 	{	
 		// Build grids are looked up by tag once and cached for later calls.

@@ -148,6 +148,16 @@ public class NPCDefenseData : MonoBehaviour, ISerializable
 	public bool bDebugStartMission = false;
 	public int nDebugMission = 0;
 
+	void Update()
+	{
+		// The switch starts its mission once the player's base has loaded.
+		if( bDebugStartMission && !PlayerManager.IsLoading && GameObject.Find( "Player" ).GetComponent<PlayerManager>().Buildings.Count > 0 )
+		{
+			bDebugStartMission = false;
+			GameObject.Find( "Player" ).GetComponent<ArmyManager>().DefendFromNPC( Missions[ nDebugMission ] );
+		}
+	}
+
 	#region ISerializable implementation
 
 	public bool Serialize (ISerializeContext ctx)

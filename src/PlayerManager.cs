@@ -1497,6 +1497,7 @@ public class PlayerManager : UnityEngine.MonoBehaviour, ISerializable
 
 
         result = (SerializeBuildings(ctx) && result);
+        SerializeRemovables(ctx);
 
         UnityEngine.GameObject bottleGenerator = UnityEngine.GameObject.Find("BottleGenerator");
         ctx.SerializeObject<BadMonkeyManager>("BadMonkeyManager", bottleGenerator.GetComponent<BadMonkeyManager>());

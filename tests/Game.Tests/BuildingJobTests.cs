@@ -262,20 +262,40 @@ public class BuildingJobTests
         Assert.True(Servers.RunUntil(() => Saves() > saves), Servers.LogText);
     }
 
+    // B5 and D2's bottles: the generator's timer, started at load, puts a bottle on a free spot; the save keeps it over a
+    // restart; its pie clears it for 10 tickets and a builder's second, and the save no longer has it.
     [Fact]
-    public void B5_ClearingTheRockCostsWoodAndABuildersTime()
+    public void B5_ABottleAfterItsTimerIsKeptThenClearedThroughItsPie()
     {
+        const string Bottle = "BottleGenerator/Bottle(Clone)";
         PlayerManager pm = Boot("b5");
-        GameObject rock = (GameObject)Object.Instantiate(Resources.Load("Rock"), new Vector3(-10f, 0f, 10f), Quaternion.identity);
-        rock.name = "Rock";
-        Pie("Rock", "PieRemove");
+        System.Collections.Generic.List<Task> timer = new System.Collections.Generic.List<Task>();
+        GameObject.Find("BottleGenerator").GetComponent<BottleGenerator>().ReportPendingTasks(timer);
+        Assert.InRange(timer[0].TimeLeft, 50, 120);
+        timer[0].AdjustTime(-timer[0].TimeLeft - 1);
+        Assert.True(Servers.RunUntil(() => Open(Bottle), 2), Servers.LogText);
+        Vector3 spot = GameObject.Find(Bottle).transform.position;
+        Engine.Frame(0.05f);
+        pm.Save();
+        Assert.True(Servers.RunUntil(() => UberNet.performingSaveCount == 0), Servers.LogText);
+        Engine.Reset();
+        Servers.NewProcess();
+        pm = Servers.Boot();
+        Assert.Equal(spot, GameObject.Find(Bottle).transform.position);
+
+        // Without tickets its pie's button does nothing; with them (a defence or a generator gives them) it is cleared.
+        Pie(Bottle, "PieRemove");
         Assert.Null(GameObject.Find("PieRemove(Clone)"));
-        Wood(pm, 500);
-        int wood = Amount(pm, GameCurrencyComponent.CurrencyTypes.WOOD);
-        Pie("Rock", "PieRemove");
-        Assert.Equal(wood - 50, Amount(pm, GameCurrencyComponent.CurrencyTypes.WOOD));
-        Assert.True(Servers.RunUntil(() => !Open("Rock"), 10), Servers.LogText);
-        Assert.Equal(wood - 50, Amount(pm, GameCurrencyComponent.CurrencyTypes.WOOD));
+        Wood(pm, 50);
+        Pie(Bottle, "PieRemove");
+        Assert.Equal(40, Amount(pm, GameCurrencyComponent.CurrencyTypes.WOOD));
+        Assert.True(Open(Bottle));
+        int saves = Saves();
+        Assert.True(Servers.RunUntil(() => !Open(Bottle) && Saves() > saves && UberNet.performingSaveCount == 0, 10), Servers.LogText);
+        Engine.Reset();
+        Servers.NewProcess();
+        Servers.Boot();
+        Assert.False(Open(Bottle));
     }
 
     [Fact]

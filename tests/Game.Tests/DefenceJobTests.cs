@@ -258,6 +258,52 @@ public class DefenceJobTests
         Assert.Equal(4, pm.Buildings.Count);
     }
 
+    // G4: the player moves its tower to where the attackers' path enters the base; with GAME_DEFENCE_MISSION=0 the next
+    // start plays the NPC mission. The tower kills both soldiers, their tickets are tapped and the summary counts them;
+    // back home the saved result (ActiveDefense) pays them, and the next start has the mission completed.
+    [Fact]
+    public void G4_DefenceMissionFromTheSettingIsWonAndSaved()
+    {
+        Servers.Fresh("g4");
+        BootAs(NewDevice("g4"));
+        Commands.Run("click ToggleIconEditMode(Clone)");
+        Vector3 from = Camera.main.WorldToScreenPoint(GameObject.Find("TowerGun1(Clone)").collider.bounds.center), to = Camera.main.WorldToScreenPoint(new Vector3(-180f, 0f, 10f));
+        Commands.Run(string.Format(System.Globalization.CultureInfo.InvariantCulture, "drag TowerGun1(Clone) {0} {1}", to.x - from.x, to.y - from.y));
+        Assert.True(Servers.RunUntil(() => UICamera.touchCount == 0), Servers.LogText);
+        int saves = Saves();
+        Commands.Run("click ToggleIconNormal(Clone)");
+        Assert.True(Servers.RunUntil(() => Saves() > saves && UberNet.performingSaveCount == 0), Servers.LogText);
+
+        Environment.SetEnvironmentVariable("GAME_DEFENCE_MISSION", "0");
+        PlayerManager pm;
+        try { Engine.Reset(); Servers.NewProcess(); pm = Servers.Boot(); }
+        finally { Environment.SetEnvironmentVariable("GAME_DEFENCE_MISSION", null); }
+        Assert.True(Servers.RunUntil(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.DEFENDING), Servers.LogText);
+        PanelCombatSummary summary = pm.GetComponent<UIPanelReferences>().CombatSummary.GetComponent<PanelCombatSummary>();
+        for (float t = 0f; !summary.gameObject.activeSelf; t += 0.1f)
+        {
+            Assert.True(t < 60f, Servers.LogText);
+            if (GameObject.Find("TicketDrop(Clone)") != null)
+                Commands.Run("click TicketDrop(Clone)");
+            Engine.Frame(0.1f);
+        }
+        Assert.Equal(20, GameObject.Find("NPCDefenseData").GetComponent<NPCDefensePlayer>().EarnedDefenseTickets);
+        // The victory banner's tap shows the summary page, which counts the 20 tickets up.
+        Assert.True(Servers.RunUntil(() => summary.VictorySubObj.activeSelf), Servers.LogText);
+        Commands.Run("click PanelCombatSummary/VictorySubObj");
+        Assert.True(Servers.RunUntil(() => summary.TicketsSlider.sliderValue < 0.5f), Servers.LogText);
+        Assert.True(Servers.RunUntil(() => summary.TicketsSlider.sliderValue >= 0.975f), Servers.LogText);
+        Commands.Run("click ButtonSummaryClose");
+        Assert.True(Servers.RunUntil(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.NORMAL && pm.getCurrencyComponent(0).Amount == 20), Servers.LogText);
+        // The tower's repair ends in a save, which keeps the completed mission and drops the applied result.
+        Attackable tower = GameObject.Find("TowerGun1(Clone)").GetComponent<Attackable>();
+        saves = Saves();
+        Assert.True(Servers.RunUntil(() => tower.CurrentHealth == tower.MaxHealth && Saves() > saves && UberNet.performingSaveCount == 0), Servers.LogText);
+        Engine.Reset(); Servers.NewProcess(); pm = Servers.Boot();
+        Assert.Equal(20, pm.getCurrencyComponent(0).Amount);
+        Assert.True(GameObject.Find("NPCDefenseData").GetComponent<NPCDefenseData>().Missions[0].bCompleted, Servers.LogText);
+    }
+
     public class Host : MonoBehaviour { }
 
     [Fact]
