@@ -93,6 +93,9 @@ public static partial class BaseScene
         ThemeManager themes = Root("ThemeManager").AddComponent<ThemeManager>();
         themes.BaseBoard = Child(themes.gameObject, "BaseBoard");
         themes.BaseBoard.AddComponent<MeshRenderer>();
+        // The ground under the base, where a card held over the base is placed (layer "Ground").
+        themes.BaseBoard.layer = LayerMask.NameToLayer("Ground");
+        themes.BaseBoard.AddComponent<BoxCollider>().size = new Vector3(400f, 0f, 400f);
         themes.Themes = new List<ThemeManager.ThemeEnvironment>
         {
             new ThemeManager.ThemeEnvironment { ThemeName = "Grassland", Theme = ThemeManager.eThemes.THEME_GRASSLAND, ThemeContainer = Child(themes.gameObject, "Grassland") },

@@ -128,7 +128,7 @@ public static class Prefabs
         { ""BuildingInfo"": " + Built(20, 50) + @", ""BuildingPlacement"": { ""GridX"": 21, ""GridZ"": 24, ""rotations"": 0, ""GridName"": ""BuildGridMain"", ""TaskRefId"": 9 } },
         { ""BuildingInfo"": " + Built(50, 20) + @", ""BuildingPlacement"": { ""GridX"": 24, ""GridZ"": 21, ""rotations"": 0, ""GridName"": ""BuildGridMain"", ""TaskRefId"": 10 }, ""BuildingSuperUnitManager"": { ""UnitId"": 1 } }") + @"
     ],
-    ""BotGen"": { ""TaskRefId"": 7 }, ""RemovablePrefabs"": [], ""RemovableInstances"": [],
+    ""BotGen"": { ""TaskRefId"": 12 }, ""RemovablePrefabs"": [], ""RemovableInstances"": [],
     ""BadMonkeyManager"": { ""TaskRefId"": 1, ""num"": 0 },
     ""ArmyManager"": { ""SuperUnits"": [" + (campaign ? "" : @" { ""UnitName"": """", ""CardOrigin"": ""CardGrantSuperTechBot1"", ""TaskRefId"": 11, ""TotalExperience"": 0, ""UnitId"": 1 } ") + @"] },
     ""DailyRewardManager"": { ""TaskRefId"": 6 },

@@ -584,6 +584,7 @@ public static partial class BaseScene
         gen.FXRetrieve.AddComponent<ParticleSystem>();
         gen.SoundCues = new[] { CdCue(go, "Collect") };
         gen.HUDTextPrefab = CdHudText("GeneratorHUDText");
+        gen.ButtonCollect = PieButton("PieCollect", "OnCollectResources", 2);
         GameObject ready = CdPrefab("UIEconReady");
         ready.AddComponent<UISprite>();
         ready.AddComponent<UIFollowTarget>();

@@ -17,9 +17,11 @@ public class BuildingJobTests
         return pm.getCurrencyComponent((int)type).Amount;
     }
 
-    static void Wood(PlayerManager pm, int amount)
+    // The player collects the tickets the starting base's generator has made.
+    static void Collect()
     {
-        pm.getCurrencyComponent(0).ModifyCurrency(new ModifyCurrencyParam(GameCurrencyComponent.CurrencyTypes.WOOD, amount, "Test"));
+        System.Threading.Thread.Sleep(1000);
+        Commands.Run("click BuildingContainer/TicketGenerator1(Clone)");
     }
 
     static int Saves()
@@ -92,7 +94,7 @@ public class BuildingJobTests
     public void B1_BuildFromCardPaysPlacesAndFinishes()
     {
         PlayerManager pm = Boot("b1");
-        Wood(pm, 500);
+        Collect();
         int wood = Amount(pm, GameCurrencyComponent.CurrencyTypes.WOOD);
         Scenes.PlayFromHand("CardStructGun1", GameObject.Find("BuildGridMain"));
         Commands.Run("click PieRotate(Clone)");
@@ -169,7 +171,7 @@ public class BuildingJobTests
     public void C5_ConstructionCatchesUpAfterReload()
     {
         PlayerManager pm = Boot("c5");
-        Wood(pm, 500);
+        Collect();
         Scenes.PlayFromHand("CardStructGun1", GameObject.Find("BuildGridMain"));
         Commands.Run("click PieAccept(Clone)");
         Assert.True(Servers.RunUntil(() => UberNet.performingSaveCount == 0), Servers.LogText);
@@ -275,14 +277,17 @@ public class BuildingJobTests
         pm = Servers.Boot();
         Assert.Equal(spot, GameObject.Find(Bottle).transform.position);
 
-        // Without tickets its pie's button does nothing; with them (a defence or a generator gives them) it is cleared.
+        // Without tickets its pie's button does nothing; with the generator's it is cleared.
         Pie(Bottle, "PieRemove");
         Assert.Null(GameObject.Find("PieRemove(Clone)"));
-        Wood(pm, 50);
-        Pie(Bottle, "PieRemove");
-        Assert.Equal(40, Amount(pm, GameCurrencyComponent.CurrencyTypes.WOOD));
-        Assert.True(Open(Bottle));
         int saves = Saves();
+        Collect();
+        Assert.True(Servers.RunUntil(() => Saves() > saves && UberNet.performingSaveCount == 0, 10), Servers.LogText);
+        int wood = Amount(pm, GameCurrencyComponent.CurrencyTypes.WOOD);
+        Pie(Bottle, "PieRemove");
+        Assert.Equal(wood - 10, Amount(pm, GameCurrencyComponent.CurrencyTypes.WOOD));
+        Assert.True(Open(Bottle));
+        saves = Saves();
         Assert.True(Servers.RunUntil(() => !Open(Bottle) && Saves() > saves && UberNet.performingSaveCount == 0, 10), Servers.LogText);
         Engine.Reset();
         Servers.NewProcess();

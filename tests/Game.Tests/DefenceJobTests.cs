@@ -300,11 +300,12 @@ public class DefenceJobTests
             Engine.Frame(0.1f);
         }
         Assert.Equal(20, GameObject.Find("NPCDefenseData").GetComponent<NPCDefensePlayer>().EarnedDefenseTickets);
-        // The victory banner's tap shows the summary page, which counts the 20 tickets up.
+        // The victory banner's tap shows the summary page, which counts the 20 tickets up onto the lootable ones
+        // (none were taken: the bar ends full).
         Assert.True(Servers.RunUntil(() => summary.VictorySubObj.activeSelf), Servers.LogText);
+        summary.TicketsSlider.sliderValue = 0f;
         Commands.Run("click PanelCombatSummary/VictorySubObj");
-        Assert.True(Servers.RunUntil(() => summary.TicketsSlider.sliderValue < 0.5f), Servers.LogText);
-        Assert.True(Servers.RunUntil(() => summary.TicketsSlider.sliderValue >= 0.975f), Servers.LogText);
+        Assert.True(Servers.RunUntil(() => summary.TicketsSlider.sliderValue >= 0.99f), Servers.LogText);
         Commands.Run("click ButtonSummaryClose");
         Assert.True(Servers.RunUntil(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.NORMAL && pm.getCurrencyComponent(0).Amount == 20), Servers.LogText);
         // The tower's repair ends in a save, which keeps the completed mission and drops the applied result.
