@@ -231,7 +231,9 @@ public static partial class BaseScene
         ui.CardParts = card.AddComponent<CardUIPartsReference>();
         ui.CardParts.CardName = Label(card, "CardName");
         ui.CapsIcon = Child(go, "CapsIcon");
+        // The caps shown as a card (the price of more card room).
         ui.CurrencyCard = Child(go, "CurrencyCard");
+        ui.CurrencyCard.AddComponent<CardInfo>().CardNameLocKey = "CardCurrencyCaps";
     }
 
     // UIInfo on the InfoUI panel: the building's name, level, health with the next level's preview, its card, recycle.

@@ -279,7 +279,7 @@ public static partial class BaseScene
             Inspector.Defaults(cdTicketCard.gameObject);
             CdSuperUnit("SuperTechBot1");
         }
-        // Category colours and rarity backgrounds, one per enum value (blank art).
+        // Category colours, rarity backgrounds and colours, one per enum value (blank art).
         CardInventory inventory = PlayerObject.GetComponent<CardInventory>();
         inventory.CardCategoryColor = new Color[(int)CardInfo.eCardCategory.C_COUNT + 1];
         for (int i = 0; i < inventory.CardCategoryColor.Length; i++)
@@ -287,6 +287,10 @@ public static partial class BaseScene
         inventory.CardRarityBGSpriteName = new string[System.Enum.GetValues(typeof(CardInfo.eCardRarity)).Length];
         for (int i = 0; i < inventory.CardRarityBGSpriteName.Length; i++)
             inventory.CardRarityBGSpriteName[i] = "RarityBG" + i;
+        Color[] rarityColors = new Color[inventory.CardRarityBGSpriteName.Length];
+        for (int i = 0; i < rarityColors.Length; i++)
+            rarityColors[i] = Color.white;
+        inventory.RarityColor = inventory.CardBGColor = inventory.CardTextColor = inventory.CardRarityTextColor = inventory.CardFoilColor = rarityColors;
         GameObject hand = refs.PanelCardHandUI;
         hand.SetActive(true);
         hand.AddComponent<AudioSource>();
@@ -343,14 +347,16 @@ public static partial class BaseScene
         GameObject wake = Engine.NewPrefab("CardWakeUI");
         Label(wake, "Costlabel");
         Button(Child(wake, "WakeButton"), null, "OnWakeClick");
-        // The spawn card stands for one owned unit: it cannot be traded.
+        // The spawn card stands for one owned unit: it cannot be traded, and no pack holds it (nor the grant).
         CardInfo spawn = CdCard("Card" + name, CardInfo.eCardCategory.C_TECH);
         spawn.bCannotTrade = true;
+        spawn.CardRarity = CardInfo.eCardRarity.R_SUPERUNIT;
         CardSpawnSuperUnit spawnCard = spawn.gameObject.AddComponent<CardSpawnSuperUnit>();
         spawnCard.SpawnPrefab = unit;
         spawnCard.CardWakeUIPrefab = wake;
         Inspector.Defaults(spawn.gameObject);
         CardInfo grant = CdCard("CardGrant" + name, CardInfo.eCardCategory.C_STRUCTURE);
+        grant.CardRarity = CardInfo.eCardRarity.R_SUPERTOYGRANT;
         CardGrantSuperUnit grantCard = grant.gameObject.AddComponent<CardGrantSuperUnit>();
         grantCard.SuperUnitCardPrefabSpawn = spawn;
         grantCard.SpawnPrefab = cdSuperHome = CdSuperUnitHome(name + "Home");
@@ -458,7 +464,9 @@ public static partial class BaseScene
         BuildingMastery.MasteryInfo mastery = new BuildingMastery.MasteryInfo { levels = new List<BuildingMastery.MasteryInfo.LevelInfo>(), ModelPrefab = model };
         foreach (int required in new[] { 0, 10 })
         {
+            // Given by mastery only (no pack holds it).
             CardInfo card = CdCard("CardTechSoldier1Mastered" + required, CardInfo.eCardCategory.C_TECH);
+            card.CardRarity = required == 0 ? CardInfo.eCardRarity.R_MASTERY1 : CardInfo.eCardRarity.R_MASTERY2;
             CardSpawnUnit spawn = card.gameObject.AddComponent<CardSpawnUnit>();
             spawn.SpawnPrefab = unit;
             Inspector.Defaults(card.gameObject);
