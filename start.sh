@@ -9,6 +9,7 @@ export SSL_CERT_FILE="$PWD/stubs/prosody/localhost.crt" # the client trusts the 
 dotnet stubs/GameServer/bin/Debug/net10.0/GameServer.dll "${GAME_SERVER_URL##*:}" "${GAMESERVER_DATA:-$PWD/gameserver-data.json}" >&2 &
 server=$!
 trap 'kill $server 2>/dev/null || true' EXIT
-until (exec 3<>"/dev/tcp/127.0.0.1/${GAME_SERVER_URL##*:}") 2>/dev/null; do sleep 0.1; done
+# Listening (read off /proc/net/tcp: a connection while .NET's HttpListener starts can break its start).
+until grep -q "0100007F:$(printf '%04X' "${GAME_SERVER_URL##*:}") 00000000:0000 0A" /proc/net/tcp; do sleep 0.1; done
 stubs/prosody/run.sh >&2
 dotnet Start/bin/Debug/net10.0/Start.dll

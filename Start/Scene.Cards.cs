@@ -347,8 +347,10 @@ public static partial class BaseScene
         GameObject wake = Engine.NewPrefab("CardWakeUI");
         Label(wake, "Costlabel");
         Button(Child(wake, "WakeButton"), null, "OnWakeClick");
-        // The spawn card stands for one owned unit: it cannot be traded, and no pack holds it (nor the grant).
+        // The spawn card stands for one owned unit in an attack (transient: gone when it ends): it cannot be traded, and no
+        // pack holds it (nor the grant).
         CardInfo spawn = CdCard("Card" + name, CardInfo.eCardCategory.C_TECH);
+        spawn.bIsTransient = true;
         spawn.bCannotTrade = true;
         spawn.CardRarity = CardInfo.eCardRarity.R_SUPERUNIT;
         CardSpawnSuperUnit spawnCard = spawn.gameObject.AddComponent<CardSpawnSuperUnit>();
@@ -464,8 +466,9 @@ public static partial class BaseScene
         BuildingMastery.MasteryInfo mastery = new BuildingMastery.MasteryInfo { levels = new List<BuildingMastery.MasteryInfo.LevelInfo>(), ModelPrefab = model };
         foreach (int required in new[] { 0, 10 })
         {
-            // Given by mastery only (no pack holds it).
+            // Given by mastery only, for one attack (transient; no pack holds it).
             CardInfo card = CdCard("CardTechSoldier1Mastered" + required, CardInfo.eCardCategory.C_TECH);
+            card.bIsTransient = true;
             card.CardRarity = required == 0 ? CardInfo.eCardRarity.R_MASTERY1 : CardInfo.eCardRarity.R_MASTERY2;
             CardSpawnUnit spawn = card.gameObject.AddComponent<CardSpawnUnit>();
             spawn.SpawnPrefab = unit;

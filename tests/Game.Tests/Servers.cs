@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -33,10 +31,11 @@ public static class Servers
         }
     }
 
+    // Whether something listens on the port (not found by connecting: a connection while .NET's HttpListener starts can
+    // break its start).
     static bool Accepts(int port)
     {
-        try { using (var c = new TcpClient()) { c.Connect(IPAddress.Loopback, port); return true; } }
-        catch (SocketException) { return false; }
+        return Array.Exists(System.Net.NetworkInformation.IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners(), e => e.Port == port);
     }
 
     // A fresh world for one test: engine reset, client pointed at the stand-ins, this device's own id.
