@@ -328,6 +328,9 @@ public class CardsJobTests
         Assert.Equal(1, unit.CurrentLevel);
         Assert.All(unit.Abilities, a => Assert.Equal(1, a.Level));
         Assert.Equal("2", panel.LevelUpLevel.text);
+        // The name field shows its own text when typed into: an empty name keeps the unit's, a typed one is kept.
+        Commands.Run("type SuperUnitManagerUI/Name");
+        Assert.Equal("", unit.PlayerSpecifiedName);
         Commands.Run("type SuperUnitManagerUI/Name Rex");
         Assert.Equal("Rex", unit.PlayerSpecifiedName);
         // The level-up show keeps the panel open for a while.
