@@ -53,6 +53,13 @@ public static partial class BaseScene
         PanelAttack hud = refs.PanelAttack.GetComponent<PanelAttack>();
         hud.gameObject.AddComponent<AvatarWidget>();
         AtkWire(hud, 0);
+        // The campaign's loot progress: a marker for each of the first three buildings looted.
+        for (int i = 0; i < 3; i++)
+        {
+            GameObject marker = Child(hud.ProgressPrefab, "Marker" + i);
+            marker.AddComponent<UISprite>();
+            marker.AddComponent<ButtonAttackProgress>().index = i;
+        }
         hud.NextAttackButton.AddComponent<NextAttackButton>().CostLabel = Label(hud.NextAttackButton, "Cost");
         hud.NextAttackButton.AddComponent<UIButton>();
         hud.NextAttackButton.AddComponent<BoxCollider>();

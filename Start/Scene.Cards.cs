@@ -377,6 +377,12 @@ public static partial class BaseScene
         home.LoiterPrefab.AddComponent<Animator>();
         home.LoiterPrefab.AddComponent<LoiterAI>();
         home.LoiterPrefab.AddComponent<UnitInfo>();
+        // It walks about its home (a body pushed by its rigidbody).
+        home.LoiterPrefab.AddComponent<CapsuleCollider>();
+        home.LoiterPrefab.AddComponent<Rigidbody>().useGravity = false;
+        MoveDirectlyToPos walk = home.LoiterPrefab.AddComponent<MoveDirectlyToPos>();
+        walk.speed = 10;
+        walk.turnSpeed = 10;
         Inspector.Defaults(home.LoiterPrefab);
         home.ButtonPrefab = PieButton("PieSuperUnit", "DisplaySuperUnitManagerUI", 1);
         home.FeedMeVO = CdCue(go, "FeedMe");
