@@ -201,14 +201,20 @@ public static partial class BaseScene
     static void CdOpenBoosterPanel(GameObject panel)
     {
         PanelOpenBoosterFast reveal = panel.AddComponent<PanelOpenBoosterFast>();
+        reveal.CardDetailObj = CdCenteredCards(panel);
+        reveal.CardPrefab = cdCardFace;
+        Button(Child(panel, "ButtonClose"), panel, "ClosePanel");
+    }
+
+    // A drag list of cards, each shown when centred, and the card detail (returned): the opened pack's, the credits'.
+    static GameObject CdCenteredCards(GameObject panel)
+    {
         GameObject list = Child(panel, "CardList");
         FastDragList drag = list.AddComponent<FastDragList>();
         drag.CellSize = 100;
         drag.TotalWidth = 600;
         list.AddComponent<DragListCenterOnChild>();
-        reveal.CardPrefab = cdCardFace;
-        reveal.CardDetailObj = CardDetail(panel, "CardDetail").gameObject;
-        Button(Child(panel, "ButtonClose"), panel, "ClosePanel");
+        return CardDetail(panel, "CardDetail").gameObject;
     }
 
     static CardPackInfo[] cdPacks;

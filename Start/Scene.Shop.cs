@@ -101,13 +101,8 @@ public static partial class BaseScene
     {
         CreditsUI credits = go.GetComponent<CreditsUI>();
         go.AddComponent<TweenScale>();
-        GameObject list = Child(go, "CardList");
-        FastDragList drag = list.AddComponent<FastDragList>();
-        drag.CellSize = 100;
-        drag.TotalWidth = 600;
-        list.AddComponent<DragListCenterOnChild>();
+        credits.CardDetailObj = CdCenteredCards(go);
         credits.CardPrefab = cdCardFace;
-        credits.CardDetailObj = CardDetail(go, "CardDetail").gameObject;
         foreach (System.Reflection.FieldInfo f in typeof(CreditsUI).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly))
         {
             if (f.FieldType != typeof(Transform))
