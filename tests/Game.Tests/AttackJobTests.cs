@@ -165,7 +165,10 @@ public class AttackJobTests
         NewPlayer("f3other"); // another target for F8, once its base is saved
         Until(() => Servers.LogText.Contains("Save complete"));
         DefenderThenAttacker("f3", out pm);
-        pm.SendMessage("ModifyCurrency", new ModifyCurrencyParam(GameCurrencyComponent.CurrencyTypes.WOOD, 130, "Test"));
+        // The attacker's tickets: what its full generator holds.
+        System.Threading.Thread.Sleep(2100);
+        Click("TicketGenerator1(Clone)");
+        Assert.Equal(1000, Tickets(pm));
         Click("ButtonBattle");
         Click("MultiPlayerButton");
         Click("AttackEnemyButton");
@@ -173,11 +176,11 @@ public class AttackJobTests
         Until(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.ATTACKING && Refs.PanelAttack.activeSelf);
         Assert.False(string.IsNullOrEmpty(army.AttackData.BaseUberId));
         Assert.NotEqual(UberNet.GetUberId(), army.AttackData.BaseUberId);
-        Assert.Equal(80, UberNet.GetServerCurrency("TK"));
+        Assert.Equal(950, UberNet.GetServerCurrency("TK"));
         // F8: the next opponent, paid again, before any card is played.
         string first = army.AttackData.BaseUberId;
         Click("NextAttackButton");
-        Until(() => UberNet.GetServerCurrency("TK") == 30 && Refs.PanelAttack.activeSelf && army.AttackData.BaseUberId != first);
+        Until(() => UberNet.GetServerCurrency("TK") == 900 && Refs.PanelAttack.activeSelf && army.AttackData.BaseUberId != first);
         // F9: Escape asks to end; the summary, then home.
         Commands.Run("key Escape");
         Engine.Frame(0.05f);
@@ -185,7 +188,7 @@ public class AttackJobTests
         Until(() => Refs.CombatSummary.activeSelf);
         Click("ButtonSummaryClose");
         Until(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.NORMAL && !PlayerManager.IsLoading && !PanelBlockingDialog.IsOpen());
-        Assert.Equal(30, Tickets(pm));
+        Assert.Equal(900, Tickets(pm));
     }
 
     [Fact]

@@ -168,12 +168,13 @@ public class BattleJobTests
     [Fact]
     public void F7_LiveUploadReachesTheDefenderAndLootGrantsItAShield()
     {
-        // A defender with tickets in store, saved on the server.
+        // A defender with the tickets it collected from its generator, saved on the server.
         PlayerManager pm = NewPlayer("f7def");
         string defender = UberNet.GetUberId();
-        pm.SendMessage("ModifyCurrency", new ModifyCurrencyParam(GameCurrencyComponent.CurrencyTypes.WOOD, 10000, "Test"));
+        System.Threading.Thread.Sleep(2100);
+        Commands.Run("click TicketGenerator1(Clone)");
         pm.Save();
-        Until(() => UberNet.performingSaveCount == 0 && ServerData(defender).Contains("\"Amount\":10000"));
+        Until(() => UberNet.performingSaveCount == 0 && ServerData(defender).Contains("\"Amount\":1000"));
         // Its attacker takes revenge (F4), with a soldier card.
         pm = NewPlayer("f7att");
         string attacker = UberNet.GetUberId();
@@ -189,7 +190,7 @@ public class BattleJobTests
         Battle(() => Army.ActiveDeployedUnits.Count == 1);
         Until(() => ServerData(attacker).Replace(" ", "").Contains("\"usedcards\":{\"CardTechSoldier1\":1}") && ServerData(defender).Contains("3rdParty_" + attacker));
         Assert.False(Army.AttackTerminationInProgress);
-        // Hits on the storage take its tickets: the first loot threshold shields the defender.
+        // Hits on the storage and the generator take their tickets: the first loot threshold shields the defender.
         Attackable storage = GameObject.Find("WoodStorage1(Clone)").GetComponent<Attackable>();
         Battle(() => storage.CurrentHealth < storage.MaxHealth);
         Until(() => ServerShields(defender) > 0);

@@ -16,15 +16,21 @@ public class CardsJobTests
 
     static int Amount(PlayerManager pm, int type) { return pm.getCurrencyComponent(type).Amount; }
 
+    // The player collects the starting generator, full (1000 tickets) after two seconds.
+    static void Collect()
+    {
+        System.Threading.Thread.Sleep(2100);
+        Engine.Frame(0.05f);
+        Commands.Run("click BuildingContainer/TicketGenerator1(Clone)");
+    }
+
     [Fact]
     public void D1_CollectFromGeneratorGivesTicketsAndXPAndSaves()
     {
         // The starting base's generator.
         PlayerManager pm = Boot("d1");
         long xp = ExperienceManager.TotalExperience;
-        System.Threading.Thread.Sleep(2100);
-        Engine.Frame(0.05f);
-        Commands.Run("click BuildingContainer/TicketGenerator1(Clone)");
+        Collect();
         Assert.Equal(1000, Amount(pm, TK));
         Assert.Equal(xp + 20, ExperienceManager.TotalExperience);
         Assert.True(Servers.RunUntil(() => UberNet.GetServerCurrency("TK") == 1000), Servers.LogText);
@@ -85,18 +91,18 @@ public class CardsJobTests
     public void D4_UnappliedDeltasTravelInTheSaveAndTheServerWinsOnLoad()
     {
         PlayerManager pm = Boot("d4");
-        pm.BroadcastMessage("ModifyCurrency", new ModifyCurrencyParam(GameCurrencyComponent.CurrencyTypes.WOOD, 250, "Test"));
-        Assert.Equal(250, pm.getCurrencyComponent(TK).UbernetUnappliedDelta);
+        Collect();
+        Assert.Equal(1000, pm.getCurrencyComponent(TK).UbernetUnappliedDelta);
         pm.Save();
-        Assert.True(Servers.RunUntil(() => UberNet.GetServerCurrency("TK") == 250), Servers.LogText);
+        Assert.True(Servers.RunUntil(() => UberNet.GetServerCurrency("TK") == 1000), Servers.LogText);
         Assert.Equal(0, pm.getCurrencyComponent(TK).UbernetUnappliedDelta);
         // The server's balance changes elsewhere; the next load takes it over the saved amount.
         UberNet.CoroutineHost.StartCoroutine(UberNet.ModifyVirtualCurrencyBalance("TK", 100));
-        Assert.True(Servers.RunUntil(() => UberNet.GetServerCurrency("TK") == 350));
+        Assert.True(Servers.RunUntil(() => UberNet.GetServerCurrency("TK") == 1100));
         Engine.Reset();
         Servers.NewProcess();
         pm = Servers.Boot();
-        Assert.Equal(350, Amount(pm, TK));
+        Assert.Equal(1100, Amount(pm, TK));
     }
 
     [Fact]
@@ -237,8 +243,8 @@ public class CardsJobTests
     {
         PlayerManager pm = Boot("e3");
         int cards = CardInventory.instance.NumberOfCards();
-        // Unsent tickets are saved before the cart is paid.
-        pm.BroadcastMessage("ModifyCurrency", new ModifyCurrencyParam(GameCurrencyComponent.CurrencyTypes.WOOD, 1000, "Test"));
+        // Unsent tickets (collected) are saved before the cart is paid.
+        Collect();
         BuyPack(0);
         Assert.Equal("500", GameObject.Find("BuyBoosterUI/ButtonBooster0/Price").GetComponent<UILabel>().text);
         Assert.True(Servers.RunUntil(() => CardInventory.instance.NumberOfCards() == cards + 3), Servers.LogText);
