@@ -567,12 +567,11 @@ public static partial class BaseScene
         return go.AddComponent<AudioCue>();
     }
 
-    // A plain 2x2 building that can be hit, registered under its name.
+    // A plain 2x2 building, registered under its name (its health and the other building parts come from BldParts).
     static GameObject CdBuilding(string name)
     {
         GameObject go = Prefabs.Building(name, 2, 2);
         go.GetComponent<BuildingPlacement>().CanRotate = false;
-        go.AddComponent<Attackable>().MaxHealthAtLevel = new[] { 500f, 700f, 900f };
         return go;
     }
 
