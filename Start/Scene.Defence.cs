@@ -108,7 +108,7 @@ public static partial class BaseScene
             NPCDefenseData.NPCDefenseAction soldier = new NPCDefenseData.NPCDefenseAction
             {
                 actionType = NPCDefenseData.NPCDefenseAction.DefenseActionType.SPAWN_UNIT,
-                card = ((GameObject)Resources.Load("CardTechSoldier1Mastered0")).GetComponent<CardInfo>(),
+                card = ((GameObject)Resources.Load("CardTechSoldier1")).GetComponent<CardInfo>(),
             };
             NPCDefenseData.NPCDefenseAction pause = new NPCDefenseData.NPCDefenseAction { actionType = NPCDefenseData.NPCDefenseAction.DefenseActionType.PAUSE, extraData = 3f };
             return new NPCDefenseData.NPCDefenseMission
