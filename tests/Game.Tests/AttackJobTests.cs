@@ -166,8 +166,7 @@ public class AttackJobTests
         Until(() => Servers.LogText.Contains("Save complete"));
         DefenderThenAttacker("f3", out pm);
         // The attacker's tickets: what its full generator holds.
-        System.Threading.Thread.Sleep(2100);
-        Click("TicketGenerator1(Clone)");
+        Scenes.Collect();
         Assert.Equal(1000, Tickets(pm));
         Click("ButtonBattle");
         Click("MultiPlayerButton");

@@ -171,8 +171,7 @@ public class BattleJobTests
         // A defender with the tickets it collected from its generator, saved on the server.
         PlayerManager pm = NewPlayer("f7def");
         string defender = UberNet.GetUberId();
-        System.Threading.Thread.Sleep(2100);
-        Commands.Run("click TicketGenerator1(Clone)");
+        Scenes.Collect();
         pm.Save();
         Until(() => UberNet.performingSaveCount == 0 && ServerData(defender).Contains("\"Amount\":1000"));
         // Its attacker takes revenge (F4), with a soldier card.

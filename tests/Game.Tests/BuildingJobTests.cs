@@ -17,12 +17,6 @@ public class BuildingJobTests
         return pm.getCurrencyComponent((int)type).Amount;
     }
 
-    // The player collects the tickets the starting base's generator has made.
-    static void Collect()
-    {
-        System.Threading.Thread.Sleep(1000);
-        Commands.Run("click BuildingContainer/TicketGenerator1(Clone)");
-    }
 
     static int Saves()
     {
@@ -94,7 +88,7 @@ public class BuildingJobTests
     public void B1_BuildFromCardPaysPlacesAndFinishes()
     {
         PlayerManager pm = Boot("b1");
-        Collect();
+        Scenes.Collect();
         int wood = Amount(pm, GameCurrencyComponent.CurrencyTypes.WOOD);
         Scenes.PlayFromHand("CardStructGun1", GameObject.Find("BuildGridMain"));
         Commands.Run("click PieRotate(Clone)");
@@ -171,7 +165,7 @@ public class BuildingJobTests
     public void C5_ConstructionCatchesUpAfterReload()
     {
         PlayerManager pm = Boot("c5");
-        Collect();
+        Scenes.Collect();
         Scenes.PlayFromHand("CardStructGun1", GameObject.Find("BuildGridMain"));
         Commands.Run("click PieAccept(Clone)");
         Assert.True(Servers.RunUntil(() => UberNet.performingSaveCount == 0), Servers.LogText);
@@ -281,7 +275,7 @@ public class BuildingJobTests
         Pie(Bottle, "PieRemove");
         Assert.Null(GameObject.Find("PieRemove(Clone)"));
         int saves = Saves();
-        Collect();
+        Scenes.Collect();
         Assert.True(Servers.RunUntil(() => Saves() > saves && UberNet.performingSaveCount == 0, 10), Servers.LogText);
         int wood = Amount(pm, GameCurrencyComponent.CurrencyTypes.WOOD);
         Pie(Bottle, "PieRemove");

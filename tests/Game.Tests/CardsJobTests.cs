@@ -16,13 +16,6 @@ public class CardsJobTests
 
     static int Amount(PlayerManager pm, int type) { return pm.getCurrencyComponent(type).Amount; }
 
-    // The player collects the starting generator, full (1000 tickets) after two seconds.
-    static void Collect()
-    {
-        System.Threading.Thread.Sleep(2100);
-        Engine.Frame(0.05f);
-        Commands.Run("click BuildingContainer/TicketGenerator1(Clone)");
-    }
 
     [Fact]
     public void D1_CollectFromGeneratorGivesTicketsAndXPAndSaves()
@@ -30,7 +23,7 @@ public class CardsJobTests
         // The starting base's generator.
         PlayerManager pm = Boot("d1");
         long xp = ExperienceManager.TotalExperience;
-        Collect();
+        Scenes.Collect();
         Assert.Equal(1000, Amount(pm, TK));
         Assert.Equal(xp + 20, ExperienceManager.TotalExperience);
         Assert.True(Servers.RunUntil(() => UberNet.GetServerCurrency("TK") == 1000), Servers.LogText);
@@ -91,7 +84,7 @@ public class CardsJobTests
     public void D4_UnappliedDeltasTravelInTheSaveAndTheServerWinsOnLoad()
     {
         PlayerManager pm = Boot("d4");
-        Collect();
+        Scenes.Collect();
         Assert.Equal(1000, pm.getCurrencyComponent(TK).UbernetUnappliedDelta);
         pm.Save();
         Assert.True(Servers.RunUntil(() => UberNet.GetServerCurrency("TK") == 1000), Servers.LogText);
@@ -244,7 +237,7 @@ public class CardsJobTests
         PlayerManager pm = Boot("e3");
         int cards = CardInventory.instance.NumberOfCards();
         // Unsent tickets (collected) are saved before the cart is paid.
-        Collect();
+        Scenes.Collect();
         BuyPack(0);
         Assert.Equal("500", GameObject.Find("BuyBoosterUI/ButtonBooster0/Price").GetComponent<UILabel>().text);
         Assert.True(Servers.RunUntil(() => CardInventory.instance.NumberOfCards() == cards + 3), Servers.LogText);

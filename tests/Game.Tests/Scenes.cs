@@ -96,6 +96,14 @@ public static class Scenes
         return go;
     }
 
+    // The player collects the starting base's generator: full (1000 tickets) two seconds after it last emptied.
+    public static void Collect()
+    {
+        System.Threading.Thread.Sleep(2100);
+        Engine.Frame(0.05f);
+        Commands.Run("click BuildingContainer/TicketGenerator1(Clone)");
+    }
+
     // Where the camera that takes the object's touches shows it.
     static Vector2 OnScreen(GameObject go)
     {
