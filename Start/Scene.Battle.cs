@@ -159,11 +159,7 @@ public static partial class BaseScene
         // Killed in a defence, it drops a ticket to tap.
         health.TicketRewardPrefab = (GameObject)Resources.Load("TicketDrop");
         health.KillTickets = new[] { 10, 15, 20 };
-        WeaponInstantHit gun = unit.AddComponent<WeaponInstantHit>();
-        gun.DamageLevels = new[] { 100f, 150f, 200f };
-        gun.AttackDelayLevels = new[] { 0.5f, 0.5f, 0.5f };
-        gun.ValidTargetLayers = -1;
-        unit.GetComponent<UnitInfo>().PrimaryWeapon = gun;
+        unit.GetComponent<UnitInfo>().PrimaryWeapon = BtGun(unit, 0.5f, 30);
         BuildingAttackerAI ai = unit.AddComponent<BuildingAttackerAI>();
         ai.AttackableTags = new[] { "Building" };
         ai.ControlledObject = unit;
@@ -179,13 +175,23 @@ public static partial class BaseScene
         PathFollowerAI path = unit.AddComponent<PathFollowerAI>();
         path.ControlledObject = unit;
         path.AIToEnableOnFinish = ai;
-        GameObject detection = Child(unit, "Detection");
-        SphereCollider range = detection.AddComponent<SphereCollider>();
-        range.isTrigger = true;
-        EnemyDetection detect = detection.AddComponent<EnemyDetection>();
-        detect.RangeLevels = new[] { 30, 30, 30 };
-        detect.InnerRangeLevels = new[] { 0, 0, 0 };
-        detect.DetectingUnit = unit;
         Inspector.Defaults(unit);
+    }
+
+    // An instant-hit gun (100 damage a shot at level 0, a shot each delay seconds) firing at what its owner's detection
+    // sphere (range) finds: a unit's, a tower's.
+    static WeaponInstantHit BtGun(GameObject owner, float delay, int range)
+    {
+        WeaponInstantHit gun = owner.AddComponent<WeaponInstantHit>();
+        gun.DamageLevels = new[] { 100f, 150f, 200f };
+        gun.AttackDelayLevels = new[] { delay, delay, delay };
+        gun.ValidTargetLayers = -1;
+        GameObject detection = Child(owner, "Detection");
+        detection.AddComponent<SphereCollider>().isTrigger = true;
+        EnemyDetection detect = detection.AddComponent<EnemyDetection>();
+        detect.RangeLevels = new[] { range, range, range };
+        detect.InnerRangeLevels = new[] { 0, 0, 0 };
+        detect.DetectingUnit = owner;
+        return gun;
     }
 }

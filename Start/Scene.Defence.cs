@@ -123,17 +123,7 @@ public static partial class BaseScene
         {
             if (tower.GetComponent<WeaponBase>() != null)
                 return;
-            WeaponInstantHit gun = tower.AddComponent<WeaponInstantHit>();
-            gun.DamageLevels = new[] { 100f, 150f, 200f };
-            gun.AttackDelayLevels = new[] { 1f, 1f, 1f };
-            gun.ValidTargetLayers = -1;
-            GameObject detection = Child(tower, "Detection");
-            SphereCollider range = detection.AddComponent<SphereCollider>();
-            range.isTrigger = true;
-            EnemyDetection detect = detection.AddComponent<EnemyDetection>();
-            detect.RangeLevels = new[] { 60, 60, 60 };
-            detect.InnerRangeLevels = new[] { 0, 0, 0 };
-            detect.DetectingUnit = tower;
+            BtGun(tower, 1f, 60);
             Inspector.Defaults(tower);
         }
 
