@@ -111,7 +111,8 @@ public static partial class BaseScene
         toggle.ToggleIconNormalPrefab = Prefabs.ToggleIconNormal;
         toggle.ToggleIconEditModePrefab = Prefabs.ToggleIconEditMode;
         Root("NPCDefenseData").AddComponent<NPCDefenseData>();
-        Root("AttackingPlayer").AddComponent<AttackingArmyManager>();
+        // Off until an attack turns it on (EnablePlayer).
+        Root("AttackingPlayer").AddComponent<AttackingArmyManager>().enabled = false;
         Root("ObservingPlayer").AddComponent<ObservingPlayer>();
         Root("ReplayPlayer");
         Root("FXContainer");

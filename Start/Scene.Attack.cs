@@ -101,6 +101,9 @@ public static partial class BaseScene
         buy.timer = Child(day, "Timer");
         buy.timerLabel = Label(buy.timer, "Label");
         buy.timerSlider = Child(buy.timer, "Slider").AddComponent<UISlider>();
+        // Its close button and the back key close it (PanelBuyShield.OnClose).
+        AtkButton(shop.gameObject, "ButtonClose", shop.gameObject, "OnClose");
+        shop.gameObject.AddComponent<BackButtonHandler>().method = "OnClose";
     }
 
     static void AtkMenu(UIPanelReferences refs)

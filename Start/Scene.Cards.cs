@@ -651,6 +651,12 @@ public static partial class BaseScene
         monkey.PanicFX.SetActive(false);
         monkey.HUDTextPrefab = CdHudText("MonkeyHUDText");
         monkey.WakeUpCue = CdCue(go, "WakeUp");
+        // Woken, it runs to the command center (a body pushed by its rigidbody); its mover is off while it sleeps.
+        go.AddComponent<Rigidbody>().useGravity = false;
+        MoveDirectlyToPos run = go.AddComponent<MoveDirectlyToPos>();
+        run.speed = 20;
+        run.turnSpeed = 10;
+        run.enabled = false;
         Inspector.Defaults(go);
         return go;
     }

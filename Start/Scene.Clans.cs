@@ -127,6 +127,9 @@ public static partial class BaseScene
             ui.PrefabFoundClanGroup = foundClan;
             ui.PrefabListedClanMember = clanMember;
             ui.LblClanTitle = Label(screen, "Title");
+            // Its close button, and the back key that steps back a level (PanelClanUI.OnEscape).
+            Button(screen, "ButtonClose", root, "CloseClanUI");
+            root.AddComponent<BackButtonHandler>();
             ClanUIData groups = ui.GroupsClanUI = screen.AddComponent<ClanUIData>();
 
             GameObject find = groups.GroupFindClan = Child(screen, "GroupFindClan");

@@ -116,6 +116,13 @@ public class AttackJobTests
         Servers.RunUntil(() => false, 1f);
         Assert.Equal(900, Caps(pm));
         Assert.Single(ServerShields());
+        // The shop closes by the back key and by its button.
+        Commands.Run("key Escape");
+        Until(() => !Refs.ShieldBuyPanel.gameObject.activeSelf);
+        Click("ShieldButton");
+        Assert.True(Refs.ShieldBuyPanel.gameObject.activeSelf);
+        Click("ShieldBuyPanel/ButtonClose");
+        Assert.False(Refs.ShieldBuyPanel.gameObject.activeSelf);
     }
 
     [Fact]

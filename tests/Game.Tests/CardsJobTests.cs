@@ -58,11 +58,13 @@ public class CardsJobTests
         BadMonkeyManager.instance.TaskComplete(null);
         GameObject monkey = GameObject.Find("BottleGenerator/BadMonkey(Clone)");
         monkey.GetComponent<BadMonkey>().TicketWeight = 0;
+        Vector3 center = GameObject.Find("CommandCenter(Clone)").transform.position, spot = monkey.transform.position;
         Commands.Run("click BottleGenerator/BadMonkey(Clone)");
         Commands.Run("click BottleGenerator/BadMonkey(Clone)");
         Assert.Equal(1005, Amount(pm, BC));
         Assert.True(Servers.RunUntil(() => UberNet.GetServerCurrency("BC") == 1005), Servers.LogText);
-        // It runs off and is gone after its lifetime.
+        // It runs off to the command center and is gone when there or after its lifetime.
+        Assert.True(Servers.RunUntil(() => Vector3.Distance(monkey.transform.position, center) < Vector3.Distance(spot, center) - 1f, 1f), Servers.LogText);
         Assert.True(Servers.RunUntil(() => monkey == null, 12f));
     }
 

@@ -207,6 +207,12 @@ public class ClansJobTests : IDisposable
         Assert.Equal("Leader", (string)Member(id, UberNet.GetUberId())["Rank"]);
         Assert.True(clans.HasPermission(UberNet.ClanPermissions.Ban));
         Assert.Equal(name, GameObject.Find("ClanName").GetComponent<UILabel>().text);
+        // The back key closes the screen from the own clan, and so does its close button.
+        Commands.Run("key Escape");
+        Assert.True(Servers.RunUntil(() => GameObject.Find("PanelClanUI") == null), Servers.LogText);
+        Commands.Run("click ButtonClan");
+        Click(GameObject.Find("PanelClanUI"), "ButtonClose");
+        Assert.Null(GameObject.Find("PanelClanUI"));
     }
 
     [Fact]

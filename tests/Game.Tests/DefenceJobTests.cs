@@ -237,6 +237,10 @@ public class DefenceJobTests
         Assert.Single(pm.GetComponent<SavedDefenseData>().DefenseList);
         Assert.True(Servers.RunUntil(() => Center(pm).GetComponent<Attackable>().CurrentHealth < 500f), Servers.LogText);
         Assert.False(PanelConfirmDialog.IsOpen());
+        // Repaired, the command center is tapped at once.
+        Assert.True(Servers.RunUntil(() => Center(pm).GetComponent<Attackable>().CurrentHealth == 500f, 10f), Servers.LogText);
+        Commands.Run("click CommandCenter(Clone)");
+        Assert.True(Servers.RunUntil(() => GameObject.Find("PieClan(Clone)") != null, 2f), Servers.LogText);
 
         // A result whose damage finishes more than 10 s ahead loses its damage (the record stays listed).
         Servers.Fresh("g1future");
