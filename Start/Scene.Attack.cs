@@ -72,6 +72,8 @@ public static partial class BaseScene
         // The combat summary, which PlayerManager finds by name among the centre anchor's panels.
         refs.CombatSummary.name = "PanelCombatSummary";
         PanelCombatSummary summary = refs.CombatSummary.GetComponent<PanelCombatSummary>();
+        // The cards played in the attack are shown as card faces (the booster panels').
+        summary.CardUsedPrefab = cdCardFace;
         AtkWire(summary, 0);
         summary.CardsUsedGridObj.AddComponent<UIGrid>();
         summary.CardsUsedGridObj.AddComponent<UICenterOnChild>();

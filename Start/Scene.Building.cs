@@ -31,6 +31,7 @@ public static partial class BaseScene
             xp.ExpEventParent = PanelRoot;
         }
         BldInfoPanel(refs);
+        BldUpgradeInfoPanel(refs.UpgradeInfoPanel);
         BldConfirmButtons(refs.ConfirmDialog);
 
         BldEditMode();
@@ -112,7 +113,7 @@ public static partial class BaseScene
     static GameObject[] bldThemeButtons;
 
     // Made once per process, as the prefabs are: what a building needs to be built, upgraded, finished and repaired.
-    static GameObject bldPieUpgrade, bldPieInfo, bldPieFinish, bldPieRotate, bldPieAccept, bldPieCancel, bldRotateButton, bldTimeBar, bldExpEvent, bldUpgradeIcon;
+    static GameObject bldPieUpgrade, bldPieInfo, bldPieFinish, bldPieRotate, bldPieAccept, bldPieCancel, bldRotateButton, bldTimeBar, bldExpEvent, bldUpgradeIcon, bldUpgradeInfoRow;
 
     static void BldBuildingPrefabs()
     {
@@ -133,6 +134,9 @@ public static partial class BaseScene
             bldUpgradeIcon = Engine.NewPrefab("UpgradeIcon");
             bldUpgradeIcon.AddComponent<UISprite>();
             bldUpgradeIcon.AddComponent<UIFollowTarget>();
+            // A row of the upgrade info popup: its text.
+            bldUpgradeInfoRow = Engine.NewPrefab("UpgradeInfoRow");
+            bldUpgradeInfoRow.AddComponent<UILabel>();
             BldUpgradeCard("CardUpgradeStructure1").AddComponent<CardUpgradeBuilding>();
             BldUpgradeCard("CardUpgradeAccel1").AddComponent<CardAccelerateConstruction>().Seconds = 3600;
             foreach (CardInfo card in Prefabs.Cards)
@@ -251,6 +255,16 @@ public static partial class BaseScene
         info.SliderHealRateNext = Child(go, "HealRateNext").AddComponent<UISlider>();
         info.RecycleButton = Button(Child(go, "ButtonRecycle"), go, "OnRecycle");
         Button(Child(go, "ButtonClose"), go, "OnClose");
+    }
+
+    // The popup over the building an upgrade card is held over: it follows the building, a row per info in its grid.
+    static void BldUpgradeInfoPanel(PanelUpgradeInfo panel)
+    {
+        panel.followtarget = panel.gameObject.AddComponent<UIFollowTarget>();
+        panel.grid = Child(panel.gameObject, "Grid").AddComponent<UIGrid>();
+        panel.UpgradeInfoPrefabs = new GameObject[(int)BuildingUpgrade.UpgradeInfoTypes.MAX];
+        for (int i = 0; i < panel.UpgradeInfoPrefabs.Length; i++)
+            panel.UpgradeInfoPrefabs[i] = bldUpgradeInfoRow;
     }
 
     // The confirm dialog's buttons, unless another area wired them already.

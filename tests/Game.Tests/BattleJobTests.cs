@@ -119,6 +119,11 @@ public class BattleJobTests
         int loot = pm.getCurrencyComponent(0).AttackResourcesGained;
         Assert.Equal(100, loot);
         Assert.Single(Army.AttackData.LootedBuilding);
+        // F9: the victory banner, tapped, goes on to the summary, which shows the card played.
+        PanelCombatSummary summary = Refs.CombatSummary.GetComponent<PanelCombatSummary>();
+        Battle(() => summary.VictorySubObj.activeSelf);
+        Commands.Run("click PanelCombatSummary/VictorySubObj");
+        Assert.Equal("CardTechSoldier1", summary.CardsUsedGridObj.GetComponentInChildren<CardPackCard>().GetCardInfo().name);
         Commands.Run("click ButtonSummaryClose");
         Until(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.NORMAL && !PlayerManager.IsLoading && !PanelBlockingDialog.IsOpen());
         Assert.Equal(loot, pm.getCurrencyComponent(0).Amount);

@@ -210,8 +210,12 @@ public class BuildingJobTests
     {
         PlayerManager pm = Boot("c3");
         BuildingUpgrade upgrade = GameObject.Find("HouseTech1(Clone)").GetComponent<BuildingUpgrade>();
-        Pie("HouseTech1(Clone)", "PieUpgrade");
-        Commands.Run("click PanelTaskException/ButtonFinish");
+        // An upgrade card (as a bullseye's or a level-up's pack gives it), dragged onto the building, starts its upgrade.
+        CardInfo card = CardLibrary.StringToCardChecked("CardUpgradeStructure1");
+        pm.BroadcastMessage("GiveCards", new System.Collections.Generic.List<CardInfo> { card });
+        Scenes.PlayFromHand("CardUpgradeStructure1", upgrade.gameObject);
+        Assert.True(upgrade.UpgradeTask != null, Servers.LogText);
+        Assert.Equal(0, CardInventory.instance.GetCardCount(card));
         // The starting hand's speed-up card, dragged onto the building being upgraded.
         CardInfo accel = CardLibrary.StringToCardChecked("CardUpgradeAccel1");
         Scenes.PlayFromHand("CardUpgradeAccel1", upgrade.gameObject);
