@@ -104,7 +104,7 @@ public static class Prefabs
     ""Transactions"": { ""NONE"": [], ""IOS"": [], ""ANDROID"": [], ""UBER"": [], ""missed"": 0, ""UberTimes"": [], ""PurchaseList"": [] },
     ""StatManager"": { " + stats + @" },
     ""QuestManager"": { ""SentChat"": { ""C"": 0 }, ""BuildTower"": { ""C"": 0 } },
-    ""CardInventory"": { ""CardStructGun1"": 1, " + (campaign ? "" : @"""CardTechSoldier1"": 3, ""CardGrantTickets1"": 3, ""CardOpenBullseye1"": 1, ""CardUpgradeAccel1"": 1, ") + @"""newCards"": [], ""examinedCards"": [], ""ExtraCards"": 0 },
+    ""CardInventory"": { ""CardStructGun1"": 1, " + (campaign ? "" : @"""CardTechSoldier1"": 3, ""CardGrantTickets1"": 3, ""CardOpenBullseye1"": 1, ""CardUpgradeAccel1"": 1, ""CardUpgradeStructure1"": 1, ") + @"""newCards"": [], ""examinedCards"": [], ""ExtraCards"": 0 },
     ""IncomingGiftManager"": { ""IncomingGiftsSaved"": [] },
     ""OutgoingGiftManager"": { ""PendingGiftsSaved"": [] },
     ""TradePublishManager"": { ""PublishedTradeData"": [] },

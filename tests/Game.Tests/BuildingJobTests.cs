@@ -210,9 +210,8 @@ public class BuildingJobTests
     {
         PlayerManager pm = Boot("c3");
         BuildingUpgrade upgrade = GameObject.Find("HouseTech1(Clone)").GetComponent<BuildingUpgrade>();
-        // An upgrade card (as a bullseye's or a level-up's pack gives it), dragged onto the building, starts its upgrade.
+        // The starting hand's upgrade card, dragged onto the building, starts its upgrade.
         CardInfo card = CardLibrary.StringToCardChecked("CardUpgradeStructure1");
-        pm.BroadcastMessage("GiveCards", new System.Collections.Generic.List<CardInfo> { card });
         Scenes.PlayFromHand("CardUpgradeStructure1", upgrade.gameObject);
         Assert.True(upgrade.UpgradeTask != null, Servers.LogText);
         Assert.Equal(0, CardInventory.instance.GetCardCount(card));
