@@ -28,7 +28,10 @@ public static class Prefabs
         };
         ToggleIconNormal = Icon("ToggleIconNormal");
         ToggleIconEditMode = Icon("ToggleIconEditMode");
-        NPCBases = new[] { NPCBase("NPCBase0", Layout(true)) };
+        // The campaign: six bases on the same layout, each looting into its own stat (NPCLootTickets00, 01, ...).
+        NPCBases = new NPCBaseManager.BaseData[6];
+        for (int i = 0; i < NPCBases.Length; i++)
+            NPCBases[i] = NPCBase("NPCBase" + i, Layout(true), GameStat.EStats.NPCLootTickets00 + i);
     }
 
     // A world-following UI icon that is also a button.
@@ -78,11 +81,11 @@ public static class Prefabs
     }
 
     // A campaign base to attack: its layout is a save in the same format as the player's.
-    static NPCBaseManager.BaseData NPCBase(string name, string layout)
+    static NPCBaseManager.BaseData NPCBase(string name, string layout, GameStat.EStats lootStat)
     {
         TextAsset file = new TextAsset(layout);
         file.name = name;
-        return new NPCBaseManager.BaseData { BaseFile = file, BaseName = name, Portrait = new Texture2D(1, 1) };
+        return new NPCBaseManager.BaseData { BaseFile = file, BaseName = name, Portrait = new Texture2D(1, 1), BaseLootStatWood = lootStat };
     }
 
     // The new player's base, in the save's own format: the managers' empty state, a two-tile attackers' path (the middle row

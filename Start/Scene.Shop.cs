@@ -188,6 +188,6 @@ public static partial class BaseScene
         tutorial.Steps[0].OnBeginStepFunc = "TWelcomeStart";
         tutorial.Steps[0].OnEndStepFunc = "TWelcomeEnd";
         if (System.Environment.GetEnvironmentVariable("GAME_TUTORIAL") == "1")
-            pm.StartingBaseTemplate = new TextAsset(Prefabs.StartingBase.Replace("\"CurrentStepIndex\": 26", "\"CurrentStepIndex\": -1"));
+            pm.StartingBaseTemplate = new TextAsset(Prefabs.StartingBase.Replace("\"CurrentStepIndex\": 26", "\"CurrentStepIndex\": 0"));
     }
 }

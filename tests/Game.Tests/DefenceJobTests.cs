@@ -104,23 +104,34 @@ public class DefenceJobTests
         defender = NewDevice(prefix);
         PlayerManager pm = BootAs(defender);
         string target = UberNet.GetUberId();
-        if (!newcomer)
+        // The first six campaign missions, each won with the mastery's free soldier: the battle menu picks the first base not looted yet.
+        for (int i = 0; i < (newcomer ? 0 : 6); i++)
         {
-            foreach (GameStat.EStats stat in new[] { GameStat.EStats.NPCLootTickets00, GameStat.EStats.NPCLootTickets01, GameStat.EStats.NPCLootTickets02,
-                GameStat.EStats.NPCLootTickets03, GameStat.EStats.NPCLootTickets04, GameStat.EStats.NPCLootTickets05 })
-                StatManager.StatEventStatic(stat, 100);
-            Save(pm);
+            Commands.Run("click ButtonBattle");
+            Engine.Frame(0.05f);
+            Commands.Run("click ButtonAttackNPC");
+            WinWith(pm.GetComponent<UIPanelReferences>(), "CardTechSoldier1Mastered0");
         }
         UIPanelReferences refs = BootAs(NewDevice(prefix + "-raider")).GetComponent<UIPanelReferences>();
         attacker = UberNet.DisplayName;
         refs.AttackList.RevengeAttack(new SavedDefenseData.DefenseData { LanritroId = target, DisplayName = "Def" });
+        WinWith(refs, "CardTechSoldier1");
+        return BootAs(defender);
+    }
+
+    // The attack begun, the soldier card played until the summary, which is closed: home again.
+    static void WinWith(UIPanelReferences refs, string card)
+    {
         Assert.True(Servers.RunUntil(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.ATTACKING && refs.PanelAttack.activeSelf), Servers.LogText);
         Engine.Frame(0.05f);
-        Commands.Run("click PanelCardHandUI/CardList/CardTechSoldier1");
-        Assert.True(Servers.RunUntil(() => refs.CombatSummary.activeSelf, 60f), Servers.LogText);
+        Commands.Run("click PanelCardHandUI/CardList/" + card);
+        for (int frames = 0; !refs.CombatSummary.activeSelf; frames++)
+        {
+            Assert.True(frames < 600, Servers.LogText);
+            Engine.Frame(0.1f);
+        }
         Commands.Run("click ButtonSummaryClose");
-        Assert.True(Servers.RunUntil(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.NORMAL && !PlayerManager.IsLoading && UberNet.performingSaveCount == 0), Servers.LogText);
-        return BootAs(defender);
+        Assert.True(Servers.RunUntil(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.NORMAL && !PlayerManager.IsLoading && !PanelBlockingDialog.IsOpen() && UberNet.performingSaveCount == 0), Servers.LogText);
     }
 
     [Fact]

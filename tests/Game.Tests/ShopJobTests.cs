@@ -183,6 +183,13 @@ public class ShopJobTests
         Assert.Null(GameObject.Find("TWelcome"));
         Assert.NotNull(GameObject.Find("TutorialUI/TStep1"));
         Assert.True(GameObject.Find("Tutorial").GetComponent<TutorialManager>().IsOnRails());
+        // Options → Start over (A7) puts the tutorial back at its welcome, and a tap goes on again.
+        Run("click ButtonOptions", () => GameObject.Find("ButtonStartOver") != null);
+        Run("click ButtonStartOver", () => PanelConfirmDialog.IsOpen());
+        Run("click PanelConfirmDialog/ButtonConfirm", () => GameObject.Find("TutorialUI/TWelcome") != null && !PanelBlockingDialog.IsOpen());
+        Commands.Run("click TWelcome/ButtonContinue");
+        Assert.Null(GameObject.Find("TWelcome"));
+        Assert.NotNull(GameObject.Find("TutorialUI/TStep1"));
     }
 
     // N1's rule: the last step's tap ends the tutorial, and a save at that step starts off the rails.
