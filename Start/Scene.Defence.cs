@@ -7,6 +7,8 @@ public static partial class BaseScene
     {
         UIPanelReferences refs = PlayerObject.GetComponent<UIPanelReferences>();
         DefenceArea.AttackList(refs.AttackList);
+        // The defence list is the attack menu's multiplayer tab (its replay button closes the menu upwards).
+        refs.AttackList.transform.parent = refs.AttackUI.transform;
         AttackUI attackUI = refs.AttackUI.GetComponent<AttackUI>();
         if (attackUI.attackList == null)
             attackUI.attackList = refs.AttackList;

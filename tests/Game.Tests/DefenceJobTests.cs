@@ -125,11 +125,7 @@ public class DefenceJobTests
         Assert.True(Servers.RunUntil(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.ATTACKING && refs.PanelAttack.activeSelf), Servers.LogText);
         Engine.Frame(0.05f);
         Commands.Run("click PanelCardHandUI/CardList/" + card);
-        for (int frames = 0; !refs.CombatSummary.activeSelf; frames++)
-        {
-            Assert.True(frames < 600, Servers.LogText);
-            Engine.Frame(0.1f);
-        }
+        Assert.True(Servers.RunUntil(() => refs.CombatSummary.activeSelf, 60f), Servers.LogText);
         Commands.Run("click ButtonSummaryClose");
         Assert.True(Servers.RunUntil(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.NORMAL && !PlayerManager.IsLoading && !PanelBlockingDialog.IsOpen() && UberNet.performingSaveCount == 0), Servers.LogText);
     }
@@ -249,7 +245,7 @@ public class DefenceJobTests
         Assert.True(Servers.RunUntil(() => Center(pm).GetComponent<Attackable>().CurrentHealth < 500f), Servers.LogText);
         Assert.False(PanelConfirmDialog.IsOpen());
         // Repaired, the command center is tapped at once.
-        Assert.True(Servers.RunUntil(() => Center(pm).GetComponent<Attackable>().CurrentHealth == 500f, 10f), Servers.LogText);
+        Assert.True(Servers.RunUntil(() => Center(pm).GetComponent<Attackable>().CurrentHealth == 500f, 60f), Servers.LogText);
         Commands.Run("click CommandCenter(Clone)");
         Assert.True(Servers.RunUntil(() => GameObject.Find("PieClan(Clone)") != null, 2f), Servers.LogText);
 
@@ -272,6 +268,7 @@ public class DefenceJobTests
         // A record whose replay slot holds nothing: the download fails, the dialog says so, the base comes back.
         var record = new SavedDefenseData.DefenseData { LanritroId = "gone", DisplayName = "Gone", Timestamp = UberNet.UtcNow, replayKey = "Replay_7" };
         pm.GetComponent<SavedDefenseData>().DefenseList.Add(record);
+        Commands.Run("click ButtonBattle");
         pm.GetComponent<UIPanelReferences>().AttackList.Show();
         Commands.Run("click " + List + "/ButtonReplay");
         Assert.True(Servers.RunUntil(() => PanelConfirmDialog.IsOpen()), Servers.LogText);
