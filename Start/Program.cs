@@ -25,12 +25,15 @@ public static class Program
         double last = 0;
         while (!Engine.QuitRequested)
         {
-            // A finger does one thing at a time: the next command waits until a drag has let go.
-            string command;
-            while (UICamera.touchCount == 0 && commands.TryDequeue(out command))
-                Commands.Run(command);
             double now = clock.Elapsed.TotalSeconds;
-            Engine.Frame((float)(now - last));
+            // The commands are the frame's input, after its Starts. A finger does one thing at a time: the next
+            // command waits until a drag has let go.
+            Engine.Frame((float)(now - last), () =>
+            {
+                string command;
+                while (UICamera.touchCount == 0 && commands.TryDequeue(out command))
+                    Commands.Run(command);
+            });
             last = now;
             double wait = frame - (clock.Elapsed.TotalSeconds - now);
             if (wait > 0)

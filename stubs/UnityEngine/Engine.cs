@@ -32,9 +32,10 @@ namespace UnityEngine
             return go;
         }
 
-        // One frame: Start for newly enabled scripts, FixedUpdate, physics messages, Update, Invoke timers,
-        // coroutines, LateUpdate, then the end of frame (Destroy, level load, input reset, frameCount++).
-        public static void Frame(float deltaTime)
+        // One frame: Start for newly enabled scripts, FixedUpdate, physics messages, the host's input (where UICamera's
+        // Update handles a touch, after the frame's Starts), Update, Invoke timers, coroutines, LateUpdate, then the end
+        // of frame (Destroy, level load, input reset, frameCount++).
+        public static void Frame(float deltaTime, Action input = null)
         {
             s_inFrame = true;
             Time.Advance(deltaTime);
@@ -48,6 +49,8 @@ namespace UnityEngine
             {
                 Debug.LogException(e);
             }
+            if (input != null)
+                input();
             RunPhase(0);
             Scheduler.RunTimers();
             Scheduler.ResumeAll();

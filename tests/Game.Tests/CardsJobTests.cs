@@ -143,11 +143,14 @@ public class CardsJobTests
         Assert.True(bullseye.gameObject.activeSelf);
         int cards = CardInventory.instance.NumberOfCards();
         int taps = 0;
+        // Each reward button is tapped as soon as it shows.
         Assert.True(Servers.RunUntil(() =>
         {
-            ButtonBullseyeReward b = bullseye.GetComponentInChildren<ButtonBullseyeReward>();
-            if (b != null && b.RewardAmount.text != "" && UICamera.Click(b.gameObject))
+            if (bullseye.GetComponentInChildren<ButtonBullseyeReward>() != null)
+            {
+                Scenes.Run("click PanelBullseye/MiniGame/Rewards/BullseyeCaps(Clone)");
                 taps++;
+            }
             return !bullseye.gameObject.activeSelf;
         }, 40f), Servers.LogText);
         Assert.True(taps > 0);

@@ -90,7 +90,7 @@ public static class Scenes
         GameObject go = GameObject.Find(path);
         Assert.True(go != null, Servers.LogText);
         Vector2 by = target == null ? new Vector2(0f, 300f) : OnScreen(target) - OnScreen(go);
-        Commands.Run(string.Format(System.Globalization.CultureInfo.InvariantCulture, "drag {0} {1} {2}", path, by.x, by.y));
+        Run(string.Format(System.Globalization.CultureInfo.InvariantCulture, "drag {0} {1} {2}", path, by.x, by.y));
         Assert.True(Servers.RunUntil(() => UICamera.touchCount == 0, 2f), Servers.LogText);
         Engine.Frame(0.05f);
         return go;
@@ -101,7 +101,13 @@ public static class Scenes
     {
         System.Threading.Thread.Sleep(2100);
         Engine.Frame(0.05f);
-        Commands.Run("click BuildingContainer/TicketGenerator1(Clone)");
+        Run("click BuildingContainer/TicketGenerator1(Clone)");
+    }
+
+    // A command of the start's, given as the start gives it: in a frame, after the frame's Starts.
+    public static void Run(string command)
+    {
+        Engine.Frame(0.05f, () => Commands.Run(command));
     }
 
     // Where the camera that takes the object's touches shows it.
