@@ -569,8 +569,9 @@ public class DraggableCardHandUI : MonoBehaviour, ICardHandUI
 		if (info != null && amount != 0)
 		{
 			// Count changes are only broadcast for categories currently shown; this throws if no
-			// category build has run yet.
-			if (currentCategories.Contains(info.CardCategory))
+			// category build has run yet. A card gone to zero is left to InventoryChange, which takes
+			// it out of the list; its face would destroy the card and itself behind the list's back.
+			if (currentCategories.Contains(info.CardCategory) && ciCardInv.GetCardCount(info) > 0)
 			{
 				cRefs.CardDragList.BroadcastMessage("CardCountChanged", new KeyValuePair<CardInfo, int>(info, amount));
 			}

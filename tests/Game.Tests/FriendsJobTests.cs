@@ -315,6 +315,9 @@ public class FriendsJobTests : IDisposable
         Publish();
         Assert.Equal(1, trades.NumOfferedTrades);
         Assert.Equal(guns - 1, CardInventory.instance.GetCardCount(Card("CardStructGun1")));
+        // The last gun, offered, leaves the hand's list; the cards left keep their faces' parts.
+        Engine.Frame(0.05f);
+        Assert.True(GameObject.Find("PanelCardHandUI/CardList").GetComponent<FastDragList>().GetItems().TrueForAll(c => c.GetComponentInChildren<CardUIPartsReference>() != null), Servers.LogText);
 
         // B sees it on A's node, then posts the completion as TradeBrowsingManager.PostCompletion does.
         string[] b = OtherPlayer("Taker B");
