@@ -116,6 +116,8 @@ public class DefenceJobTests
         attacker = UberNet.DisplayName;
         refs.AttackList.RevengeAttack(new SavedDefenseData.DefenseData { LanritroId = target, DisplayName = "Def" });
         WinWith(refs, "CardTechSoldier1");
+        // The result's damage lands a second after the attack ends: the defender's next start comes after it.
+        System.Threading.Thread.Sleep(3000);
         return BootAs(defender);
     }
 
@@ -245,7 +247,7 @@ public class DefenceJobTests
         Assert.True(Servers.RunUntil(() => Center(pm).GetComponent<Attackable>().CurrentHealth < 500f), Servers.LogText);
         Assert.False(PanelConfirmDialog.IsOpen());
         // Repaired, the command center is tapped at once.
-        Assert.True(Servers.RunUntil(() => Center(pm).GetComponent<Attackable>().CurrentHealth == 500f, 60f), Servers.LogText);
+        Assert.True(Servers.RunUntil(() => Center(pm).GetComponent<Attackable>().CurrentHealth == 500f, 10f), Servers.LogText);
         Commands.Run("click CommandCenter(Clone)");
         Assert.True(Servers.RunUntil(() => GameObject.Find("PieClan(Clone)") != null, 2f), Servers.LogText);
 
