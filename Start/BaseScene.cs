@@ -25,9 +25,8 @@ public static partial class BaseScene
         audio.MaximumCueLimits = new int[(int)AudioManager.AudioCueCategories.MAX];
         for (int i = 0; i < audio.MaximumCueLimits.Length; i++)
             audio.MaximumCueLimits[i] = -1;
-        AudioMusicManager music = audio.gameObject.AddComponent<AudioMusicManager>();
-        music.MusicCues = Cues(audio.gameObject, "Music", (int)AudioMusicManager.MusicModes.MAX);
-        music.AmbientSounds = Cues(audio.gameObject, "Ambient", (int)ThemeManager.eThemes.MAX);
+        AudioCue[] musicCues = Cues(audio.gameObject, "Music", (int)AudioMusicManager.MusicModes.MAX, AudioManager.AudioCueCategories.MUSIC);
+        AudioCue[] ambientCues = Cues(audio.gameObject, "Ambient", (int)ThemeManager.eThemes.MAX, AudioManager.AudioCueCategories.NONE);
 
         // NGUI's 2D root with its own orthographic camera, one screen pixel to a unit, drawn over the world's camera (deeper),
         // so UICamera.mainCamera is it; it takes the touches on the UI layers, the world camera's UICamera the rest.
@@ -123,6 +122,11 @@ public static partial class BaseScene
         foreach (GameObject root in roots)
             Inspector.Defaults(root);
         Engine.LoadScene(roots);
+        // Added once the scene is awake, so its Start, which plays the base music and ambience, comes after its cues' Starts
+        // (a cue that has not started does not play).
+        AudioMusicManager music = audio.gameObject.AddComponent<AudioMusicManager>();
+        music.MusicCues = musicCues;
+        music.AmbientSounds = ambientCues;
     }
 
     // PANEL_DYNAMIC, where the panels stand, and the Player object, while the scene is built.
@@ -252,14 +256,18 @@ public static partial class BaseScene
     }
 
     // Silent cues (no clips): one child per slot.
-    static AudioCue[] Cues(GameObject parent, string name, int count)
+    // Looping cues under the AudioManager (its volume broadcast reaches them), each with a blank clip.
+    static AudioCue[] Cues(GameObject parent, string name, int count, AudioManager.AudioCueCategories category)
     {
         AudioCue[] cues = new AudioCue[count];
         for (int i = 0; i < count; i++)
         {
             GameObject go = Child(parent, name + i);
             go.AddComponent<AudioSource>();
-            cues[i] = go.AddComponent<AudioCue>();
+            AudioCueLooping cue = go.AddComponent<AudioCueLooping>();
+            cue.Category = category;
+            cue.Clips = new List<AudioClip> { AudioClip.Create(go.name, 44100, 1, 44100, false, false) };
+            cues[i] = cue;
         }
         return cues;
     }

@@ -112,6 +112,7 @@ public static partial class BaseScene
     {
         AttackUI menu = refs.AttackUI.GetComponent<AttackUI>();
         menu.attackList = refs.AttackList;
+        menu.DefenseList = refs.AttackList.gameObject;
         AtkWire(menu, 0);
         // One page of campaign bases, its page button, and one button per base.
         AttackUI.SinglePlayerPage page = new AttackUI.SinglePlayerPage { PageObj = Child(menu.SingleplayerContainer, "Page0") };
@@ -132,6 +133,10 @@ public static partial class BaseScene
         AtkButton(menu.SingleplayerContainer, "ButtonAttackNPC", refs.AttackUI, "OnSinglePlayerAttackButton");
         menu.SinglePlayerButton.gameObject.AddComponent<BoxCollider>();
         menu.MultiPlayerButton.gameObject.AddComponent<BoxCollider>();
+        // The campaign and multiplayer tabs are one radio group, each showing its own container.
+        menu.SinglePlayerButton.radioButtonRoot = menu.MultiPlayerButton.radioButtonRoot = refs.AttackUI.transform;
+        menu.SinglePlayerButton.eventReceiver = refs.AttackUI;
+        menu.SinglePlayerButton.functionName = "OnSingleplayerPress";
         menu.MultiPlayerButton.eventReceiver = refs.AttackUI;
         menu.MultiPlayerButton.functionName = "OnMultiplayerPress";
         menu.MultiPlayerButton.startsChecked = false;

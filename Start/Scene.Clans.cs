@@ -127,9 +127,10 @@ public static partial class BaseScene
             ui.PrefabFoundClanGroup = foundClan;
             ui.PrefabListedClanMember = clanMember;
             ui.LblClanTitle = Label(screen, "Title");
-            // Its close button, and the back key that steps back a level (PanelClanUI.OnEscape).
+            // Its close button, and the back key that steps back a level (PanelClanUI.OnEscape, invoked after the frame's
+            // Updates, so the Player's UIPanelReferences still sees the screen open and offers no exit).
             Button(screen, "ButtonClose", root, "CloseClanUI");
-            root.AddComponent<BackButtonHandler>();
+            root.AddComponent<BackButtonHandler>().target = ui;
             ClanUIData groups = ui.GroupsClanUI = screen.AddComponent<ClanUIData>();
 
             GameObject find = groups.GroupFindClan = Child(screen, "GroupFindClan");

@@ -12,8 +12,6 @@ public static partial class BaseScene
         AttackUI attackUI = refs.AttackUI.GetComponent<AttackUI>();
         if (attackUI.attackList == null)
             attackUI.attackList = refs.AttackList;
-        if (attackUI.DefenseList == null)
-            attackUI.DefenseList = refs.AttackList.gameObject;
         if (refs.ReplayUIPanel.speedSlider == null)
         {
             refs.ReplayUIPanel.speedSlider = Child(refs.ReplayUIPanel.gameObject, "SpeedSlider").AddComponent<UISlider>();

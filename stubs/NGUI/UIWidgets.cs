@@ -24,6 +24,9 @@ public abstract class UIWidget : MonoBehaviour
 
     public Pivot pivot { get { return mPivot; } set { mPivot = value; } }
 
+    /// <summary>Sent after a reparent, for NGUI to find the widget's panel again; nothing is drawn here, so it has nothing to do.</summary>
+    public void CheckParent() { }
+
     /// <summary>Where the pivot sits in the widget's rectangle (0..1, y up).</summary>
     public Vector2 pivotOffset
     {

@@ -207,12 +207,17 @@ public class ClansJobTests : IDisposable
         Assert.Equal("Leader", (string)Member(id, UberNet.GetUberId())["Rank"]);
         Assert.True(clans.HasPermission(UberNet.ClanPermissions.Ban));
         Assert.Equal(name, GameObject.Find("ClanName").GetComponent<UILabel>().text);
-        // The back key closes the screen from the own clan, and so does its close button.
-        Commands.Run("key Escape");
-        Assert.True(Servers.RunUntil(() => GameObject.Find("PanelClanUI") == null), Servers.LogText);
-        Commands.Run("click ButtonClan");
+        // The close button closes the screen, and so does the back key from the own clan (with no offer to quit, once
+        // the first load's league panel is closed).
         Click(GameObject.Find("PanelClanUI"), "ButtonClose");
         Assert.Null(GameObject.Find("PanelClanUI"));
+        Assert.True(Servers.RunUntil(() => GameObject.Find("LeaguePanel") != null), Servers.LogText);
+        Commands.Run("click LeaguePanel/ButtonClose");
+        Assert.True(Servers.RunUntil(() => GameObject.Find("LeaguePanel") == null), Servers.LogText);
+        Commands.Run("click ButtonClan");
+        Commands.Run("key Escape");
+        Assert.True(Servers.RunUntil(() => GameObject.Find("PanelClanUI") == null), Servers.LogText);
+        Assert.Null(GameObject.Find("ExitPanel"));
     }
 
     [Fact]

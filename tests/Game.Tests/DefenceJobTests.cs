@@ -158,6 +158,21 @@ public class DefenceJobTests
         Commands.Run("click PanelConfirmDialog/ButtonConfirm");
         Assert.True(Servers.RunUntil(() => GameObject.Find(List) != null), Servers.LogText);
         Assert.Equal(attacker, GameObject.Find(List + "/Name").GetComponent<UILabel>().text);
+        // The back key closes the list (opened 0.1 s after the menu), then the menu.
+        for (int i = 0; i < 3; i++)
+            Engine.Frame(0.05f);
+        Commands.Run("key Escape");
+        Engine.Frame(0.05f);
+        Assert.Null(GameObject.Find(List));
+        Assert.NotNull(GameObject.Find("AttackUI"));
+        Commands.Run("key Escape");
+        Engine.Frame(0.05f);
+        Assert.Null(GameObject.Find("AttackUI"));
+        // A second tap on the multiplayer tab leaves it selected.
+        Commands.Run("click ButtonBattle");
+        Commands.Run("click AttackUI/MultiPlayerButton");
+        Commands.Run("click AttackUI/MultiPlayerButton");
+        Assert.NotNull(GameObject.Find("AttackUI/MultiplayerContainer/AttackEnemyButton"));
     }
 
     // The replay plays in REPLAY mode over the base it recorded; its summary closed, the player is home again.

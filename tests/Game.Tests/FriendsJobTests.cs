@@ -313,6 +313,7 @@ public class FriendsJobTests : IDisposable
         TradePublishManager trades = GameObject.Find("TradeManager").GetComponent<TradePublishManager>();
         int guns = CardInventory.instance.GetCardCount(Card("CardStructGun1")), houses = CardInventory.instance.GetCardCount(Card("CardStructHouseTech1"));
         Publish();
+        Assert.DoesNotContain("CheckParent has no receiver", Servers.LogText);
         Assert.Equal(1, trades.NumOfferedTrades);
         Assert.Equal(guns - 1, CardInventory.instance.GetCardCount(Card("CardStructGun1")));
         // The last gun, offered, leaves the hand's list; the cards left keep their faces' parts.

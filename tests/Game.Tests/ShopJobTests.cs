@@ -90,8 +90,11 @@ public class ShopJobTests
     public void OptionsVolumeIsKeptWhenThePanelCloses()
     {
         Boot("volume");
+        AudioSource music = GameObject.Find("AudioManager/Music0").GetComponent<AudioSource>();
         Commands.Run("click ButtonOptions");
         Commands.Run("slide VolumeMUSIC 0.25");
+        Assert.Equal(0.25f, music.volume);
+        Assert.DoesNotContain("VolumesChanged has no receiver", Servers.LogText);
         Commands.Run("click OptionsPanel/ButtonClose");
         Assert.True(Servers.RunUntil(() => GameObject.Find("OptionsPanel") == null), Servers.LogText);
         Assert.Equal(0.25f, PlayerPrefs.GetFloat("volume_MUSIC", 1f));
