@@ -370,7 +370,10 @@ public static partial class BaseScene
         go.AddComponent<UISprite>();
         go.AddComponent<BoxCollider>();
         go.AddComponent<ButtonSortOrder>().SortValue = order;
-        go.AddComponent<UIButtonMessage>().functionName = function;
+        // It acts on the press: the press takes the selection from the building, whose pie closes then.
+        UIButtonMessage message = go.AddComponent<UIButtonMessage>();
+        message.functionName = function;
+        message.trigger = UIButtonMessage.Trigger.OnPress;
         return go;
     }
 

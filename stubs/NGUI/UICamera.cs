@@ -47,6 +47,8 @@ public class UICamera : MonoBehaviour
     // The rest of a Drag's finger path, one step a frame (run by UICamera.Update), and the frame of the last step.
     static readonly Queue<System.Action> sPath = new Queue<System.Action>();
     static int sStepFrame = -1;
+    // The frame a held tap was pressed in (-1 when none is held).
+    static int sTapFrame = -1;
 
     Camera mCam;
 
@@ -156,6 +158,7 @@ public class UICamera : MonoBehaviour
     public static bool Press(GameObject go)
     {
         sPath.Clear();
+        sTapFrame = -1;
         if (sTouch != null) Release();
         if (!CanReceive(go)) return false;
         sTouch = new MouseOrTouch();
@@ -254,12 +257,24 @@ public class UICamera : MonoBehaviour
         sTouchCam = null;
     }
 
-    /// <summary>Tap on go (press then release). False when go cannot receive touches (inactive, collider off).</summary>
+    /// <summary>
+    /// Tap on go: pressed now, so this frame's scripts see the finger down (touchCount 1), and released in the next frame
+    /// before the host's input step. False when go cannot receive touches (inactive, collider off).
+    /// </summary>
     public static bool Click(GameObject go)
     {
         if (!Press(go)) return false;
-        Release();
+        sTapFrame = Time.frameCount;
         return true;
+    }
+
+    // A held tap lifts in the frame after its press, at FixedUpdate (which the stand-in engine runs once a frame, just
+    // before the host's input step), so its click is handled before the next command.
+    void FixedUpdate()
+    {
+        if (sTapFrame < 0 || sTapFrame == Time.frameCount) return;
+        sTapFrame = -1;
+        Release();
     }
 
     /// <summary>

@@ -41,7 +41,7 @@ public class AccountJobTests : IDisposable
 
     static void Run(string command, Func<bool> done)
     {
-        Commands.Run(command);
+        Scenes.Run(command);
         Engine.Frame(0.05f);
         Assert.True(Servers.RunUntil(done), command + "\n" + Servers.LogText);
     }
@@ -187,7 +187,7 @@ public class AccountJobTests : IDisposable
         Assert.Equal("", UberNet.UberName);
 
         Run("click TabLogin", () => GameObject.Find("ButtonResetPassword") != null);
-        Commands.Run("click ButtonResetPassword");
+        Scenes.Run("click ButtonResetPassword");
         Assert.Contains("Application.OpenURL: " + Servers.GameServerUrl + "/User/RecoverAccountDialog?TitleId=5", Servers.LogText);
     }
 
@@ -218,7 +218,8 @@ public class AccountJobTests : IDisposable
         Assert.Contains("BuildingInstances", Server("/GameClient/UserCustomData", null, Ticket));
         Assert.Contains("\"NextAccountId\"", Server("/GameClient/UserCustomData", null, guestTicket));
 
-        // Switch user: a named account goes straight to the login mode.
+        // Switch user (once the login has closed the options under it): a named account goes straight to the login mode.
+        Assert.True(Servers.RunUntil(() => GameObject.Find("OptionsPanel") == null), Servers.LogText);
         OpenLogin();
         Run("click UberNetButton", () => GameObject.Find("ButtonLogIn") != null);
         LogInAs(other, () => UberNet.GetUberId() == otherId && !Login.gameObject.activeSelf && !PanelBlockingDialog.IsOpen());
@@ -283,7 +284,7 @@ public class AccountJobTests : IDisposable
     {
         IdleMonitor.bForceIdle = true;
         Assert.True(Servers.RunUntil(() => PanelConfirmDialog.IsOpen() && Dialog.TitleLabel.text == "DialogIdleTimeoutTitle"), Servers.LogText);
-        Commands.Run("click PanelConfirmDialog/ButtonConfirm");
+        Scenes.Run("click PanelConfirmDialog/ButtonConfirm");
     }
 
     [Fact]
@@ -292,7 +293,20 @@ public class AccountJobTests : IDisposable
         Boot("a8");
         string session = UberNet.SessionTicket;
         GameObject wait = GameObject.Find("Player").GetComponent<UIPanelReferences>().SessionWaitPanel;
-        GoIdle();
+        // The idle time made short (the interaction flag restarts its clock): a player who only taps does not go idle...
+        GameObject.Find("IdleMonitor").GetComponent<IdleMonitor>().MaxIdleSeconds = 2;
+        IdleMonitor.Interaction = true;
+        for (int i = 0; i < 6; i++)
+        {
+            Run("click ButtonOptions", () => GameObject.Find("OptionsPanel") != null);
+            Servers.RunUntil(() => false, 0.25f);
+            Run("click OptionsPanel/ButtonClose", () => GameObject.Find("OptionsPanel") == null);
+            Servers.RunUntil(() => false, 0.25f);
+        }
+        Assert.False(IdleMonitor.IsIdling || PanelConfirmDialog.IsOpen(), Servers.LogText);
+        // ...until the taps stop.
+        Assert.True(Servers.RunUntil(() => PanelConfirmDialog.IsOpen() && Dialog.TitleLabel.text == "DialogIdleTimeoutTitle"), Servers.LogText);
+        Scenes.Run("click PanelConfirmDialog/ButtonConfirm");
         Assert.True(Servers.RunUntil(() => !IdleMonitor.IsIdling && !wait.activeSelf), Servers.LogText);
         Assert.Equal(session, UberNet.SessionTicket);
     }

@@ -9,7 +9,7 @@ public class AttackJobTests
     // The player's click, then a few frames as the player looks at the result.
     static void Click(string path)
     {
-        Commands.Run("click " + path);
+        Scenes.Run("click " + path);
         for (int i = 0; i < 3; i++)
             Engine.Frame(0.05f);
     }

@@ -37,12 +37,12 @@ public class BattleJobTests
         Assert.True(Tile(1).PathMode && Tile(4).PathMode && Tile(4).IsSpawner);
         Until(() => ServerSave().Contains("\"EncodedTiles\":\"0A20\""));
         // Outside edit mode a click does nothing.
-        Commands.Run("click ApproachTiles/Tile3");
+        Scenes.Run("click ApproachTiles/Tile3");
         Assert.False(Tile(3).PathMode);
-        Commands.Run("click ToggleIconEditMode(Clone)");
-        Commands.Run("click ApproachTiles/Tile3");
+        Scenes.Run("click ToggleIconEditMode(Clone)");
+        Scenes.Run("click ApproachTiles/Tile3");
         Assert.True(Tile(3).PathMode && Tile(3).IsSpawner && !Tile(4).IsSpawner);
-        Commands.Run("click ToggleIconNormal(Clone)");
+        Scenes.Run("click ToggleIconNormal(Clone)");
         Until(() => ServerSave().Contains("\"EncodedTiles\":\"0A340\""));
         AttackerSpawnPoint spawner = GameObject.Find("ApproachTiles/Navigation").GetComponentInChildren<AttackerSpawnPoint>();
         Assert.Equal(Tile(3).gameObject, spawner.OwningTile);
@@ -54,22 +54,22 @@ public class BattleJobTests
     {
         NewPlayer("b3cut");
         ConstructionToggle toggle = GameObject.Find("ConstructionToggle").GetComponent<ConstructionToggle>();
-        Commands.Run("click ToggleIconEditMode(Clone)");
-        Commands.Run("click ApproachTiles/Tile3");
+        Scenes.Run("click ToggleIconEditMode(Clone)");
+        Scenes.Run("click ApproachTiles/Tile3");
         // Taking out the middle tile leaves Tile3 cut off from the base: it goes too; Tile1 is the spawner now.
-        Commands.Run("click ApproachTiles/Tile4");
+        Scenes.Run("click ApproachTiles/Tile4");
         Assert.False(Tile(4).PathMode || Tile(3).PathMode);
         Assert.True(Tile(1).IsSpawner);
         // A building left on another: leaving is refused with the reason shown, until it is moved back.
         GameObject storage = GameObject.Find("WoodStorage1(Clone)");
         Vector3 home = storage.transform.position;
         storage.transform.position = GameObject.Find("HouseTech1(Clone)").transform.position;
-        Commands.Run("click ToggleIconNormal(Clone)");
+        Scenes.Run("click ToggleIconNormal(Clone)");
         Assert.True(toggle.IsEditMode());
         Assert.Equal("BuildingPlacementOverlap", Refs.ConstructionFailurePanel.labels[0].text);
         Assert.True(Refs.ConstructionFailurePanel.gameObject.activeSelf);
         storage.transform.position = home;
-        Commands.Run("click ToggleIconNormal(Clone)");
+        Scenes.Run("click ToggleIconNormal(Clone)");
         Assert.False(toggle.IsEditMode() || Refs.ConstructionFailurePanel.gameObject.activeSelf);
     }
 
@@ -89,9 +89,9 @@ public class BattleJobTests
     static PlayerManager NpcAttackWithASoldier(string device)
     {
         PlayerManager pm = NewPlayer(device);
-        Commands.Run("click ButtonBattle");
+        Scenes.Run("click ButtonBattle");
         Engine.Frame(0.05f);
-        Commands.Run("click ButtonAttackNPC");
+        Scenes.Run("click ButtonAttackNPC");
         Until(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.ATTACKING && Refs.PanelAttack.activeSelf);
         Engine.Frame(0.05f);
         return pm;
@@ -103,7 +103,7 @@ public class BattleJobTests
         PlayerManager pm = NpcAttackWithASoldier("f6");
         AttackerSpawnPoint spawner = Army.SelectedSpawner.GetComponent<AttackerSpawnPoint>();
         Assert.Equal(new Vector3(-270f, 1f, 0f), spawner.transform.position);
-        Commands.Run("click PanelCardHandUI/CardList/CardTechSoldier1");
+        Scenes.Run("click PanelCardHandUI/CardList/CardTechSoldier1");
         Battle(() => Army.ActiveDeployedUnits.Count == 1);
         GameObject unit = Army.ActiveDeployedUnits[0];
         Assert.Equal(1, StatManager.GetStatValueStatic(GameStat.EStats.UnitsBuilt));
@@ -122,9 +122,9 @@ public class BattleJobTests
         // F9: the victory banner, tapped, goes on to the summary, which shows the card played.
         PanelCombatSummary summary = Refs.CombatSummary.GetComponent<PanelCombatSummary>();
         Battle(() => summary.VictorySubObj.activeSelf);
-        Commands.Run("click PanelCombatSummary/VictorySubObj");
+        Scenes.Run("click PanelCombatSummary/VictorySubObj");
         Assert.Equal("CardTechSoldier1", summary.CardsUsedGridObj.GetComponentInChildren<CardPackCard>().GetCardInfo().name);
-        Commands.Run("click ButtonSummaryClose");
+        Scenes.Run("click ButtonSummaryClose");
         Until(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.NORMAL && !PlayerManager.IsLoading && !PanelBlockingDialog.IsOpen());
         Assert.Equal(loot, pm.getCurrencyComponent(0).Amount);
         Assert.Equal(3 + 1, CardInventory.instance.GetCardCount(CardLibrary.StringToCardChecked("CardGrantTickets1")));
@@ -135,7 +135,7 @@ public class BattleJobTests
     {
         NpcAttackWithASoldier("f6lim");
         CardInventory.instance.CardMaximum = 0;
-        Commands.Run("click PanelCardHandUI/CardList/CardTechSoldier1");
+        Scenes.Run("click PanelCardHandUI/CardList/CardTechSoldier1");
         for (int i = 0; i < 30; i++)
             Engine.Frame(0.1f);
         Assert.Empty(Army.ActiveDeployedUnits);
@@ -189,7 +189,7 @@ public class BattleJobTests
         Until(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.ATTACKING && Refs.PanelAttack.activeSelf);
         Engine.Frame(0.05f);
         Assert.Equal(0, ServerShields(defender));
-        Commands.Run("click PanelCardHandUI/CardList/CardTechSoldier1");
+        Scenes.Run("click PanelCardHandUI/CardList/CardTechSoldier1");
         // The card played is uploaded a second later: the attacker's AttackData and the defender's live entry.
         Battle(() => Army.ActiveDeployedUnits.Count == 1);
         Until(() => ServerData(attacker).Replace(" ", "").Contains("\"usedcards\":{\"CardTechSoldier1\":1}") && ServerData(defender).Contains("3rdParty_" + attacker));
@@ -202,7 +202,7 @@ public class BattleJobTests
         // F9: the base falls; at home the division's reward is paid and both players' medals have moved.
         Battle(() => Refs.CombatSummary.activeSelf);
         int loot = pm.getCurrencyComponent(0).AttackResourcesGained;
-        Commands.Run("click ButtonSummaryClose");
+        Scenes.Run("click ButtonSummaryClose");
         Until(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.NORMAL && !PlayerManager.IsLoading && !PanelBlockingDialog.IsOpen());
         Assert.Equal(loot + 100, pm.getCurrencyComponent(0).Amount);
         int won = MedalManager.CurrentPlayerMedals - medals;

@@ -32,9 +32,7 @@ public class BuildingJobTests
     // Building click, then one of its pie menu's buttons.
     static void Pie(string building, string button)
     {
-        Commands.Run("click " + building);
-        Servers.RunUntil(() => Open(button + "(Clone)"), 2);
-        Commands.Run("click " + button + "(Clone)");
+        Scenes.Pie(building, button + "(Clone)");
         Engine.Frame(0.05f);
     }
 
@@ -50,12 +48,12 @@ public class BuildingJobTests
     public void B2_MoveAndRotateInEditModeIsSaved()
     {
         Boot("b2");
-        Commands.Run("click ToggleIconEditMode(Clone)");
+        Scenes.Run("click ToggleIconEditMode(Clone)");
         DragTo("TowerGun1(Clone)", new Vector3(100f, 0f, -100f));
-        Commands.Run("click TowerGun1(Clone)");
-        Commands.Run("click ButtonRotate(Clone)");
+        Scenes.Run("click TowerGun1(Clone)");
+        Scenes.Run("click ButtonRotate(Clone)");
         int saves = Saves();
-        Commands.Run("click ToggleIconNormal(Clone)");
+        Scenes.Run("click ToggleIconNormal(Clone)");
         Assert.True(Servers.RunUntil(() => Saves() > saves), Servers.LogText);
         Engine.Reset();
         Servers.NewProcess();
@@ -72,7 +70,7 @@ public class BuildingJobTests
         PlayerManager pm = Boot("b2s");
         Transform tower = GameObject.Find("TowerGun1(Clone)").transform;
         Vector3 old = tower.position;
-        Commands.Run("click ToggleIconEditMode(Clone)");
+        Scenes.Run("click ToggleIconEditMode(Clone)");
         DragTo("TowerGun1(Clone)", new Vector3(100f, 0f, -100f));
         Assert.NotEqual(old, tower.position);
         int saves = Saves();
@@ -91,8 +89,8 @@ public class BuildingJobTests
         Scenes.Collect();
         int wood = Amount(pm, GameCurrencyComponent.CurrencyTypes.WOOD);
         Scenes.PlayFromHand("CardStructGun1", GameObject.Find("BuildGridMain"));
-        Commands.Run("click PieRotate(Clone)");
-        Commands.Run("click PieAccept(Clone)");
+        Scenes.Run("click PieRotate(Clone)");
+        Scenes.Run("click PieAccept(Clone)");
         Assert.Equal(9, pm.Buildings.Count);
         Assert.Equal(90f, pm.Buildings[8].transform.eulerAngles.y, 1);
         Assert.Equal(wood - 100, Amount(pm, GameCurrencyComponent.CurrencyTypes.WOOD));
@@ -110,14 +108,14 @@ public class BuildingJobTests
         PlayerManager pm = Boot("c1");
         BuildingUpgrade upgrade = GameObject.Find("CommandCenter(Clone)").GetComponent<BuildingUpgrade>();
         Pie("CommandCenter(Clone)", "PieUpgrade");
-        Commands.Run("click PanelTaskException/ButtonFinish");
+        Scenes.Run("click PanelTaskException/ButtonFinish");
         Assert.Equal(1000 - 240, Amount(pm, GameCurrencyComponent.CurrencyTypes.CREDITS));
         Assert.NotNull(upgrade.UpgradeTask);
         Assert.Equal(0, upgrade.CurrentLevel);
 
         Pie("CommandCenter(Clone)", "PieFinishNow");
         Assert.Equal(28, CurrencyToSpeedUpInfo.GenericSpeedUpCapsCost(3600));
-        Commands.Run("click PanelTaskException/ButtonFinish");
+        Scenes.Run("click PanelTaskException/ButtonFinish");
         Assert.Equal(1000 - 240 - 28, Amount(pm, GameCurrencyComponent.CurrencyTypes.CREDITS));
         Assert.True(1 == upgrade.CurrentLevel, Servers.LogText);
         Assert.Null(upgrade.UpgradeTask);
@@ -134,9 +132,9 @@ public class BuildingJobTests
         Assert.True(info.SliderHealthNext.gameObject.activeSelf);
 
         CardInfo card = CardLibrary.StringToCardChecked("CardStructGun1");
-        Commands.Run("click InfoUI/ButtonRecycle");
+        Scenes.Run("click InfoUI/ButtonRecycle");
         Engine.Frame(0.05f);
-        Commands.Run("click PanelConfirmDialog/ButtonConfirm");
+        Scenes.Run("click PanelConfirmDialog/ButtonConfirm");
         Assert.True(Servers.RunUntil(() => pm.Buildings.Count == 7, 5), Servers.LogText);
         Assert.Equal(2, CardInventory.instance.GetCardCount(card));
         Assert.Null(GameObject.Find("TowerGun1(Clone)"));
@@ -147,16 +145,16 @@ public class BuildingJobTests
     {
         PlayerManager pm = Boot("b7");
         BuilderManager builders = pm.GetComponent<BuilderManager>();
-        Commands.Run("click AddBuilderButton");
+        Scenes.Run("click AddBuilderButton");
         Engine.Frame(0.05f);
-        Commands.Run("click PanelConfirmDialog/ButtonCancel");
+        Scenes.Run("click PanelConfirmDialog/ButtonCancel");
         Servers.RunUntil(() => !Open("PanelConfirmDialog"), 2);
         Assert.Equal(0, builders.PurchasedBuilders);
 
         builders.PurchasedBuilders = builders.MaximumPurchaseableBuilders - 1;
-        Commands.Run("click AddBuilderButton");
+        Scenes.Run("click AddBuilderButton");
         Assert.True(Servers.RunUntil(() => Open("PanelConfirmDialog"), 2), Servers.LogText);
-        Commands.Run("click PanelConfirmDialog/ButtonConfirm");
+        Scenes.Run("click PanelConfirmDialog/ButtonConfirm");
         Assert.True(Servers.RunUntil(() => builders.PurchasedBuilders == builders.MaximumPurchaseableBuilders, 5), Servers.LogText);
         Assert.False(Open("AddBuilderButton"));
     }
@@ -167,7 +165,7 @@ public class BuildingJobTests
         PlayerManager pm = Boot("c5");
         Scenes.Collect();
         Scenes.PlayFromHand("CardStructGun1", GameObject.Find("BuildGridMain"));
-        Commands.Run("click PieAccept(Clone)");
+        Scenes.Run("click PieAccept(Clone)");
         Assert.True(Servers.RunUntil(() => UberNet.performingSaveCount == 0), Servers.LogText);
         pm.Save();
         Assert.True(Servers.RunUntil(() => UberNet.performingSaveCount == 0), Servers.LogText);
@@ -187,19 +185,19 @@ public class BuildingJobTests
         PlayerManager pm = Boot("b1r");
         CardInfo card = CardLibrary.StringToCardChecked("CardStructGun1");
         Scenes.PlayFromHand("CardStructGun1", GameObject.Find("BuildGridMain"));
-        Commands.Run("click PieAccept(Clone)");
+        Scenes.Run("click PieAccept(Clone)");
         TaskExceptionUI ui = GameObject.Find("PanelTaskException").GetComponent<TaskExceptionUI>();
         Assert.Equal("TaskExceptionCurrencyRequiredTitle", ui.TitleLabel.text);
-        Commands.Run("click PanelTaskException/ButtonCancel");
+        Scenes.Run("click PanelTaskException/ButtonCancel");
         Engine.Frame(0.05f);
         Assert.Equal(8, pm.Buildings.Count);
         Assert.Equal(1, CardInventory.instance.GetCardCount(card));
 
         Scenes.PlayFromHand("CardStructGun1", GameObject.Find("BuildGridMain"));
-        Commands.Run("click PieAccept(Clone)");
+        Scenes.Run("click PieAccept(Clone)");
         int caps = pm.getCurrencyComponent(0).GetCreditCostToFillTo(100, true);
         Assert.EndsWith(caps.ToString(), ui.FinishLabel.text);
-        Commands.Run("click PanelTaskException/ButtonFinish");
+        Scenes.Run("click PanelTaskException/ButtonFinish");
         Assert.Equal(9, pm.Buildings.Count);
         Assert.Equal(1000 - caps, Amount(pm, GameCurrencyComponent.CurrencyTypes.CREDITS));
         Assert.Equal(0, CardInventory.instance.GetCardCount(card));
@@ -235,20 +233,20 @@ public class BuildingJobTests
         PlayerManager pm = Boot("b6");
         ThemeManager themes = GameObject.Find("ThemeManager").GetComponent<ThemeManager>();
         ConstructionToggle toggle = GameObject.Find("ConstructionToggle").GetComponent<ConstructionToggle>();
-        Commands.Run("click ToggleIconEditMode(Clone)");
+        Scenes.Run("click ToggleIconEditMode(Clone)");
         Assert.True(toggle.IsEditMode());
-        Commands.Run("click ButtonThemePlushWorld(Clone)");
+        Scenes.Run("click ButtonThemePlushWorld(Clone)");
         Assert.False(themes.OwnsTheme(ThemeManager.eThemes.THEME_PLUSHWORLD));
-        Commands.Run("click PanelTaskException/ButtonFinish");
+        Scenes.Run("click PanelTaskException/ButtonFinish");
         Assert.True(themes.OwnsTheme(ThemeManager.eThemes.THEME_PLUSHWORLD));
         Assert.Equal(700, Amount(pm, GameCurrencyComponent.CurrencyTypes.CREDITS));
         Assert.True(themes.transform.Find("PlushWorld").gameObject.activeSelf);
         Assert.False(themes.transform.Find("Grassland").gameObject.activeSelf);
 
-        Commands.Run("click ButtonThemeGrassland(Clone)");
+        Scenes.Run("click ButtonThemeGrassland(Clone)");
         Assert.True(themes.transform.Find("Grassland").gameObject.activeSelf);
         int saves = Saves();
-        Commands.Run("click ToggleIconNormal(Clone)");
+        Scenes.Run("click ToggleIconNormal(Clone)");
         Assert.False(toggle.IsEditMode());
         Assert.True(Servers.RunUntil(() => Saves() > saves), Servers.LogText);
     }

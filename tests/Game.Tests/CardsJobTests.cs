@@ -59,8 +59,8 @@ public class CardsJobTests
         GameObject monkey = GameObject.Find("BottleGenerator/BadMonkey(Clone)");
         monkey.GetComponent<BadMonkey>().TicketWeight = 0;
         Vector3 center = GameObject.Find("CommandCenter(Clone)").transform.position, spot = monkey.transform.position;
-        Commands.Run("click BottleGenerator/BadMonkey(Clone)");
-        Commands.Run("click BottleGenerator/BadMonkey(Clone)");
+        Scenes.Run("click BottleGenerator/BadMonkey(Clone)");
+        Scenes.Run("click BottleGenerator/BadMonkey(Clone)");
         Assert.Equal(1005, Amount(pm, BC));
         Assert.True(Servers.RunUntil(() => UberNet.GetServerCurrency("BC") == 1005), Servers.LogText);
         // It runs off to the command center and is gone when there or after its lifetime.
@@ -74,7 +74,7 @@ public class CardsJobTests
         PlayerManager pm = Boot("d2t");
         GameObject drop = NGUITools.AddChild(GameObject.Find("FXContainer"), (GameObject)Resources.Load("TicketDrop"));
         drop.GetComponent<TicketDropRewards>().Init(7);
-        Commands.Run("click FXContainer/TicketDrop(Clone)");
+        Scenes.Run("click FXContainer/TicketDrop(Clone)");
         Assert.Equal(7, Amount(pm, TK));
         BottleGenerator bottles = GameObject.Find("BottleGenerator").GetComponent<BottleGenerator>();
         for (int i = 0; i < 5; i++)
@@ -126,11 +126,11 @@ public class CardsJobTests
         Assert.Equal("1", gunSlot.CountLabel.text);
         Assert.True(System.Array.Find(slots, s => s.CardImage.spriteName == "CardStructHouseTech1").Blocker.activeSelf);
         Assert.Equal(CardInventory.instance.NumberOfCards().ToString(), catalog.LabelNumCards.text);
-        Assert.True(UICamera.Click(gunSlot.gameObject));
+        Assert.True(Scenes.Tap(gunSlot.gameObject));
         Assert.True(catalog.GiftButton.activeSelf && !catalog.BuyNowButton.activeSelf);
         Assert.Equal("10", catalog.GiftButtonLabel.text);
         Assert.False(CardInventory.instance.CardIsNew(gun));
-        Commands.Run("click PanelCardCatalog/ButtonClose");
+        Scenes.Run("click PanelCardCatalog/ButtonClose");
         Assert.False(catalog.gameObject.activeSelf);
     }
 
@@ -193,11 +193,11 @@ public class CardsJobTests
         // Level 1 (0 tech units) is reached: its badge shows, and the progress runs to the next level's 10.
         Assert.Equal("0 / 10", panel.Elements[0].ProgressLabel.text);
         Assert.Equal("Badge1", panel.Elements[0].Badge.spriteName);
-        Commands.Run("click MasteryPanel/ButtonClose");
+        Scenes.Run("click MasteryPanel/ButtonClose");
         Assert.False(panel.gameObject.activeSelf);
-        Commands.Run("click ButtonBattle");
+        Scenes.Run("click ButtonBattle");
         Engine.Frame(0.05f);
-        Commands.Run("click ButtonAttackNPC");
+        Scenes.Run("click ButtonAttackNPC");
         Assert.True(Servers.RunUntil(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.ATTACKING), Servers.LogText);
         Assert.Equal(1, CardInventory.instance.GetCardCount(CardLibrary.StringToCardChecked("CardTechSoldier1Mastered0")));
         Assert.Equal(0, CardInventory.instance.GetCardCount(CardLibrary.StringToCardChecked("CardTechSoldier1Mastered10")));
@@ -212,7 +212,7 @@ public class CardsJobTests
         string wake = "PanelCardHandUI/CardList/CardSuperTechBot1/CardFace(Clone)/Custom/CardWakeUI";
         int cost = int.Parse(GameObject.Find(wake + "/Costlabel").GetComponent<UILabel>().text);
         Assert.Equal(unit.AttackWakeCost, cost);
-        Commands.Run("click " + wake + "/WakeButton");
+        Scenes.Run("click " + wake + "/WakeButton");
         Assert.False(unit.IsFatigued);
         Assert.True(Servers.RunUntil(() => UberNet.GetServerCurrency("BC") == 1000 - cost), Servers.LogText);
     }
@@ -229,11 +229,11 @@ public class CardsJobTests
     // The shop button, a pack's button, then the fake pack the player taps: the cart is paid on the server.
     static void BuyPack(int index)
     {
-        Commands.Run("click ButtonShop");
+        Scenes.Run("click ButtonShop");
         Engine.Frame(0.05f);
-        Commands.Run("click BuyBoosterUI/ButtonBooster" + index);
+        Scenes.Run("click BuyBoosterUI/ButtonBooster" + index);
         Engine.Frame(0.05f);
-        Commands.Run("click BuyBoosterUI/BoosterSelector/Slot0/Pack");
+        Scenes.Run("click BuyBoosterUI/BoosterSelector/Slot0/Pack");
     }
 
     [Fact]
@@ -273,7 +273,7 @@ public class CardsJobTests
         TaskExceptionUI ask = refs.TaskException.GetComponent<TaskExceptionUI>();
         Assert.True(Servers.RunUntil(() => refs.TaskException.activeSelf), Servers.LogText);
         Assert.Equal("TaskExceptionExceedLimitTitle", ask.TitleLabel.text);
-        Commands.Run("click PanelTaskException/ButtonFinish");
+        Scenes.Run("click PanelTaskException/ButtonFinish");
         Assert.Equal(cards + 6, CardInventory.instance.NumberOfCards());
         Assert.Equal(975, Amount(pm, BC));
         Assert.True(Servers.RunUntil(() => UberNet.GetServerCurrency("BC") == 975 && Recorded("CARDSUNITS02")), Servers.LogText);
@@ -299,7 +299,7 @@ public class CardsJobTests
         Assert.True(Servers.RunUntil(() => CardInventory.instance.NumberOfCards() == cards + 6 && Recorded("CARDSUNITS02")), Servers.LogText);
         // The bundle: its card list and XP boost are applied from the server's catalogue.
         int gun = CardInventory.instance.GetCardCount(CardLibrary.StringToCardChecked("CardStructGun1"));
-        Commands.Run("click PanelOpenBoosterUI/ButtonClose");
+        Scenes.Run("click PanelOpenBoosterUI/ButtonClose");
         BuyPack(2);
         Assert.True(Servers.RunUntil(() => ExperienceManager.CurrentMultiplier == 1.5f), Servers.LogText);
         Assert.Equal(gun + 1, CardInventory.instance.GetCardCount(CardLibrary.StringToCardChecked("CardStructGun1")));
@@ -309,9 +309,7 @@ public class CardsJobTests
 
     static void Pie(string button, string building = "SuperTechBot1Home")
     {
-        Commands.Run("click BuildingContainer/" + building + "(Clone)");
-        Assert.True(Servers.RunUntil(() => GameObject.Find(button + "(Clone)") != null, 2), Servers.LogText);
-        Commands.Run("click " + button + "(Clone)");
+        Scenes.Pie("BuildingContainer/" + building + "(Clone)", button + "(Clone)");
     }
 
     [Fact]
@@ -340,7 +338,7 @@ public class CardsJobTests
         // The level-up show keeps the panel open for a while.
         Assert.False(panel.ExitButton.isEnabled);
         Assert.True(Servers.RunUntil(() => panel.ExitButton.isEnabled, 5f));
-        Commands.Run("click SuperUnitManagerUI/ButtonClose");
+        Scenes.Run("click SuperUnitManagerUI/ButtonClose");
         Assert.False(panel.gameObject.activeSelf);
     }
 
@@ -350,14 +348,14 @@ public class CardsJobTests
     {
         UIPanelReferences refs = pm.GetComponent<UIPanelReferences>();
         Attack(refs);
-        Commands.Run("click PanelCardHandUI/CardList/CardSuperTechBot1");
+        Scenes.Run("click PanelCardHandUI/CardList/CardSuperTechBot1");
         AttackingArmyManager army = GameObject.Find("AttackingPlayer").GetComponent<AttackingArmyManager>();
         Assert.True(Servers.RunUntil(() => army.ActiveDeployedUnits.Count == 1), Servers.LogText);
-        Commands.Run("click ButtonEndAttack");
+        Scenes.Run("click ButtonEndAttack");
         Engine.Frame(0.05f);
-        Commands.Run("click ButtonEndAttackConfirm");
+        Scenes.Run("click ButtonEndAttackConfirm");
         Assert.True(Servers.RunUntil(() => refs.CombatSummary.activeSelf), Servers.LogText);
-        Commands.Run("click ButtonSummaryClose");
+        Scenes.Run("click ButtonSummaryClose");
         Assert.True(Servers.RunUntil(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.NORMAL && !PlayerManager.IsLoading && !PanelBlockingDialog.IsOpen()), Servers.LogText);
         SuperUnit unit = pm.GetComponent<ArmyManager>().SuperUnits[0];
         Assert.NotNull(unit.GetFatigueTask());
@@ -366,9 +364,9 @@ public class CardsJobTests
 
     static void Attack(UIPanelReferences refs)
     {
-        Commands.Run("click ButtonBattle");
+        Scenes.Run("click ButtonBattle");
         Engine.Frame(0.05f);
-        Commands.Run("click ButtonAttackNPC");
+        Scenes.Run("click ButtonAttackNPC");
         Assert.True(Servers.RunUntil(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.ATTACKING && refs.PanelAttack.activeSelf), Servers.LogText);
         Engine.Frame(0.05f);
     }
@@ -383,7 +381,7 @@ public class CardsJobTests
         TaskExceptionUI ask = pm.GetComponent<UIPanelReferences>().TaskException.GetComponent<TaskExceptionUI>();
         Assert.True(Servers.RunUntil(() => ask.gameObject.activeSelf), Servers.LogText);
         Assert.Equal("TaskExceptionWakeUpTitle", ask.TitleLabel.text);
-        Commands.Run("click PanelTaskException/ButtonFinish");
+        Scenes.Run("click PanelTaskException/ButtonFinish");
         Assert.False(unit.IsFatigued);
         int cost = CurrencyToSpeedUpInfo.GenericSpeedUpCapsCost((float)rest);
         Assert.True(System.Math.Abs(1000 - cost - Amount(pm, BC)) <= 1, Servers.LogText);
@@ -393,7 +391,7 @@ public class CardsJobTests
         pm.BroadcastMessage("SpendCurrency", new ModifyCurrencyParam(GameCurrencyComponent.CurrencyTypes.CREDITS, Amount(pm, BC) - 5, "Test"));
         Pie("PieWakeUp");
         Assert.True(Servers.RunUntil(() => ask.gameObject.activeSelf), Servers.LogText);
-        Commands.Run("click PanelTaskException/ButtonFinish");
+        Scenes.Run("click PanelTaskException/ButtonFinish");
         Assert.True(unit.IsFatigued);
         Assert.Equal(5, Amount(pm, BC));
     }

@@ -134,14 +134,14 @@ public class ClansJobTests : IDisposable
     // I1 through the club screen: the club button, the create group, a name; the clan's node gets its CREATE entry.
     static string CreateClan(ClanManager clans, string name, bool isPrivate = false)
     {
-        Commands.Run("click ButtonClan");
+        Scenes.Run("click ButtonClan");
         Assert.True(GameObject.Find("PanelClanUI/GroupFindClan") != null, Servers.LogText);
-        Commands.Run("click ButtonOpenCreate");
+        Scenes.Run("click ButtonOpenCreate");
         Wait(0.1f);
         Commands.Run("type InputName " + name);
         if (isPrivate)
-            Commands.Run("click CheckPrivate");
-        Commands.Run("click ButtonCreate");
+            Scenes.Run("click CheckPrivate");
+        Scenes.Run("click ButtonCreate");
         Assert.True(Servers.RunUntil(() => clans.MyMemberData != null && clans.ClanMessages.Exists(m => m.subject == "CREATE")), Servers.LogText);
         Wait(3.2f); // past ClanManager's first-updates window, so later posts count as recent
         return clans.MyClan.clanId;
@@ -169,7 +169,7 @@ public class ClansJobTests : IDisposable
 
     static void Click(GameObject row, string button)
     {
-        Assert.True(UICamera.Click(button == "" ? row : row.transform.Find(button).gameObject), Servers.LogText);
+        Assert.True(Scenes.Tap(button == "" ? row : row.transform.Find(button).gameObject), Servers.LogText);
     }
 
     // A global-room chat line from the other player, as PanelChatWindow sends one (with its uberid node).
@@ -186,9 +186,9 @@ public class ClansJobTests : IDisposable
     // The chat window opened on the global tab, and the entry showing the other player's line.
     static GameObject Entry(string from)
     {
-        Commands.Run("click ButtonMaximize");
+        Scenes.Run("click ButtonMaximize");
         Wait(0.1f);
-        Commands.Run("click TabGlobal");
+        Scenes.Run("click TabGlobal");
         return Row("PanelChatWindow/Window", from);
     }
 
@@ -196,8 +196,7 @@ public class ClansJobTests : IDisposable
     public void I1_ClubButtonCreatesAClanWithItsNode()
     {
         ClanManager clans = Boot("clan-i1");
-        Commands.Run("click CommandCenter(Clone)");
-        Commands.Run("click PieClan(Clone)");
+        Scenes.Pie("CommandCenter(Clone)", "PieClan(Clone)");
         Assert.NotNull(GameObject.Find("PanelClanUI/GroupFindClan"));
         string name = ClanName();
         string id = CreateClan(clans, name);
@@ -212,9 +211,9 @@ public class ClansJobTests : IDisposable
         Click(GameObject.Find("PanelClanUI"), "ButtonClose");
         Assert.Null(GameObject.Find("PanelClanUI"));
         Assert.True(Servers.RunUntil(() => GameObject.Find("LeaguePanel") != null), Servers.LogText);
-        Commands.Run("click LeaguePanel/ButtonClose");
+        Scenes.Run("click LeaguePanel/ButtonClose");
         Assert.True(Servers.RunUntil(() => GameObject.Find("LeaguePanel") == null), Servers.LogText);
-        Commands.Run("click ButtonClan");
+        Scenes.Run("click ButtonClan");
         Commands.Run("key Escape");
         Assert.True(Servers.RunUntil(() => GameObject.Find("PanelClanUI") == null), Servers.LogText);
         Assert.Null(GameObject.Find("ExitPanel"));
@@ -228,7 +227,7 @@ public class ClansJobTests : IDisposable
         string name = ClanName(), id = Clan(b, name);
         PubsubNode node = Node(b, id, true);
 
-        Commands.Run("click ButtonClan");
+        Scenes.Run("click ButtonClan");
         Commands.Run("type InputSearch " + name);
         Click(Row("GroupFindClan/List", name), "ButtonJoin");
 
@@ -253,7 +252,7 @@ public class ClansJobTests : IDisposable
         string name = ClanName(), other = Clan(b, name);
         Node(b, other, true);
 
-        Commands.Run("click ButtonClubList");
+        Scenes.Run("click ButtonClubList");
         Commands.Run("type InputSearch " + name);
         Click(Row("GroupFindClan/List", name), "ButtonJoin");
         Assert.True(Servers.RunUntil(() => PanelConfirmDialog.IsOpen()), Servers.LogText);
@@ -272,7 +271,7 @@ public class ClansJobTests : IDisposable
         Other b = NewOther("leftb");
         Join(b, id);
 
-        Commands.Run("click GroupClanNav/ButtonLeave");
+        Scenes.Run("click GroupClanNav/ButtonLeave");
         Assert.True(Servers.RunUntil(() => !clans.HasMyClan && b.Seen.Contains("DISBAND:" + UberNet.GetUberId())), Servers.LogText);
         Assert.Null(State(b, id));
         Assert.Null(Call("/Clan/Details?ClanId=" + id, b.Ticket));
@@ -289,12 +288,12 @@ public class ClansJobTests : IDisposable
 
         Click(Row("GroupClanMembers/Scroll/Grid", b.Name), "ButtonKick");
         Assert.True(Servers.RunUntil(() => State(b, id) == null && c.Seen.Contains("KICK:" + b.Id + "," + b.Name)), Servers.LogText);
-        Commands.Run("click ButtonToggleBan");
+        Scenes.Run("click ButtonToggleBan");
         Click(Row("GroupClanMembers/Scroll/Grid", c.Name), "ButtonKick");
         Assert.True(Servers.RunUntil(() => State(c, id) == "Banned"), Servers.LogText);
 
-        Commands.Run("click ButtonAdmin");
-        Commands.Run("click ButtonBans");
+        Scenes.Run("click ButtonAdmin");
+        Scenes.Run("click ButtonBans");
         Click(Row("GroupBans/Grid", c.Name), "ButtonUnban");
         Assert.True(Servers.RunUntil(() => State(c, id) == null), Servers.LogText);
     }
@@ -317,15 +316,15 @@ public class ClansJobTests : IDisposable
 
         Node(b, id).PostMessage(b.Name, b.Id, "JOIN", "unused");
         GameObject popup = Row("GroupClanMembers/Scroll/Grid", b.Name).transform.Find("PopupRank").gameObject;
-        UICamera.Click(popup);
+        Scenes.Tap(popup);
         popup.GetComponent<UIPopupList>().selection = "Officer";
-        Commands.Run("click ButtonClubList");
+        Scenes.Run("click ButtonClubList");
         Assert.True(Servers.RunUntil(() => (string)Member(id, b.Id)["Rank"] == "Officer" && b.Seen.Contains("SETRANK:" + b.Id + ",Officer")), Servers.LogText);
 
-        Commands.Run("click ButtonClan");
-        Commands.Run("click ButtonAdmin");
+        Scenes.Run("click ButtonClan");
+        Scenes.Run("click ButtonAdmin");
         Commands.Run("type InputMOTD Raid at noon");
-        Commands.Run("click ButtonSetMOTD");
+        Scenes.Run("click ButtonSetMOTD");
         Assert.True(Servers.RunUntil(() => b.Seen.Contains("MOTD:Raid at noon")), Servers.LogText);
         Assert.Equal("Raid at noon", (string)Call("/Clan/Details?ClanId=" + id, b.Ticket)["MOTD"]);
     }
@@ -352,8 +351,8 @@ public class ClansJobTests : IDisposable
         Other other = NewOther("lead2", false);
         string declined = ClanName(), declinedId = Clan(other, declined, "RequireInvitation");
         Call("/Clan/Admin/Invite", other.Ticket, "{\"ClanId\":\"" + declinedId + "\",\"UberId\":\"" + UberNet.GetUberId() + "\"}");
-        Commands.Run("click ButtonClan");
-        Commands.Run("click ButtonInvites");
+        Scenes.Run("click ButtonClan");
+        Scenes.Run("click ButtonInvites");
         Click(Row("GroupInvites/Grid", declined), "ButtonReject");
         Assert.True(Servers.RunUntil(() => !((JsonArray)Call("/Clan/MembershipInfo", MyTicket)["Membership"]).Any(m => (string)m["ClanId"] == declinedId)), Servers.LogText);
         Click(Row("GroupInvites/Grid", name), "ButtonAccept");
@@ -365,7 +364,7 @@ public class ClansJobTests : IDisposable
         Other b = NewOther("invb");
         Say(b, "anyone?");
         Click(Entry(b.Name), "");
-        Commands.Run("click Table/ButtonInvite");
+        Scenes.Run("click Table/ButtonInvite");
         Assert.True(Servers.RunUntil(() => State(b, own) == "ClanToUserJoin" && b.Seen.Contains("invite:" + own)), Servers.LogText);
     }
 
@@ -377,8 +376,8 @@ public class ClansJobTests : IDisposable
         Other b = NewOther("chatb");
         Join(b, id);
 
-        Commands.Run("click ButtonMaximize");
-        Commands.Run("click TabClan");
+        Scenes.Run("click ButtonMaximize");
+        Scenes.Run("click TabClan");
         Commands.Run("type Window/Input hello clan");
         Assert.True(Servers.RunUntil(() => b.Seen.Contains("MESSAGE:hello clan")), Servers.LogText);
 
@@ -413,7 +412,7 @@ public class ClansJobTests : IDisposable
         Other b = NewOther("rudeb");
         Say(b, "rude words");
         Click(Entry(b.Name), "");
-        Commands.Run("click ButtonReport");
+        Scenes.Run("click ButtonReport");
         Assert.True(Servers.RunUntil(() => PanelConfirmDialog.IsOpen()), Servers.LogText);
         Commands.Run("send PanelConfirmDialog OnAccept");
         UILabel title = GameObject.Find("PanelConfirmDialog/Title").GetComponent<UILabel>();
@@ -428,7 +427,7 @@ public class ClansJobTests : IDisposable
     public void ClansNeedADisplayNameAndAFreeName()
     {
         ClanManager clans = Boot("clan-rules", false);
-        Commands.Run("click ButtonClan");
+        Scenes.Run("click ButtonClan");
         Assert.Null(GameObject.Find("PanelClanUI"));
         Assert.True(Refs().LoginPanel.activeSelf);
 
@@ -437,14 +436,14 @@ public class ClansJobTests : IDisposable
         string name = ClanName();
         Clan(b, name);
         Refs().LoginPanel.SetActive(false);
-        Commands.Run("click ButtonClan");
-        Commands.Run("click ButtonOpenCreate");
-        Commands.Run("click ButtonCreate");
+        Scenes.Run("click ButtonClan");
+        Scenes.Run("click ButtonOpenCreate");
+        Scenes.Run("click ButtonCreate");
         UIInput input = GameObject.Find("InputName").GetComponent<UIInput>();
         Assert.Equal(Localization.instance.Get("ClanNameInputDefault"), input.text);
         input.text = "";
         Commands.Run("type InputName " + name);
-        Commands.Run("click ButtonCreate");
+        Scenes.Run("click ButtonCreate");
         Assert.True(Servers.RunUntil(() => PanelConfirmDialog.IsOpen()), Servers.LogText);
         Assert.Equal(Localization.instance.Get("CreateClanNameExists"), GameObject.Find("PanelConfirmDialog/Description").GetComponent<UILabel>().text);
         Assert.False(clans.HasMyClan);

@@ -107,9 +107,9 @@ public class DefenceJobTests
         // The first six campaign missions, each won with the mastery's free soldier: the battle menu picks the first base not looted yet.
         for (int i = 0; i < (newcomer ? 0 : 6); i++)
         {
-            Commands.Run("click ButtonBattle");
+            Scenes.Run("click ButtonBattle");
             Engine.Frame(0.05f);
-            Commands.Run("click ButtonAttackNPC");
+            Scenes.Run("click ButtonAttackNPC");
             WinWith(pm.GetComponent<UIPanelReferences>(), "CardTechSoldier1Mastered0");
         }
         UIPanelReferences refs = BootAs(NewDevice(prefix + "-raider")).GetComponent<UIPanelReferences>();
@@ -126,9 +126,9 @@ public class DefenceJobTests
     {
         Assert.True(Servers.RunUntil(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.ATTACKING && refs.PanelAttack.activeSelf), Servers.LogText);
         Engine.Frame(0.05f);
-        Commands.Run("click PanelCardHandUI/CardList/" + card);
+        Scenes.Run("click PanelCardHandUI/CardList/" + card);
         Assert.True(Servers.RunUntil(() => refs.CombatSummary.activeSelf, 60f), Servers.LogText);
-        Commands.Run("click ButtonSummaryClose");
+        Scenes.Run("click ButtonSummaryClose");
         Assert.True(Servers.RunUntil(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.NORMAL && !PlayerManager.IsLoading && !PanelBlockingDialog.IsOpen() && UberNet.performingSaveCount == 0), Servers.LogText);
     }
 
@@ -155,12 +155,9 @@ public class DefenceJobTests
         Assert.Contains("\"Replay_0\"", saved.SaveData);
 
         // Accepting opens the defence list with the attacker's row.
-        Commands.Run("click PanelConfirmDialog/ButtonConfirm");
-        Assert.True(Servers.RunUntil(() => GameObject.Find(List) != null), Servers.LogText);
+        ConfirmOpensTheDefenceList();
         Assert.Equal(attacker, GameObject.Find(List + "/Name").GetComponent<UILabel>().text);
-        // The back key closes the list (opened 0.1 s after the menu), then the menu.
-        for (int i = 0; i < 3; i++)
-            Engine.Frame(0.05f);
+        // The back key closes the list, then the menu.
         Commands.Run("key Escape");
         Engine.Frame(0.05f);
         Assert.Null(GameObject.Find(List));
@@ -169,16 +166,25 @@ public class DefenceJobTests
         Engine.Frame(0.05f);
         Assert.Null(GameObject.Find("AttackUI"));
         // A second tap on the multiplayer tab leaves it selected.
-        Commands.Run("click ButtonBattle");
-        Commands.Run("click AttackUI/MultiPlayerButton");
-        Commands.Run("click AttackUI/MultiPlayerButton");
+        Scenes.Run("click ButtonBattle");
+        Scenes.Run("click AttackUI/MultiPlayerButton");
+        Scenes.Run("click AttackUI/MultiPlayerButton");
         Assert.NotNull(GameObject.Find("AttackUI/MultiplayerContainer/AttackEnemyButton"));
+    }
+
+    // The "Base was attacked" dialog's Confirm: the battle menu, and 0.1 s later the defence list with the attacker's row.
+    static void ConfirmOpensTheDefenceList()
+    {
+        Scenes.Run("click PanelConfirmDialog/ButtonConfirm");
+        Assert.True(Servers.RunUntil(() => GameObject.Find(List) != null), Servers.LogText);
+        for (int i = 0; i < 3; i++)
+            Engine.Frame(0.05f);
     }
 
     // The replay plays in REPLAY mode over the base it recorded; its summary closed, the player is home again.
     static void WatchesReplayAndReturns(PlayerManager pm, string attacker)
     {
-        Commands.Run("click " + List + "/ButtonReplay");
+        Scenes.Run("click " + List + "/ButtonReplay");
         Assert.True(Servers.RunUntil(() => ReplayManager.instance.IsPlaying), Servers.LogText);
         Assert.Equal(PlayerManager.EGameMode.REPLAY, PlayerManager.CurrentGameMode);
         Assert.Equal(attacker, ReplayManager.instance.ReplayAttackerName);
@@ -186,7 +192,7 @@ public class DefenceJobTests
         Assert.True(Servers.RunUntil(() =>
         {
             if (PlayerManager.CurrentGameMode == PlayerManager.EGameMode.REPLAY && pm.GetComponent<UIPanelReferences>().CombatSummary.activeSelf)
-                Commands.Run("click ButtonSummaryClose");
+                Scenes.Run("click ButtonSummaryClose");
             return PlayerManager.CurrentGameMode == PlayerManager.EGameMode.NORMAL && !PlayerManager.IsLoading;
         }, 60f), Servers.LogText);
         Assert.True(ReplayManager.instance.AttackerWon);
@@ -198,8 +204,7 @@ public class DefenceJobTests
     {
         string defender, attacker;
         PlayerManager pm = DefenderAttackedWhileAway("g2", out defender, out attacker);
-        Commands.Run("click PanelConfirmDialog/ButtonConfirm");
-        Assert.True(Servers.RunUntil(() => GameObject.Find(List) != null), Servers.LogText);
+        ConfirmOpensTheDefenceList();
         WatchesReplayAndReturns(pm, attacker);
     }
 
@@ -213,8 +218,8 @@ public class DefenceJobTests
         Assert.True(pm.GetComponent<SavedDefenseData>().DefenseList[0].replay.IsEmpty);
 
         // The battle menu's multiplayer tab shows the defence list.
-        Commands.Run("click ButtonBattle");
-        Commands.Run("click AttackUI/MultiPlayerButton");
+        Scenes.Run("click ButtonBattle");
+        Scenes.Run("click AttackUI/MultiPlayerButton");
         Assert.True(Servers.RunUntil(() => GameObject.Find(List) != null), Servers.LogText);
         WatchesReplayAndReturns(pm, attacker);
     }
@@ -236,16 +241,16 @@ public class DefenceJobTests
             http.PostAsync(Servers.GameServerUrl + "/GameClient/RegisterGameCenter?GameCenterId=gc-" + host + "&ticket=" + hostTicket,
                 new System.Net.Http.StringContent("")).Result.EnsureSuccessStatusCode();
         Run(UberNet.UpdateGameCenterFriends(new[] { "gc-" + host }));
-        Commands.Run("click PANEL_DYNAMIC/ButtonFriends");
+        Scenes.Run("click PANEL_DYNAMIC/ButtonFriends");
         const string Visit = "FriendsPanel/Grid/FriendElement(Clone)/ButtonObserve";
         Assert.True(Servers.RunUntil(() => GameObject.Find(Visit) != null), Servers.LogText);
-        Commands.Run("click " + Visit);
+        Scenes.Run("click " + Visit);
         Assert.True(Servers.RunUntil(() => GameObject.Find("PanelReturnHome/ButtonReturnHome") != null), Servers.LogText);
         Assert.Equal(PlayerManager.EGameMode.VISITING, PlayerManager.CurrentGameMode);
         Assert.Equal(host, GameObject.Find("ObservingPlayer").GetComponent<ObservingPlayer>().ObservedPlayerId);
         Assert.Equal(8, pm.Buildings.Count);
 
-        Commands.Run("click PanelReturnHome/ButtonReturnHome");
+        Scenes.Run("click PanelReturnHome/ButtonReturnHome");
         Assert.True(Servers.RunUntil(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.NORMAL && !PlayerManager.IsLoading
             && pm.GetComponent<UIPanelReferences>().QuickButtons.activeSelf), Servers.LogText);
         Assert.Null(GameObject.Find("PanelReturnHome"));
@@ -263,7 +268,7 @@ public class DefenceJobTests
         Assert.False(PanelConfirmDialog.IsOpen());
         // Repaired, the command center is tapped at once.
         Assert.True(Servers.RunUntil(() => Center(pm).GetComponent<Attackable>().CurrentHealth == 500f, 10f), Servers.LogText);
-        Commands.Run("click CommandCenter(Clone)");
+        Scenes.Run("click CommandCenter(Clone)");
         Assert.True(Servers.RunUntil(() => GameObject.Find("PieClan(Clone)") != null, 2f), Servers.LogText);
 
         // A result whose damage finishes more than 10 s ahead loses its damage (the record stays listed).
@@ -285,12 +290,12 @@ public class DefenceJobTests
         // A record whose replay slot holds nothing: the download fails, the dialog says so, the base comes back.
         var record = new SavedDefenseData.DefenseData { LanritroId = "gone", DisplayName = "Gone", Timestamp = UberNet.UtcNow, replayKey = "Replay_7" };
         pm.GetComponent<SavedDefenseData>().DefenseList.Add(record);
-        Commands.Run("click ButtonBattle");
+        Scenes.Run("click ButtonBattle");
         pm.GetComponent<UIPanelReferences>().AttackList.Show();
-        Commands.Run("click " + List + "/ButtonReplay");
+        Scenes.Run("click " + List + "/ButtonReplay");
         Assert.True(Servers.RunUntil(() => PanelConfirmDialog.IsOpen()), Servers.LogText);
         Assert.Equal("ReplayLoadFailedTitle", GameObject.Find("PanelConfirmDialog/Title").GetComponent<UILabel>().text);
-        Commands.Run("click PanelConfirmDialog/ButtonConfirm");
+        Scenes.Run("click PanelConfirmDialog/ButtonConfirm");
 
         // Visiting a player without a base fails the same way, in NORMAL mode.
         pm.ObservePlayer("Nobody", "no-such-player");
@@ -307,12 +312,12 @@ public class DefenceJobTests
     {
         Servers.Fresh("g4");
         BootAs(NewDevice("g4"));
-        Commands.Run("click ToggleIconEditMode(Clone)");
+        Scenes.Run("click ToggleIconEditMode(Clone)");
         Vector3 from = Camera.main.WorldToScreenPoint(GameObject.Find("TowerGun1(Clone)").collider.bounds.center), to = Camera.main.WorldToScreenPoint(new Vector3(-180f, 0f, 10f));
         Commands.Run(string.Format(System.Globalization.CultureInfo.InvariantCulture, "drag TowerGun1(Clone) {0} {1}", to.x - from.x, to.y - from.y));
         Assert.True(Servers.RunUntil(() => UICamera.touchCount == 0), Servers.LogText);
         int saves = Saves();
-        Commands.Run("click ToggleIconNormal(Clone)");
+        Scenes.Run("click ToggleIconNormal(Clone)");
         Assert.True(Servers.RunUntil(() => Saves() > saves && UberNet.performingSaveCount == 0), Servers.LogText);
 
         Environment.SetEnvironmentVariable("GAME_DEFENCE_MISSION", "0");
@@ -325,7 +330,7 @@ public class DefenceJobTests
         {
             Assert.True(t < 60f, Servers.LogText);
             if (GameObject.Find("TicketDrop(Clone)") != null)
-                Commands.Run("click TicketDrop(Clone)");
+                Scenes.Run("click TicketDrop(Clone)");
             Engine.Frame(0.1f);
         }
         Assert.Equal(20, GameObject.Find("NPCDefenseData").GetComponent<NPCDefensePlayer>().EarnedDefenseTickets);
@@ -333,9 +338,9 @@ public class DefenceJobTests
         // (none were taken: the bar ends full).
         Assert.True(Servers.RunUntil(() => summary.VictorySubObj.activeSelf), Servers.LogText);
         summary.TicketsSlider.sliderValue = 0f;
-        Commands.Run("click PanelCombatSummary/VictorySubObj");
+        Scenes.Run("click PanelCombatSummary/VictorySubObj");
         Assert.True(Servers.RunUntil(() => summary.TicketsSlider.sliderValue >= 0.99f), Servers.LogText);
-        Commands.Run("click ButtonSummaryClose");
+        Scenes.Run("click ButtonSummaryClose");
         Assert.True(Servers.RunUntil(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.NORMAL && pm.getCurrencyComponent(0).Amount == 20), Servers.LogText);
         // The tower's repair ends in a save, which keeps the completed mission and drops the applied result.
         Attackable tower = GameObject.Find("TowerGun1(Clone)").GetComponent<Attackable>();
@@ -377,19 +382,19 @@ public class DefenceJobTests
         room.SendChat("watch this", new List<XMLElement> { replay, id });
 
         // The watcher's chat shows the line with its replay button; the button plays the defender's stored replay.
-        Commands.Run("click ButtonMaximize");
-        Commands.Run("click TabGlobal");
+        Scenes.Run("click ButtonMaximize");
+        Scenes.Run("click TabGlobal");
         ChatEntry entry = null;
         Assert.True(Servers.RunUntil(() => (entry = Array.Find(GameObject.Find("PanelChatWindow/Window").GetComponentsInChildren<ChatEntry>(), e => e.BodyLabel.text == "watch this")) != null), Servers.LogText);
         Assert.True(entry.ShareButton.activeSelf);
-        Assert.True(UICamera.Click(entry.ShareButton), Servers.LogText);
+        Assert.True(Scenes.Tap(entry.ShareButton), Servers.LogText);
         Assert.True(Servers.RunUntil(() => ReplayManager.instance.IsPlaying), Servers.LogText);
         Assert.Equal(attacker, ReplayManager.instance.ReplayAttackerName);
         xmpp.Disconnect();
         Assert.True(Servers.RunUntil(() =>
         {
             if (PlayerManager.CurrentGameMode == PlayerManager.EGameMode.REPLAY && GameObject.Find("Player").GetComponent<UIPanelReferences>().CombatSummary.activeSelf)
-                Commands.Run("click ButtonSummaryClose");
+                Scenes.Run("click ButtonSummaryClose");
             return PlayerManager.CurrentGameMode == PlayerManager.EGameMode.NORMAL && !PlayerManager.IsLoading;
         }, 60f), Servers.LogText);
     }
@@ -403,14 +408,13 @@ public class DefenceJobTests
         SavedDefenseData.DefenseData record = pm.GetComponent<SavedDefenseData>().DefenseList[0];
         Assert.True(Servers.RunUntil(() => record.replayKey != null && UberNet.performingSaveCount == 0), Servers.LogText);
         Assert.True(Servers.RunUntil(() => UberNet.newxmpp.MucManager.rooms.Count > 0 && UberNet.newxmpp.MucManager.rooms.TrueForAll(r => r.IsJoined), 60f), Servers.LogText);
-        Commands.Run("click PanelConfirmDialog/ButtonConfirm");
-        Assert.True(Servers.RunUntil(() => GameObject.Find(List) != null), Servers.LogText);
-        Commands.Run("click " + List + "/ButtonShare");
-        Commands.Run("click TabGlobal");
+        ConfirmOpensTheDefenceList();
+        Scenes.Run("click " + List + "/ButtonShare");
+        Scenes.Run("click TabGlobal");
         Commands.Run("type PanelChatWindow/Window/Input watch mine");
         ChatEntry entry = null;
         Assert.True(Servers.RunUntil(() => (entry = Array.Find(GameObject.Find("PanelChatWindow/Window").GetComponentsInChildren<ChatEntry>(), e => e.BodyLabel.text == "watch mine")) != null), Servers.LogText);
-        Assert.True(UICamera.Click(entry.ShareButton), Servers.LogText);
+        Assert.True(Scenes.Tap(entry.ShareButton), Servers.LogText);
         Assert.True(Servers.RunUntil(() => ReplayManager.instance.IsPlaying), Servers.LogText);
     }
 }

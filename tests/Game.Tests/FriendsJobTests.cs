@@ -98,7 +98,7 @@ public class FriendsJobTests : IDisposable
     static void Click(string path)
     {
         Assert.NotNull(GameObject.Find(path));
-        Commands.Run("click " + path);
+        Scenes.Run("click " + path);
     }
 
     static bool Done(System.Collections.IEnumerator routine)
@@ -175,7 +175,7 @@ public class FriendsJobTests : IDisposable
     {
         OutgoingGiftManager outgoing = GameObject.Find("GiftManager").GetComponent<OutgoingGiftManager>();
         Assert.True(Servers.RunUntil(() => outgoing.GiftNodeReady), Servers.LogText);
-        Assert.True(UICamera.Click(Slot(OpenCatalog(), "CardStructGun1").gameObject));
+        Assert.True(Scenes.Tap(Slot(OpenCatalog(), "CardStructGun1").gameObject));
         Click(Panels + "PanelCardCatalog/ButtonGift");
         Click(Panels + "GiveGiftPanel/List/Grid/GiftRecipient(Clone)/ButtonGift");
     }
@@ -205,7 +205,7 @@ public class FriendsJobTests : IDisposable
         gun.GiftPurchaseCost.DeltaAmount = 1000000;
         try
         {
-            Assert.True(UICamera.Click(Slot(OpenCatalog(), "CardStructGun1").gameObject));
+            Assert.True(Scenes.Tap(Slot(OpenCatalog(), "CardStructGun1").gameObject));
             Click(Panels + "PanelCardCatalog/ButtonGift");
         }
         finally { gun.GiftPurchaseCost.DeltaAmount = 10; }
@@ -291,8 +291,7 @@ public class FriendsJobTests : IDisposable
     // From the command center's trade button: the one gun owned offered (at most once) for a house, then Publish.
     static PanelTradePublish Publish()
     {
-        Click("CommandCenter(Clone)");
-        Click("PieTrade(Clone)");
+        Scenes.Pie("CommandCenter(Clone)", "PieTrade(Clone)");
         PanelTradePublish panel = GameObject.Find("Player").GetComponent<UIPanelReferences>().TradePublishPanel;
         Assert.True(Servers.RunUntil(() => panel.OfferButton.isEnabled), Servers.LogText);
         Scenes.PlayFromHand("CardStructGun1", panel.OfferList.gameObject);
@@ -344,7 +343,7 @@ public class FriendsJobTests : IDisposable
         int guns = CardInventory.instance.GetCardCount(Card("CardStructGun1"));
         PanelTradePublish panel = Publish();
         // Cancel (the same button, now on the published trade) takes once the trade is back from the node.
-        Assert.True(Servers.RunUntil(() => { Commands.Run("click " + Panels + "TradePublishPanel/ButtonSend"); return !panel.SendButton.isEnabled; }), Servers.LogText);
+        Assert.True(Servers.RunUntil(() => { Scenes.Run("click " + Panels + "TradePublishPanel/ButtonSend"); return !panel.SendButton.isEnabled; }), Servers.LogText);
         Assert.True(Servers.RunUntil(() => trades.NumOfferedTrades == 0), Servers.LogText);
         Assert.Equal(guns, CardInventory.instance.GetCardCount(Card("CardStructGun1")));
     }
@@ -359,8 +358,7 @@ public class FriendsJobTests : IDisposable
         Servers.Boot();
         TradePublishManager trades = GameObject.Find("TradeManager").GetComponent<TradePublishManager>();
         int guns = CardInventory.instance.GetCardCount(Card("CardStructGun1"));
-        Click("CommandCenter(Clone)");
-        Click("PieTrade(Clone)");
+        Scenes.Pie("CommandCenter(Clone)", "PieTrade(Clone)");
         PanelTradePublish panel = GameObject.Find("Player").GetComponent<UIPanelReferences>().TradePublishPanel;
         Assert.True(Servers.RunUntil(() => panel.SendButton.isEnabled), Servers.LogText);
         Assert.Equal("t9", trades.GetTrade(0).TradeId);

@@ -100,8 +100,8 @@ public class GameServerTests
         Run(new GameObject("Requester").AddComponent<Requester>(), UberNet.UpdateDisplayName(name, false));
         Assert.True(Servers.RunUntil(() => LeaderboardDivisionManager.GetDivision() != null), Servers.LogText);
 
-        Commands.Run("click ButtonBattle");
-        Commands.Run("click AttackUI/ButtonLeaderboard");
+        Scenes.Run("click ButtonBattle");
+        Scenes.Run("click AttackUI/ButtonLeaderboard");
         PanelLeaderboard board = GameObject.Find("Player").GetComponent<UIPanelReferences>().Leaderboard;
         LeaderboardElement row = null;
         Assert.True(Servers.RunUntil(() => (row = System.Array.Find(board.GetComponentsInChildren<LeaderboardElement>(), r => r.DisplayNameLabel.text == name)) != null), Servers.LogText);

@@ -74,11 +74,11 @@ public class QuestsJobTests
         Reboot(saves);
         Assert.Equal(QuestManager.QuestData.ECompletionState.COMPLETE, Quest("BuildTower").CompletionState);
 
-        Commands.Run("click " + Panels + "MiniQuestUI");
+        Scenes.Run("click " + Panels + "MiniQuestUI");
         Assert.True(Refs.QuestUI.activeSelf, Servers.LogText);
         Assert.DoesNotContain("QuestPercentComplete", Servers.LogText);
         Assert.True(Servers.RunUntil(() => GameObject.Find("QuestUI/List/QuestListEntry(Clone)/ButtonCollect") != null), Servers.LogText);
-        Commands.Run("click QuestUI/List/QuestListEntry(Clone)/ButtonCollect");
+        Scenes.Run("click QuestUI/List/QuestListEntry(Clone)/ButtonCollect");
 
         Assert.Equal(QuestManager.QuestData.ECompletionState.AWARDED, Quest("BuildTower").CompletionState);
         Assert.Equal(before + 100, Tickets());
@@ -95,7 +95,7 @@ public class QuestsJobTests
         Assert.True(Servers.RunUntil(() => ChallengeManager.instance.AllChallengeKeys.Count == 2), Servers.LogText);
         Assert.Equal("2", GameObject.Find("ButtonChallenges/Notification/Count").GetComponent<UILabel>().text);
 
-        Commands.Run("click " + Panels + "ButtonChallenges");
+        Scenes.Run("click " + Panels + "ButtonChallenges");
         GameObject panel = Refs.ChallengePanel.gameObject;
         Assert.True(Servers.RunUntil(() => panel.GetComponentsInChildren<ChallengeListEntry>().Length == 2), Servers.LogText);
         ChallengeListEntry first = System.Array.Find(panel.GetComponentsInChildren<ChallengeListEntry>(), e => e.nameLabel.text == "First Strike");
@@ -111,12 +111,12 @@ public class QuestsJobTests
     {
         NewPlayer("chalplay");
         Assert.True(Servers.RunUntil(() => ChallengeManager.instance.AllChallengeKeys.Count == 2), Servers.LogText);
-        Commands.Run("click " + Panels + "ButtonChallenges");
+        Scenes.Run("click " + Panels + "ButtonChallenges");
         GameObject panel = Refs.ChallengePanel.gameObject;
         Assert.True(Servers.RunUntil(() => panel.GetComponentsInChildren<ChallengeListEntry>().Length == 2), Servers.LogText);
         ChallengeListEntry quick = System.Array.Find(panel.GetComponentsInChildren<ChallengeListEntry>(), e => e.nameLabel.text == "Quick Win");
 
-        Assert.True(UICamera.Click(quick.transform.Find("ButtonAttempt").gameObject));
+        Assert.True(Scenes.Tap(quick.transform.Find("ButtonAttempt").gameObject));
         Assert.True(Servers.RunUntil(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.ATTACKING), Servers.LogText);
         Assert.Equal("Challenge_0002", ChallengeManager.CurrentChallengeKey);
         Assert.False(panel.activeSelf);
@@ -129,7 +129,7 @@ public class QuestsJobTests
         // Failing ends the battle; home again (from the summary), the attempt's stars are rated and rewarded.
         int tickets = Tickets();
         Assert.True(Servers.RunUntil(() => Refs.CombatSummary.activeSelf), Servers.LogText);
-        Commands.Run("click ButtonSummaryClose");
+        Scenes.Run("click ButtonSummaryClose");
         Assert.True(Servers.RunUntil(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.NORMAL && !ActiveChallengeManager.instance.IsActive, 40f), Servers.LogText);
         Assert.Equal(2, ChallengeManager.instance.GetChallengeData("Challenge_0002").SaveData.rating);
         Assert.Equal(tickets + 500, Tickets());
@@ -178,7 +178,7 @@ public class QuestsJobTests
         Assert.Equal(1, CardInventory.instance.GetCardCount(card));
         Assert.InRange((DailyTask().CompletesAtWhatTime - System.DateTime.UtcNow).TotalHours, 23.9, 24.1);
 
-        Commands.Run("click " + Panels + "PanelDailyReward/ButtonClose");
+        Scenes.Run("click " + Panels + "PanelDailyReward/ButtonClose");
         Assert.True(Servers.RunUntil(() => !ui.gameObject.activeSelf), Servers.LogText);
 
         // A day later (the task done) with the card used up, the next load gives the card.
@@ -220,15 +220,15 @@ public class QuestsJobTests
         Reboot();
         Assert.True(Servers.RunUntil(() => LeaderboardDivisionManager.GetRankIndex() >= 0), Servers.LogText);
 
-        Commands.Run("click ButtonBattle");
-        Commands.Run("click AttackUI/ButtonLeaderboard");
+        Scenes.Run("click ButtonBattle");
+        Scenes.Run("click AttackUI/ButtonLeaderboard");
         Assert.True(Servers.RunUntil(() => Row(me) != null), Servers.LogText);
         Assert.Equal(MedalManager.CurrentPlayerMedals.ToString(), Row(me).ValueLabel.text);
 
-        Commands.Run("click Leaderboard/Tabs/TabMYCLAN");
+        Scenes.Run("click Leaderboard/Tabs/TabMYCLAN");
         Assert.True(Servers.RunUntil(() => Row(me) != null && Row(me).RankLabel[0].text == "1"), Servers.LogText);
 
-        Commands.Run("click Leaderboard/Tabs/TabGLOBALCLANS");
+        Scenes.Run("click Leaderboard/Tabs/TabGLOBALCLANS");
         Assert.True(Servers.RunUntil(() => Row(clanName) != null), Servers.LogText);
         Assert.Equal(MedalManager.CurrentPlayerMedals.ToString(), Row(clanName).ValueLabel.text);
     }
@@ -244,7 +244,7 @@ public class QuestsJobTests
         Assert.True(rank >= 0);
         Assert.Equal(LeaderboardDivisionManager.GetDivisionString(rank), league.LeagueLoc.GetComponentInChildren<LeagueIcon>().LeagueNumberLabel.text);
         Assert.Equal(MedalManager.CurrentPlayerMedals.ToString(), league.MedalLabel.text);
-        Commands.Run("click LeaguePanel/ButtonClose");
+        Scenes.Run("click LeaguePanel/ButtonClose");
         Assert.True(Servers.RunUntil(() => !league.gameObject.activeSelf), Servers.LogText);
 
         // The division goes with the next save: the same division on the next load opens nothing.

@@ -91,7 +91,6 @@ public static class Scenes
         Assert.True(go != null, Servers.LogText);
         Vector2 by = target == null ? new Vector2(0f, 300f) : OnScreen(target) - OnScreen(go);
         Run(string.Format(System.Globalization.CultureInfo.InvariantCulture, "drag {0} {1} {2}", path, by.x, by.y));
-        Assert.True(Servers.RunUntil(() => UICamera.touchCount == 0, 2f), Servers.LogText);
         Engine.Frame(0.05f);
         return go;
     }
@@ -104,10 +103,29 @@ public static class Scenes
         Run("click BuildingContainer/TicketGenerator1(Clone)");
     }
 
-    // A command of the start's, given as the start gives it: in a frame, after the frame's Starts.
+    // A command of the start's, given as the start gives it: in a frame, after the frame's Starts; then the frames until
+    // the finger is up (a tap lifts on the next frame), as the start waits before the next command.
     public static void Run(string command)
     {
         Engine.Frame(0.05f, () => Commands.Run(command));
+        Assert.True(Servers.RunUntil(() => UICamera.touchCount == 0, 5f), command + "\n" + Servers.LogText);
+    }
+
+    // A building's tap, then one of its pie's buttons, given together as the start takes them: the button is pressed as soon
+    // as the building's tap lifts and opens the pie (on the frame after, the pie's follower hides it until it places it).
+    public static void Pie(string building, string button)
+    {
+        Engine.Frame(0.05f, () => Commands.Run("click " + building));
+        Run("click " + button);
+    }
+
+    // A tap on the object, as the start's click gives it.
+    public static bool Tap(GameObject go)
+    {
+        bool tapped = false;
+        Engine.Frame(0.05f, () => tapped = UICamera.Click(go));
+        Assert.True(Servers.RunUntil(() => UICamera.touchCount == 0, 5f), Servers.LogText);
+        return tapped;
     }
 
     // Where the camera that takes the object's touches shows it.

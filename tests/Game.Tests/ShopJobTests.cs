@@ -26,7 +26,7 @@ public class ShopJobTests
 
     static void Run(string command, System.Func<bool> done)
     {
-        Commands.Run(command);
+        Scenes.Run(command);
         Assert.True(Servers.RunUntil(done), Servers.LogText);
     }
 
@@ -37,15 +37,15 @@ public class ShopJobTests
     {
         PlayerManager pm = Boot("caps");
         int caps = Caps(pm);
-        Commands.Run("click ButtonBuyCaps");
+        Scenes.Run("click ButtonBuyCaps");
         UILabel name = GameObject.Find("ButtonCAPS01/Label").GetComponent<UILabel>();
         Assert.True(Servers.RunUntil(() => name.text == "caps01"), Servers.LogText);
-        Commands.Run("click ButtonCAPS01");
+        Scenes.Run("click ButtonCAPS01");
         Assert.True(Servers.RunUntil(() => Servers.LogText.Contains("Purchase failed: unpaid")), Servers.LogText);
         // The store closes by its button and by the back key; the XP bar moves aside while it is open.
         GameObject store = pm.GetComponent<UIPanelReferences>().PanelBuyCredits;
         Run("click PanelBuyCredits/ButtonClose", () => !store.activeSelf && !PanelBlockingDialog.IsOpen());
-        Commands.Run("click ButtonBuyCaps");
+        Scenes.Run("click ButtonBuyCaps");
         Commands.Run("key Escape");
         Assert.True(Servers.RunUntil(() => !store.activeSelf), Servers.LogText);
         Assert.DoesNotContain("has no receiver! (ExpUI)", Servers.LogText);
@@ -67,7 +67,7 @@ public class ShopJobTests
     public void RedeemedCouponGrantsItsItem()
     {
         Boot("coupon");
-        Commands.Run("click ButtonOptions");
+        Scenes.Run("click ButtonOptions");
         Commands.Run("type InputCode WELCOME");
         Assert.True(Servers.RunUntil(() => ExperienceManager.CurrentMultiplier > 1f), Servers.LogText);
         Assert.Equal(1.5f, ExperienceManager.CurrentMultiplier);
@@ -79,7 +79,7 @@ public class ShopJobTests
     {
         PlayerManager pm = Boot("boost");
         int caps = Caps(pm);
-        Commands.Run("click ButtonXPBoost");
+        Scenes.Run("click ButtonXPBoost");
         Assert.Equal(caps - 50, Caps(pm));
         Assert.Equal(2f, ExperienceManager.CurrentMultiplier);
     }
@@ -91,15 +91,15 @@ public class ShopJobTests
     {
         Boot("volume");
         AudioSource music = GameObject.Find("AudioManager/Music0").GetComponent<AudioSource>();
-        Commands.Run("click ButtonOptions");
+        Scenes.Run("click ButtonOptions");
         Commands.Run("slide VolumeMUSIC 0.25");
         Assert.Equal(0.25f, music.volume);
         Assert.DoesNotContain("VolumesChanged has no receiver", Servers.LogText);
-        Commands.Run("click OptionsPanel/ButtonClose");
+        Scenes.Run("click OptionsPanel/ButtonClose");
         Assert.True(Servers.RunUntil(() => GameObject.Find("OptionsPanel") == null), Servers.LogText);
         Assert.Equal(0.25f, PlayerPrefs.GetFloat("volume_MUSIC", 1f));
 
-        Commands.Run("click ButtonOptions");
+        Scenes.Run("click ButtonOptions");
         Run("click OptionsPanel/ButtonCredits", () => GameObject.Find("Credits/CardList").GetComponentInChildren<CardPackCard>() != null);
         Commands.Run("key Escape");
         Engine.Frame(0.05f);
@@ -116,7 +116,7 @@ public class ShopJobTests
     {
         PlayerManager pm = Boot("avatar");
         AvatarManager avatars = pm.GetComponent<AvatarManager>();
-        Commands.Run("click ButtonBattle");
+        Scenes.Run("click ButtonBattle");
         Run("click AttackUI/UnlockAvatarButton", () => PanelConfirmDialog.IsOpen());
         Run("click PanelConfirmDialog/ButtonConfirm", () => avatars.IsUnlocked("NPCBase0_image"));
         Assert.Equal(1000 - 200, Caps(pm));
@@ -134,7 +134,7 @@ public class ShopJobTests
     {
         PlayerManager pm = Boot("avatar2");
         AvatarManager avatars = pm.GetComponent<AvatarManager>();
-        Commands.Run("click ButtonBattle");
+        Scenes.Run("click ButtonBattle");
         Run("click AttackUI/UnlockAvatarButton", () => PanelConfirmDialog.IsOpen());
         Run("click PanelConfirmDialog/ButtonCancel", () => !PanelConfirmDialog.IsOpen());
         pm.BroadcastMessage("SpendCurrency", new ModifyCurrencyParam(GameCurrencyComponent.CurrencyTypes.CREDITS, 900, "Test"));
@@ -150,12 +150,10 @@ public class ShopJobTests
     {
         PlayerManager pm = Boot("levelup");
         int cards = CardsHeld();
-        Commands.Run("click CommandCenter(Clone)");
-        Run("click PieUpgrade(Clone)", () => GameObject.Find("PanelTaskException") != null);
-        Commands.Run("click PanelTaskException/ButtonFinish");
-        Commands.Run("click CommandCenter(Clone)");
-        Run("click PieFinishNow(Clone)", () => GameObject.Find("PanelTaskException") != null);
-        Commands.Run("click PanelTaskException/ButtonFinish");
+        Scenes.Pie("CommandCenter(Clone)", "PieUpgrade(Clone)");
+        Scenes.Run("click PanelTaskException/ButtonFinish");
+        Scenes.Pie("CommandCenter(Clone)", "PieFinishNow(Clone)");
+        Scenes.Run("click PanelTaskException/ButtonFinish");
         Assert.Equal(1, ExperienceManager.Level);
         GameObject dialog = pm.GetComponent<UIPanelReferences>().ExpUI.GetComponent<ExperienceUI>().LevelUpOverlayUI;
         Assert.True(Servers.RunUntil(() => dialog.activeSelf), Servers.LogText);
@@ -182,7 +180,7 @@ public class ShopJobTests
         }
         Assert.True(GameObject.Find("Tutorial").GetComponent<TutorialManager>().IsOnRails());
         Assert.NotNull(GameObject.Find("TutorialUI/TWelcome"));
-        Commands.Run("click TWelcome/ButtonContinue");
+        Scenes.Run("click TWelcome/ButtonContinue");
         Assert.Null(GameObject.Find("TWelcome"));
         Assert.NotNull(GameObject.Find("TutorialUI/TStep1"));
         Assert.True(GameObject.Find("Tutorial").GetComponent<TutorialManager>().IsOnRails());
@@ -190,7 +188,7 @@ public class ShopJobTests
         Run("click ButtonOptions", () => GameObject.Find("ButtonStartOver") != null);
         Run("click ButtonStartOver", () => PanelConfirmDialog.IsOpen());
         Run("click PanelConfirmDialog/ButtonConfirm", () => GameObject.Find("TutorialUI/TWelcome") != null && !PanelBlockingDialog.IsOpen());
-        Commands.Run("click TWelcome/ButtonContinue");
+        Scenes.Run("click TWelcome/ButtonContinue");
         Assert.Null(GameObject.Find("TWelcome"));
         Assert.NotNull(GameObject.Find("TutorialUI/TStep1"));
     }
@@ -205,7 +203,7 @@ public class ShopJobTests
             PlayerManager pm = Boot("tutorialend");
             TutorialManager tutorial = GameObject.Find("Tutorial").GetComponent<TutorialManager>();
             foreach (TutorialManager.TutorialStep step in tutorial.Steps)
-                Commands.Run("click " + step.StepName + "/ButtonContinue");
+                Scenes.Run("click " + step.StepName + "/ButtonContinue");
             Assert.False(tutorial.IsOnRails());
             Assert.Null(GameObject.Find("TStep26"));
             pm.Save();
@@ -262,9 +260,9 @@ public class ShopJobTests
         System.Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:" + port);
         Servers.NewProcess();
         Servers.Boot();
-        Commands.Run("click ButtonOptions");
+        Scenes.Run("click ButtonOptions");
         Engine.Frame(0.05f);
-        Commands.Run("click OptionsPanel/ButtonSupport");
+        Scenes.Run("click OptionsPanel/ButtonSupport");
         Assert.DoesNotContain("Helpshift", Servers.LogText);
         Assert.True(Servers.RunUntil(() => System.IO.File.Exists(data) && System.IO.File.ReadAllText(data).Contains("\"Context\":\"UI.Options.Open\"")), Servers.LogText);
     }

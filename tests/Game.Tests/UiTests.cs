@@ -15,7 +15,11 @@ public class UiTests
         Assert.True(Servers.RunUntil(() => dialog.TitleLabel.text == "QuitGameTitle"), Servers.LogText);
         Assert.Equal("QuitGameDecline", dialog.CancelLabel.text);
 
-        Assert.True(UICamera.Click(dialog.CancelButton));
+        // The tap goes through NGUI's UICamera, on its camera.
+        GameObject camera = new GameObject("Camera");
+        camera.AddComponent<Camera>();
+        camera.AddComponent<UICamera>();
+        Assert.True(Scenes.Tap(dialog.CancelButton));
 
         // The dialog shrinks (TweenScale), then hides after its 0.25 s wait.
         Assert.True(Servers.RunUntil(() => !dialog.gameObject.activeSelf), Servers.LogText);
