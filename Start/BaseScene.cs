@@ -255,7 +255,6 @@ public static partial class BaseScene
         return quest;
     }
 
-    // Silent cues (no clips): one child per slot.
     // Looping cues under the AudioManager (its volume broadcast reaches them), each with a blank clip.
     static AudioCue[] Cues(GameObject parent, string name, int count, AudioManager.AudioCueCategories category)
     {

@@ -27,7 +27,7 @@ public static class Program
         {
             double now = clock.Elapsed.TotalSeconds;
             // The commands are the frame's input, after its Starts. A finger does one thing at a time: the next
-            // command waits until a drag has let go.
+            // command waits until it is up (a tap lifts in the next frame, a drag at its end).
             Engine.Frame((float)(now - last), () =>
             {
                 string command;

@@ -167,6 +167,25 @@ public class ClansJobTests : IDisposable
         return row;
     }
 
+    // A row of a list the game builds again on each change (a join, a kick), once the list has stood still for half a second:
+    // a tap lasts a frame, and a row built again under the finger takes no click.
+    static GameObject SteadyRow(string list, string text)
+    {
+        GameObject row = Row(list, text), now;
+        var still = System.Diagnostics.Stopwatch.StartNew();
+        while (still.Elapsed.TotalSeconds < 0.5)
+        {
+            Engine.Frame(0.05f);
+            System.Threading.Thread.Sleep(5);
+            if ((now = Row(list, text)) != row)
+            {
+                row = now;
+                still.Restart();
+            }
+        }
+        return row;
+    }
+
     static void Click(GameObject row, string button)
     {
         Assert.True(Scenes.Tap(button == "" ? row : row.transform.Find(button).gameObject), Servers.LogText);
@@ -286,10 +305,10 @@ public class ClansJobTests : IDisposable
         Join(b, id);
         Join(c, id);
 
-        Click(Row("GroupClanMembers/Scroll/Grid", b.Name), "ButtonKick");
+        Click(SteadyRow("GroupClanMembers/Scroll/Grid", b.Name), "ButtonKick");
         Assert.True(Servers.RunUntil(() => State(b, id) == null && c.Seen.Contains("KICK:" + b.Id + "," + b.Name)), Servers.LogText);
         Scenes.Run("click ButtonToggleBan");
-        Click(Row("GroupClanMembers/Scroll/Grid", c.Name), "ButtonKick");
+        Click(SteadyRow("GroupClanMembers/Scroll/Grid", c.Name), "ButtonKick");
         Assert.True(Servers.RunUntil(() => State(c, id) == "Banned"), Servers.LogText);
 
         Scenes.Run("click ButtonAdmin");
