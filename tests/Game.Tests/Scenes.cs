@@ -108,7 +108,7 @@ public static class Scenes
     public static void Run(string command)
     {
         Engine.Frame(0.05f, () => Commands.Run(command));
-        Assert.True(Servers.RunUntil(() => UICamera.touchCount == 0, 5f), command + "\n" + Servers.LogText);
+        Lifted(command);
     }
 
     // A building's tap, then one of its pie's buttons, given together as the start takes them: the button is pressed as soon
@@ -116,7 +116,10 @@ public static class Scenes
     public static void Pie(string building, string button)
     {
         Engine.Frame(0.05f, () => Commands.Run("click " + building));
-        Run("click " + button);
+        bool pressed = false;
+        Engine.Frame(0.05f, () => { Commands.Run("click " + button); pressed = UICamera.touchCount > 0; });
+        Assert.True(pressed, button + "\n" + Servers.LogText);
+        Lifted(button);
     }
 
     // A tap on the object, as the start's click gives it.
@@ -124,8 +127,14 @@ public static class Scenes
     {
         bool tapped = false;
         Engine.Frame(0.05f, () => tapped = UICamera.Click(go));
-        Assert.True(Servers.RunUntil(() => UICamera.touchCount == 0, 5f), Servers.LogText);
+        Lifted(go.name);
         return tapped;
+    }
+
+    // The frames until the finger is up.
+    static void Lifted(string what)
+    {
+        Assert.True(Servers.RunUntil(() => UICamera.touchCount == 0, 5f), what + "\n" + Servers.LogText);
     }
 
     // Where the camera that takes the object's touches shows it.

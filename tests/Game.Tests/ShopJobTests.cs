@@ -151,8 +151,10 @@ public class ShopJobTests
         PlayerManager pm = Boot("levelup");
         int cards = CardsHeld();
         Scenes.Pie("CommandCenter(Clone)", "PieUpgrade(Clone)");
+        Assert.True(Servers.RunUntil(() => GameObject.Find("PanelTaskException") != null), Servers.LogText);
         Scenes.Run("click PanelTaskException/ButtonFinish");
         Scenes.Pie("CommandCenter(Clone)", "PieFinishNow(Clone)");
+        Assert.True(Servers.RunUntil(() => GameObject.Find("PanelTaskException") != null), Servers.LogText);
         Scenes.Run("click PanelTaskException/ButtonFinish");
         Assert.Equal(1, ExperienceManager.Level);
         GameObject dialog = pm.GetComponent<UIPanelReferences>().ExpUI.GetComponent<ExperienceUI>().LevelUpOverlayUI;
