@@ -123,6 +123,9 @@ public class AudioCueLooping : AudioCue
 	void VolumesChanged()
 	{
 		if (bIsPlaying)
+		{
+			StopCoroutine("FadeLoopIn");
 			Source.volume = defaultVolume * AudioManager.GetCueVolume(this);
+		}
 	}
 }

@@ -95,6 +95,10 @@ public class ShopJobTests
         Commands.Run("slide VolumeMUSIC 0.25");
         Assert.Equal(0.25f, music.volume);
         Assert.DoesNotContain("VolumesChanged has no receiver", Servers.LogText);
+        // A second on, the music's fade-in has not pulled the volume back.
+        for (int i = 0; i < 20; i++)
+            Engine.Frame(0.05f);
+        Assert.Equal(0.25f, music.volume);
         Scenes.Run("click OptionsPanel/ButtonClose");
         Assert.True(Servers.RunUntil(() => GameObject.Find("OptionsPanel") == null), Servers.LogText);
         Assert.Equal(0.25f, PlayerPrefs.GetFloat("volume_MUSIC", 1f));
