@@ -343,13 +343,7 @@ public class DefenceJobTests
         Scenes.Run("click ButtonSummaryClose");
         // Frames in real time, as the start runs them: the result's damage is due (on the clock) before the home load,
         // which starts the repair.
-        for (float t = 0f; PlayerManager.CurrentGameMode != PlayerManager.EGameMode.NORMAL; t += 0.05f)
-        {
-            Assert.True(t < 20f, Servers.LogText);
-            Engine.Frame(0.05f);
-            System.Threading.Thread.Sleep(50);
-        }
-        Assert.True(Servers.RunUntil(() => pm.getCurrencyComponent(0).Amount == 20), Servers.LogText);
+        Assert.True(Servers.RunUntil(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.NORMAL && pm.getCurrencyComponent(0).Amount == 20, 20f, 50), Servers.LogText);
         // The tower's repair ends in a save, which keeps the completed mission and drops the applied result.
         Attackable tower = GameObject.Find("TowerGun1(Clone)").GetComponent<Attackable>();
         saves = Saves();

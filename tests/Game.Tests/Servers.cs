@@ -92,8 +92,9 @@ public static class Servers
         typeof(CardSpawnBuilding).GetProperty("bBuildingPending").SetValue(null, false);
     }
 
-    // Runs frames until the condition holds (or the time is out), as the start's loop would.
-    public static bool RunUntil(Func<bool> done, float seconds = 20f)
+    // Runs frames until the condition holds (or the time is out), as the start's loop would. A pause of 50 ms or more
+    // after each 0.05 s frame keeps game time from running ahead of the clock.
+    public static bool RunUntil(Func<bool> done, float seconds = 20f, int pauseMs = 5)
     {
         var clock = System.Diagnostics.Stopwatch.StartNew();
         while (!done())
@@ -101,7 +102,7 @@ public static class Servers
             if (clock.Elapsed.TotalSeconds > seconds)
                 return false;
             Engine.Frame(0.05f);
-            Thread.Sleep(5);
+            Thread.Sleep(pauseMs);
         }
         return true;
     }
