@@ -423,7 +423,7 @@ public class ArmyManager : MonoBehaviour, ISerializable
 		// coroutine can react.
 		if (!loadChalSucceed.val)
 		{
-			PanelConfirmDialog.OpenLocalized("DialogChallengeLoadFail", null);
+			StartCoroutine(PanelConfirmDialog.OpenLocalized("DialogChallengeLoadFail", null));
 			UberNet.PutEventExternal("AttackError.DownloadChallengeFail", string.Empty);
 			if (success != null)
 				success.val = false;
