@@ -110,11 +110,16 @@ public class AudioCueLooping : AudioCue
 	{
 
 		float targetVolume = defaultVolume * AudioManager.GetCueVolume(this);
-		while (Source.volume < defaultVolume)
+		float lastVolume = -1.0f;
+		while (Source.volume < targetVolume && Source.volume != lastVolume)
 		{
+			lastVolume = Source.volume;
 			Source.volume = Mathf.Lerp(Source.volume, targetVolume, Time.deltaTime*LoopFadeEaseMult);
 			yield return 0;
+			targetVolume = defaultVolume * AudioManager.GetCueVolume(this);
 		}
+		if (Source.volume < targetVolume)
+			Source.volume = targetVolume;
 	}
 
 	/// <summary>
