@@ -100,7 +100,7 @@ public class AudioManager : MonoBehaviour {
 		List<float> catTimes = instance.CueTimes[cat];
 		if (catTimes.Count >= maxCues)
 		{
-			float now = Time.timeSinceLevelLoad;
+			float now = Time.time;
 
 			// CueTimes stays sorted by end time, so expired entries are all at the front. Pruning
 			// only happens once the cap is reached.
@@ -140,7 +140,7 @@ public class AudioManager : MonoBehaviour {
 
 		List<float> catTimes = instance.CueTimes[cat];
 
-		float endTime =  Time.timeSinceLevelLoad + duration;
+		float endTime =  Time.time + duration;
 		int newEntry = (catTimes.Count - 1);
 		while (newEntry >= 0 && catTimes[newEntry] >= endTime) --newEntry; ;
 		catTimes.Insert(newEntry + 1, endTime);
