@@ -38,8 +38,13 @@ public class BoosterPackSelector : MonoBehaviour
     originalPos = transform.localPosition;
     WholePack.enabled = true;
     TornPack.enabled = false;
-    // Subscribed in Awake with no matching unsubscribe in the shown code.
+    // Subscribed in Awake and unsubscribed in OnDestroy.
     UberNet.OnProductPriceChange += HandleUberNetOnProductPriceChange;
+  }
+
+  private void OnDestroy()
+  {
+    UberNet.OnProductPriceChange -= HandleUberNetOnProductPriceChange;
   }
 
   private void OnEnable()
