@@ -51,7 +51,7 @@ public class BuildCards : MonoBehaviour
 	{
 		// Waits one frame after the booster UI opens before closing the inventory.
 		yield return 0;
-		var player = GetComponent<UIPanelReferences>();
+		var player = GameObject.Find("Player").GetComponent<UIPanelReferences>();
 		player.PanelCardInventoryUI.SendMessage("OnClose");
 	}
 }
