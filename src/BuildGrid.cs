@@ -382,10 +382,10 @@ public partial class BuildGrid : MonoBehaviour, ICardTarget
 		int CellZMax;
 		if (GetBlockerPosition(g, buildingBounds, -0.1f, out CellXMin, out CellXMax, out CellZMin, out CellZMax))
 		{
-			// The Max values are exclusive here, while AddBlocker treats them as inclusive.
-			for (int i = CellXMin; i < CellXMax; i++)
+			// The Max values are inclusive here, as in AddBlocker.
+			for (int i = CellXMin; i <= CellXMax; i++)
 			{
-				for (int j = CellZMin; j < CellZMax; j++)
+				for (int j = CellZMin; j <= CellZMax; j++)
 				{
 					if (GridData[i, j] != null && GridData[i, j].GetComponent<BuildingInfo>() != null)
 					{
