@@ -60,7 +60,10 @@ public class BuildGridBlocker : MonoBehaviour, ISerializable
 	public void RehupBlockers()
 	{
 		if (enabled)
+		{
+			OnDisable();
 			OnEnable();
+		}
 	}
 
 	private void OnDisable()
