@@ -287,6 +287,9 @@ public class BuildGridPath : BuildGrid
 		// depth of search
 		for (; maxDepth > 0; --maxDepth)
 		{
+			// stop once the destination is reached along the primary direction
+			if (Vector2.Dot(new Vector2(endX - (width / 2), endY - (width / 2)) - pos1, inc1) <= 0)
+				break;
 			// check unit width front of start in the primary direction
 			if (CanMoveTo(pos1 + inc1 * width, width, out blocker))
 			{
