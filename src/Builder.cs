@@ -334,8 +334,9 @@ public class Builder : MonoBehaviour
 			if(Loiter != null && !Loiter.IsLoitering())
 			{
 				GameObject IdleLocations = GameObject.Find("BuilderIdleLocations");
-				// Assumes BuilderIdleLocations exists and has a parent.
-				BroadcastMessage("StartLoiterAI", IdleLocations.transform.parent.transform);
+				// Falls back to the builder itself when BuilderIdleLocations or its parent is missing.
+				Transform LoiterCenter = (IdleLocations != null && IdleLocations.transform.parent != null) ? IdleLocations.transform.parent : transform;
+				BroadcastMessage("StartLoiterAI", LoiterCenter);
 			}
 		}
 	}
