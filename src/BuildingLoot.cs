@@ -131,7 +131,7 @@ public class BuildingLoot : MonoBehaviour, ISerializable
 			}
 		}
 		// Runs after the save-side assignment, so a saved index is never -1.
-		ok = ctx.SerializeValue( "I", ref buildingIndex, true );
+		ok &= ctx.SerializeValue( "I", ref buildingIndex, true );
 		return ok;
 	}
 
