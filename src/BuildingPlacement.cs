@@ -81,6 +81,7 @@ public class BuildingPlacement : MonoBehaviour, ISerializable, ITaskExceptionHan
 	private int GridZ;
 	private int SavedGridX;
 	private int SavedGridZ;
+	private BuildGrid SavedGrid;
 	private bool bExceptionPending = false;
 	private bool bMoveMode = false;
 	public string SerializedName {
@@ -450,6 +451,9 @@ public class BuildingPlacement : MonoBehaviour, ISerializable, ITaskExceptionHan
 				bInfo.SaveRotation = BuildingInfo.UndefinedRotation;
 			}
 			gameObject.transform.position = bInfo.SavePosition;
+			if (SavedGrid != null) {
+				CurrentGrid = SavedGrid;
+			}
 			
 			CurrentGrid.PlaceOnGrid (gameObject, GridX, GridZ, RotatedWidth, RotatedHeight);
 		}
@@ -466,6 +470,7 @@ public class BuildingPlacement : MonoBehaviour, ISerializable, ITaskExceptionHan
 			bInfo.SaveRotation = transform.rotation;
 			SavedGridX = GridX;
 			SavedGridZ = GridZ;
+			SavedGrid = CurrentGrid;
 		}
 	}
 
@@ -499,10 +504,9 @@ public class BuildingPlacement : MonoBehaviour, ISerializable, ITaskExceptionHan
 			if (grid.collider.Raycast (touchRay, out hit, 500.0f)) {
 				if (hit.collider != null) {
 					if (restrictToValidGrids) {
-						// PlaceableGridsInternal is read directly, not through PlaceableGrids. It
-						// is filled only after PlaceableGrids has been read once, which happens in
-						// UpdateValidLoc and FindInitialPosition.
-						if (!PlaceableGridsInternal.Contains(grid)) {
+						// PlaceableGrids is read here, so the list is filled on first use even
+						// if UpdateValidLoc and FindInitialPosition have not run yet.
+						if (!PlaceableGrids.Contains(grid)) {
 							bInValidLocation = false;
 							UpdatePlacementMesh();
 							return;
@@ -520,7 +524,7 @@ public class BuildingPlacement : MonoBehaviour, ISerializable, ITaskExceptionHan
 					UpdateValidLoc();
 
 					//ugly, but quick
-					if (!restrictToValidGrids && PlaceableGridsInternal.Contains(grid)) {
+					if (!restrictToValidGrids && PlaceableGrids.Contains(grid)) {
 						return;
 					}
 					
