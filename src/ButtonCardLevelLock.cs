@@ -16,6 +16,10 @@ public class ButtonCardLevelLock : MonoBehaviour
         // not at Start.
         ExperienceManager.OnLevelChange += LevelChanged;
     }
+    void OnDestroy()
+    {
+        ExperienceManager.OnLevelChange -= LevelChanged;
+    }
     void OpenBuyBoosters()
     {
         UpdateLocks();
