@@ -163,7 +163,6 @@ public class ButtonSuperUnitShortcut : MonoBehaviour
             amount = (Time.timeSinceLevelLoad - startTime) / time;
             obj.transform.position = startPos + ((dest - startPos) * amount);
             yield return 0;
-            time -= Time.deltaTime;
         }
     }
 
