@@ -320,6 +320,7 @@ public abstract class CardBaseUsage : MonoBehaviour {
                     UseCard(obj);
                     obj.SendMessage("ClearCardTarget", this);
                 }
+                TargetDict.Clear();
                 return;
             }
 
