@@ -67,9 +67,13 @@ public class CardModifyAllUnits : CardBaseUsage
         // sort the list
         List<UnitSortData> sortedUnits = new List<UnitSortData>();
         List<GameObject> deployedUnits = GameObject.Find("AttackingPlayer").GetComponent<AttackingArmyManager>().ActiveDeployedUnits;
-        // Every deployed unit is queued here; health and mod checks are not applied to this list.
+        // Only living deployed units that do not already hold this mod are queued here.
         foreach (GameObject unit in deployedUnits)
         {
+            if (!IsValidUnit(unit))
+            {
+                continue;
+            }
             sortedUnits.Add(new UnitSortData(unit, (unit.transform.position - transform.position).magnitude));
         }
         // Closest first, so the loop below can stop at the first unit that is not due yet.
