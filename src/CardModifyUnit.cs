@@ -6,7 +6,7 @@ public class CardModifyUnit : CardBaseUsage
     {
         // The hit object is expected to be a child of the unit, so effects and completion use the
         // parent.
-        return obj.transform.parent.GetComponent<UnitAttackable>() != null;
+        return obj.transform.parent != null && obj.transform.parent.GetComponent<UnitAttackable>() != null;
     }
 
     protected override void UseCard(GameObject obj)
