@@ -237,8 +237,8 @@ public class CardUIPartsReference : MonoBehaviour
 	{
 		// Position is reset before any override, so a later non-override call returns the marker
 		// to its local origin.
-		CardValidPlacement.transform.localPosition = Vector3.zero;
-		if( valid && overrideLoc )
+		if( CardValidPlacement != null ) CardValidPlacement.transform.localPosition = Vector3.zero;
+		if( valid && overrideLoc && CardValidPlacement != null )
 		{
 			CardValidPlacement.transform.position = loc;
 		}
