@@ -130,10 +130,9 @@ public partial class ChallengeManager : MonoBehaviour, ISerializable {
                             // this block invalidates old challenges from the server, since this key should be updated to have the current expire time
                             Challenges.Remove( key );
                             // Removing from ChallengeSaveData here shrinks the list the outer loop
-                            // indexes. currentIndex was computed before the removal, so entries
-                            // after a removed key shift down and may be passed over in the next
-                            // pass.
-                            ChallengeSaveData.RemoveAll( ( ChallengeSavedData c ) => c.key == key );
+                            // indexes. currentIndex is moved back by the number of removed entries,
+                            // so the next pass resumes at the first unscanned entry.
+                            currentIndex -= ChallengeSaveData.RemoveAll( ( ChallengeSavedData c ) => c.key == key );
                         }
                     }
                 }
