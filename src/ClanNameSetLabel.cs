@@ -39,7 +39,7 @@ public class ClanNameSetLabel : MonoBehaviour
 	}
 		
 	void OnDestroy() {
-		if (PlayerManager.CurrentGameMode != PlayerManager.EGameMode.NORMAL && clanManager != null) {
+		if (clanManager != null) {
 			clanManager.OnLocalPlayerKicked -= ClearText;
 			clanManager.OnJoined -= SetMyClanText;
 			clanManager.OnDisband -= ClearText;
