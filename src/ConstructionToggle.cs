@@ -73,6 +73,8 @@ public class ConstructionToggle : MonoBehaviour
 		{
 			ToggleEditMode();
 		}
+		if(goIcon == null)
+			SetIcon(!bIsEditMode);
 
 		GameObject.Find("Player").BroadcastMessage("OnPathEditMode", bIsEditMode);
 	}
