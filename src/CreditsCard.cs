@@ -22,8 +22,9 @@ public class CreditsCard : CardPackCard
 		}
 		else
 		{
-			// This branch also runs when portraitTexture is null, so the field must be assigned.
-			portraitTexture.gameObject.SetActive( false );
+			// This branch also runs when portraitTexture is null, so the field is checked first.
+			if( portraitTexture != null )
+				portraitTexture.gameObject.SetActive( false );
 			CardImage.gameObject.SetActive( true );
 		}
 	}
