@@ -324,7 +324,7 @@ public class CurrencyGenerator : MonoBehaviour, ISerializable, ITaskable
 		float RetrieveFXTime;
 		// Small amounts play for amount / emission rate seconds. Larger ones play 1 to 2.9 s by
 		// thirds of capacity, so 60% gives 1 s and 90% gives 2 s.
-		if(Amount < PSRetrieve.emissionRate)
+		if(PSRetrieve != null && Amount < PSRetrieve.emissionRate)
 			RetrieveFXTime = (float)Amount / PSRetrieve.emissionRate;
 		else
 		{
@@ -417,7 +417,7 @@ public class CurrencyGenerator : MonoBehaviour, ISerializable, ITaskable
 			return false;
 		
 		//Not enough to warrant retrieval action.
-		if(GetResourceDelta() + FinalAmountStored < ShowIconMult * MaximumCapacity)
+		if(FinalAmountStored < ShowIconMult * MaximumCapacity)
 			return false;
 		
 		return true;
@@ -825,7 +825,7 @@ public class CurrencyGenerator : MonoBehaviour, ISerializable, ITaskable
 			return;
 		
 		//This only shows harvest button if not placing or upgrading the building.
-		if(bPlaceMode == false && PlayerManager.CurrentGameMode == PlayerManager.EGameMode.NORMAL && UpgradeComponent.IsUpgrading() == false)
+		if(bPlaceMode == false && PlayerManager.CurrentGameMode == PlayerManager.EGameMode.NORMAL && (UpgradeComponent == null || UpgradeComponent.IsUpgrading() == false))
 			bpm.RecievePieMenuButtons(ButtonCollect);
 	}
 	////////////////////////////////////////////////////////////////////////////
