@@ -130,11 +130,13 @@ public class DialogLevelUpInfo : MonoBehaviour
 			}
 		}
 		else
+		{
 			RewardsTitleLabel.text = Localization.instance.Get("PlayerXPLevelUpRewards");
-		
-		// Cards are also added to the inventory here, including booster cards that were already
-		// broadcast through GiveCards.
-		ciInventory.GiveCards(cards);
+			
+			// Unlocked cards are added to the inventory here; booster cards were already given
+			// through the GiveCards broadcast.
+			ciInventory.GiveCards(cards);
+		}
 		
 		curLevelGrid.Reposition();
 		
