@@ -87,7 +87,7 @@ public class DragListCenterOnChild : MonoBehaviour
 			index =  dragList.NumItems - 1;
 		}
 		else
-			index = Mathf.RoundToInt(-x/ dragList.CellSize);
+			index = Mathf.Min(Mathf.RoundToInt(-x/ dragList.CellSize), Mathf.Max(dragList.NumItems - 1, 0));
 
 
 		// Keeps a left-justified, restricted list from centring so far right that empty cells show
