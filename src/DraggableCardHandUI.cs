@@ -633,9 +633,8 @@ public class DraggableCardHandUI : MonoBehaviour, ICardHandUI
 			}
 			else
 			{
-				// An unknown game mode produces an empty category array, which makes
-				// CreateCategories fail when it selects the first tab.
-				SetCategories(new CardInfo.eCardCategory[] { });
+				// Any other game mode falls back to the base categories so a first tab exists.
+				SetCategories(CardInfo.BaseCategories);
 			}
 		}
 	}
