@@ -161,7 +161,7 @@ public class EnemyDetection : BaseDetection
         return false;
 	}
 	
-	void OnDisabled()
+	void OnDisable()
 	{
 		ClearTarget();
 	}
