@@ -313,7 +313,7 @@ public class ExperienceManager : MonoBehaviour, ISerializable, ITaskable
             double totalTimeLeft = 0.0;
             for (int i = 0; i < startIndex; i++)
             {
-                totalTimeLeft += instance.BoostTasks[i].TimeLeft;
+                totalTimeLeft = Math.Max(totalTimeLeft, instance.BoostTasks[i].TimeLeft);
             }
             // Time left of the earlier boosts is truncated to whole seconds here.
             Task t = new Task(seconds + (int)totalTimeLeft, instance, "ExperienceBoost", newData);
