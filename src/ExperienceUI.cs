@@ -47,6 +47,13 @@ public class ExperienceUI : MonoBehaviour {
 		SetLeagueIcon();
 	}
 
+	private void OnDestroy()
+	{
+		ExperienceManager.OnExpChange -= ExpChanged;
+		ExperienceManager.OnLevelChange -= LevelChanged;
+		PlayerManager.OnGameModeChange -= HandleOnGameModeChange;
+	}
+
 	public static void UpdateLeagueIcon()
 	{
 		GameObject panelBuildingUI = GameObject.Find("Player").GetComponent<UIPanelReferences>().ExpUI;
