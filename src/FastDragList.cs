@@ -209,7 +209,7 @@ public class FastDragList : IgnoreTimeScale
 
 		// Fills backward from just before the current first item, inserting at the front to keep
 		// data order.
-		for(int i = Mathf.Min(currentFirstCardIndex-1, currentLastCardIndex ); i >= startNum ; i--)
+		for(int i = Mathf.Min(currentFirstCardIndex-1, currentLastCardIndex - 1 ); i >= startNum ; i--)
 		{
 			if (i < 0) break;
 			InsertItem(i, 0);
@@ -269,9 +269,10 @@ public class FastDragList : IgnoreTimeScale
 			}
 			else{
 				scale2.y = items.Count * CellSize;
-				// Unlike the horizontal branch, this works in world space with the local cell
-				// size.
-				pos2.y = items[0].transform.position.y + items.Count * CellSize / 2;
+				pos2local.y = items[0].transform.localPosition.y - (items.Count - 1) * CellSize / 2;
+				pos2 = transform.TransformPoint(pos2local);
+				pos2.x = BackingCollider.transform.position.x;
+				pos2.z = BackingCollider.transform.position.z;
 			}
 			BackingCollider.transform.localScale = scale2;
 			BackingCollider.transform.position = pos2;
@@ -396,7 +397,7 @@ public class FastDragList : IgnoreTimeScale
 			}
 			else
 			{
-				MoveRelative(amount);
+				MoveRelative(arrangement == Arrangement.Horizontal ? amount : -amount);
 				mMomentum = Vector3.zero;
 				mScroll = 0f;
 			}
