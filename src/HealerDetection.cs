@@ -81,7 +81,14 @@ public class HealerDetection : BaseDetection
 
     void Start()
     {
-        StartCoroutine(HealPulse());
+        StopCoroutine("HealPulse");
+        StartCoroutine("HealPulse");
+    }
+
+    void OnEnable()
+    {
+        StopCoroutine("HealPulse");
+        StartCoroutine("HealPulse");
     }
 
     protected override void TryRemoveTarget(GameObject go)
@@ -115,8 +122,8 @@ public class HealerDetection : BaseDetection
 
     IEnumerator HealPulse()
     {
-        // The coroutine ends the first time it wakes to find the component disabled, and Start
-        // does not run again.
+        // The coroutine ends the first time it wakes to find the component disabled, and
+        // OnEnable starts it again.
         while (enabled == true)
         {
             // Heals only in battle modes, not in the normal base view or while visiting.
@@ -182,7 +189,7 @@ public class HealerDetection : BaseDetection
         }
     }
 
-    void OnDisabled()
+    void OnDisable()
     {
         currentTargets.Clear();
     }
