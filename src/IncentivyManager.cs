@@ -263,19 +263,20 @@ public class GameCurrencyComponent : MonoBehaviour, ISerializable
     void GainAttackCurrency()
     {
         // Loot is added before capping. Overflow is taken back from the pending delta, so the
-        // server sees only what was kept. No flow event is sent when nothing was capped.
+        // server sees only what was kept. The flow event records the amount kept.
         Amount += AttackResourcesGained;
         UbernetUnappliedDelta += AttackResourcesGained;
 
+        int overflow = 0;
         if (Amount > Maximum)
         {
-            int overflow = Amount - Maximum;
+            overflow = Amount - Maximum;
             Amount = Maximum;
             UbernetUnappliedDelta -= overflow;
-
-            // Actually gained
-            PutFlowEvent(CurrencyType, AttackResourcesGained - overflow, "GainAttackCurrency");
         }
+
+        // Actually gained
+        PutFlowEvent(CurrencyType, AttackResourcesGained - overflow, "GainAttackCurrency");
         AttackResourcesGainedInternal = 0;
         DefenderResourcesLostInternal = 0;        
     } // End of method GainAttackCurrency
