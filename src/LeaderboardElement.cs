@@ -113,9 +113,13 @@ public class LeaderboardElement : MonoBehaviour {
 			// Global clan rows have no league, so no badge is made for them.
 			if(data.leaderboardType != PanelLeaderboard.LeaderboardType.GLOBALCLANS)
 			{
-				leagueIcon = NGUITools.AddChild(LeagueLoc,LeaderboardDivisionManager.GetDivision(data.rank).IconPrefab);
-				if(leagueIcon != null)
-					leagueIcon.BroadcastMessage("SetLeagueNumber",LeaderboardDivisionManager.GetDivisionString(data.rank));
+				var division = LeaderboardDivisionManager.GetDivision(data.rank);
+				if(division != null)
+				{
+					leagueIcon = NGUITools.AddChild(LeagueLoc,division.IconPrefab);
+					if(leagueIcon != null)
+						leagueIcon.BroadcastMessage("SetLeagueNumber",LeaderboardDivisionManager.GetDivisionString(data.rank));
+				}
 			}
 			
 		}
