@@ -61,7 +61,7 @@ public class LoginUI : MonoBehaviour
 		// Compiled because it runs on every field change; a quoted local part or a bracketed
 		// dotted IP domain is allowed, otherwise the top-level label must be 2 to 17 letters or
 		// digits.
-		emailRegex = new Regex(@"^(?(\"")(\""[^\""]+?\""@)|(([0-9a-z]((\.(?!\.))|[-!#\$%&'\*\+/=\?\^`\{\}\|~\w])*)(?<=[0-9a-z])@))(?(\[)(\[(\d{1,3}\.){3}\d{1,3}\])|(([0-9a-z][-\w]*[0-9a-z]*\.)+[a-z0-9]{2,17}))$",RegexOptions.Compiled);
+		emailRegex = new Regex(@"^(?(\"")(\""[^\""]+?\""@)|(([0-9a-z]((\.(?!\.))|[-!#\$%&'\*\+/=\?\^`\{\}\|~\w])*)(?<=[0-9a-z])@))(?(\[)(\[(\d{1,3}\.){3}\d{1,3}\])|(([0-9a-z][-\w]*[0-9a-z]*\.)+[a-z0-9]{2,17}))$",RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
 		ButtonRegister.isEnabled = false;
 		// Mode is only switched when auto login is unavailable; if ButtonAutoLogIn is unassigned
