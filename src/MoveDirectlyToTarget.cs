@@ -110,7 +110,10 @@ public class MoveDirectlyToTarget : BaseNavigation
 			{
 				//stop the fall
 				rigidbody.velocity = Vector3.zero;
-				transform.position = stopSpot; //compensate for collision issues
+				if(isAtTarget && CurrentTarget != null)
+				{
+					transform.position = stopSpot; //compensate for collision issues
+				}
 			}
 		}
 	}
