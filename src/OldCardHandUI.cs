@@ -177,10 +177,10 @@ public class OldCardHandUI : MonoBehaviour, ICardHandUI
             return;
         }
 
-        // A null button means "keep the current tab", but the category still falls back to C_ALL
-        // for this build.
-        CardInfo.eCardCategory cat = (btn != null) ? btn.GetComponent<CardUICategoryReference>().Category : CardInfo.eCardCategory.C_ALL;
+        // A null button means "keep the current tab", and its category is used for this build,
+        // falling back to C_ALL when no tab exists yet.
         goCurCat = (btn != null) ? btn : goCurCat;
+        CardInfo.eCardCategory cat = (goCurCat != null) ? goCurCat.GetComponent<CardUICategoryReference>().Category : CardInfo.eCardCategory.C_ALL;
 
         foreach(GameObject go in lCurCards) {
             if(go != null) {
