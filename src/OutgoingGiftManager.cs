@@ -189,6 +189,7 @@ public class OutgoingGiftManager : MonoBehaviour,ISerializable
             yield return new WaitForSeconds(5);
 
             List<PendingGift> removes = new List<PendingGift>();
+            List<string> doneChecks = new List<string>();
             foreach (var gift in PendingGifts)
             {
                 var giftNode = GetUserGiftNode(gift.TargetUser);
@@ -205,7 +206,7 @@ public class OutgoingGiftManager : MonoBehaviour,ISerializable
                         dprint("Node data for gift "+gift.TargetUser+" "+gift.GiftId);
                         int pindex = PendingGiftItems.FindIndex(gi => gi.GiftId == gift.GiftId);
 
-                        itemChecks.Remove(giftNode);
+                        doneChecks.Add(giftNode);
 
                         if (pindex >= 0)
                         {
@@ -237,6 +238,10 @@ public class OutgoingGiftManager : MonoBehaviour,ISerializable
             foreach (var gift in removes)
             {
                 PendingGifts.Remove(gift);
+            }
+            foreach (var key in doneChecks)
+            {
+                itemChecks.Remove(key);
             }
         }
 
@@ -327,7 +332,8 @@ public class OutgoingGiftManager : MonoBehaviour,ISerializable
                 CompletionNotices.Clear();
 
                 var recoveredGifts = new List<PanelGiftStatus.GiftCards>();
-                foreach (var notice in FailureNotices)
+                var failures = new List<GiftNotice>(FailureNotices);
+                foreach (var notice in failures)
                 {
                     int pindex = PendingGifts.FindIndex(g => g.GiftId == notice.GiftId);
                     if (pindex >= 0)
@@ -372,11 +378,11 @@ public class OutgoingGiftManager : MonoBehaviour,ISerializable
                 }
 
                 //delete after save succeeds
-                foreach (var notice in FailureNotices)
+                foreach (var notice in failures)
                 {
                     UberNet.newxmpp.PubSubManager.GetNode(giftNode).DeleteItem(notice.ItemId);
                 }
-                FailureNotices.Clear();
+                FailureNotices.RemoveRange(0, failures.Count);
 
                 yield return new WaitForSeconds(2);
             }
