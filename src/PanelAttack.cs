@@ -100,6 +100,7 @@ public class PanelAttack : MonoBehaviour {
 				// avatar is used instead.
 				if (currentBase != null) {
 					int iBuildingsLooted = currentBase.LootedBuildings.Count;
+					panelSelf.iNumCards = iBuildingsLooted;
 
 					panelSelf.goProgress.BroadcastMessage("SetSinglePlayerProgress", (object) iBuildingsLooted);
 
@@ -246,15 +247,12 @@ public class PanelAttack : MonoBehaviour {
 			float dist = (1-ray.origin.y) / ray.direction.y;
 			Vector3 dest = ray.GetPoint(dist);
 
-			// amount is elapsed time over time, and time also shrinks each frame, so the lerp
-			// accelerates and can exceed 1.
+			// amount is elapsed time over the tween's time.
 			amount = (Time.timeSinceLevelLoad-startTime) / time;
 
 			obj.transform.position = startPos + (dest-startPos)*amount;
 
 			yield return 0;
-
-			time -= Time.deltaTime;
 		}
 	}
 
