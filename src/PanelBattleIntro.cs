@@ -31,6 +31,8 @@ public class PanelBattleIntro : MonoBehaviour {
 	bool bShowing = false;
 	bool bShown = false;
 	System.DateTime introFinishTime = System.DateTime.MinValue;
+	// True when the player side was filled with an attacker's data by SetTargetStrings.
+	bool bAttackerSet = false;
 
 	/// <summary>
 	/// Exactly one of attacking, returning, victory or defeat banners is chosen by these setters;
@@ -76,6 +78,7 @@ public class PanelBattleIntro : MonoBehaviour {
         panelSelf.enemyName.text = ProfanityFilter.FilterText(targetName);
 		panelSelf.enemyQuote.text = targetQuote;
         panelSelf.enemyClanName.text = ProfanityFilter.FilterText(targetClanName);
+        panelSelf.bAttackerSet = attackerName != null;
 
         // Without an attacker name the player side keeps whatever avatar and name were set before.
         if (attackerName != null)
@@ -233,7 +236,9 @@ public class PanelBattleIntro : MonoBehaviour {
 
 	public IEnumerator PlayIntro(string targetName, string targetQuote, bool bIsReplay, bool bShowVs) {
 		// just in case user isn't opening a dialog anyway
-		SetPlayerCurrentAvatar();
+		if (!bIsReplay && !bAttackerSet) {
+			SetPlayerCurrentAvatar();
+		}
 
 		if (targetName != null) {
 			enemyName.text = ProfanityFilter.FilterText(targetName);
@@ -244,8 +249,10 @@ public class PanelBattleIntro : MonoBehaviour {
 		// Re-entry while showing or already shown only refreshes the labels above; the tweens are
 		// not restarted.
 		if (!bShowing && !bShown) {
-			playerName.text = UberNet.DisplayName;
-			playerQuote.text = string.Empty;
+			if (!bIsReplay && !bAttackerSet) {
+				playerName.text = UberNet.DisplayName;
+				playerQuote.text = string.Empty;
+			}
 			bShowing = true;
 			bTweenFinished = false;
 			gameObject.SetActive(true);
@@ -322,6 +329,7 @@ public class PanelBattleIntro : MonoBehaviour {
 				}
 				gameObject.SetActive(false);
 				bShown = false;
+				bAttackerSet = false;
 			}
 		}
 	}
