@@ -171,7 +171,10 @@ public class PanelCardCatalog : MonoBehaviour
 		}
 		// Stops a pending disable so the camera re-enabled here is not switched off again.
 		StopCoroutine("TurnOffCamera");
-		mainCamera.enabled = true;
+		if (mainCamera != null)
+		{
+			mainCamera.enabled = true;
+		}
 		gameObject.SetActive(false);
 	}
 
