@@ -34,10 +34,7 @@ public class PanelCardInventory : PanelOpenBoosterFast
 			mainCamera = Camera.main;
 		}
 		StartCoroutine("TurnOffCamera");
-		if (CategoryButtons == null)
-		{
-			CreateCategoryButtons();
-		}
+		CreateCategoryButtons();
 		UpdateCards();
 	}
 
@@ -55,7 +52,10 @@ public class PanelCardInventory : PanelOpenBoosterFast
 			mainCamera = Camera.main;
 		}
 		StopCoroutine("TurnOffCamera");
-		mainCamera.enabled = true;
+		if (mainCamera != null)
+		{
+			mainCamera.enabled = true;
+		}
 		gameObject.SetActive(false);
 	}
 
