@@ -177,6 +177,10 @@ public class PanelConfirmDialog : MonoBehaviour
 		else
 		{
 			// Forced requests take no ticket, so they neither wait for nor advance the queue.
+			if (response == null)
+			{
+				response = new DialogResponse();
+			}
 			TopmostResponse = response;
 		}
 		bAccepted = false;
@@ -248,7 +252,7 @@ public class PanelConfirmDialog : MonoBehaviour
 		yield return new WaitForSeconds(0.25f);
 		// Rechecked after the close animation because a new request may have queued during the
 		// 0.25 s wait.
-		if (UsageIndex == MaxIndex)
+		if (UsageIndex == MaxIndex && TopmostResponse == null)
 		{
 			base.gameObject.SetActive(value: false);
 		}
