@@ -111,7 +111,7 @@ public class PanelFriends : MonoBehaviour
 		}
 	}
 
-	private void Start()
+	private void OnEnable()
 	{
 		StartCoroutine(MonitorSearch());
 	}
@@ -226,27 +226,30 @@ public class PanelFriends : MonoBehaviour
 			AllFriends = new List<UberNet.FriendData>();
 			FacebookNonPlayers.Clear();
 			Friends = UberNet.GetFriendList();
-			Friends.Sort((UberNet.FriendData f1, UberNet.FriendData f2) => f1.DisplayName.CompareTo(f2.DisplayName));
-			if (facebookRequestCoroutine != null)
+			if (Friends != null)
 			{
-				AllFriends.AddRange(Friends);
-				List<UberNet.FriendData> facebookList = UberNet.fb.GetFriendList();
-				foreach (UberNet.FriendData facebookFriend in facebookList)
+				Friends.Sort((UberNet.FriendData f1, UberNet.FriendData f2) => f1.DisplayName.CompareTo(f2.DisplayName));
+				if (facebookRequestCoroutine != null)
 				{
-					// Social-network friends already matched to a player by their id are skipped
-					// so nobody appears twice.
-					if (!Friends.Exists((UberNet.FriendData d) => d.FacebookId == facebookFriend.FacebookId))
+					AllFriends.AddRange(Friends);
+					List<UberNet.FriendData> facebookList = UberNet.fb.GetFriendList();
+					foreach (UberNet.FriendData facebookFriend in facebookList)
 					{
-						AllFriends.Add(facebookFriend);
-						FacebookNonPlayers.Add(facebookFriend);
+						// Social-network friends already matched to a player by their id are skipped
+						// so nobody appears twice.
+						if (!Friends.Exists((UberNet.FriendData d) => d.FacebookId == facebookFriend.FacebookId))
+						{
+							AllFriends.Add(facebookFriend);
+							FacebookNonPlayers.Add(facebookFriend);
+						}
 					}
+					AddRawGamecenter(AllFriends);
+					AllFriends.Sort((UberNet.FriendData f1, UberNet.FriendData f2) => f1.DisplayName.CompareTo(f2.DisplayName));
 				}
-				AddRawGamecenter(AllFriends);
-				AllFriends.Sort((UberNet.FriendData f1, UberNet.FriendData f2) => f1.DisplayName.CompareTo(f2.DisplayName));
-			}
-			else
-			{
-				AllFriends.AddRange(Friends);
+				else
+				{
+					AllFriends.AddRange(Friends);
+				}
 			}
 		}
 		else
@@ -490,6 +493,10 @@ public class PanelFriends : MonoBehaviour
 				yield return 0;
 			}
 			yield return new WaitForSeconds(1f);
+			while (CurrentFriendList == null)
+			{
+				yield return 0;
+			}
 			NameFilter = SearchInput.text.ToLower();
 			// Case-insensitive substring match on display name.
 			CurrentFilteredList = CurrentFriendList.FindAll((UberNet.FriendData f) => f.DisplayName.ToLower().Contains(NameFilter));
