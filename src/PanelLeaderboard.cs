@@ -94,7 +94,7 @@ public class PanelLeaderboard : MonoBehaviour {
 	
 	public static void StaticOpen(LeaderboardType type, string uberId = null)
 	{
-		GameObject.Find("Player").GetComponent<UIPanelReferences>().Leaderboard.Open(type);
+		GameObject.Find("Player").GetComponent<UIPanelReferences>().Leaderboard.Open(type, uberId);
 	}
 	
 	
