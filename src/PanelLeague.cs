@@ -76,7 +76,7 @@ public class PanelLeague : MonoBehaviour
 		// enable text for your rank
 		if (LeaderboardDivisionManager.GetRankIndex() != -1)
 		{
-			RankLabel.text = Localization.instance.Get("DivisionRank").Replace("%s", LeaderboardDivisionManager.GetRankIndex().ToString());
+			RankLabel.text = Localization.instance.Get("DivisionRank").Replace("%s", (LeaderboardDivisionManager.GetRankIndex() + 1).ToString());
 		}
 		
 		// medal count
@@ -148,7 +148,6 @@ public class PanelLeague : MonoBehaviour
 		ts.method = UITweener.Method.EaseOut;
 		ts.duration = 0.25f;
 		ts.Play(false);
-		HideUIs(false);
 		
 		// The delay matches the 0.25 second closing tween, so the panel deactivates after the
 		// animation ends.
