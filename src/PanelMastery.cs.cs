@@ -45,10 +45,12 @@ public class PanelMastery : MonoBehaviour
 
 		gameObject.SetActive (true);
 		
-		// Only as many units as there are elements get data, and spare elements keep whatever they
-		// showed before.
-		for (int i = 0; i < building.MasteryUnits.Count && i < Elements.Length; ++i) {
-			Elements [i].SetData (CurrentBuilding.MasteryUnits [i]);
+		// Only as many units as there are elements get data, and spare elements are hidden.
+		for (int i = 0; i < Elements.Length; ++i) {
+			bool used = i < building.MasteryUnits.Count;
+			Elements [i].gameObject.SetActive (used);
+			if (used)
+				Elements [i].SetData (CurrentBuilding.MasteryUnits [i]);
 		}
     }
 	
