@@ -124,6 +124,7 @@ public class PanelSuperUnitInfo : UIInfo
 		{
 			XPNext = SuperUnit.ExpToLevel[level];
 			XPPrev = (level == 0) ? 0 : SuperUnit.ExpToLevel[level-1];
+			bXPMaxxed = false;
 		}
 		else
 		{
