@@ -116,8 +116,8 @@ public class PanelTradePublish : MonoBehaviour
 	
 	private void OnNext(GameObject go)
 	{
-		// Next may move to MaxTrades itself, which is the slot for creating a new trade.
-		if (CurrentTradeIndex < MaxTrades)
+		// Next may move up to MaxTrades - 1, which is the slot for creating a new trade while under the limit.
+		if (CurrentTradeIndex < MaxTrades - 1)
 		{
 			CurrentTradeIndex++;
 			OnIndexChange();
@@ -161,7 +161,7 @@ public class PanelTradePublish : MonoBehaviour
 		
 		// Next is only allowed when viewing a published trade below the limit, never from the
 		// editor.
-		if (CurrentTradeIndex >= MaxTrades) 	NextButton.isEnabled = false;
+		if (CurrentTradeIndex >= MaxTrades - 1) 	NextButton.isEnabled = false;
 		else if (!bEditMode)					NextButton.isEnabled = true;
 		else NextButton.isEnabled = false;
 		
