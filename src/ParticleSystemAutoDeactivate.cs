@@ -85,7 +85,7 @@ public class ParticleSystemAutoDeactivate : MonoBehaviour
     void OnDisable()
     {
         // Clears leftover particles so they cannot show up when the object is enabled again.
-        if (particleSystem.isPlaying)
+        if (particleSystem && particleSystem.isPlaying)
         {
             particleSystem.Stop();
             particleSystem.Clear();
