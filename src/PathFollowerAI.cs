@@ -79,7 +79,7 @@ public class PathFollowerAI : MonoBehaviour
 
     protected void OnTriggerEnter(Collider other)
     {
-        if (!enabled)
+        if (!enabled || CurrentPath == null)
             return;
         // Only touching the current node advances the path; other path nodes are ignored. An empty
         // path ends at once.
