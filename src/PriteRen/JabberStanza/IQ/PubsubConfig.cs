@@ -70,8 +70,9 @@ namespace PriteRen.JabberStanza.IQ
         /// </summary>
         public void CreateAllFields()
         {
-            // Clears old children first, so each call leaves one set of fields.
-            formContainer.RemoveAllChildren();
+            // Replaces the old form first, so each call leaves one set of fields.
+            RemoveAllChildren();
+            formContainer = AddChild(new XForm(this)) as XForm;
             formContainer.CreateField("FORM_TYPE", "hidden", "http://jabber.org/protocol/pubsub#node_config");
             formContainer.CreateField("pubsub#title", friendlyName);
             formContainer.CreateField("pubsub#deliver_notifications", bDeliverNotifications ? "1" : "0");
