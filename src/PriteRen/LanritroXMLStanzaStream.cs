@@ -158,6 +158,10 @@ namespace PriteRen
 			{
 				parser.Close();
 			}
+			if (socket != null)
+			{
+				socket.OnDataReceived -= this.OnSocketData;
+			}
 			base.Close();
 		}
 		
