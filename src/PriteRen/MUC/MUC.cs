@@ -80,10 +80,11 @@ namespace PriteRen.MUC
 
 		public void LeaveRoom()
 		{
-			Presence presence = new Presence(Presence.PresenceTypes.UNAVAILABLE, RoomJid);
+			Presence presence = new Presence(Presence.PresenceTypes.UNAVAILABLE, OccupantJid);
 			
 			presence.attributes["from"] = manager.xmpp.jid.rawJid;
 			manager.xmpp.SendRequest(presence);
+			IsJoined = false;
 		}
 
 		/// <summary>
@@ -287,8 +288,10 @@ namespace PriteRen.MUC
 				if(delay != null && delay.attributes.ContainsKey("stamp"))
 				{	string timestamp = delay.attributes["stamp"];
 					
-					if(DateTime.TryParse(timestamp, out stamp))
-					{	bWasDelayed = true;
+					DateTime parsed;
+					if(DateTime.TryParse(timestamp, out parsed))
+					{	stamp = parsed;
+						bWasDelayed = true;
 					}
 				}
 
