@@ -57,6 +57,7 @@ public class RuleListElement : MonoBehaviour
 		this.evaluatorIndex = evalIndex;
 		this.popoutButtons = popout;
 		this.previousResult = -1;
+		this.bAnyFailed = false;
 		if (this.rules != null)
 		{
 			foreach (ChallengeRule rule in this.rules)
@@ -121,14 +122,22 @@ public class RuleListElement : MonoBehaviour
 		// Removing first keeps a rule that goes from SUCCEEDED to another result from staying
 		// counted as complete.
 		this.completedRules.Remove(rule);
+		if (result == ChallengeRule.RuleResult.SUCCEEDED)
+		{
+			this.completedRules.Add(rule);
+		}
 		if (this.bStringRequiresUpdates)
 		{
 			this.UpdateString();
 		}
-		// Only a change of result moves the panel out or redraws the markers. The result is shared
-		// by all rules in the group, not kept per rule.
+		// Only a change of result moves the panel out; a repeated success can still turn on the
+		// complete marker. The result is shared by all rules in the group, not kept per rule.
 		if (this.previousResult == (int)result)
 		{
+			if (result == ChallengeRule.RuleResult.SUCCEEDED && !this.bAnyFailed && this.completedRules.Count == this.rules.Count)
+			{
+				this.SetComplete(true);
+			}
 			return;
 		}
 		this.previousResult = (int)result;
@@ -146,7 +155,6 @@ public class RuleListElement : MonoBehaviour
 			this.bAnyFailed = true;
 			break;
 		case ChallengeRule.RuleResult.SUCCEEDED:
-			this.completedRules.Add(rule);
 			// The group shows as complete only when every rule has succeeded. For example, 3 of 3
 			// completed turns the marker on.
 			if (this.completedRules.Count == this.rules.Count)
