@@ -53,7 +53,7 @@ public class ShadowManager : MonoBehaviour
         }
 
         // Reaching parent gives true; reaching the root gives false.
-        return (curTrans.parent != null);
+        return (curTrans == parent);
     }
 
     void Start()
