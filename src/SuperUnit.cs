@@ -134,6 +134,10 @@ public class SuperUnit : ISerializable, ITaskable
         {
             AttackWakeCost = CurrencyToSpeedUpInfo.GenericSpeedUpCapsCost( FatigueTask.TimeLeft );
         }
+        else
+        {
+            AttackWakeCost = 0;
+        }
 	}
 
     public void OnDeploy( GameObject obj )	
@@ -208,6 +212,7 @@ public class SuperUnit : ISerializable, ITaskable
 		{
 			FatigueTask = null;
             bWasDeployed = false;
+            AttackWakeCost = 0;
 		}
         else if( FatigueTask != null )
         {
