@@ -70,8 +70,8 @@ public abstract class SuperUnitAbilityComponentBase : MonoBehaviour
             GetComponent<AudioCue>().Play();
         }
 
-        // Siblings record this ability as running until AbilityFinished is broadcast from
-        // EndDuration.
+        // Siblings record this ability as running until AbilityFinished is broadcast when it
+        // finishes.
         transform.parent.BroadcastMessage( "AbilityExecuted", this, SendMessageOptions.DontRequireReceiver );
         SetAnimState( true );
 
@@ -119,9 +119,14 @@ public abstract class SuperUnitAbilityComponentBase : MonoBehaviour
             bRunning = true;
             Invoke( "EndDuration", Duration );
         }
-        else if( SecondsToFire >= 0.0f )
+        else
         {
-            ResetAbilityTimer( );
+            if( SecondsToFire >= 0.0f )
+            {
+                ResetAbilityTimer( );
+            }
+
+            transform.parent.BroadcastMessage( "AbilityFinished", this, SendMessageOptions.DontRequireReceiver );
         }
     }
 
