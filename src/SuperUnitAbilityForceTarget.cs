@@ -53,7 +53,8 @@ public class SuperUnitAbilityForceTarget : SuperUnitAbilityComponentBase
 	void SetAllTurretTargets() 
 	{
 		foreach (GameObject go in lTurrets)
-			SetTurretTarget(go);
+			if (go != null)
+				SetTurretTarget(go);
 	}
 	void SetTurretTarget(GameObject other) 
 	{
