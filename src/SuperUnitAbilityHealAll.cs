@@ -21,6 +21,7 @@ public class SuperUnitAbilityHealAll : SuperUnitAbilityComponentBase
 		// only work once
 		if (Retired)
 			return;
+		Retired = true;
 
 		// Healing waits AnimationLeadTime so it lines up with the animation; both timers run from
 		// the same call.
