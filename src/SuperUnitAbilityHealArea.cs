@@ -47,6 +47,8 @@ public class SuperUnitAbilityHealArea : SuperUnitAbilityComponentBase
 				
 		foreach (GameObject go in lUnits)
 		{
+			if (go == null)
+				continue;
 			go.BroadcastMessage("RecieveHealth",info,SendMessageOptions.DontRequireReceiver);
 		}
 	}
