@@ -251,7 +251,13 @@ public class TradeBrowsingManager : MonoBehaviour, ISerializable
 
         if (!UberNet.saveSucceeded)
         {
-            throw new Exception("TradeBrowsingManager: Save failed. ");
+            dprint("StartTrade save failed, returning cards");
+            StatusPanel.BroadcastMessage("RemoveStatus", PanelGiftStatus.GiftStatusTypes.GS_Sending);
+            td.ReturnDesiredCards();
+            InProgressTrades.Remove(td);
+            if (OnTradeDataReceived != null)
+                OnTradeDataReceived(td.UberId);
+            yield break;
         }
 
         PostSaveTrade(td.Node, td.ItemId, td);
