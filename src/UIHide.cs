@@ -29,7 +29,7 @@ public class UIHide : MonoBehaviour
 		this.initialPos = base.transform.localPosition;
 		if (this.StartHidden)
 		{
-			base.transform.localPosition = this.TargetPos;
+			base.transform.localPosition = this.initialPos + this.TargetPos;
 		}
 		this.hidden = (this.StartHidden ? 1 : 0);
 	}
