@@ -97,6 +97,7 @@ public class UIInfo : MonoBehaviour
 		{
 			this.RecycleButton.SetActive(false);
 		}
+		this.TimeLeftTask = null;
 		int currentLevel = infoObj.CurrentLevel;
 		if (this.LabelName != null)
 		{
@@ -485,7 +486,6 @@ public class UIInfo : MonoBehaviour
 		tween.method = UITweener.Method.EaseOut;
 		tween.duration = 0.25f;
 		tween.Play(false);
-		this.HideUIs(false);
 		base.Invoke("CloseUI", 0.25f);
 	}
 
