@@ -121,13 +121,12 @@ public partial class UberNet {
             throw new System.Exception("Already have a ubername for the logged in user.  CompleteRegistration should not be attempted.");
         }
         // UpdateDisplayName is only run when the account has no display name yet. With an empty
-        // displayName, a default is generated, but its result is not passed on, and the empty
-        // string is still sent.
+        // displayName, a default is generated and sent in its place.
         if ((DisplayName == null) || (DisplayName == string.Empty))
         {
             if ((displayName == null) || (displayName == string.Empty))
             {
-                LoginUI.GenerateDefaultDisplayName();
+                displayName = LoginUI.GenerateDefaultDisplayName();
             }
             yield return requester.StartCoroutine(UpdateDisplayName(displayName));
         }
@@ -366,15 +365,15 @@ public partial class UberNet {
             {
                 IDictionary dict = (IDictionary)jsonResponse;
                 // A reply without "UberId" leaves result untouched, so callers must check UberId
-                // to tell a match from no match. The casts throw if the server sends other JSON
-                // types, for example a numeric StatValue that MiniJSON parses as long.
+                // to tell a match from no match. The string casts throw if the server sends other
+                // JSON types. StatValue is converted from any numeric type.
                 if (dict.Contains("UberId"))
                 {
                     result.UberId = (string)dict["UberId"];
 
                     if (dict.Contains("StatValue"))
                     {
-                        result.StatVal = (double)dict["StatValue"];
+                        result.StatVal = Convert.ToDouble(dict["StatValue"]);
                     }
                     if (dict.Contains("AuthId"))
                     {
@@ -617,13 +616,13 @@ public partial class UberNet {
                     throw new Exception("jsonDict is null");
                 }
                 IList invItems = jsonDict["Inventory"] as IList;
+                instance.InventoryItemsInternal.Clear();
                 for (int i = 0; i < invItems.Count; ++i)
                 {
                     ItemUnitSummary newItemGranted = new ItemUnitSummary(invItems[i] as IDictionary);
-                    // The inventory is added into the existing dictionary without clearing it. A
-                    // second load, or an id that is already present, throws on the first duplicate
-                    // and leaves the earlier items in place.
-                    instance.InventoryItemsInternal.Add(newItemGranted.ItemUnitId, newItemGranted);
+                    // The existing dictionary is cleared before loading, so each load replaces the
+                    // inventory. A repeated id keeps the last entry.
+                    instance.InventoryItemsInternal[newItemGranted.ItemUnitId] = newItemGranted;
                 }
             } catch (Exception e) {
                 Debug.LogException(e);
