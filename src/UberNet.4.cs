@@ -635,6 +635,7 @@ public partial class UberNet
             // The shared results are reset before the in-progress flag is raised, so waiters never
             // copy results left over from an earlier run.
             instance.SessionRecoveryAttackData = false;
+            instance.SessionRecoveryCriticalFailure = false;
             instance.bRecoverSessionInProgress = true;
             
             if(instance.BeginSessionInProgress) {
@@ -740,6 +741,7 @@ public partial class UberNet
                 AbortSessionRecovery(bCriticalFailure);
             }
             
+            instance.SessionRecoveryCriticalFailure = bCriticalFailure.val;
             instance.bRecoverSessionInProgress = false;
         }
     }
