@@ -362,10 +362,7 @@ public partial class UberNet
         instance.UnappliedCurrencyDeltas[currencyCode] = 0;
         amount = amount - GetServerCurrency(currencyCode);
         BoolWrapper success = new BoolWrapper();
-        while (!success.val)
-        {
-            yield return instance.MainCoroutineHost.StartCoroutine(UberNet.ModifyVirtualCurrencyBalance(currencyCode, amount, success));
-        }
+        yield return instance.MainCoroutineHost.StartCoroutine(UberNet.ModifyVirtualCurrencyBalance(currencyCode, amount, success));
     }
 
     public static IEnumerator DebugSetCurrency(int tk, int bc)
@@ -401,6 +398,7 @@ public partial class UberNet
                 }
                 else
                 {
+                    bool bRecoverSession = false;
                     try
                     {
                         IDictionary jsonResponse = MiniJSON.Json.Deserialize(responseText) as IDictionary;
@@ -417,7 +415,7 @@ public partial class UberNet
                             switch (errorCode)
                             {
                                 case ErrorCodes.InvalidSession:
-                                    instance.MainCoroutineHost.StartCoroutine(UberNet.RecoverSession(instance.MainCoroutineHost, attackData, null));
+                                    bRecoverSession = true;
                                     bRetry = false;
                                     break;
 
@@ -437,6 +435,13 @@ public partial class UberNet
                     catch (Exception e)
                     {
                         Debug.LogException(e);
+                    }
+                    if (bRecoverSession)
+                    {
+                        UberNet.BoolWrapper recoverData = new UberNet.BoolWrapper();
+                        UberNet.BoolWrapper criticalFailure = new UberNet.BoolWrapper();
+                        yield return instance.MainCoroutineHost.StartCoroutine(UberNet.RecoverSession(instance.MainCoroutineHost, recoverData, criticalFailure));
+                        bRetry = !(recoverData.val || criticalFailure.val);
                     }
                 }
 
