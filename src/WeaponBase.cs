@@ -148,11 +148,17 @@ public class WeaponBase : MonoBehaviour
 	{
 		if (bNewStun)
 		{
-			Anim.SetBool("Building", true);
+			if (Anim != null)
+			{
+				Anim.SetBool("Building", true);
+			}
 		}
 		else
 		{
-			Anim.SetBool("Building", false);
+			if (Anim != null)
+			{
+				Anim.SetBool("Building", false);
+			}
 			// Leaving a stun restarts the attack timer, so the weapon waits a full delay before it
 			// fires again.
 			NextAttackTime = Time.timeSinceLevelLoad + AttackDelay;
