@@ -174,7 +174,12 @@ public class WeaponCollisionBeam : WeaponBase
 
 	private void OnTriggerExit(Collider other)
 	{
-		Targets.Remove(other.gameObject);
+		GameObject exitGO = other.gameObject;
+		if (exitGO.GetComponent<Attackable>() == null && exitGO.transform.parent != null)
+		{
+			exitGO = exitGO.transform.parent.gameObject;
+		}
+		Targets.Remove(exitGO);
 		if (Targets.Count == 0 && !bFireWithoutTargets)
 		{
 			StopFire();
