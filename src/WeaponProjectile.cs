@@ -133,7 +133,7 @@ public class WeaponProjectile : WeaponBase
 	/// </summary>
 	public override void Fire()
 	{
-		if(NumMuzzles > 1)
+		if(NumMuzzles > 1 && Anim != null)
 		{
 			Anim.SetFloat("MuzzleNum", (float)MuzzleNum);
 		}
@@ -169,7 +169,10 @@ public class WeaponProjectile : WeaponBase
 		if(ProjPrefab == null)
 		{
 			// Instant hit path: no projectile, and the muzzle index is not advanced.
-			CurrentTarget.BroadcastMessage("ReceiveAttack", new AttackInfo(this, Damage));
+			if(CurrentTarget != null)
+			{
+				CurrentTarget.BroadcastMessage("ReceiveAttack", new AttackInfo(this, Damage));
+			}
 			yield break;
 		}
 		
