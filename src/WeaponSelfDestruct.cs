@@ -45,7 +45,7 @@ public class WeaponSelfDestruct : WeaponBase
 	private void CheckDestruct(GameObject obj)
 	{
 		//only get triggered by objects that have attackable components
-		if(obj.GetComponent<Attackable>() != null)
+		if(!bUnitDead && obj.GetComponent<Attackable>() != null)
 		{
 			Explode();
             // Disabling marks the explosion as done, so the HealthDepleted broadcast below does
