@@ -141,7 +141,7 @@ public class UnitModAura : BaseDetection
 		base.SetUnitLevel( newLevel );
 	}
 
-    private void OnDisabled( )
+    private void OnDisable( )
     {
         currentTargets.Clear( );
     }
