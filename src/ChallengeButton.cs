@@ -24,6 +24,12 @@ public class ChallengeButton : MonoBehaviour
         }
     }
 
+    void OnDestroy()
+    {
+        ExperienceManager.OnLevelChange -= HandleOnLevelChange;
+        ExperienceManager.OnLevelLoad -= HandleOnLevelChange;
+    }
+
     void HandleOnLevelChange(int newLevel)
     {
         gameObject.SetActive(LevelRequired <= newLevel);
