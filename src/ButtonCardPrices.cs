@@ -20,6 +20,10 @@ public class ButtonCardPrices : MonoBehaviour
         // Price changes for every product arrive here and are filtered by ProductId.
         UberNet.OnProductPriceChange += HandleLanritroNetOnProductPriceChange;
     }
+    void OnDestroy()
+    {
+        UberNet.OnProductPriceChange -= HandleLanritroNetOnProductPriceChange;
+    }
     void HandleLanritroNetOnProductPriceChange(string productId)
     {
         if (productId == ProductId)
