@@ -18,6 +18,13 @@ public class GooglePlayButton : MonoBehaviour
 			OnAuthSucceeded(String.Empty);
 	}
 	
+	void OnDestroy()
+	{
+		GPGManager.authenticationSucceededEvent -= OnAuthSucceeded;
+		GPGManager.userSignedOutEvent -= OnSignOut;
+		UberNet.GooglePlaySignoutEvent -= OnSignOut;
+	}
+	
 	void OnAuthSucceeded(string user_id)
 	{
 		foreach(GameObject obj in controlledObjects)
