@@ -940,8 +940,11 @@ public class PanelBuyBoosters : MonoBehaviour, ITaskExceptionHandler
         foreach (var b in buttons) b.isEnabled = true;
 
         StopCoroutine("TurnOffCamera");
-        // mainCamera is set only in ShowBuyBoosterUI, so this relies on that having run first.
-        mainCamera.enabled = true;
+        // mainCamera is set only in ShowBuyBoosterUI, and is null when the camera was off then.
+        if (mainCamera != null)
+        {
+            mainCamera.enabled = true;
+        }
         gameObject.SetActive(false);
         GameObject.Find("Player").BroadcastMessage("RefreshCardUI");
     }
