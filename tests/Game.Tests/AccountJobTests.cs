@@ -181,6 +181,8 @@ public class AccountJobTests : IDisposable
         Type("InputEmail", "nobody");
         Assert.Equal("RegisterEmailInvalid", Login.LblStatus.text);
         Assert.False(register.isEnabled);
+        Type("InputEmail", "Me@Example.com");
+        Assert.True(register.isEnabled);
         Type("InputEmail", "me@example.com");
         Assert.True(register.isEnabled);
         Run("click ButtonRegister", () => Login.LblStatus.text == "RegisterError1001");

@@ -140,6 +140,12 @@ public class FriendsJobTests : IDisposable
         Assert.Equal(b[2], row.nameLabel.text);
         Assert.True(row.ObserveButton.activeSelf && row.UberNetIndicator.activeSelf);
         Assert.False(row.FacebookIndicator.activeSelf);
+        // Closed and opened again, its search still filters the list.
+        Click(Panels + "FriendsPanel/ButtonDone");
+        Click(Panels + "ButtonFriends");
+        Assert.True(Servers.RunUntil(() => grid.transform.childCount == 1), Servers.LogText);
+        Scenes.Run("type " + Panels + "FriendsPanel/Search nobody");
+        Assert.True(Servers.RunUntil(() => grid.transform.childCount == 0), Servers.LogText);
     }
 
     [Fact]

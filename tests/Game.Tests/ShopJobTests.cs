@@ -82,6 +82,11 @@ public class ShopJobTests
         Scenes.Run("click ButtonXPBoost");
         Assert.Equal(caps - 50, Caps(pm));
         Assert.Equal(2f, ExperienceManager.CurrentMultiplier);
+        // Weaker boosts queue after it: the last ends when the two before it have run, not later.
+        int left = ExperienceManager.TotalSecondsLeft;
+        ExperienceManager.AddExpModifier(100, 1.5f);
+        ExperienceManager.AddExpModifier(100, 1.25f);
+        Assert.InRange(ExperienceManager.TotalSecondsLeft, left + 199, left + 200);
     }
 
     // N2: the options panel's music slider sets the volume, kept on the device when the panel closes; its credits
@@ -166,7 +171,7 @@ public class ShopJobTests
         Assert.Equal("2", dialog.GetComponent<DialogLevelUpInfo>().CurrentLevelLabel.text);
         Assert.Equal("2", GameObject.Find("ExpUI/Level").GetComponent<UILabel>().text);
         Assert.Single(GameObject.Find("DialogLevelUpInfo/Grid").GetComponentsInChildren<CardPackCard>());
-        Assert.True(CardsHeld() > cards);
+        Assert.Equal(cards + 1, CardsHeld()); // the pack's card is given once
         Run("click DialogLevelUpInfo/ButtonClose", () => !dialog.activeSelf);
         Assert.Null(GameObject.Find("LevelUpCard(Clone)"));
     }
