@@ -373,6 +373,25 @@ public class FriendsJobTests : IDisposable
         Assert.Equal(guns + 1, CardInventory.instance.GetCardCount(Card("CardStructGun1")));
     }
 
+    // Three published trades fill the slots: Next stops at the third, and no fourth can be composed.
+    [Fact]
+    public void J4_ThreePublishedTradesLeaveNoSlotForAFourth()
+    {
+        string ticket = ClanLeader("trade-cap");
+        string trade = "{ \"TradeId\": \"t%\", \"DesiredCards\": { \"CardStructHouseTech1\": 1 }, \"OfferedCards\": { \"CardStructGun1\": 1 } }";
+        Call("/GameClient/UserCustomData", ticket, Prefabs.StartingBase.Replace("\"PublishedTradeData\": []",
+            "\"PublishedTradeData\": [ " + trade.Replace("%", "1") + ", " + trade.Replace("%", "2") + ", " + trade.Replace("%", "3") + " ]"));
+        Servers.Boot();
+        Scenes.Pie("CommandCenter(Clone)", "PieTrade(Clone)");
+        PanelTradePublish panel = GameObject.Find("Player").GetComponent<UIPanelReferences>().TradePublishPanel;
+        Assert.True(Servers.RunUntil(() => panel.SendButton.isEnabled), Servers.LogText);
+        Click(Panels + "TradePublishPanel/ButtonNext");
+        Click(Panels + "TradePublishPanel/ButtonNext");
+        Assert.False(panel.NextButton.isEnabled);
+        Click(Panels + "TradePublishPanel/ButtonNext");
+        Assert.Equal("CANCEL", panel.SendButton.GetComponentInChildren<UILabel>().text);
+    }
+
     // The next start finds the nodes the first one made among the player's own (owner affiliations).
     [Fact]
     public void GiftAndTradeNodesAreFoundAgainAtTheNextStart()
