@@ -1,4 +1,4 @@
-// Scene "Base", account and session (issue 10): the in-game login panel's fields and buttons, exit panel, session-wait layout, idle monitor.
+// Scene "Base", account and session: the in-game login panel's fields and buttons, exit panel, session-wait layout, idle monitor.
 using UnityEngine;
 
 public static partial class BaseScene

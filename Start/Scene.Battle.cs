@@ -1,4 +1,4 @@
-// Scene "Base", battle area (issues 11 B3, 13 F6-F7): the attackers' approach tiles with their spawner and path nodes, units that walk, detect and fire, buildings that can fall and be looted (blank art).
+// Scene "Base", battle area: the attackers' approach tiles with their spawner and path nodes, units that walk, detect and fire, buildings that can fall and be looted (blank art).
 using System.Collections.Generic;
 using UnityEngine;
 

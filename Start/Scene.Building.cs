@@ -1,4 +1,4 @@
-// Scene "Base", building area (issue 11): building components and pie buttons, the main grid's collider for dragged buildings, the task-exception, info and builder panels, upgrade/speed-up cards (blank art).
+// Scene "Base", building area: building components and pie buttons, the main grid's collider for dragged buildings, the task-exception, info and builder panels, upgrade/speed-up cards (blank art).
 using UnityEngine;
 
 public static partial class BaseScene

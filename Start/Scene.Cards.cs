@@ -1,4 +1,4 @@
-// Scene "Base", currency and cards (issue 12, and 18 M2): ticket generator, card vault, tap bonuses, bullseye, card inventory, booster shop and opened pack, super unit home and panel, in their plainest working form.
+// Scene "Base", currency and cards: ticket generator, card vault, tap bonuses, bullseye, card inventory, booster shop and opened pack, super unit home and panel, in their plainest working form.
 using System.Collections.Generic;
 using UnityEngine;
 

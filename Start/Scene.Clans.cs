@@ -1,4 +1,4 @@
-// Scene "Base", clans and chat (issue 15): the club screen's groups and rows, the chat window and its popup, the profanity filter (blank art).
+// Scene "Base", clans and chat: the club screen's groups and rows, the chat window and its popup, the profanity filter (blank art).
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -53,7 +53,7 @@ public static partial class BaseScene
             attackable.HealthBarPrefab = healthBar;
         }
 
-        // The NPC defence mission (G4): its player, one mission of soldiers from the attackers' spawner, and the
+        // The NPC defence mission: its player, one mission of soldiers from the attackers' spawner, and the
         // player's tower that fights them. GAME_DEFENCE_MISSION=<index> starts that mission once the base has loaded.
         GameObject defenseData = roots.Find(r => r.name == "NPCDefenseData");
         if (defenseData.GetComponent<NPCDefensePlayer>() == null)

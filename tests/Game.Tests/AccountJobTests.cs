@@ -4,7 +4,7 @@ using System.Text;
 using UnityEngine;
 using Xunit;
 
-// Account and session jobs (issue 10, A1–A10), each from the start's input down to its result.
+// Account and session jobs, each from the start's input down to its result.
 public class AccountJobTests : IDisposable
 {
     // Process-wide flags these jobs set; a new process starts without them.
@@ -59,7 +59,7 @@ public class AccountJobTests : IDisposable
     }
 
     [Fact]
-    public void A1_AutomaticSignInLogsInByDeviceAndConnectsChat()
+    public void AutomaticSignInLogsInByDeviceAndConnectsChat()
     {
         Boot("a1");
         Assert.True(UberNet.IsLoggedIn);
@@ -71,7 +71,7 @@ public class AccountJobTests : IDisposable
     }
 
     [Fact]
-    public void A1_RejectedStoredTicketFallsBackToDeviceLogin()
+    public void RejectedStoredTicketFallsBackToDeviceLogin()
     {
         Servers.Fresh("a1t");
         Servers.NewProcess();
@@ -82,7 +82,7 @@ public class AccountJobTests : IDisposable
     }
 
     [Fact]
-    public void A9_EscapeOpensExitPanelAndExitQuits()
+    public void EscapeOpensExitPanelAndExitQuits()
     {
         Boot("a9");
         GameObject exit = GameObject.Find("Player").GetComponent<UIPanelReferences>().ExitPanel;
@@ -105,7 +105,7 @@ public class AccountJobTests : IDisposable
     }
 
     [Fact]
-    public void A2_DisplayNameSetFromTheLoginPanel()
+    public void DisplayNameSetFromTheLoginPanel()
     {
         Boot("a2");
         string name = Unique("Ann");
@@ -117,7 +117,7 @@ public class AccountJobTests : IDisposable
     }
 
     [Fact]
-    public void A2_TakenNameIsRefusedBySetAndSuffixedByJustPlay()
+    public void TakenNameIsRefusedBySetAndSuffixedByJustPlay()
     {
         string name = Unique("Bob");
         Boot("a2t");
@@ -143,7 +143,7 @@ public class AccountJobTests : IDisposable
     }
 
     [Fact]
-    public void A3_RegisterTheGuestAccountFromTheLoginPanel()
+    public void RegisterTheGuestAccountFromTheLoginPanel()
     {
         Boot("a3");
         string id = UberNet.GetUberId();
@@ -160,7 +160,7 @@ public class AccountJobTests : IDisposable
     }
 
     [Fact]
-    public void A3_RegistrationFieldsAreCheckedServerErrorsShownAndResetOpensTheBrowser()
+    public void RegistrationFieldsAreCheckedServerErrorsShownAndResetOpensTheBrowser()
     {
         string taken = Unique("tkn");
         Server("/GameClient/RegisterUser", "{\"UserName\":\"" + taken + "\",\"Password\":\"secret1\",\"ConfirmPassword\":\"secret1\",\"Email\":\"a@b.cd\"}");
@@ -208,7 +208,7 @@ public class AccountJobTests : IDisposable
     }
 
     [Fact]
-    public void A4_LogInByNameMovesTheGuestBaseToTheAccountThenSwitchUser()
+    public void LogInByNameMovesTheGuestBaseToTheAccountThenSwitchUser()
     {
         string name = Unique("acct"), other = Unique("othr");
         string account = NewAccount(name), otherId = NewAccount(other);
@@ -229,7 +229,7 @@ public class AccountJobTests : IDisposable
     }
 
     [Fact]
-    public void A4_TransferToAnAccountWithABaseAsksBeforeOverwriting()
+    public void TransferToAnAccountWithABaseAsksBeforeOverwriting()
     {
         string name = Unique("full");
         PlayerManager pm = Boot("a4o");
@@ -248,7 +248,7 @@ public class AccountJobTests : IDisposable
     }
 
     [Fact]
-    public void A5_A6_SignInStandInsEndInTheirFailurePaths()
+    public void SignInStandInsEndInTheirFailurePaths()
     {
         PlayerManager pm = Boot("a5");
         int caps = pm.getCurrencyComponent((int)GameCurrencyComponent.CurrencyTypes.CREDITS).Amount;
@@ -266,7 +266,7 @@ public class AccountJobTests : IDisposable
     }
 
     [Fact]
-    public void A7_StartOverResetsTheBaseAndCurrency()
+    public void StartOverResetsTheBaseAndCurrency()
     {
         PlayerManager pm = Boot("a7");
         CardInfo house = CardLibrary.StringToCardChecked("CardStructHouseTech1");
@@ -290,7 +290,7 @@ public class AccountJobTests : IDisposable
     }
 
     [Fact]
-    public void A8_IdleRecoveryExtendsTheLiveSession()
+    public void IdleRecoveryExtendsTheLiveSession()
     {
         Boot("a8");
         string session = UberNet.SessionTicket;
@@ -322,7 +322,7 @@ public class AccountJobTests : IDisposable
     }
 
     [Fact]
-    public void A8_TakenSessionIsTakenBackAndPlayResumes()
+    public void TakenSessionIsTakenBackAndPlayResumes()
     {
         Boot("a8t");
         string old = UberNet.SessionTicket;
@@ -333,7 +333,7 @@ public class AccountJobTests : IDisposable
     }
 
     [Fact]
-    public void A8_SaveWrittenElsewhereMakesRecoveryReloadTheBase()
+    public void SaveWrittenElsewhereMakesRecoveryReloadTheBase()
     {
         Boot("a8s");
         Servers.LoadProbe probe = GameObject.Find("Player").GetComponent<Servers.LoadProbe>();
@@ -345,7 +345,7 @@ public class AccountJobTests : IDisposable
     }
 
     [Fact]
-    public void A8_DecliningToTakeTheSessionBackQuits()
+    public void DecliningToTakeTheSessionBackQuits()
     {
         Boot("a8q");
         TakeSession();
@@ -353,7 +353,7 @@ public class AccountJobTests : IDisposable
     }
 
     [Fact]
-    public void A10_StateChangeIsSavedToTheServerAfterTheThrottle()
+    public void StateChangeIsSavedToTheServerAfterTheThrottle()
     {
         PlayerManager pm = Boot("a10");
         pm.Save();
@@ -365,7 +365,7 @@ public class AccountJobTests : IDisposable
     }
 
     [Fact]
-    public void A10_LoggedOutSaveGoesToTheDevice()
+    public void LoggedOutSaveGoesToTheDevice()
     {
         PlayerManager pm = Boot("a10l");
         UberNet.LogOut();

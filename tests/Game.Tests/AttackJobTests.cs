@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// Issue 13: attacking and shields (jobs F1-F9, H1-H2), from the player's input in the start's scene.
+// Attacking and shields, from the player's input in the start's scene.
 public class AttackJobTests
 {
     static UIPanelReferences Refs { get { return GameObject.Find("Player").GetComponent<UIPanelReferences>(); } }
@@ -39,7 +39,7 @@ public class AttackJobTests
     }
 
     [Fact]
-    public void F9_EndedAttackShowsTheSummaryAndReturnsHome()
+    public void EndedAttackShowsTheSummaryAndReturnsHome()
     {
         PlayerManager pm = NpcAttack("f9");
         Click("ButtonEndAttack");
@@ -53,13 +53,13 @@ public class AttackJobTests
     }
 
     [Fact]
-    public void F1F2_BattleMenuThenCampaignAttackLoadsTheNpcBase()
+    public void BattleMenuThenCampaignAttackLoadsTheNpcBase()
     {
         PlayerManager pm = NewPlayer("f2");
         Click("ButtonBattle");
         Assert.True(Refs.AttackUI.activeSelf);
         Assert.Equal("1", Refs.AttackUI.GetComponent<AttackUI>().BaseNumLabel.text);
-        // F5: testing one's own base is a debug build's button, hidden in this release build.
+        // Testing one's own base is a debug build's button, hidden in this release build.
         Assert.False(Refs.AttackUI.GetComponent<AttackUI>().AttackSelfButton.activeSelf);
         // The menu closes by the back key (not opening the exit panel) and by its close button.
         Commands.Run("key Escape");
@@ -99,7 +99,7 @@ public class AttackJobTests
     }
 
     [Fact]
-    public void H2_BuyShieldPaysCapsAddsTheShieldAndStartsTheCooldown()
+    public void BuyShieldPaysCapsAddsTheShieldAndStartsTheCooldown()
     {
         PlayerManager pm = NewPlayer("h2");
         ShieldManager shields = pm.GetComponent<ShieldManager>();
@@ -126,7 +126,7 @@ public class AttackJobTests
     }
 
     [Fact]
-    public void H1_ShieldCheckAtLoadKeepsOnlyTheLongestShield()
+    public void ShieldCheckAtLoadKeepsOnlyTheLongestShield()
     {
         NewPlayer("h1");
         foreach (int seconds in new[] { 3600, 7200, -1, 1800 })
@@ -166,10 +166,10 @@ public class AttackJobTests
     static int Tickets(PlayerManager pm) { return pm.getCurrencyComponent((int)GameCurrencyComponent.CurrencyTypes.WOOD).Amount; }
 
     [Fact]
-    public void F3F8F9_MatchmadeAttackNextOpponentThenEndReachesTheDefender()
+    public void MatchmadeAttackNextOpponentThenEndReachesTheDefender()
     {
         PlayerManager pm;
-        NewPlayer("f3other"); // another target for F8, once its base is saved
+        NewPlayer("f3other"); // another target for the next opponent, once its base is saved
         Until(() => Servers.LogText.Contains("Save complete"));
         DefenderThenAttacker("f3", out pm);
         // The attacker's tickets: what its full generator holds.
@@ -183,11 +183,11 @@ public class AttackJobTests
         Assert.False(string.IsNullOrEmpty(army.AttackData.BaseUberId));
         Assert.NotEqual(UberNet.GetUberId(), army.AttackData.BaseUberId);
         Assert.Equal(950, UberNet.GetServerCurrency("TK"));
-        // F8: the next opponent, paid again, before any card is played.
+        // The next opponent, paid again, before any card is played.
         string first = army.AttackData.BaseUberId;
         Click("NextAttackButton");
         Until(() => UberNet.GetServerCurrency("TK") == 900 && Refs.PanelAttack.activeSelf && army.AttackData.BaseUberId != first);
-        // F9: Escape asks to end; the summary, then home.
+        // Escape asks to end; the summary, then home.
         Commands.Run("key Escape");
         Engine.Frame(0.05f);
         Click("ButtonEndAttackConfirm");
@@ -198,7 +198,7 @@ public class AttackJobTests
     }
 
     [Fact]
-    public void F4_RevengeOnAShieldedPlayerShowsItsDialogElseAttacksFree()
+    public void RevengeOnAShieldedPlayerShowsItsDialogElseAttacksFree()
     {
         PlayerManager pm;
         string defender = DefenderThenAttacker("f4", out pm);
@@ -226,7 +226,7 @@ public class AttackJobTests
     }
 
     [Fact]
-    public void F9_InterruptedAttackIsSettledAtTheNextLoad()
+    public void InterruptedAttackIsSettledAtTheNextLoad()
     {
         PlayerManager pm = NpcAttack("f9iad");
         CardInfo gun = CardLibrary.StringToCardChecked("CardStructGun1");

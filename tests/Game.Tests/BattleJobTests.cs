@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// Issues 11 (B3's path tiles) and 13 (F6 battle, F7 live upload), from the player's input in the start's scene.
+// The path tiles, the battle and its live upload, from the player's input in the start's scene.
 public class BattleJobTests
 {
     static UIPanelReferences Refs { get { return GameObject.Find("Player").GetComponent<UIPanelReferences>(); } }
@@ -30,7 +30,7 @@ public class BattleJobTests
     }
 
     [Fact]
-    public void B3_EditModeTileClickExtendsThePathAndLeavingSavesIt()
+    public void EditModeTileClickExtendsThePathAndLeavingSavesIt()
     {
         NewPlayer("b3");
         // The starting path: the middle row from the edge (Tile4) to the base (Tile1), a spawner on Tile4.
@@ -50,7 +50,7 @@ public class BattleJobTests
     }
 
     [Fact]
-    public void B3_CuttingThePathClearsTheCutOffPartAndAnOverlapKeepsEditMode()
+    public void CuttingThePathClearsTheCutOffPartAndAnOverlapKeepsEditMode()
     {
         NewPlayer("b3cut");
         ConstructionToggle toggle = GameObject.Find("ConstructionToggle").GetComponent<ConstructionToggle>();
@@ -98,7 +98,7 @@ public class BattleJobTests
     }
 
     [Fact]
-    public void F6_SoldierFromTheSpawnerWalksThePathDestroysTheBaseAndLoots()
+    public void SoldierFromTheSpawnerWalksThePathDestroysTheBaseAndLoots()
     {
         PlayerManager pm = NpcAttackWithASoldier("f6");
         AttackerSpawnPoint spawner = Army.SelectedSpawner.GetComponent<AttackerSpawnPoint>();
@@ -119,7 +119,7 @@ public class BattleJobTests
         int loot = pm.getCurrencyComponent(0).AttackResourcesGained;
         Assert.Equal(100, loot);
         Assert.Single(Army.AttackData.LootedBuilding);
-        // F9: the victory banner, tapped, goes on to the summary, which shows the card played.
+        // The victory banner, tapped, goes on to the summary, which shows the card played.
         PanelCombatSummary summary = Refs.CombatSummary.GetComponent<PanelCombatSummary>();
         Battle(() => summary.VictorySubObj.activeSelf);
         Scenes.Run("click PanelCombatSummary/VictorySubObj");
@@ -131,7 +131,7 @@ public class BattleJobTests
     }
 
     [Fact]
-    public void F6_AtTheBattlesCardLimitTheUnitCardStaysInTheHand()
+    public void AtTheBattlesCardLimitTheUnitCardStaysInTheHand()
     {
         NpcAttackWithASoldier("f6lim");
         CardInventory.instance.CardMaximum = 0;
@@ -171,7 +171,7 @@ public class BattleJobTests
     }
 
     [Fact]
-    public void F7_LiveUploadReachesTheDefenderAndLootGrantsItAShield()
+    public void LiveUploadReachesTheDefenderAndLootGrantsItAShield()
     {
         // A defender with the tickets it collected from its generator, saved on the server.
         PlayerManager pm = NewPlayer("f7def");
@@ -179,7 +179,7 @@ public class BattleJobTests
         Scenes.Collect();
         pm.Save();
         Until(() => UberNet.performingSaveCount == 0 && ServerData(defender).Contains("\"Amount\":1000"));
-        // Its attacker takes revenge (F4), with a soldier card.
+        // Its attacker takes revenge, with a soldier card.
         pm = NewPlayer("f7att");
         string attacker = UberNet.GetUberId();
         Run(UberNet.UpdateDisplayName("Atk" + attacker.Substring(0, 6)));
@@ -199,7 +199,7 @@ public class BattleJobTests
         Battle(() => storage.CurrentHealth < storage.MaxHealth);
         Until(() => ServerShields(defender) > 0);
         Assert.False(Army.AttackTerminationInProgress);
-        // F9: the base falls; at home the division's reward is paid and both players' medals have moved.
+        // The base falls; at home the division's reward is paid and both players' medals have moved.
         Battle(() => Refs.CombatSummary.activeSelf);
         int loot = pm.getCurrencyComponent(0).AttackResourcesGained;
         Scenes.Run("click ButtonSummaryClose");

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// Jobs B1-B8, C1-C5 (issue 11): base building, upgrades and timers, through the start's scene and commands.
+// Base building, upgrades and timers, through the start's scene and commands.
 public class BuildingJobTests
 {
     static PlayerManager Boot(string name)
@@ -45,7 +45,7 @@ public class BuildingJobTests
     }
 
     [Fact]
-    public void B2_MoveAndRotateInEditModeIsSaved()
+    public void MoveAndRotateInEditModeIsSaved()
     {
         Boot("b2");
         Scenes.Run("click ToggleIconEditMode(Clone)");
@@ -65,7 +65,7 @@ public class BuildingJobTests
 
     // A save made mid-move (a pending autosave firing in edit mode) writes the building where it last stood.
     [Fact]
-    public void B2_ASaveMidMoveKeepsTheLastPlacedSpot()
+    public void ASaveMidMoveKeepsTheLastPlacedSpot()
     {
         PlayerManager pm = Boot("b2s");
         Transform tower = GameObject.Find("TowerGun1(Clone)").transform;
@@ -83,7 +83,7 @@ public class BuildingJobTests
     }
 
     [Fact]
-    public void B1_BuildFromCardPaysPlacesAndFinishes()
+    public void BuildFromCardPaysPlacesAndFinishes()
     {
         PlayerManager pm = Boot("b1");
         Scenes.Collect();
@@ -98,12 +98,12 @@ public class BuildingJobTests
         GameObject tower = pm.Buildings[8];
         Assert.True(tower.GetComponent<Construction>().IsConstructing());
         Assert.True(Servers.RunUntil(() => tower.GetComponent<BuildingInfo>().bIsBuilt, 10), Servers.LogText);
-        // K1: the first tower built completes its quest.
+        // The first tower built completes its quest.
         Assert.Equal(QuestManager.QuestData.ECompletionState.COMPLETE, pm.GetComponent<QuestManager>().quests.Find(q => q.InternalName == "BuildTower").CompletionState);
     }
 
     [Fact]
-    public void C1_C2_UpgradeForCapsThenFinishNowCompletesIt()
+    public void UpgradeForCapsThenFinishNowCompletesIt()
     {
         PlayerManager pm = Boot("c1");
         BuildingUpgrade upgrade = GameObject.Find("CommandCenter(Clone)").GetComponent<BuildingUpgrade>();
@@ -122,7 +122,7 @@ public class BuildingJobTests
     }
 
     [Fact]
-    public void B8_B4_InfoShowsNextLevelThenRecycleReturnsTheCard()
+    public void InfoShowsNextLevelThenRecycleReturnsTheCard()
     {
         PlayerManager pm = Boot("b8");
         Pie("TowerGun1(Clone)", "PieInfo");
@@ -141,7 +141,7 @@ public class BuildingJobTests
     }
 
     [Fact]
-    public void B7_HireBuilderAfterConfirmUntilTheMaximumHidesTheButton()
+    public void HireBuilderAfterConfirmUntilTheMaximumHidesTheButton()
     {
         PlayerManager pm = Boot("b7");
         BuilderManager builders = pm.GetComponent<BuilderManager>();
@@ -160,7 +160,7 @@ public class BuildingJobTests
     }
 
     [Fact]
-    public void C5_ConstructionCatchesUpAfterReload()
+    public void ConstructionCatchesUpAfterReload()
     {
         PlayerManager pm = Boot("c5");
         Scenes.Collect();
@@ -180,7 +180,7 @@ public class BuildingJobTests
     }
 
     [Fact]
-    public void B1_RefusedBuildShowsTheCostThenCancelOrPayWithCaps()
+    public void RefusedBuildShowsTheCostThenCancelOrPayWithCaps()
     {
         PlayerManager pm = Boot("b1r");
         CardInfo card = CardLibrary.StringToCardChecked("CardStructGun1");
@@ -204,7 +204,7 @@ public class BuildingJobTests
     }
 
     [Fact]
-    public void C3_C1_SpeedUpCardFinishesTheUpgradeAndTheNextLevelIsGated()
+    public void SpeedUpCardFinishesTheUpgradeAndTheNextLevelIsGated()
     {
         PlayerManager pm = Boot("c3");
         BuildingUpgrade upgrade = GameObject.Find("HouseTech1(Clone)").GetComponent<BuildingUpgrade>();
@@ -228,7 +228,7 @@ public class BuildingJobTests
     }
 
     [Fact]
-    public void B6_B3_EditModeBuysAnUnownedThemeForCapsAndLeavingSaves()
+    public void EditModeBuysAnUnownedThemeForCapsAndLeavingSaves()
     {
         PlayerManager pm = Boot("b6");
         ThemeManager themes = GameObject.Find("ThemeManager").GetComponent<ThemeManager>();
@@ -251,10 +251,10 @@ public class BuildingJobTests
         Assert.True(Servers.RunUntil(() => Saves() > saves), Servers.LogText);
     }
 
-    // B5 and D2's bottles: the generator's timer, started at load, puts a bottle on a free spot; the save keeps it over a
+    // The bottles: the generator's timer, started at load, puts a bottle on a free spot; the save keeps it over a
     // restart; its pie clears it for 10 tickets and a builder's second, and the save no longer has it.
     [Fact]
-    public void B5_ABottleAfterItsTimerIsKeptThenClearedThroughItsPie()
+    public void ABottleAfterItsTimerIsKeptThenClearedThroughItsPie()
     {
         const string Bottle = "BottleGenerator/Bottle(Clone)";
         PlayerManager pm = Boot("b5");
@@ -291,7 +291,7 @@ public class BuildingJobTests
     }
 
     [Fact]
-    public void C4_DamagedBuildingIsRepairedAfterLoad()
+    public void DamagedBuildingIsRepairedAfterLoad()
     {
         PlayerManager pm = Boot("c4");
         GameObject.Find("TowerGun1(Clone)").SendMessage("ReceiveAttack", new AttackInfo(null, 200f));

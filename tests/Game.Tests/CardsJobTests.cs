@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// Issue 12: currency, cards and super units (jobs D1-D4, E1-E6), and issue 18 M2 (catalogue items), from the start's scene.
+// Currency, cards and super units, and the catalogue's items, from the start's scene.
 public class CardsJobTests
 {
     const int TK = (int)GameCurrencyComponent.CurrencyTypes.WOOD, BC = (int)GameCurrencyComponent.CurrencyTypes.CREDITS;
@@ -18,7 +18,7 @@ public class CardsJobTests
 
 
     [Fact]
-    public void D1_CollectFromGeneratorGivesTicketsAndXPAndSaves()
+    public void CollectFromGeneratorGivesTicketsAndXPAndSaves()
     {
         // The starting base's generator.
         PlayerManager pm = Boot("d1");
@@ -30,7 +30,7 @@ public class CardsJobTests
     }
 
     [Fact]
-    public void D1_CollectIsCappedByStorageAndKeepsTheRest()
+    public void CollectIsCappedByStorageAndKeepsTheRest()
     {
         PlayerManager pm = Boot("d1cap");
         GameObject gen = GameObject.Find("TicketGenerator1(Clone)");
@@ -52,7 +52,7 @@ public class CardsJobTests
     }
 
     [Fact]
-    public void D2_TappingTheMonkeyGivesCapsOnTheServerOnce()
+    public void TappingTheMonkeyGivesCapsOnTheServerOnce()
     {
         PlayerManager pm = Boot("d2");
         BadMonkeyManager.instance.TaskComplete(null);
@@ -69,7 +69,7 @@ public class CardsJobTests
     }
 
     [Fact]
-    public void D2_TicketDropsAndBottlesOnFreeSpots()
+    public void TicketDropsAndBottlesOnFreeSpots()
     {
         PlayerManager pm = Boot("d2t");
         GameObject drop = NGUITools.AddChild(GameObject.Find("FXContainer"), (GameObject)Resources.Load("TicketDrop"));
@@ -83,7 +83,7 @@ public class CardsJobTests
     }
 
     [Fact]
-    public void D4_UnappliedDeltasTravelInTheSaveAndTheServerWinsOnLoad()
+    public void UnappliedDeltasTravelInTheSaveAndTheServerWinsOnLoad()
     {
         PlayerManager pm = Boot("d4");
         Scenes.Collect();
@@ -101,7 +101,7 @@ public class CardsJobTests
     }
 
     [Fact]
-    public void E6_CardStorageSetsTheCardLimitInNormalModeOnly()
+    public void CardStorageSetsTheCardLimitInNormalModeOnly()
     {
         // The starting base's vault.
         PlayerManager pm = Boot("e6");
@@ -114,7 +114,7 @@ public class CardsJobTests
 
     // The vault's pie opens the card inventory, which is the catalogue: the whole library with the owned counts.
     [Fact]
-    public void E2_VaultOpensTheCatalogWithTheOwnedCounts()
+    public void VaultOpensTheCatalogWithTheOwnedCounts()
     {
         PlayerManager pm = Boot("e2");
         CardInfo gun = CardLibrary.StringToCardChecked("CardStructGun1");
@@ -135,7 +135,7 @@ public class CardsJobTests
     }
 
     [Fact]
-    public void D3_BullseyeGivesTappedRewardsAndACard()
+    public void BullseyeGivesTappedRewardsAndACard()
     {
         PlayerManager pm = Boot("d3");
         PanelBullseye bullseye = pm.GetComponent<UIPanelReferences>().PanelBullseye.GetComponent<PanelBullseye>();
@@ -162,7 +162,7 @@ public class CardsJobTests
     }
 
     [Fact]
-    public void E1_PlayingACardFromTheHandUsesItUp()
+    public void PlayingACardFromTheHandUsesItUp()
     {
         PlayerManager pm = Boot("e1");
         long xp = ExperienceManager.TotalExperience;
@@ -175,7 +175,7 @@ public class CardsJobTests
     }
 
     [Fact]
-    public void E1_UnitCardsAreNotPlayedAtHome()
+    public void UnitCardsAreNotPlayedAtHome()
     {
         PlayerManager pm = Boot("e1no");
         Scenes.PlayFromHand("CardTechSoldier1");
@@ -184,7 +184,7 @@ public class CardsJobTests
     }
 
     [Fact]
-    public void E6_MasteryShowsProgressAndGivesFreeCardsAtAttackStart()
+    public void MasteryShowsProgressAndGivesFreeCardsAtAttackStart()
     {
         PlayerManager pm = Boot("e6m");
         Pie("PieMastery", "TechLab1");
@@ -204,7 +204,7 @@ public class CardsJobTests
     }
 
     [Fact]
-    public void E5_WakingAFatiguedSuperUnitInAttackPaysCapsOnTheServer()
+    public void WakingAFatiguedSuperUnitInAttackPaysCapsOnTheServer()
     {
         PlayerManager pm = Boot("e5");
         SuperUnit unit = Deployed(pm);
@@ -237,7 +237,7 @@ public class CardsJobTests
     }
 
     [Fact]
-    public void E3_BuyingABoosterPaysTheCartAndRevealsTheCards()
+    public void BuyingABoosterPaysTheCartAndRevealsTheCards()
     {
         PlayerManager pm = Boot("e3");
         int cards = CardInventory.instance.NumberOfCards();
@@ -256,7 +256,7 @@ public class CardsJobTests
     }
 
     [Fact]
-    public void E3_WithoutTheCurrencyTheCapsShopOpensAndOverTheCardLimitThePlayerIsAsked()
+    public void WithoutTheCurrencyTheCapsShopOpensAndOverTheCardLimitThePlayerIsAsked()
     {
         PlayerManager pm = Boot("e3no");
         UIPanelReferences refs = pm.GetComponent<UIPanelReferences>();
@@ -280,7 +280,7 @@ public class CardsJobTests
     }
 
     [Fact]
-    public void M2_CatalogueItemsAreAppliedWhenBoughtAndUnconsumedOnesAtStart()
+    public void CatalogueItemsAreAppliedWhenBoughtAndUnconsumedOnesAtStart()
     {
         PlayerManager pm = Boot("m2");
         int cards = CardInventory.instance.NumberOfCards();
@@ -313,7 +313,7 @@ public class CardsJobTests
     }
 
     [Fact]
-    public void E4_FeedingCardsLevelsTheSuperUnitAndItsAbilitiesAndItCanBeRenamed()
+    public void FeedingCardsLevelsTheSuperUnitAndItsAbilitiesAndItCanBeRenamed()
     {
         // The starting base's super unit in its home, fed the starting hand's three ticket cards.
         PlayerManager pm = Boot("e4");
@@ -372,7 +372,7 @@ public class CardsJobTests
     }
 
     [Fact]
-    public void E5_AtHomeTheRestingSuperUnitIsWokenForCapsWhenThePlayerHasThem()
+    public void AtHomeTheRestingSuperUnitIsWokenForCapsWhenThePlayerHasThem()
     {
         PlayerManager pm = Boot("e5h");
         SuperUnit unit = Deployed(pm);

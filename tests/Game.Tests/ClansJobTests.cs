@@ -13,7 +13,7 @@ using PriteRen.Pubsub;
 using UnityEngine;
 using Xunit;
 
-// Jobs I1-I8 (clans and chat) from the start's scene: the player's clicks and typing, other players through the servers.
+// Clans and chat from the start's scene: the player's clicks and typing, other players through the servers.
 public class ClansJobTests : IDisposable
 {
     public class Host : MonoBehaviour { }
@@ -113,7 +113,7 @@ public class ClansJobTests : IDisposable
         done();
     }
 
-    // The start's scene booted to the base, with a display name (A2) and chat connected.
+    // The start's scene booted to the base, with a display name and chat connected.
     static ClanManager Boot(string prefix, bool named = true)
     {
         Servers.Fresh(prefix);
@@ -131,7 +131,7 @@ public class ClansJobTests : IDisposable
         Servers.RunUntil(() => false, seconds);
     }
 
-    // I1 through the club screen: the club button, the create group, a name; the clan's node gets its CREATE entry.
+    // A clan created through the club screen: the club button, the create group, a name; the clan's node gets its CREATE entry.
     static string CreateClan(ClanManager clans, string name, bool isPrivate = false)
     {
         Scenes.Run("click ButtonClan");
@@ -212,7 +212,7 @@ public class ClansJobTests : IDisposable
     }
 
     [Fact]
-    public void I1_ClubButtonCreatesAClanWithItsNode()
+    public void ClubButtonCreatesAClanWithItsNode()
     {
         ClanManager clans = Boot("clan-i1");
         Scenes.Pie("CommandCenter(Clone)", "PieClan(Clone)");
@@ -239,7 +239,7 @@ public class ClansJobTests : IDisposable
     }
 
     [Fact]
-    public void I2_SearchFindsAPublicClanAndJoinsIt()
+    public void SearchFindsAPublicClanAndJoinsIt()
     {
         ClanManager clans = Boot("clan-i2");
         Other b = NewOther("clanb");
@@ -263,7 +263,7 @@ public class ClansJobTests : IDisposable
     }
 
     [Fact]
-    public void I3_JoiningAnotherClanDisbandsTheOwnOneAfterConfirming()
+    public void JoiningAnotherClanDisbandsTheOwnOneAfterConfirming()
     {
         ClanManager clans = Boot("clan-i3");
         string own = CreateClan(clans, ClanName());
@@ -283,7 +283,7 @@ public class ClansJobTests : IDisposable
     }
 
     [Fact]
-    public void I3_LeaderLeavingEndsTheClanForItsMembers()
+    public void LeaderLeavingEndsTheClanForItsMembers()
     {
         ClanManager clans = Boot("clan-i3l");
         string id = CreateClan(clans, ClanName());
@@ -297,7 +297,7 @@ public class ClansJobTests : IDisposable
     }
 
     [Fact]
-    public void I4_AdminKicksBansAndUnbans()
+    public void AdminKicksBansAndUnbans()
     {
         ClanManager clans = Boot("clan-i4");
         string id = CreateClan(clans, ClanName());
@@ -318,7 +318,7 @@ public class ClansJobTests : IDisposable
     }
 
     [Fact]
-    public void I4_AdminApprovesJoinsSetsRanksAndTheMessageOfTheDay()
+    public void AdminApprovesJoinsSetsRanksAndTheMessageOfTheDay()
     {
         ClanManager clans = Boot("clan-i4b");
         string id = CreateClan(clans, ClanName(), true);
@@ -349,7 +349,7 @@ public class ClansJobTests : IDisposable
     }
 
     [Fact]
-    public void I5_InviteFromChatAndAcceptAReceivedInvite()
+    public void InviteFromChatAndAcceptAReceivedInvite()
     {
         ClanManager clans = Boot("clan-i5");
         Other leader = NewOther("lead");
@@ -388,7 +388,7 @@ public class ClansJobTests : IDisposable
     }
 
     [Fact]
-    public void I6_ClanChatGoesToTheNodeAndBack()
+    public void ClanChatGoesToTheNodeAndBack()
     {
         ClanManager clans = Boot("clan-i6");
         string id = CreateClan(clans, ClanName());
@@ -406,7 +406,7 @@ public class ClansJobTests : IDisposable
     }
 
     [Fact]
-    public void I7_GlobalChatIsFilteredAndCompletesTheQuest()
+    public void GlobalChatIsFilteredAndCompletesTheQuest()
     {
         ClanManager clans = Boot("clan-i7");
         Other b = NewOther("roomb");
@@ -425,7 +425,7 @@ public class ClansJobTests : IDisposable
     }
 
     [Fact]
-    public void I8_ReportAPlayerFromTheirChatLine()
+    public void ReportAPlayerFromTheirChatLine()
     {
         Boot("clan-i8");
         Other b = NewOther("rudeb");

@@ -5,7 +5,7 @@ using PriteRen.MUC;
 using UnityEngine;
 using Xunit;
 
-// Defence, replays and visits (issue 14, G1–G5), through the start's scene and the shared game server.
+// Defence, replays and visits, through the start's scene and the shared game server.
 public class DefenceJobTests
 {
     const string List = "AttackList/Grid/DefenseListElement(Clone)9999";
@@ -97,7 +97,7 @@ public class DefenceJobTests
     }
 
     // A defender (one who has played the first six campaign missions, unless a newcomer) attacked while away: another new
-    // player takes revenge on it (F4) with a soldier from its starting hand and wins; then the defender's next start.
+    // player takes revenge on it with a soldier from its starting hand and wins; then the defender's next start.
     static PlayerManager DefenderAttackedWhileAway(string prefix, out string defender, out string attacker, bool newcomer = false)
     {
         Servers.Fresh(prefix);
@@ -133,7 +133,7 @@ public class DefenceJobTests
     }
 
     [Fact]
-    public void G1_AttackWhileAwayIsShownAtLoad()
+    public void AttackWhileAwayIsShownAtLoad()
     {
         string defender, attacker;
         PlayerManager pm = DefenderAttackedWhileAway("g1", out defender, out attacker);
@@ -200,7 +200,7 @@ public class DefenceJobTests
     }
 
     [Fact]
-    public void G2_StoredReplayFromTheDefenceList()
+    public void StoredReplayFromTheDefenceList()
     {
         string defender, attacker;
         PlayerManager pm = DefenderAttackedWhileAway("g2", out defender, out attacker);
@@ -209,7 +209,7 @@ public class DefenceJobTests
     }
 
     [Fact]
-    public void G2_ReplayFetchedByKeyAfterTheNextLoad()
+    public void ReplayFetchedByKeyAfterTheNextLoad()
     {
         string defender, attacker;
         PlayerManager pm = DefenderAttackedWhileAway("g2key", out defender, out attacker);
@@ -225,7 +225,7 @@ public class DefenceJobTests
     }
 
     [Fact]
-    public void G5_VisitAnotherBaseAndReturnHome()
+    public void VisitAnotherBaseAndReturnHome()
     {
         Servers.Fresh("g5");
         BootAs(NewDevice("g5-host"));
@@ -258,7 +258,7 @@ public class DefenceJobTests
     }
 
     [Fact]
-    public void G1_NewcomerKeepsTheRecordUnasked_AndDamageDatedAheadIsRefused()
+    public void NewcomerKeepsTheRecordUnasked_AndDamageDatedAheadIsRefused()
     {
         // Before the first six campaign missions the dialog is not shown; the record and the damage still come.
         string defender, attacker;
@@ -282,7 +282,7 @@ public class DefenceJobTests
     }
 
     [Fact]
-    public void G2G5_FailuresSaySoAndStayHome()
+    public void FailuresSaySoAndStayHome()
     {
         Servers.Fresh("g2fail");
         PlayerManager pm = BootAs(NewDevice("g2fail"));
@@ -304,11 +304,11 @@ public class DefenceJobTests
         Assert.Equal(8, pm.Buildings.Count);
     }
 
-    // G4: the player moves its tower to where the attackers' path enters the base; with GAME_DEFENCE_MISSION=0 the next
+    // The player moves its tower to where the attackers' path enters the base; with GAME_DEFENCE_MISSION=0 the next
     // start plays the NPC mission. The tower kills both soldiers, their tickets are tapped and the summary counts them;
     // back home the saved result (ActiveDefense) pays them, and the next start has the mission completed.
     [Fact]
-    public void G4_DefenceMissionFromTheSettingIsWonAndSaved()
+    public void DefenceMissionFromTheSettingIsWonAndSaved()
     {
         Servers.Fresh("g4");
         BootAs(NewDevice("g4"));
@@ -356,7 +356,7 @@ public class DefenceJobTests
     public class Host : MonoBehaviour { }
 
     [Fact]
-    public void G3_ReplaySharedInChatIsWatched()
+    public void ReplaySharedInChatIsWatched()
     {
         string defender, attacker;
         PlayerManager pm = DefenderAttackedWhileAway("g3", out defender, out attacker);
@@ -401,9 +401,9 @@ public class DefenceJobTests
         }, 60f), Servers.LogText);
     }
 
-    // G3: a replay shared from the defence list into the global chat, then watched from its chat line.
+    // A replay shared from the defence list into the global chat, then watched from its chat line.
     [Fact]
-    public void G3_ShareFromTheDefenceListAndWatchIt()
+    public void ShareFromTheDefenceListAndWatchIt()
     {
         string defender, attacker;
         PlayerManager pm = DefenderAttackedWhileAway("g3share", out defender, out attacker);

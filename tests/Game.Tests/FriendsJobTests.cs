@@ -9,7 +9,7 @@ using PriteRen.Pubsub;
 using UnityEngine;
 using Xunit;
 
-// Jobs J1-J5: friends, gifts and trades, from the start's scene (issue 16).
+// Friends, gifts and trades, from the start's scene.
 public class FriendsJobTests : IDisposable
 {
     const string Panels = "PANEL_DYNAMIC/";
@@ -129,7 +129,7 @@ public class FriendsJobTests : IDisposable
     }
 
     [Fact]
-    public void J1_FriendsButtonListsTheServersFriends()
+    public void FriendsButtonListsTheServersFriends()
     {
         Boot("friends");
         string[] b = Befriend("Friend B");
@@ -149,7 +149,7 @@ public class FriendsJobTests : IDisposable
     }
 
     [Fact]
-    public void J1_FacebookInviteEndsAtTheLoginPanelWhenNotSignedIn()
+    public void FacebookInviteEndsAtTheLoginPanelWhenNotSignedIn()
     {
         Boot("friends-fb");
         UIPanelReferences refs = GameObject.Find("Player").GetComponent<UIPanelReferences>();
@@ -187,7 +187,7 @@ public class FriendsJobTests : IDisposable
     }
 
     [Fact]
-    public void J2_CatalogGiftReachesTheClanMatesNodeAfterItsPendingEntry()
+    public void CatalogGiftReachesTheClanMatesNodeAfterItsPendingEntry()
     {
         string[] b = OtherPlayer("Mate B");
         PlayerManager pm = BootInClan("gift-out", b);
@@ -203,7 +203,7 @@ public class FriendsJobTests : IDisposable
     }
 
     [Fact]
-    public void J2_GiftIsRefusedWithoutTheCapsOrTheMatesGiftNode()
+    public void GiftIsRefusedWithoutTheCapsOrTheMatesGiftNode()
     {
         BootInClan("gift-refused", OtherPlayer("Nobody"));
         UIPanelReferences refs = GameObject.Find("Player").GetComponent<UIPanelReferences>();
@@ -222,7 +222,7 @@ public class FriendsJobTests : IDisposable
     }
 
     [Fact]
-    public void J3_ReceivedGiftBecomesABoxThatOpensTheGiftPanel()
+    public void ReceivedGiftBecomesABoxThatOpensTheGiftPanel()
     {
         BootInClan("gift-in");
         IncomingGiftManager incoming = GameObject.Find("GiftManager").GetComponent<IncomingGiftManager>();
@@ -264,7 +264,7 @@ public class FriendsJobTests : IDisposable
     }
 
     [Fact]
-    public void J5_AcceptingAFriendsTradeSwapsTheCards()
+    public void AcceptingAFriendsTradeSwapsTheCards()
     {
         BootInClan("trade-accept");
         string[] b = Befriend("Trader B");
@@ -278,7 +278,7 @@ public class FriendsJobTests : IDisposable
     }
 
     [Fact]
-    public void J5_TradeGoneBeforeTheAcceptGivesTheCardsBack()
+    public void TradeGoneBeforeTheAcceptGivesTheCardsBack()
     {
         Boot("trade-gone");
         string[] b = Befriend("Trader C");
@@ -312,7 +312,7 @@ public class FriendsJobTests : IDisposable
     }
 
     [Fact]
-    public void J4_PublishedTradeCompletedByAnotherPlayerGrantsTheDesiredCards()
+    public void PublishedTradeCompletedByAnotherPlayerGrantsTheDesiredCards()
     {
         BootInClan("trade-publish");
         TradePublishManager trades = GameObject.Find("TradeManager").GetComponent<TradePublishManager>();
@@ -342,7 +342,7 @@ public class FriendsJobTests : IDisposable
     }
 
     [Fact]
-    public void J4_CancelledTradeReturnsTheOfferedCards()
+    public void CancelledTradeReturnsTheOfferedCards()
     {
         BootInClan("trade-cancel");
         TradePublishManager trades = GameObject.Find("TradeManager").GetComponent<TradePublishManager>();
@@ -355,7 +355,7 @@ public class FriendsJobTests : IDisposable
     }
 
     [Fact]
-    public void J4_SavedTradeMissingFromTheNodeIsCancelledBeforeItsRepublish()
+    public void SavedTradeMissingFromTheNodeIsCancelledBeforeItsRepublish()
     {
         // A save holding a published trade (a gun for a house) whose item is not on the player's trade node.
         string ticket = ClanLeader("trade-republish");
@@ -375,7 +375,7 @@ public class FriendsJobTests : IDisposable
 
     // Three published trades fill the slots: Next stops at the third, and no fourth can be composed.
     [Fact]
-    public void J4_ThreePublishedTradesLeaveNoSlotForAFourth()
+    public void ThreePublishedTradesLeaveNoSlotForAFourth()
     {
         string ticket = ClanLeader("trade-cap");
         string trade = "{ \"TradeId\": \"t%\", \"DesiredCards\": { \"CardStructHouseTech1\": 1 }, \"OfferedCards\": { \"CardStructGun1\": 1 } }";

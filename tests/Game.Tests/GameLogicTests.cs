@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// The game's own logic written for issue 6: grid placement, the current-challenge fetch, the XP event.
+// The game's own logic that was missing: grid placement, the current-challenge fetch, the XP event.
 public class GameLogicTests
 {
     [Fact]

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// The names joined in issue 3: the client broadcasts its login result under the names LoginUI handles.
+// The joined names: the client broadcasts its login result under the names LoginUI handles.
 public class JoinTests
 {
     [Fact]

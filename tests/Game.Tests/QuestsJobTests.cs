@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// Jobs K1–K5 and L1–L2: quests, challenges, daily reward, leaderboards (issue 17).
+// Quests, challenges, daily reward, leaderboards.
 public class QuestsJobTests
 {
     const string Panels = "PANEL_DYNAMIC/";
@@ -59,7 +59,7 @@ public class QuestsJobTests
     }
 
     [Fact]
-    public void K1K2TowerBuiltCompletesTheQuestWhichIsClaimedFromTheQuestList()
+    public void TowerBuiltCompletesTheQuestWhichIsClaimedFromTheQuestList()
     {
         NewPlayer("quest");
         int before = Tickets();
@@ -89,7 +89,7 @@ public class QuestsJobTests
     }
 
     [Fact]
-    public void K3ChallengeButtonCountsTheServersChallengesAndOpensTheirList()
+    public void ChallengeButtonCountsTheServersChallengesAndOpensTheirList()
     {
         NewPlayer("challenge");
         Assert.True(Servers.RunUntil(() => ChallengeManager.instance.AllChallengeKeys.Count == 2), Servers.LogText);
@@ -107,7 +107,7 @@ public class QuestsJobTests
     }
 
     [Fact]
-    public void K4AttemptLoadsTheChallengesRulesAndStartsTheAttackOnItsBase()
+    public void AttemptLoadsTheChallengesRulesAndStartsTheAttackOnItsBase()
     {
         NewPlayer("chalplay");
         Assert.True(Servers.RunUntil(() => ChallengeManager.instance.AllChallengeKeys.Count == 2), Servers.LogText);
@@ -136,7 +136,7 @@ public class QuestsJobTests
     }
 
     [Fact]
-    public void K4StarsBeyondTheSavedRatingGrantTheirRewardsOnce()
+    public void StarsBeyondTheSavedRatingGrantTheirRewardsOnce()
     {
         NewPlayer("chalstars");
         Assert.True(Servers.RunUntil(() => ChallengeManager.instance.AllChallengeKeys.Count == 2), Servers.LogText);
@@ -167,7 +167,7 @@ public class QuestsJobTests
     }
 
     [Fact]
-    public void K5DailyRewardPopsUpAtLoadAndComesBackADayLater()
+    public void DailyRewardPopsUpAtLoadAndComesBackADayLater()
     {
         NewPlayer("daily");
         DailyRewardUI ui = Daily.DRUI;
@@ -204,10 +204,10 @@ public class QuestsJobTests
     }
 
     [Fact]
-    public void L1LeaderboardShowsThePlayerTheClanMembersAndTheClans()
+    public void LeaderboardShowsThePlayerTheClanMembersAndTheClans()
     {
         NewPlayer("board");
-        // A name (job A2) puts the player on the boards by name.
+        // A name puts the player on the boards by name.
         Run(UberNet.UpdateDisplayName("Board"));
         string me = UberNet.DisplayName;
         // The medals an attack writes, and a clan of one.
@@ -234,7 +234,7 @@ public class QuestsJobTests
     }
 
     [Fact]
-    public void L2FirstRankedLoadOpensTheLeaguePanelOnceAndSavesTheDivision()
+    public void FirstRankedLoadOpensTheLeaguePanelOnceAndSavesTheDivision()
     {
         // A new player is ranked (at 0 medals on the server's board) from its first load.
         NewPlayer("league");

@@ -7,7 +7,7 @@ using System.Threading;
 using UnityEngine;
 using Xunit;
 
-// The outside libraries (issue 5) as the game's code uses them: SharpZipLib, MiniJSON, the store.
+// The outside libraries as the game's code uses them: SharpZipLib, MiniJSON, the store.
 public class SdkTests
 {
     [Fact]

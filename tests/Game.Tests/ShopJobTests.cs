@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// Issue 18: shop, tutorial, options, support and experience (jobs M1-M5, N1-N4), from the start's scene.
+// Shop, tutorial, options, support and experience, from the start's scene.
 public class ShopJobTests
 {
     static int Caps(PlayerManager pm)
@@ -30,7 +30,7 @@ public class ShopJobTests
         Assert.True(Servers.RunUntil(done), Servers.LogText);
     }
 
-    // M1: the caps store's pack is bought with real money: the store answers unpaid and nothing is granted;
+    // The caps store's pack is bought with real money: the store answers unpaid and nothing is granted;
     // a purchase the store completes (the test's own call) is still refused by the server's validation.
     [Fact]
     public void CapsPackIsUnpaidAndGrantsNothing()
@@ -62,7 +62,7 @@ public class ShopJobTests
         }
     }
 
-    // M3: Options → type the code and submit it: the server's coupon item is granted (an XP boost) and consumed.
+    // Options → type the code and submit it: the server's coupon item is granted (an XP boost) and consumed.
     [Fact]
     public void RedeemedCouponGrantsItsItem()
     {
@@ -73,7 +73,7 @@ public class ShopJobTests
         Assert.Equal(1.5f, ExperienceManager.CurrentMultiplier);
     }
 
-    // M4: the XP boost button spends its caps and doubles experience.
+    // The XP boost button spends its caps and doubles experience.
     [Fact]
     public void XPBoostSpendsCapsAndDoublesExperience()
     {
@@ -89,7 +89,7 @@ public class ShopJobTests
         Assert.InRange(ExperienceManager.TotalSecondsLeft, left + 199, left + 200);
     }
 
-    // N2: the options panel's music slider sets the volume, kept on the device when the panel closes; its credits
+    // The options panel's music slider sets the volume, kept on the device when the panel closes; its credits
     // show a section's card, close by their button, and the back key closes the options then.
     [Fact]
     public void OptionsVolumeIsKeptWhenThePanelCloses()
@@ -119,9 +119,9 @@ public class ShopJobTests
         Assert.Null(GameObject.Find("ExitPanel"));
     }
 
-    // M5: battle menu → the selected base's avatar button → confirm: 200 caps spent, portrait unlocked and worn; the autosave keeps it.
+    // Battle menu → the selected base's avatar button → confirm: 200 caps spent, portrait unlocked and worn; the autosave keeps it.
     [Fact]
-    public void M5_AvatarUnlockSpendsCapsAndIsSaved()
+    public void AvatarUnlockSpendsCapsAndIsSaved()
     {
         PlayerManager pm = Boot("avatar");
         AvatarManager avatars = pm.GetComponent<AvatarManager>();
@@ -137,9 +137,9 @@ public class ShopJobTests
         Assert.Equal("NPCBase0_image", avatars.CurrentAvatarImage);
     }
 
-    // M5's rules: without the caps the unlock offers the caps store instead; a declined unlock spends nothing.
+    // The avatar unlock's rules: without the caps the unlock offers the caps store instead; a declined unlock spends nothing.
     [Fact]
-    public void M5_AvatarUnlockShortOfCapsOrDeclinedSpendsNothing()
+    public void AvatarUnlockShortOfCapsOrDeclinedSpendsNothing()
     {
         PlayerManager pm = Boot("avatar2");
         AvatarManager avatars = pm.GetComponent<AvatarManager>();
@@ -153,9 +153,9 @@ public class ShopJobTests
         Assert.Equal(100, Caps(pm));
     }
 
-    // N4: finishing the command center's upgrade (caps) gives 200 XP: level 2, its dialog hands out a card; closing it.
+    // Finishing the command center's upgrade (caps) gives 200 XP: level 2, its dialog hands out a card; closing it.
     [Fact]
-    public void N4_UpgradeExperienceLevelsUpAndTheDialogCloses()
+    public void UpgradeExperienceLevelsUpAndTheDialogCloses()
     {
         PlayerManager pm = Boot("levelup");
         int cards = CardsHeld();
@@ -176,9 +176,9 @@ public class ShopJobTests
         Assert.Null(GameObject.Find("LevelUpCard(Clone)"));
     }
 
-    // N1: with GAME_TUTORIAL=1 a new player's first start is on the tutorial's rails at its welcome; a tap goes on.
+    // With GAME_TUTORIAL=1 a new player's first start is on the tutorial's rails at its welcome; a tap goes on.
     [Fact]
-    public void N1_NewPlayerEntersTheTutorialAndATapAdvancesIt()
+    public void NewPlayerEntersTheTutorialAndATapAdvancesIt()
     {
         System.Environment.SetEnvironmentVariable("GAME_TUTORIAL", "1");
         try
@@ -195,7 +195,7 @@ public class ShopJobTests
         Assert.Null(GameObject.Find("TWelcome"));
         Assert.NotNull(GameObject.Find("TutorialUI/TStep1"));
         Assert.True(GameObject.Find("Tutorial").GetComponent<TutorialManager>().IsOnRails());
-        // Options → Start over (A7) puts the tutorial back at its welcome, and a tap goes on again.
+        // Options → Start over puts the tutorial back at its welcome, and a tap goes on again.
         Run("click ButtonOptions", () => GameObject.Find("ButtonStartOver") != null);
         Run("click ButtonStartOver", () => PanelConfirmDialog.IsOpen());
         Run("click PanelConfirmDialog/ButtonConfirm", () => GameObject.Find("TutorialUI/TWelcome") != null && !PanelBlockingDialog.IsOpen());
@@ -204,9 +204,9 @@ public class ShopJobTests
         Assert.NotNull(GameObject.Find("TutorialUI/TStep1"));
     }
 
-    // N1's rule: the last step's tap ends the tutorial, and a save at that step starts off the rails.
+    // The tutorial's rule: the last step's tap ends the tutorial, and a save at that step starts off the rails.
     [Fact]
-    public void N1_TheLastStepEndsTheTutorialForGood()
+    public void TheLastStepEndsTheTutorialForGood()
     {
         System.Environment.SetEnvironmentVariable("GAME_TUTORIAL", "1");
         try
@@ -231,9 +231,9 @@ public class ShopJobTests
         }
     }
 
-    // N4's rules: experience inside a level shows no dialog; a level-up away from home shows it once back in normal mode.
+    // Level-up rules: experience inside a level shows no dialog; a level-up away from home shows it once back in normal mode.
     [Fact]
-    public void N4_LevelUpDialogWaitsForNormalMode()
+    public void LevelUpDialogWaitsForNormalMode()
     {
         PlayerManager pm = Boot("levelwait");
         GameObject dialog = pm.GetComponent<UIPanelReferences>().ExpUI.GetComponent<ExperienceUI>().LevelUpOverlayUI;
@@ -256,10 +256,10 @@ public class ShopJobTests
         Assert.Equal("3", dialog.GetComponent<DialogLevelUpInfo>().CurrentLevelLabel.text);
     }
 
-    // N3: Options (its opening goes to the server's event log) → support: the Helpshift stand-in opens (a no-op).
+    // Options (its opening goes to the server's event log) → support: the Helpshift stand-in opens (a no-op).
     // The game server here is this test's own, keeping its state in a file the test reads: no route reads the event log.
     [Fact]
-    public void N3_SupportOpensHelpshiftAndTheEventLogReachesTheServer()
+    public void SupportOpensHelpshiftAndTheEventLogReachesTheServer()
     {
         var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
         free.Start();

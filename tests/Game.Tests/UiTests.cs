@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// The player's input reaching the game's UI scripts through NGUI (issue 4).
+// The player's input reaching the game's UI scripts through NGUI.
 public class UiTests
 {
     [Fact]
