@@ -87,8 +87,8 @@ public class AudioCue : MonoBehaviour, IBundleReferrer
 		{
             for (int i = AudioClipsBundled.Count - 1; i >= 0; --i)
             {
-                AudioClipBundleData test = AudioClipsBundled[i];
-                AudioClip bundledClip = AudioManager.GetClip(test.name);
+                AudioClipBundleData bundleData = AudioClipsBundled[i];
+                AudioClip bundledClip = AudioManager.GetClip(bundleData.name);
                 if (bundledClip != null)
                 {
                     Clips.Add(bundledClip);

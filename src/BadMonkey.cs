@@ -66,25 +66,25 @@ public class BadMonkey : MonoBehaviour
  			float Random = UnityEngine.Random.Range(0, TotalWeight);
 			
 			Color txtColor = TicketsTextColor;
-			ModifyCurrencyParam song = RewardTickets[UnityEngine.Random.Range(0, RewardTickets.Length)];
+			ModifyCurrencyParam reward = RewardTickets[UnityEngine.Random.Range(0, RewardTickets.Length)];
 			GameObject fx = TicketsFXPrefab;
 			
 			//give caps
 			if(Random <= CapsWeight)
 			{
 				txtColor = CapsTextColor;
-				song = RewardCaps[UnityEngine.Random.Range(0, RewardCaps.Length)];
+				reward = RewardCaps[UnityEngine.Random.Range(0, RewardCaps.Length)];
 				fx = CapsFXPrefab;
 			}
 			
-			GameObject.Find("Player").BroadcastMessage("ModifyCurrency", song);
+			GameObject.Find("Player").BroadcastMessage("ModifyCurrency", reward);
 			Rewarded = true;
 
 			// Rewards applied by the server are sent there; local rewards are saved locally
 			// instead.
-			if (song.bAppliedByUbernet)
+			if (reward.bAppliedByUbernet)
 			{
-				GameObject.Find("Player").GetComponent<PlayerManager>().StartCoroutine(UberNet.ModifyVirtualCurrencyBalance(GameCurrencyComponent.GetTwoCharCode(song.CurrencyType), song.DeltaAmount));
+				GameObject.Find("Player").GetComponent<PlayerManager>().StartCoroutine(UberNet.ModifyVirtualCurrencyBalance(GameCurrencyComponent.GetTwoCharCode(reward.CurrencyType), reward.DeltaAmount));
 			}
 			else
 			{
@@ -98,7 +98,7 @@ public class BadMonkey : MonoBehaviour
 				//hud txt
 				HUDText hudText = obj.GetComponent<HUDText>();
 				// Kept so the particle count in PlayFX matches the reward amount.
-				lastAmt = song.DeltaAmount;
+				lastAmt = reward.DeltaAmount;
 				hudText.Add("+" + lastAmt.ToString(), txtColor, FloatingTextDuration);
 				if(obj.transform)
 				{

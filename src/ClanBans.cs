@@ -24,9 +24,9 @@ public class ClanBans : MonoBehaviour
 			bannedMemberInstances = new List<GameObject>();
 		}
 
-		foreach (var asdf in bannedMemberInstances)
+		foreach (var entry in bannedMemberInstances)
 		{
-			NGUITools.Destroy(asdf);
+			NGUITools.Destroy(entry);
 		}
 		bannedMemberInstances.Clear();
 

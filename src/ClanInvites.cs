@@ -26,9 +26,9 @@ public class ClanInvites : MonoBehaviour
 			inviteEntryInstances = new List<GameObject>();
 		}
 
-		foreach (var asdf in inviteEntryInstances)
+		foreach (var entry in inviteEntryInstances)
 		{
-			NGUITools.Destroy(asdf);
+			NGUITools.Destroy(entry);
 		}
 		inviteEntryInstances.Clear();
 

@@ -645,13 +645,13 @@ public class OldCardHandUI : MonoBehaviour, ICardHandUI
     }
 
 	public void AddIdleUI(GameObject prefab, GameObject inst) {
-		List<GameObject> needles;
+		List<GameObject> idleInstances;
 		// Idle instances are pooled per prefab, and each prefab's list is created the first time
 		// an instance is added for it.
-		if(!CardPrefabToIdleInstanceMap.TryGetValue(prefab, out needles)) {
-			CardPrefabToIdleInstanceMap[prefab] = needles = new List<GameObject>();
+		if(!CardPrefabToIdleInstanceMap.TryGetValue(prefab, out idleInstances)) {
+			CardPrefabToIdleInstanceMap[prefab] = idleInstances = new List<GameObject>();
 		}
-		needles.Add(inst);
+		idleInstances.Add(inst);
 		inst.transform.parent = cRefs.IdleInstanceContainer.transform;
 	}
 }

@@ -91,8 +91,8 @@ public class PanelBuyBoosters : MonoBehaviour, ITaskExceptionHandler
     public GameCurrencyComponent CardLimitComponent;
     public bool enableCardLimit = false;
 
-    UberNet.CreateCartResult Current53CartResult;
-    Coroutine create53cCoroutine;
+    UberNet.CreateCartResult CurrentCartResult;
+    Coroutine createCartCoroutine;
 
     /// <summary>
     /// Looked up by name on every access; needs a "Monetization" object with the product manager.
@@ -298,8 +298,8 @@ public class PanelBuyBoosters : MonoBehaviour, ITaskExceptionHandler
         BoostedBooster = option;
         if (!UberNet.OfflineMode)
         {
-            Current53CartResult = new UberNet.CreateCartResult();
-            create53cCoroutine = UberNet.CoroutineHost.StartCoroutine(productManager.CreateCart(option.ProductId, Current53CartResult));
+            CurrentCartResult = new UberNet.CreateCartResult();
+            createCartCoroutine = UberNet.CoroutineHost.StartCoroutine(productManager.CreateCart(option.ProductId, CurrentCartResult));
         }
     }
 
@@ -500,34 +500,34 @@ public class PanelBuyBoosters : MonoBehaviour, ITaskExceptionHandler
        StartCoroutine("ShowBoosterCards", showBoostParams);
        HideFakeBoosterOptions(go);
 
-       Current53CartResult = new UberNet.CreateCartResult();
-       create53cCoroutine = UberNet.CoroutineHost.StartCoroutine(productManager.CreateCart(selector.GetProductId(), Current53CartResult));
+       CurrentCartResult = new UberNet.CreateCartResult();
+       createCartCoroutine = UberNet.CoroutineHost.StartCoroutine(productManager.CreateCart(selector.GetProductId(), CurrentCartResult));
        // Keep a local reference so a cart replaced or cleared while waiting (ClosePanel sets it to
        // null, SwitchToBoostedBooster makes a new one) is seen as stale below and the purchase is
        // dropped.
-       var currentResult = Current53CartResult;
+       var currentResult = CurrentCartResult;
        // The cart coroutine may already have finished synchronously; only yield when it is still
        // pending.
-       if (!Current53CartResult.bSucceeded && !Current53CartResult.bFailed)
+       if (!CurrentCartResult.bSucceeded && !CurrentCartResult.bFailed)
        {
-           yield return create53cCoroutine;
+           yield return createCartCoroutine;
        }
        HideBoostButtons();
 
 
        // Bail out when the cart was cleared, superseded, failed, or the panel was closed while
        // waiting.
-       if (Current53CartResult == null || currentResult != Current53CartResult || Current53CartResult.bFailed || !gameObject.activeSelf)
+       if (CurrentCartResult == null || currentResult != CurrentCartResult || CurrentCartResult.bFailed || !gameObject.activeSelf)
        {
            // didn't finish on the server? maybe we suspended the app while it was buying?
-           if (Current53CartResult != null && Current53CartResult.bFailed)
+           if (CurrentCartResult != null && CurrentCartResult.bFailed)
            {
                string title, body, accept, decline;
 
                PanelConfirmDialog.GetLocalizedStrings("BoosterCreateCartFailed", out title, out body, out accept, out decline);
                // The localized body carries a %s placeholder for the server error code; "none" is
                // shown when the server gave none.
-               body = body.Replace("%s", Current53CartResult.ErrorCode ?? "none");
+               body = body.Replace("%s", CurrentCartResult.ErrorCode ?? "none");
                StartCoroutine(PanelConfirmDialog.Open(title, body, accept, null, null));
            }
 
@@ -578,16 +578,16 @@ public class PanelBuyBoosters : MonoBehaviour, ITaskExceptionHandler
 
                    // Prefer the "TK" payment option and fall back to "BC"; paymentOption is used
                    // in the event string below, so a cart offering neither would throw there.
-                   UberNet.PaymentOption paymentOption = Current53CartResult.PaymentOptions.Find(p => p.Currency == "TK");
+                   UberNet.PaymentOption paymentOption = CurrentCartResult.PaymentOptions.Find(p => p.Currency == "TK");
                    if (paymentOption == null)
                    {
-                       paymentOption = Current53CartResult.PaymentOptions.Find(p => p.Currency == "BC");
+                       paymentOption = CurrentCartResult.PaymentOptions.Find(p => p.Currency == "BC");
                    }
 
                    // Record the order id before finishing the cart so the matching ApplyProduct
                    // callback is swallowed instead of granting the cards a second time.
-                   ExpectedTransactionIds.Add(Current53CartResult.OrderId);
-                   GameObject.Find("Player").GetComponent<PlayerManager>().StartCoroutine(productManager.FinishCartPurchase(Current53CartResult, paymentOption, purchaseSucceeded,
+                   ExpectedTransactionIds.Add(CurrentCartResult.OrderId);
+                   GameObject.Find("Player").GetComponent<PlayerManager>().StartCoroutine(productManager.FinishCartPurchase(CurrentCartResult, paymentOption, purchaseSucceeded,
                        purchaseFailed, purchaseResult));
 
                    // The boosted path charges only the boost's AdditionalCost, not the base pack
@@ -809,38 +809,38 @@ public class PanelBuyBoosters : MonoBehaviour, ITaskExceptionHandler
         BroadcastMessage("CompressModel", false);
         if (bSuccessful)
         {
-            KeyValuePair<GameObject, BoosterElement>? test53 = null;
-            KeyValuePair<GameObject, BoosterElement.BoostOption>? boostTest53 = null;
+            KeyValuePair<GameObject, BoosterElement>? boosterChoice = null;
+            KeyValuePair<GameObject, BoosterElement.BoostOption>? boostChoice = null;
             if (taskException.ExtraData is KeyValuePair<GameObject, BoosterElement>)
             {
-                test53 = (KeyValuePair<GameObject, BoosterElement>)taskException.ExtraData;
+                boosterChoice = (KeyValuePair<GameObject, BoosterElement>)taskException.ExtraData;
             }
             else 
             {
-                boostTest53 = (KeyValuePair<GameObject, BoosterElement.BoostOption>)taskException.ExtraData;
+                boostChoice = (KeyValuePair<GameObject, BoosterElement.BoostOption>)taskException.ExtraData;
             }
 
-            if (!UberNet.OfflineMode && Current53CartResult != null)
+            if (!UberNet.OfflineMode && CurrentCartResult != null)
             {
-                UberNet.BoolWrapper purchaseSucceeded23 = new UberNet.BoolWrapper();
-                UberNet.BoolWrapper purchaseFailed23 = new UberNet.BoolWrapper();
-                UberNet.CompletePurchaseResult purchaseResult23 = new UberNet.CompletePurchaseResult();
+                UberNet.BoolWrapper purchaseSucceeded = new UberNet.BoolWrapper();
+                UberNet.BoolWrapper purchaseFailed = new UberNet.BoolWrapper();
+                UberNet.CompletePurchaseResult purchaseResult = new UberNet.CompletePurchaseResult();
 
                 // As in the normal path, register the order id so the later ApplyProduct callback
                 // doesn't grant cards again; the cart is completed in "BC" since the secondary
                 // currency is paid.
-                ExpectedTransactionIds.Add(Current53CartResult.OrderId);
-                GameObject.Find("Player").GetComponent<PlayerManager>().StartCoroutine(productManager.FinishCartPurchase(Current53CartResult, Current53CartResult.PaymentOptions.Find(p => p.Currency == "BC"), purchaseSucceeded23,
-                    purchaseFailed23, purchaseResult23));
+                ExpectedTransactionIds.Add(CurrentCartResult.OrderId);
+                GameObject.Find("Player").GetComponent<PlayerManager>().StartCoroutine(productManager.FinishCartPurchase(CurrentCartResult, CurrentCartResult.PaymentOptions.Find(p => p.Currency == "BC"), purchaseSucceeded,
+                    purchaseFailed, purchaseResult));
             }
 
-            if (test53.HasValue)
+            if (boosterChoice.HasValue)
             {
                 GiveCards(CurrentBooster);
                 GameObject.Find("Player").BroadcastMessage("SpendCurrency", CurrentBooster.SecondaryCost);
                 string eventString = "Purchase.Game." + CurrentBooster.ProductId + ".BC." + CurrentBooster.SecondaryCost.DeltaAmount;
                 UberNet.PutEventExternal(eventString, String.Empty);
-                FinishBuy(test53.GetValueOrDefault().Key, test53.GetValueOrDefault().Value);
+                FinishBuy(boosterChoice.GetValueOrDefault().Key, boosterChoice.GetValueOrDefault().Value);
             }
             else
             {
@@ -848,7 +848,7 @@ public class PanelBuyBoosters : MonoBehaviour, ITaskExceptionHandler
                 GameObject.Find("Player").BroadcastMessage("SpendCurrency", BoostedBooster.SecondaryCost);
                 string eventString = "Purchase.Game." + BoostedBooster.ProductId + ".BC." + BoostedBooster.SecondaryCost.DeltaAmount;
                 UberNet.PutEventExternal(eventString, String.Empty);
-                FinishBuy(boostTest53.GetValueOrDefault().Key, boostTest53.GetValueOrDefault().Value);
+                FinishBuy(boostChoice.GetValueOrDefault().Key, boostChoice.GetValueOrDefault().Value);
             }
         }
         else
@@ -926,7 +926,7 @@ public class PanelBuyBoosters : MonoBehaviour, ITaskExceptionHandler
     {
         // Clearing the cart makes any ClickedBoosterOptionImpl still waiting treat its result as
         // stale and abort.
-        Current53CartResult = null;
+        CurrentCartResult = null;
 
         TweenBanners(false);
         CardDetailObj.SetActive(false);

@@ -45,11 +45,11 @@ public class SuperUnitAbilityDamagePBArea : SuperUnitAbilityComponentBase
 		AttackInfo attack = new AttackInfo( null, DamageAmount[Level] );
         // The mask combines the BaseBuildings and Tower layers; other layers are not hit.
         Collider[] attacked = Physics.OverlapSphere( transform.position, Radius[ Level ], 1 << LayerMask.NameToLayer( "BaseBuildings" ) | 1 << LayerMask.NameToLayer( "Tower" ) );
-        foreach( Collider door in attacked )
+        foreach( Collider hit in attacked )
         {
             // SendMessage requires a ReceiveAttack receiver on each hit object, or Unity logs an
             // error.
-            door.gameObject.SendMessage( "ReceiveAttack", attack );
+            hit.gameObject.SendMessage( "ReceiveAttack", attack );
         }
 
         if( DamageEffectPrefab != null )

@@ -414,11 +414,11 @@ public class UpgradeButtonInfo : TaskExceptionInfo
 			int flatCost = 240;
 		
 			if (underLevel) {
-				long cvdCost = ExperienceManager.GetTotalExpForLevel(requiredLevel) - ExperienceManager.TotalExperience;
+				long missingExp = ExperienceManager.GetTotalExpForLevel(requiredLevel) - ExperienceManager.TotalExperience;
 				// When the level is already reached, only 1 is added to the flat 240. Otherwise
 				// one is added per started 1000 missing experience, so 2500 missing costs 243.
-				if (cvdCost <= 0) { return flatCost + 1; }
-				flatCost += Mathf.CeilToInt((float)cvdCost/1000);
+				if (missingExp <= 0) { return flatCost + 1; }
+				flatCost += Mathf.CeilToInt((float)missingExp/1000);
 			}
 			
 			return flatCost;
@@ -428,11 +428,11 @@ public class UpgradeButtonInfo : TaskExceptionInfo
 	public int LevelCost
 	{
 		get { 
-			long cvdCost = ExperienceManager.GetTotalExpForLevel(requiredLevel) - ExperienceManager.TotalExperience;
+			long missingExp = ExperienceManager.GetTotalExpForLevel(requiredLevel) - ExperienceManager.TotalExperience;
 			// Zero when no experience is missing, so the body text never shows a negative level
 			// cost.
-			if (cvdCost <= 0) { return 0; }
-			return Mathf.CeilToInt((float)cvdCost/1000);
+			if (missingExp <= 0) { return 0; }
+			return Mathf.CeilToInt((float)missingExp/1000);
 		}
 	}
 	public override bool CanResolve

@@ -52,8 +52,8 @@ public class TicketDropRewards : MonoBehaviour
 			// The floating text follows the spawned effect rather than this object, which is
 			// destroyed below.
 			follow.target = PlayFX(effectPrefab);
-			DelayedDestroyObject droring = obj.AddComponent<DelayedDestroyObject>();
-			droring.SetDuration(FloatingTextDuration);
+			DelayedDestroyObject delayedDestroy = obj.AddComponent<DelayedDestroyObject>();
+			delayedDestroy.SetDuration(FloatingTextDuration);
 		}
 	
 		

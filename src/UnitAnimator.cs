@@ -52,10 +52,10 @@ public class UnitAnimator : MonoBehaviour
             else if (charctrl != null)
             {
                 fSpeed = Vector3.Magnitude(charctrl.velocity);
-                BaseNavigation[] blicien = GetComponents<BaseNavigation>();
+                BaseNavigation[] navigators = GetComponents<BaseNavigation>();
 
                 // The last enabled navigation component wins, overriding the controller velocity.
-                foreach (BaseNavigation bn in blicien)
+                foreach (BaseNavigation bn in navigators)
                 {
                     if (bn.enabled)
                         fSpeed = (float)bn.RealCurrentSpeed;
