@@ -15,35 +15,35 @@ public static partial class BaseScene
         if (PlayerObject.GetComponent<ActiveChallengeManager>() == null)
             PlayerObject.AddComponent<ActiveChallengeManager>();
 
-        Qst.ChallengeRules(refs.PanelAttack.GetComponent<PanelAttack>());
+        QuestsArea.ChallengeRules(refs.PanelAttack.GetComponent<PanelAttack>());
         // The XP bar, which the experience manager tells of an attack's start.
         ExperienceManager xp = PlayerObject.GetComponent<ExperienceManager>();
         if (xp.ExpUI == null)
             xp.ExpUI = refs.ExpUI;
 
-        Qst.MiniQuest(refs.MiniQuestUI);
-        Qst.MainQuest(refs.QuestUI);
-        Qst.Challenges(refs);
+        QuestsArea.MiniQuest(refs.MiniQuestUI);
+        QuestsArea.MainQuest(refs.QuestUI);
+        QuestsArea.Challenges(refs);
         GameObject daily = PlayerObject.GetComponent<DailyRewardManager>().DRUI.gameObject;
-        Qst.Button(daily, "ButtonClose", daily, "OnClose");
+        QuestsArea.Button(daily, "ButtonClose", daily, "OnClose");
         // The leagues by global medal rank (the attack area may have set them already, with battle costs).
         LeaderboardDivisionManager divisions = PlayerObject.GetComponent<LeaderboardDivisionManager>();
         if (divisions.Divisions == null || divisions.Divisions.Length == 0)
         {
-            GameObject icon = Qst.LeagueIconPrefab();
-            divisions.Divisions = new[] { Qst.Division(100000, "1", icon), Qst.Division(100000000, "2", icon) };
+            GameObject icon = QuestsArea.LeagueIconPrefab();
+            divisions.Divisions = new[] { QuestsArea.Division(100000, "1", icon), QuestsArea.Division(100000000, "2", icon) };
         }
         // Each league's icon shows the league's number.
         foreach (LeaderboardDivisionManager.Division d in divisions.Divisions)
             if (d.IconPrefab.GetComponent<LeagueIcon>() == null)
                 d.IconPrefab.AddComponent<LeagueIcon>().LeagueNumberLabel = Label(d.IconPrefab, "Number");
-        Qst.Leaderboard(refs.Leaderboard);
+        QuestsArea.Leaderboard(refs.Leaderboard);
         // The attack menu's button to the leaderboard.
-        Qst.Button(refs.AttackUI, "ButtonLeaderboard", refs.AttackUI, "OnLeaderboardClick");
-        Qst.League(refs.LeaguePanel, divisions.Divisions.Length);
+        QuestsArea.Button(refs.AttackUI, "ButtonLeaderboard", refs.AttackUI, "OnLeaderboardClick");
+        QuestsArea.League(refs.LeaguePanel, divisions.Divisions.Length);
     }
 
-    static class Qst
+    static class QuestsArea
     {
         public static GameObject Button(GameObject parent, string name, GameObject target, string functionName)
         {

@@ -18,7 +18,7 @@ namespace GameServer
                 Login(r);
                 return new JsonObject { ["Catalog"] = r.B("CatalogVersion") == CatalogVersion ? Catalog["Catalog"].DeepClone() : new JsonArray() };
             });
-            On("/gameclient/userinventory", r => new JsonObject { ["Inventory"] = Arr(Login(r).Inventory.Select(i => (JsonNode)Ius(i))) });
+            On("/gameclient/userinventory", r => new JsonObject { ["Inventory"] = Arr(Login(r).Inventory.Select(i => (JsonNode)ItemJson(i))) });
             On("/gameclient/consumeitem", r =>
             {
                 Player p = Login(r);
@@ -37,7 +37,7 @@ namespace GameServer
                 if (!(Catalog["Coupons"]?[code] is JsonArray names)) throw Http(404);
                 if (p.Coupons.Contains(code)) throw Http(409);
                 p.Coupons.Add(code);
-                return new JsonObject { ["GrantedItems"] = Arr(StrList(names).Select(n => (JsonNode)Ius(Grant(p, CatalogItem(n), "Coupon " + code)))) };
+                return new JsonObject { ["GrantedItems"] = Arr(StrList(names).Select(n => (JsonNode)ItemJson(Grant(p, CatalogItem(n), "Coupon " + code)))) };
             });
 
             On("/gameclient/createcart_v2", r =>
@@ -111,7 +111,7 @@ namespace GameServer
                     else
                     {
                         Adjust(p, o.Currency, -price);
-                        foreach (JsonNode c in o.Contents) o.Items.Add(Ius(Grant(p, CatalogItem(Str(c, "ObjectName")), Str(c, "Annotation"))));
+                        foreach (JsonNode c in o.Contents) o.Items.Add(ItemJson(Grant(p, CatalogItem(Str(c, "ObjectName")), Str(c, "Annotation"))));
                         o.Status = Succeeded;
                     }
                 }
@@ -170,7 +170,7 @@ namespace GameServer
         }
 
         /// <summary>The client's ItemUnitSummary.</summary>
-        static JsonObject Ius(Item i)
+        static JsonObject ItemJson(Item i)
         {
             var o = new JsonObject
             {
