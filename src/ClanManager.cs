@@ -211,8 +211,7 @@ public class ClanManager: MonoBehaviour {
 				e.attributes.TryGetValue("name", out name);
 				var message = Localization.instance.Get("ClubInviteMessage").Replace("%s", ProfanityFilter.FilterText(name));
 				if (OnClanEvent != null) {
-					string invMessage = message;
-					OnClanEvent(fromSystem + ": " + invMessage, ClanEventType.INVITE, fromSystem, e.contentStr, invMessage, UberNet.UtcNow, true, fromSystem, e.FindFirstChild("claninvite"));
+					OnClanEvent(fromSystem + ": " + message, ClanEventType.INVITE, fromSystem, e.contentStr, message, UberNet.UtcNow, true, fromSystem, e.FindFirstChild("claninvite"));
 				}
 			}
 			catch (Exception) { }

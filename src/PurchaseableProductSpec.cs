@@ -102,11 +102,11 @@ public class PurchaseableProductSpec : MonoBehaviour
 	{
 		// CAPS00..CAPS05 are caps, then cards up to CARDSDEFENSES03, then bundles up to
 		// CONVERSIONPACK06; a new entry must go inside the right range.
-		if ( (ProductEnum)e <= ProductEnum.CAPS05 )
+		if ( e <= ProductEnum.CAPS05 )
 			return ProductType.CAPS;
-		if ( (ProductEnum)e <= ProductEnum.CARDSDEFENSES03 )
+		if ( e <= ProductEnum.CARDSDEFENSES03 )
 			return ProductType.CARDS;
-		if ( (ProductEnum)e <= ProductEnum.CONVERSIONPACK06 )
+		if ( e <= ProductEnum.CONVERSIONPACK06 )
 			return ProductType.BUNDLE;
 
 		return ProductType.NONE;
