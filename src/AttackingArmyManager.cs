@@ -812,7 +812,7 @@ public class AttackingArmyManager : MonoBehaviour
         if (bIncludeReplay && ReplayManager.instance.CurrentReplay != null)
         {
             bool destroyedAllCriticalBuildings = AttackData.AllCriticalBuildingsDestroyed;
-            int resourcesGained = goPlayer.GetComponent<PlayerManager>().getCurrencyComponent(0).AttackResourcesGained;
+            int resourcesGained = goPlayer.GetComponent<PlayerManager>().getCurrencyComponent((int)GameCurrencyComponent.CurrencyTypes.WOOD).AttackResourcesGained;
             // Creating the end event records it into the current replay before the replay is
             // attached.
             new ReplayEventEnd(destroyedAllCriticalBuildings, resourcesGained);

@@ -869,7 +869,7 @@ public class PanelBuyBoosters : MonoBehaviour, ITaskExceptionHandler
     public void ShowBuyBoosterUI(bool showBanners = true)
     {
         PlayerManager manager = GameObject.Find("Player").GetComponent<PlayerManager>();
-        GameCurrencyComponent cc = manager.getCurrencyComponent(0);
+        GameCurrencyComponent cc = manager.getCurrencyComponent((int)GameCurrencyComponent.CurrencyTypes.WOOD);
         // Shows the bank upgrade hint when the bank's maximum can't hold the price of the third
         // booster; Boosters needs at least three entries.
         if (cc.Maximum < Boosters[2].Cost.DeltaAmount)

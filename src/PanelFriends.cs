@@ -291,7 +291,7 @@ public class PanelFriends : MonoBehaviour
 		}
 		print("CreateFriendGrid (foreach)");
 		// Fills one page: page 2 shows indices 8 to 11, fewer on the last page.
-		for (int i = currentPage * 4; i < (1 + currentPage) * 4 && i < FilteredFriendList.Count; i++)
+		for (int i = currentPage * FRIENDS_PER_PAGE; i < (1 + currentPage) * FRIENDS_PER_PAGE && i < FilteredFriendList.Count; i++)
 		{
 			UberNet.FriendData obj = FilteredFriendList[i];
 			GameObject gameObject2 = NGUITools.AddChild(FriendGrid.gameObject, FriendElementPrefab);
@@ -326,10 +326,10 @@ public class PanelFriends : MonoBehaviour
 			return;
 		}
 		// Clamps to the last page: 9 friends give page 2; an empty list gives page 0.
-		if ((1 + currentPage) * 4 >= FilteredFriendList.Count)
+		if ((1 + currentPage) * FRIENDS_PER_PAGE >= FilteredFriendList.Count)
 		{
 			NextPageBtn.isEnabled = false;
-			currentPage = (FilteredFriendList.Count - 1) / 4;
+			currentPage = (FilteredFriendList.Count - 1) / FRIENDS_PER_PAGE;
 			if (currentPage < 0)
 			{
 				currentPage = 0;

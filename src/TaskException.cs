@@ -267,7 +267,7 @@ public class CurrencyRequiredInfo : TaskExceptionInfo
 
 	public override bool CanResolve
 	{
-		get {return playerMan.getCurrencyComponent(1).Amount >= totalCreditCost;}
+		get {return playerMan.getCurrencyComponent((int)GameCurrencyComponent.CurrencyTypes.CREDITS).Amount >= totalCreditCost;}
 	}
 
 	public override void SetCard(TaskExceptionUI exceptionUI) 
@@ -279,7 +279,7 @@ public class CurrencyRequiredInfo : TaskExceptionInfo
 	public override string ResolveString
 	{
 		get {
-			if (playerMan.getCurrencyComponent(1).Amount >= ResolveCost)
+			if (playerMan.getCurrencyComponent((int)GameCurrencyComponent.CurrencyTypes.CREDITS).Amount >= ResolveCost)
 			{
 				return Localization.instance.Get("TaskExceptionCurrencyRequiredResolve");
 			}
@@ -289,7 +289,7 @@ public class CurrencyRequiredInfo : TaskExceptionInfo
 	
 	public override bool OnFinish()
 	{
-		if (playerMan.getCurrencyComponent(1).Amount >= totalCreditCost) 
+		if (playerMan.getCurrencyComponent((int)GameCurrencyComponent.CurrencyTypes.CREDITS).Amount >= totalCreditCost) 
 		{
 			// Credits are spent before the source is told it succeeded. The source is told either
 			// way, so the dialog always closes through ResolveTaskException.
@@ -335,7 +335,7 @@ public LevelRequiredInfo(ITaskExceptionHandler inSource, int requiredlevel, Card
 	public override bool CanResolve {
 		get {
 			GameObject Player = GameObject.Find("Player");
-			return (Player.GetComponent<PlayerManager>().getCurrencyComponent(1).Amount >= ResolveCost &&
+			return (Player.GetComponent<PlayerManager>().getCurrencyComponent((int)GameCurrencyComponent.CurrencyTypes.CREDITS).Amount >= ResolveCost &&
 			 ( CardToConsume == null || Player.GetComponent<CardInventory>().GetCardCount(CardToConsume) > 0 ) );
 		}
 	}
@@ -439,7 +439,7 @@ public class UpgradeButtonInfo : TaskExceptionInfo
 	{
 		get {
 			GameObject Player = GameObject.Find("Player");
-			return (Player.GetComponent<PlayerManager>().getCurrencyComponent(1).Amount >= ResolveCost );
+			return (Player.GetComponent<PlayerManager>().getCurrencyComponent((int)GameCurrencyComponent.CurrencyTypes.CREDITS).Amount >= ResolveCost );
 		}
 	}
 	
@@ -530,7 +530,7 @@ public class CurrencyToSpeedUpInfo : TaskExceptionInfo
 
 	public override bool CanResolve
 	{
-		get {return playerMan.getCurrencyComponent(1).Amount >= ResolveCost;}
+		get {return playerMan.getCurrencyComponent((int)GameCurrencyComponent.CurrencyTypes.CREDITS).Amount >= ResolveCost;}
 	}
 	
 	public override void SetCard(TaskExceptionUI exceptionUI) 
@@ -542,7 +542,7 @@ public class CurrencyToSpeedUpInfo : TaskExceptionInfo
 	public override string ResolveString
 	{
 		get {
-			if (playerMan.getCurrencyComponent(1).Amount >= ResolveCost)
+			if (playerMan.getCurrencyComponent((int)GameCurrencyComponent.CurrencyTypes.CREDITS).Amount >= ResolveCost)
 			{
 				return Localization.instance.Get("TaskExceptionFinishBody");
 			}
@@ -552,7 +552,7 @@ public class CurrencyToSpeedUpInfo : TaskExceptionInfo
 	
 	public override bool OnFinish()
 	{
-		if (playerMan.getCurrencyComponent(1).Amount >= ResolveCost) 
+		if (playerMan.getCurrencyComponent((int)GameCurrencyComponent.CurrencyTypes.CREDITS).Amount >= ResolveCost) 
 		{
 			UberNet.PutEventExternal("SpeedUp" + "." + ResolveCost);
 			GameObject.Find("Player").BroadcastMessage("SpendCurrency", new ModifyCurrencyParam(GameCurrencyComponent.CurrencyTypes.CREDITS, ResolveCost, PutEventStringOverride));
@@ -600,7 +600,7 @@ public class CurrencyToWakeUpInfo : CurrencyToSpeedUpInfo
 	public override string ResolveString
 	{
 		get {
-			if (playerMan.getCurrencyComponent(1).Amount >= ResolveCost)
+			if (playerMan.getCurrencyComponent((int)GameCurrencyComponent.CurrencyTypes.CREDITS).Amount >= ResolveCost)
 			{
 				return Localization.instance.Get("TaskExceptionWakeUpBody").Replace("%s", UnitName);
 			}
@@ -639,7 +639,7 @@ public class CurrencyToPurchaseCardInfo : TaskExceptionInfo
 
 	public override bool CanResolve
 	{
-		get {return playerMan.getCurrencyComponent(1).Amount >= Cost.DeltaAmount;}
+		get {return playerMan.getCurrencyComponent((int)GameCurrencyComponent.CurrencyTypes.CREDITS).Amount >= Cost.DeltaAmount;}
 	}
 	public override void SetCard(TaskExceptionUI exceptionUI) 
 	{
@@ -651,7 +651,7 @@ public class CurrencyToPurchaseCardInfo : TaskExceptionInfo
 	public override string ResolveString
 	{
 		get {
-			if (playerMan.getCurrencyComponent(1).Amount >= ResolveCost)
+			if (playerMan.getCurrencyComponent((int)GameCurrencyComponent.CurrencyTypes.CREDITS).Amount >= ResolveCost)
 			{
 				// The cost shown is read from the card's current DirectPurchaseCost, while the
 				// cost charged is the copy captured in the constructor.
@@ -662,7 +662,7 @@ public class CurrencyToPurchaseCardInfo : TaskExceptionInfo
 	}
 	public override bool OnFinish()
 	{
-		if (playerMan.getCurrencyComponent(1).Amount >= Cost.DeltaAmount) {			
+		if (playerMan.getCurrencyComponent((int)GameCurrencyComponent.CurrencyTypes.CREDITS).Amount >= Cost.DeltaAmount) {			
 			GameObject.Find("Player").BroadcastMessage("SpendCurrency", new ModifyCurrencyParam(GameCurrencyComponent.CurrencyTypes.CREDITS, Cost.DeltaAmount, "PurchaseCard"));
 			source.ResolveTaskException(true, this);
 		}

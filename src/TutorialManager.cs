@@ -1282,7 +1282,7 @@ public class TutorialManager : MonoBehaviour, ISerializable
 
 		private IEnumerator GotTicketsCheck()
 		{
-			GameCurrencyComponent cc = GameObject.Find("Player").GetComponent<PlayerManager>().getCurrencyComponent(0);
+			GameCurrencyComponent cc = GameObject.Find("Player").GetComponent<PlayerManager>().getCurrencyComponent((int)GameCurrencyComponent.CurrencyTypes.WOOD);
 
 			double tickets = cc.Amount;
 
@@ -1354,7 +1354,7 @@ public class TutorialManager : MonoBehaviour, ISerializable
 
 		private IEnumerator GotCapsCheck()
 		{
-			GameCurrencyComponent cc = GameObject.Find("Player").GetComponent<PlayerManager>().getCurrencyComponent(1);
+			GameCurrencyComponent cc = GameObject.Find("Player").GetComponent<PlayerManager>().getCurrencyComponent((int)GameCurrencyComponent.CurrencyTypes.CREDITS);
 
 			double caps = cc.Amount;
 			do
@@ -3128,7 +3128,7 @@ public class TutorialManager : MonoBehaviour, ISerializable
 			count += cis.Count;
 
 			ModifyCurrencyParam mcParams = new ModifyCurrencyParam(GameCurrencyComponent.CurrencyTypes.WOOD, 200, "TutorialShopReminder", false);
-			GameCurrencyComponent playerWoodComp = player.GetComponent<PlayerManager>().getCurrencyComponent(0);
+			GameCurrencyComponent playerWoodComp = player.GetComponent<PlayerManager>().getCurrencyComponent((int)GameCurrencyComponent.CurrencyTypes.WOOD);
 
 			// The reminder fires when the player has fewer than 15 unit cards across the three
 			// kinds and can spend 200 wood.

@@ -811,7 +811,7 @@ public partial class UberNet
 						IDictionary dict = Json.Deserialize(responseText) as IDictionary;
 						int errorCode = GetErrorCode(dict);
 						// Error 5001 means the session is invalid, so the ticket is dropped.
-						if (errorCode == 5001) // invalid session
+						if (errorCode == ErrorCodes.InvalidSession)
 						{
 							instance.toyRushSessionTicket = string.Empty;
 						}
@@ -980,19 +980,19 @@ public partial class UberNet
 		string errorKey = null;
 		switch (errorCode)
 		{
-			case 5011:
+			case ErrorCodes.PlayerAlreadyAttacking:
 				errorKey = "AttackErrorAlreadyAttacking";
 				break;
-			case 5003:
+			case ErrorCodes.NoAvailablePlayerToAttack:
 				errorKey = "AttackErrorNoOneAvailable";
 				break;
-			case 5005:
+			case ErrorCodes.PlayerIsShielded:
 				errorKey = "AttackErrorPlayerIsShielded";
 				break;
-			case 5004:
+			case ErrorCodes.TargetAlreadyUnderAttack:
 				errorKey = "AttackErrorTargetUnderAttack";
 				break;
-			case 5001:
+			case ErrorCodes.InvalidSession:
 				errorKey = "AttackErrorInvalidSession";
 				break;
 			// Code 0 produces no event and no dialog.
