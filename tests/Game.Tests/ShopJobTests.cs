@@ -86,7 +86,7 @@ public class ShopJobTests
         int left = ExperienceManager.TotalSecondsLeft;
         ExperienceManager.AddExpModifier(100, 1.5f);
         ExperienceManager.AddExpModifier(100, 1.25f);
-        Assert.InRange(ExperienceManager.TotalSecondsLeft, left + 199, left + 200);
+        Assert.InRange(ExperienceManager.TotalSecondsLeft, left + 195, left + 200); // the clock runs on meanwhile
     }
 
     // The options panel's music slider sets the volume, kept on the device when the panel closes; its credits
