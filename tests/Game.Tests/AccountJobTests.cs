@@ -61,7 +61,7 @@ public class AccountJobTests : IDisposable
     [Fact]
     public void AutomaticSignInLogsInByDeviceAndConnectsChat()
     {
-        Boot("a1");
+        Boot("autologin");
         Assert.True(UberNet.IsLoggedIn);
         Assert.NotEqual("", Ticket);
         Assert.Contains("\"UberIdString\":\"" + UberNet.GetUberId() + "\"", Server("/GC/UserInfo?ticket=" + Ticket));
@@ -73,7 +73,7 @@ public class AccountJobTests : IDisposable
     [Fact]
     public void RejectedStoredTicketFallsBackToDeviceLogin()
     {
-        Servers.Fresh("a1t");
+        Servers.Fresh("stale-ticket");
         Servers.NewProcess();
         PlayerPrefs.SetString("ticket_live", "stale");
         Servers.Boot();
@@ -84,7 +84,7 @@ public class AccountJobTests : IDisposable
     [Fact]
     public void EscapeOpensExitPanelAndExitQuits()
     {
-        Boot("a9");
+        Boot("exit");
         GameObject exit = GameObject.Find("Player").GetComponent<UIPanelReferences>().ExitPanel;
         // The first load may show the league panel; while it is open Escape does not offer to exit.
         if (GameObject.Find("LeaguePanel") != null)
@@ -107,7 +107,7 @@ public class AccountJobTests : IDisposable
     [Fact]
     public void DisplayNameSetFromTheLoginPanel()
     {
-        Boot("a2");
+        Boot("name-set");
         string name = Unique("Ann");
         OpenLogin();
         // The field shows the default name: typing replaces it.
@@ -120,12 +120,12 @@ public class AccountJobTests : IDisposable
     public void TakenNameIsRefusedBySetAndSuffixedByJustPlay()
     {
         string name = Unique("Bob");
-        Boot("a2t");
+        Boot("name-owner");
         OpenLogin();
         Type("InputDisplayName", name);
         Run("click ButtonDisplayNameSet", () => UberNet.DisplayName == name);
 
-        Boot("a2u");
+        Boot("name-clash");
         OpenLogin();
         Type("InputDisplayName", name);
         Run("click ButtonDisplayNameSet", () => Login.LblNameStatus.text == "DisplayNameConflict");
@@ -145,7 +145,7 @@ public class AccountJobTests : IDisposable
     [Fact]
     public void RegisterTheGuestAccountFromTheLoginPanel()
     {
-        Boot("a3");
+        Boot("register");
         string id = UberNet.GetUberId();
         string name = Unique("reg");
         OpenRegister();
@@ -164,7 +164,7 @@ public class AccountJobTests : IDisposable
     {
         string taken = Unique("tkn");
         Server("/GameClient/RegisterUser", "{\"UserName\":\"" + taken + "\",\"Password\":\"secret1\",\"ConfirmPassword\":\"secret1\",\"Email\":\"a@b.cd\"}");
-        Boot("a3v");
+        Boot("register-check");
         OpenRegister();
         UIButton register = Login.ButtonRegister;
         Type("InputName", "bad name");
@@ -212,7 +212,7 @@ public class AccountJobTests : IDisposable
     {
         string name = Unique("acct"), other = Unique("othr");
         string account = NewAccount(name), otherId = NewAccount(other);
-        Boot("a4");
+        Boot("name-login");
         string guestTicket = Ticket;
         OpenRegister();
         LogInAs(name, () => UberNet.GetUberId() == account && !Login.gameObject.activeSelf && !PanelBlockingDialog.IsOpen());
@@ -232,13 +232,13 @@ public class AccountJobTests : IDisposable
     public void TransferToAnAccountWithABaseAsksBeforeOverwriting()
     {
         string name = Unique("full");
-        PlayerManager pm = Boot("a4o");
+        PlayerManager pm = Boot("transfer-owner");
         string account = UberNet.GetUberId();
         Server("/GameClient/CompleteUserRegistration", "{\"UserName\":\"" + name + "\",\"Password\":\"secret1\",\"ConfirmPassword\":\"secret1\",\"Email\":\"a@b.cd\"}", Ticket);
         pm.Save();
         Assert.True(Servers.RunUntil(() => Server("/GameClient/UserCustomData", null, Ticket).Contains("BuildingInstances")));
 
-        Boot("a4g");
+        Boot("transfer-guest");
         CardInventory.instance.GiveCard(CardLibrary.StringToCardChecked("CardStructHouseTech1"));
         OpenRegister();
         LogInAs(name, () => PanelConfirmDialog.IsOpen());
@@ -250,7 +250,7 @@ public class AccountJobTests : IDisposable
     [Fact]
     public void SignInStandInsEndInTheirFailurePaths()
     {
-        PlayerManager pm = Boot("a5");
+        PlayerManager pm = Boot("signin-fail");
         int caps = pm.getCurrencyComponent((int)GameCurrencyComponent.CurrencyTypes.CREDITS).Amount;
         OpenLogin();
         Run("click FacebookButton", () => Login.LblStatus.text == "Facebook auth Failed");
@@ -268,7 +268,7 @@ public class AccountJobTests : IDisposable
     [Fact]
     public void StartOverResetsTheBaseAndCurrency()
     {
-        PlayerManager pm = Boot("a7");
+        PlayerManager pm = Boot("start-over");
         CardInfo house = CardLibrary.StringToCardChecked("CardStructHouseTech1");
         CardInventory.instance.GiveCard(house);
         Run("click ButtonOptions", () => GameObject.Find("ButtonStartOver") != null);
@@ -292,7 +292,7 @@ public class AccountJobTests : IDisposable
     [Fact]
     public void IdleRecoveryExtendsTheLiveSession()
     {
-        Boot("a8");
+        Boot("idle");
         string session = UberNet.SessionTicket;
         GameObject wait = GameObject.Find("Player").GetComponent<UIPanelReferences>().SessionWaitPanel;
         // The idle time made short (the interaction flag restarts its clock): a player who only taps does not go idle...
@@ -324,7 +324,7 @@ public class AccountJobTests : IDisposable
     [Fact]
     public void TakenSessionIsTakenBackAndPlayResumes()
     {
-        Boot("a8t");
+        Boot("take-back");
         string old = UberNet.SessionTicket;
         TakeSession();
         Run("click PanelConfirmDialog/ButtonConfirm", () => UberNet.HasSession && !IdleMonitor.IsIdling);
@@ -335,7 +335,7 @@ public class AccountJobTests : IDisposable
     [Fact]
     public void SaveWrittenElsewhereMakesRecoveryReloadTheBase()
     {
-        Boot("a8s");
+        Boot("save-elsewhere");
         Servers.LoadProbe probe = GameObject.Find("Player").GetComponent<Servers.LoadProbe>();
         int loads = probe.loads;
         string theirs = System.Text.RegularExpressions.Regex.Match(Server("/ToyRush/BeginSession", "{\"UberNetTicket\":\"" + Ticket + "\"}"), "\"SessionTicket\":\"(\\w+)\"").Groups[1].Value;
@@ -347,7 +347,7 @@ public class AccountJobTests : IDisposable
     [Fact]
     public void DecliningToTakeTheSessionBackQuits()
     {
-        Boot("a8q");
+        Boot("decline-quit");
         TakeSession();
         Run("click PanelConfirmDialog/ButtonCancel", () => Engine.QuitRequested);
     }
@@ -355,7 +355,7 @@ public class AccountJobTests : IDisposable
     [Fact]
     public void StateChangeIsSavedToTheServerAfterTheThrottle()
     {
-        PlayerManager pm = Boot("a10");
+        PlayerManager pm = Boot("autosave");
         pm.Save();
         Assert.True(Servers.RunUntil(() => UberNet.performingSaveCount == 0));
         CardInventory.instance.GiveCard(CardLibrary.StringToCardChecked("CardStructHouseTech1"));
@@ -367,7 +367,7 @@ public class AccountJobTests : IDisposable
     [Fact]
     public void LoggedOutSaveGoesToTheDevice()
     {
-        PlayerManager pm = Boot("a10l");
+        PlayerManager pm = Boot("logged-out");
         UberNet.LogOut();
         PlayerPrefs.SetString("SAVEGAME0", "");
         pm.Save();

@@ -41,7 +41,7 @@ public class AttackJobTests
     [Fact]
     public void EndedAttackShowsTheSummaryAndReturnsHome()
     {
-        PlayerManager pm = NpcAttack("f9");
+        PlayerManager pm = NpcAttack("end-attack");
         Click("ButtonEndAttack");
         Click("ButtonEndAttackConfirm");
         Until((() => Refs.CombatSummary.activeSelf));
@@ -55,7 +55,7 @@ public class AttackJobTests
     [Fact]
     public void BattleMenuThenCampaignAttackLoadsTheNpcBase()
     {
-        PlayerManager pm = NewPlayer("f2");
+        PlayerManager pm = NewPlayer("campaign");
         Click("ButtonBattle");
         Assert.True(Refs.AttackUI.activeSelf);
         Assert.Equal("1", Refs.AttackUI.GetComponent<AttackUI>().BaseNumLabel.text);
@@ -101,7 +101,7 @@ public class AttackJobTests
     [Fact]
     public void BuyShieldPaysCapsAddsTheShieldAndStartsTheCooldown()
     {
-        PlayerManager pm = NewPlayer("h2");
+        PlayerManager pm = NewPlayer("buy-shield");
         ShieldManager shields = pm.GetComponent<ShieldManager>();
         Click("ShieldButton");
         Assert.True(Refs.ShieldBuyPanel.gameObject.activeSelf);
@@ -128,7 +128,7 @@ public class AttackJobTests
     [Fact]
     public void ShieldCheckAtLoadKeepsOnlyTheLongestShield()
     {
-        NewPlayer("h1");
+        NewPlayer("shield-check");
         foreach (int seconds in new[] { 3600, 7200, -1, 1800 })
         {
             bool added = false;
@@ -169,9 +169,9 @@ public class AttackJobTests
     public void MatchmadeAttackNextOpponentThenEndReachesTheDefender()
     {
         PlayerManager pm;
-        NewPlayer("f3other"); // another target for the next opponent, once its base is saved
+        NewPlayer("other-target"); // another target for the next opponent, once its base is saved
         Until(() => Servers.LogText.Contains("Save complete"));
-        DefenderThenAttacker("f3", out pm);
+        DefenderThenAttacker("matchmade", out pm);
         // The attacker's tickets: what its full generator holds.
         Scenes.Collect();
         Assert.Equal(1000, Tickets(pm));
@@ -201,7 +201,7 @@ public class AttackJobTests
     public void RevengeOnAShieldedPlayerShowsItsDialogElseAttacksFree()
     {
         PlayerManager pm;
-        string defender = DefenderThenAttacker("f4", out pm);
+        string defender = DefenderThenAttacker("revenge", out pm);
         var revenge = new SavedDefenseData.DefenseData { LanritroId = defender, DisplayName = "Def" };
         Run(UberNet.AddShield(600, defender));
         Refs.AttackList.RevengeAttack(revenge);
@@ -228,7 +228,7 @@ public class AttackJobTests
     [Fact]
     public void InterruptedAttackIsSettledAtTheNextLoad()
     {
-        PlayerManager pm = NpcAttack("f9iad");
+        PlayerManager pm = NpcAttack("interrupted");
         CardInfo gun = CardLibrary.StringToCardChecked("CardStructGun1");
         // What the live upload (UpdateAttackImpl) leaves in the player's save, then the app dies mid-attack.
         IncrementalAttackData iad = new IncrementalAttackData("AttackData");

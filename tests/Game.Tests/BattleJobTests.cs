@@ -32,7 +32,7 @@ public class BattleJobTests
     [Fact]
     public void EditModeTileClickExtendsThePathAndLeavingSavesIt()
     {
-        NewPlayer("b3");
+        NewPlayer("path-edit");
         // The starting path: the middle row from the edge (Tile4) to the base (Tile1), a spawner on Tile4.
         Assert.True(Tile(1).PathMode && Tile(4).PathMode && Tile(4).IsSpawner);
         Until(() => ServerSave().Contains("\"EncodedTiles\":\"0A20\""));
@@ -52,7 +52,7 @@ public class BattleJobTests
     [Fact]
     public void CuttingThePathClearsTheCutOffPartAndAnOverlapKeepsEditMode()
     {
-        NewPlayer("b3cut");
+        NewPlayer("path-cut");
         ConstructionToggle toggle = GameObject.Find("ConstructionToggle").GetComponent<ConstructionToggle>();
         Scenes.Run("click ToggleIconEditMode(Clone)");
         Scenes.Run("click ApproachTiles/Tile3");
@@ -100,7 +100,7 @@ public class BattleJobTests
     [Fact]
     public void SoldierFromTheSpawnerWalksThePathDestroysTheBaseAndLoots()
     {
-        PlayerManager pm = NpcAttackWithASoldier("f6");
+        PlayerManager pm = NpcAttackWithASoldier("soldier");
         AttackerSpawnPoint spawner = Army.SelectedSpawner.GetComponent<AttackerSpawnPoint>();
         Assert.Equal(new Vector3(-270f, 1f, 0f), spawner.transform.position);
         Scenes.Run("click PanelCardHandUI/CardList/CardTechSoldier1");
@@ -116,7 +116,7 @@ public class BattleJobTests
         // The storage fell first (the nearest): its lost-and-found tickets are the loot, and the command center's card;
         // both are brought home.
         Assert.True(GameObject.Find("WoodStorage1(Clone)").GetComponent<BuildingInfo>().IsDead());
-        int loot = pm.getCurrencyComponent(0).AttackResourcesGained;
+        int loot = pm.getCurrencyComponent((int)GameCurrencyComponent.CurrencyTypes.WOOD).AttackResourcesGained;
         Assert.Equal(100, loot);
         Assert.Single(Army.AttackData.LootedBuilding);
         // The victory banner, tapped, goes on to the summary, which shows the card played.
@@ -126,14 +126,14 @@ public class BattleJobTests
         Assert.Equal("CardTechSoldier1", summary.CardsUsedGridObj.GetComponentInChildren<CardPackCard>().GetCardInfo().name);
         Scenes.Run("click ButtonSummaryClose");
         Until(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.NORMAL && !PlayerManager.IsLoading && !PanelBlockingDialog.IsOpen());
-        Assert.Equal(loot, pm.getCurrencyComponent(0).Amount);
+        Assert.Equal(loot, pm.getCurrencyComponent((int)GameCurrencyComponent.CurrencyTypes.WOOD).Amount);
         Assert.Equal(3 + 1, CardInventory.instance.GetCardCount(CardLibrary.StringToCardChecked("CardGrantTickets1")));
     }
 
     [Fact]
     public void AtTheBattlesCardLimitTheUnitCardStaysInTheHand()
     {
-        NpcAttackWithASoldier("f6lim");
+        NpcAttackWithASoldier("card-limit");
         CardInventory.instance.CardMaximum = 0;
         Scenes.Run("click PanelCardHandUI/CardList/CardTechSoldier1");
         for (int i = 0; i < 30; i++)
@@ -174,13 +174,13 @@ public class BattleJobTests
     public void LiveUploadReachesTheDefenderAndLootGrantsItAShield()
     {
         // A defender with the tickets it collected from its generator, saved on the server.
-        PlayerManager pm = NewPlayer("f7def");
+        PlayerManager pm = NewPlayer("live-defender");
         string defender = UberNet.GetUberId();
         Scenes.Collect();
         pm.Save();
         Until(() => UberNet.performingSaveCount == 0 && ServerData(defender).Contains("\"Amount\":1000"));
         // Its attacker takes revenge, with a soldier card.
-        pm = NewPlayer("f7att");
+        pm = NewPlayer("live-attacker");
         string attacker = UberNet.GetUberId();
         Run(UberNet.UpdateDisplayName("Atk" + attacker.Substring(0, 6)));
         int medals = MedalManager.CurrentPlayerMedals;
@@ -201,10 +201,10 @@ public class BattleJobTests
         Assert.False(Army.AttackTerminationInProgress);
         // The base falls; at home the division's reward is paid and both players' medals have moved.
         Battle(() => Refs.CombatSummary.activeSelf);
-        int loot = pm.getCurrencyComponent(0).AttackResourcesGained;
+        int loot = pm.getCurrencyComponent((int)GameCurrencyComponent.CurrencyTypes.WOOD).AttackResourcesGained;
         Scenes.Run("click ButtonSummaryClose");
         Until(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.NORMAL && !PlayerManager.IsLoading && !PanelBlockingDialog.IsOpen());
-        Assert.Equal(loot + 100, pm.getCurrencyComponent(0).Amount);
+        Assert.Equal(loot + 100, pm.getCurrencyComponent((int)GameCurrencyComponent.CurrencyTypes.WOOD).Amount);
         int won = MedalManager.CurrentPlayerMedals - medals;
         var board = new System.Collections.Generic.List<UberNet.LeaderboardEntryData>();
         Run(UberNet.GetGlobalLeaderboard("Medals", board, 0, defender, 1));

@@ -47,7 +47,7 @@ public class BuildingJobTests
     [Fact]
     public void MoveAndRotateInEditModeIsSaved()
     {
-        Boot("b2");
+        Boot("move-rotate");
         Scenes.Run("click ToggleIconEditMode(Clone)");
         DragTo("TowerGun1(Clone)", new Vector3(100f, 0f, -100f));
         Scenes.Run("click TowerGun1(Clone)");
@@ -67,7 +67,7 @@ public class BuildingJobTests
     [Fact]
     public void ASaveMidMoveKeepsTheLastPlacedSpot()
     {
-        PlayerManager pm = Boot("b2s");
+        PlayerManager pm = Boot("mid-move");
         Transform tower = GameObject.Find("TowerGun1(Clone)").transform;
         Vector3 old = tower.position;
         Scenes.Run("click ToggleIconEditMode(Clone)");
@@ -85,7 +85,7 @@ public class BuildingJobTests
     [Fact]
     public void BuildFromCardPaysPlacesAndFinishes()
     {
-        PlayerManager pm = Boot("b1");
+        PlayerManager pm = Boot("build");
         Scenes.Collect();
         int wood = Amount(pm, GameCurrencyComponent.CurrencyTypes.WOOD);
         Scenes.PlayFromHand("CardStructGun1", GameObject.Find("BuildGridMain"));
@@ -105,7 +105,7 @@ public class BuildingJobTests
     [Fact]
     public void UpgradeForCapsThenFinishNowCompletesIt()
     {
-        PlayerManager pm = Boot("c1");
+        PlayerManager pm = Boot("upgrade");
         BuildingUpgrade upgrade = GameObject.Find("CommandCenter(Clone)").GetComponent<BuildingUpgrade>();
         Pie("CommandCenter(Clone)", "PieUpgrade");
         Scenes.Run("click PanelTaskException/ButtonFinish");
@@ -124,7 +124,7 @@ public class BuildingJobTests
     [Fact]
     public void InfoShowsNextLevelThenRecycleReturnsTheCard()
     {
-        PlayerManager pm = Boot("b8");
+        PlayerManager pm = Boot("recycle");
         Pie("TowerGun1(Clone)", "PieInfo");
         UIInfo info = GameObject.Find("InfoUI").GetComponent<UIInfo>();
         Assert.Equal(500f / 900f, info.SliderHealthCurrent.sliderValue, 3);
@@ -143,7 +143,7 @@ public class BuildingJobTests
     [Fact]
     public void HireBuilderAfterConfirmUntilTheMaximumHidesTheButton()
     {
-        PlayerManager pm = Boot("b7");
+        PlayerManager pm = Boot("hire-builder");
         BuilderManager builders = pm.GetComponent<BuilderManager>();
         Scenes.Run("click AddBuilderButton");
         Engine.Frame(0.05f);
@@ -162,7 +162,7 @@ public class BuildingJobTests
     [Fact]
     public void ConstructionCatchesUpAfterReload()
     {
-        PlayerManager pm = Boot("c5");
+        PlayerManager pm = Boot("catch-up");
         Scenes.Collect();
         Scenes.PlayFromHand("CardStructGun1", GameObject.Find("BuildGridMain"));
         Scenes.Run("click PieAccept(Clone)");
@@ -182,7 +182,7 @@ public class BuildingJobTests
     [Fact]
     public void RefusedBuildShowsTheCostThenCancelOrPayWithCaps()
     {
-        PlayerManager pm = Boot("b1r");
+        PlayerManager pm = Boot("refused-build");
         CardInfo card = CardLibrary.StringToCardChecked("CardStructGun1");
         Scenes.PlayFromHand("CardStructGun1", GameObject.Find("BuildGridMain"));
         Scenes.Run("click PieAccept(Clone)");
@@ -195,7 +195,7 @@ public class BuildingJobTests
 
         Scenes.PlayFromHand("CardStructGun1", GameObject.Find("BuildGridMain"));
         Scenes.Run("click PieAccept(Clone)");
-        int caps = pm.getCurrencyComponent(0).GetCreditCostToFillTo(100, true);
+        int caps = pm.getCurrencyComponent((int)GameCurrencyComponent.CurrencyTypes.WOOD).GetCreditCostToFillTo(100, true);
         Assert.EndsWith(caps.ToString(), ui.FinishLabel.text);
         Scenes.Run("click PanelTaskException/ButtonFinish");
         Assert.Equal(9, pm.Buildings.Count);
@@ -206,7 +206,7 @@ public class BuildingJobTests
     [Fact]
     public void SpeedUpCardFinishesTheUpgradeAndTheNextLevelIsGated()
     {
-        PlayerManager pm = Boot("c3");
+        PlayerManager pm = Boot("speed-up");
         BuildingUpgrade upgrade = GameObject.Find("HouseTech1(Clone)").GetComponent<BuildingUpgrade>();
         // The starting hand's upgrade card, dragged onto the building, starts its upgrade.
         CardInfo card = CardLibrary.StringToCardChecked("CardUpgradeStructure1");
@@ -230,7 +230,7 @@ public class BuildingJobTests
     [Fact]
     public void EditModeBuysAnUnownedThemeForCapsAndLeavingSaves()
     {
-        PlayerManager pm = Boot("b6");
+        PlayerManager pm = Boot("theme");
         ThemeManager themes = GameObject.Find("ThemeManager").GetComponent<ThemeManager>();
         ConstructionToggle toggle = GameObject.Find("ConstructionToggle").GetComponent<ConstructionToggle>();
         Scenes.Run("click ToggleIconEditMode(Clone)");
@@ -257,7 +257,7 @@ public class BuildingJobTests
     public void ABottleAfterItsTimerIsKeptThenClearedThroughItsPie()
     {
         const string Bottle = "BottleGenerator/Bottle(Clone)";
-        PlayerManager pm = Boot("b5");
+        PlayerManager pm = Boot("bottle");
         System.Collections.Generic.List<Task> timer = new System.Collections.Generic.List<Task>();
         GameObject.Find("BottleGenerator").GetComponent<BottleGenerator>().ReportPendingTasks(timer);
         Assert.InRange(timer[0].TimeLeft, 50, 120);
@@ -293,7 +293,7 @@ public class BuildingJobTests
     [Fact]
     public void DamagedBuildingIsRepairedAfterLoad()
     {
-        PlayerManager pm = Boot("c4");
+        PlayerManager pm = Boot("repair");
         GameObject.Find("TowerGun1(Clone)").SendMessage("ReceiveAttack", new AttackInfo(null, 200f));
         pm.Save();
         Assert.True(Servers.RunUntil(() => UberNet.performingSaveCount == 0), Servers.LogText);

@@ -21,7 +21,7 @@ public class CardsJobTests
     public void CollectFromGeneratorGivesTicketsAndXPAndSaves()
     {
         // The starting base's generator.
-        PlayerManager pm = Boot("d1");
+        PlayerManager pm = Boot("collect");
         long xp = ExperienceManager.TotalExperience;
         Scenes.Collect();
         Assert.Equal(1000, Amount(pm, TK));
@@ -32,7 +32,7 @@ public class CardsJobTests
     [Fact]
     public void CollectIsCappedByStorageAndKeepsTheRest()
     {
-        PlayerManager pm = Boot("d1cap");
+        PlayerManager pm = Boot("collect-cap");
         GameObject gen = GameObject.Find("TicketGenerator1(Clone)");
         pm.getCurrencyComponent(TK).Maximum = 300;
         // Away from home a click collects nothing.
@@ -54,7 +54,7 @@ public class CardsJobTests
     [Fact]
     public void TappingTheMonkeyGivesCapsOnTheServerOnce()
     {
-        PlayerManager pm = Boot("d2");
+        PlayerManager pm = Boot("monkey");
         BadMonkeyManager.instance.TaskComplete(null);
         GameObject monkey = GameObject.Find("BottleGenerator/BadMonkey(Clone)");
         monkey.GetComponent<BadMonkey>().TicketWeight = 0;
@@ -71,7 +71,7 @@ public class CardsJobTests
     [Fact]
     public void TicketDropsAndBottlesOnFreeSpots()
     {
-        PlayerManager pm = Boot("d2t");
+        PlayerManager pm = Boot("ticket-drop");
         GameObject drop = NGUITools.AddChild(GameObject.Find("FXContainer"), (GameObject)Resources.Load("TicketDrop"));
         drop.GetComponent<TicketDropRewards>().Init(7);
         Scenes.Run("click FXContainer/TicketDrop(Clone)");
@@ -85,7 +85,7 @@ public class CardsJobTests
     [Fact]
     public void UnappliedDeltasTravelInTheSaveAndTheServerWinsOnLoad()
     {
-        PlayerManager pm = Boot("d4");
+        PlayerManager pm = Boot("deltas");
         Scenes.Collect();
         Assert.Equal(1000, pm.getCurrencyComponent(TK).UbernetUnappliedDelta);
         pm.Save();
@@ -104,7 +104,7 @@ public class CardsJobTests
     public void CardStorageSetsTheCardLimitInNormalModeOnly()
     {
         // The starting base's vault.
-        PlayerManager pm = Boot("e6");
+        PlayerManager pm = Boot("card-storage");
         Assert.Equal(40, CardInventory.instance.CardMaximum);
         PlayerManager.CurrentGameMode = PlayerManager.EGameMode.ATTACKING;
         pm.BroadcastMessage("ModifyCardStorage", 60);
@@ -116,7 +116,7 @@ public class CardsJobTests
     [Fact]
     public void VaultOpensTheCatalogWithTheOwnedCounts()
     {
-        PlayerManager pm = Boot("e2");
+        PlayerManager pm = Boot("vault");
         CardInfo gun = CardLibrary.StringToCardChecked("CardStructGun1");
         Pie("PieCardInventory", "CardVault1");
         Engine.Frame(0.05f);
@@ -137,7 +137,7 @@ public class CardsJobTests
     [Fact]
     public void BullseyeGivesTappedRewardsAndACard()
     {
-        PlayerManager pm = Boot("d3");
+        PlayerManager pm = Boot("bullseye");
         PanelBullseye bullseye = pm.GetComponent<UIPanelReferences>().PanelBullseye.GetComponent<PanelBullseye>();
         bullseye.TicketWeight = 0;
         // The starting hand's bullseye card, played over the base, opens the mini-game.
@@ -164,7 +164,7 @@ public class CardsJobTests
     [Fact]
     public void PlayingACardFromTheHandUsesItUp()
     {
-        PlayerManager pm = Boot("e1");
+        PlayerManager pm = Boot("play-card");
         long xp = ExperienceManager.TotalExperience;
         Scenes.PlayFromHand("CardGrantTickets1");
         Assert.True(Servers.RunUntil(() => Amount(pm, TK) == 500), Servers.LogText);
@@ -177,7 +177,7 @@ public class CardsJobTests
     [Fact]
     public void UnitCardsAreNotPlayedAtHome()
     {
-        PlayerManager pm = Boot("e1no");
+        PlayerManager pm = Boot("unit-home");
         Scenes.PlayFromHand("CardTechSoldier1");
         Servers.RunUntil(() => false, 0.5f);
         Assert.Equal(3, CardInventory.instance.GetCardCount(CardLibrary.StringToCardChecked("CardTechSoldier1")));
@@ -186,7 +186,7 @@ public class CardsJobTests
     [Fact]
     public void MasteryShowsProgressAndGivesFreeCardsAtAttackStart()
     {
-        PlayerManager pm = Boot("e6m");
+        PlayerManager pm = Boot("mastery");
         Pie("PieMastery", "TechLab1");
         PanelMastery panel = pm.GetComponent<UIPanelReferences>().MasteryPanel;
         Assert.True(panel.gameObject.activeSelf);
@@ -206,7 +206,7 @@ public class CardsJobTests
     [Fact]
     public void WakingAFatiguedSuperUnitInAttackPaysCapsOnTheServer()
     {
-        PlayerManager pm = Boot("e5");
+        PlayerManager pm = Boot("wake-attack");
         SuperUnit unit = Deployed(pm);
         Attack(pm.GetComponent<UIPanelReferences>());
         string wake = "PanelCardHandUI/CardList/CardSuperTechBot1/CardFace(Clone)/Custom/CardWakeUI";
@@ -239,7 +239,7 @@ public class CardsJobTests
     [Fact]
     public void BuyingABoosterPaysTheCartAndRevealsTheCards()
     {
-        PlayerManager pm = Boot("e3");
+        PlayerManager pm = Boot("booster");
         int cards = CardInventory.instance.NumberOfCards();
         // Unsent tickets (collected) are saved before the cart is paid.
         Scenes.Collect();
@@ -258,7 +258,7 @@ public class CardsJobTests
     [Fact]
     public void WithoutTheCurrencyTheCapsShopOpensAndOverTheCardLimitThePlayerIsAsked()
     {
-        PlayerManager pm = Boot("e3no");
+        PlayerManager pm = Boot("no-currency");
         UIPanelReferences refs = pm.GetComponent<UIPanelReferences>();
         int cards = CardInventory.instance.NumberOfCards();
         // No tickets for the ticket pack: nothing is bought, the caps shop opens.
@@ -282,7 +282,7 @@ public class CardsJobTests
     [Fact]
     public void CatalogueItemsAreAppliedWhenBoughtAndUnconsumedOnesAtStart()
     {
-        PlayerManager pm = Boot("m2");
+        PlayerManager pm = Boot("catalogue");
         int cards = CardInventory.instance.NumberOfCards();
         // A pack paid on the server whose grant never ran (the game stopped there).
         UberNet.CreateCartResult cart = new UberNet.CreateCartResult();
@@ -316,7 +316,7 @@ public class CardsJobTests
     public void FeedingCardsLevelsTheSuperUnitAndItsAbilitiesAndItCanBeRenamed()
     {
         // The starting base's super unit in its home, fed the starting hand's three ticket cards.
-        PlayerManager pm = Boot("e4");
+        PlayerManager pm = Boot("feeding");
         SuperUnit unit = pm.GetComponent<ArmyManager>().SuperUnits[0];
         CardInfo tickets = CardLibrary.StringToCardChecked("CardGrantTickets1");
         Pie("PieSuperUnit");
@@ -374,7 +374,7 @@ public class CardsJobTests
     [Fact]
     public void AtHomeTheRestingSuperUnitIsWokenForCapsWhenThePlayerHasThem()
     {
-        PlayerManager pm = Boot("e5h");
+        PlayerManager pm = Boot("wake-home");
         SuperUnit unit = Deployed(pm);
         double rest = unit.GetFatigueTask().TimeLeft;
         Pie("PieWakeUp");

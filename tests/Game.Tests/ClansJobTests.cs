@@ -214,7 +214,7 @@ public class ClansJobTests : IDisposable
     [Fact]
     public void ClubButtonCreatesAClanWithItsNode()
     {
-        ClanManager clans = Boot("clan-i1");
+        ClanManager clans = Boot("clan-create");
         Scenes.Pie("CommandCenter(Clone)", "PieClan(Clone)");
         Assert.NotNull(GameObject.Find("PanelClanUI/GroupFindClan"));
         string name = ClanName();
@@ -241,7 +241,7 @@ public class ClansJobTests : IDisposable
     [Fact]
     public void SearchFindsAPublicClanAndJoinsIt()
     {
-        ClanManager clans = Boot("clan-i2");
+        ClanManager clans = Boot("clan-search");
         Other b = NewOther("clanb");
         string name = ClanName(), id = Clan(b, name);
         PubsubNode node = Node(b, id, true);
@@ -265,7 +265,7 @@ public class ClansJobTests : IDisposable
     [Fact]
     public void JoiningAnotherClanDisbandsTheOwnOneAfterConfirming()
     {
-        ClanManager clans = Boot("clan-i3");
+        ClanManager clans = Boot("clan-switch");
         string own = CreateClan(clans, ClanName());
         Other b = NewOther("clanb");
         string name = ClanName(), other = Clan(b, name);
@@ -285,7 +285,7 @@ public class ClansJobTests : IDisposable
     [Fact]
     public void LeaderLeavingEndsTheClanForItsMembers()
     {
-        ClanManager clans = Boot("clan-i3l");
+        ClanManager clans = Boot("clan-leave");
         string id = CreateClan(clans, ClanName());
         Other b = NewOther("leftb");
         Join(b, id);
@@ -299,7 +299,7 @@ public class ClansJobTests : IDisposable
     [Fact]
     public void AdminKicksBansAndUnbans()
     {
-        ClanManager clans = Boot("clan-i4");
+        ClanManager clans = Boot("clan-kick");
         string id = CreateClan(clans, ClanName());
         Other b = NewOther("kickb"), c = NewOther("banc");
         Join(b, id);
@@ -320,7 +320,7 @@ public class ClansJobTests : IDisposable
     [Fact]
     public void AdminApprovesJoinsSetsRanksAndTheMessageOfTheDay()
     {
-        ClanManager clans = Boot("clan-i4b");
+        ClanManager clans = Boot("clan-approve");
         string id = CreateClan(clans, ClanName(), true);
         Other b = NewOther("rankb"), c = NewOther("rejc", false);
         Call("/Clan/RequestJoin", b.Ticket, "{\"ClanId\":\"" + id + "\"}");
@@ -351,7 +351,7 @@ public class ClansJobTests : IDisposable
     [Fact]
     public void InviteFromChatAndAcceptAReceivedInvite()
     {
-        ClanManager clans = Boot("clan-i5");
+        ClanManager clans = Boot("clan-invite");
         Other leader = NewOther("lead");
         string name = ClanName(), theirs = Clan(leader, name, "RequireInvitation");
         Node(leader, theirs, true);
@@ -390,7 +390,7 @@ public class ClansJobTests : IDisposable
     [Fact]
     public void ClanChatGoesToTheNodeAndBack()
     {
-        ClanManager clans = Boot("clan-i6");
+        ClanManager clans = Boot("clan-chat");
         string id = CreateClan(clans, ClanName());
         Other b = NewOther("chatb");
         Join(b, id);
@@ -408,7 +408,7 @@ public class ClansJobTests : IDisposable
     [Fact]
     public void GlobalChatIsFilteredAndCompletesTheQuest()
     {
-        ClanManager clans = Boot("clan-i7");
+        ClanManager clans = Boot("clan-global");
         Other b = NewOther("roomb");
         Say(b, "darn it");
         GameObject line = Entry(b.Name);
@@ -427,7 +427,7 @@ public class ClansJobTests : IDisposable
     [Fact]
     public void ReportAPlayerFromTheirChatLine()
     {
-        Boot("clan-i8");
+        Boot("clan-report");
         Other b = NewOther("rudeb");
         Say(b, "rude words");
         Click(Entry(b.Name), "");

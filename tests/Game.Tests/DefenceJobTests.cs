@@ -136,7 +136,7 @@ public class DefenceJobTests
     public void AttackWhileAwayIsShownAtLoad()
     {
         string defender, attacker;
-        PlayerManager pm = DefenderAttackedWhileAway("g1", out defender, out attacker);
+        PlayerManager pm = DefenderAttackedWhileAway("away", out defender, out attacker);
 
         // The record is in the defence list, the damage reached the command center, the dialog asks.
         SavedDefenseData.DefenseData record = pm.GetComponent<SavedDefenseData>().DefenseList.Find(d => d.DisplayName == attacker);
@@ -203,7 +203,7 @@ public class DefenceJobTests
     public void StoredReplayFromTheDefenceList()
     {
         string defender, attacker;
-        PlayerManager pm = DefenderAttackedWhileAway("g2", out defender, out attacker);
+        PlayerManager pm = DefenderAttackedWhileAway("stored-replay", out defender, out attacker);
         ConfirmOpensTheDefenceList();
         WatchesReplayAndReturns(pm, attacker);
     }
@@ -212,7 +212,7 @@ public class DefenceJobTests
     public void ReplayFetchedByKeyAfterTheNextLoad()
     {
         string defender, attacker;
-        PlayerManager pm = DefenderAttackedWhileAway("g2key", out defender, out attacker);
+        PlayerManager pm = DefenderAttackedWhileAway("replay-key", out defender, out attacker);
         Assert.True(Servers.RunUntil(() => UberNet.performingSaveCount == 0 && pm.GetComponent<SavedDefenseData>().DefenseList[0].replayKey != null), Servers.LogText);
         pm = BootAs(defender);
         Assert.True(pm.GetComponent<SavedDefenseData>().DefenseList[0].replay.IsEmpty);
@@ -227,11 +227,11 @@ public class DefenceJobTests
     [Fact]
     public void VisitAnotherBaseAndReturnHome()
     {
-        Servers.Fresh("g5");
-        BootAs(NewDevice("g5-host"));
+        Servers.Fresh("visit");
+        BootAs(NewDevice("visit-host"));
         string host = UberNet.GetUberId();
         string hostTicket = PlayerPrefs.GetString("ticket_live");
-        PlayerManager pm = BootAs(NewDevice("g5"));
+        PlayerManager pm = BootAs(NewDevice("visit"));
         CardInfo house = CardLibrary.StringToCardChecked("CardStructHouseTech1");
         CardInventory.instance.GiveCard(house);
         Save(pm);
@@ -262,7 +262,7 @@ public class DefenceJobTests
     {
         // Before the first six campaign missions the dialog is not shown; the record and the damage still come.
         string defender, attacker;
-        PlayerManager pm = DefenderAttackedWhileAway("g1new", out defender, out attacker, newcomer: true);
+        PlayerManager pm = DefenderAttackedWhileAway("newcomer", out defender, out attacker, newcomer: true);
         Assert.Single(pm.GetComponent<SavedDefenseData>().DefenseList);
         Assert.True(Servers.RunUntil(() => Center(pm).GetComponent<Attackable>().CurrentHealth < 500f), Servers.LogText);
         Assert.False(PanelConfirmDialog.IsOpen());
@@ -272,10 +272,10 @@ public class DefenceJobTests
         Assert.True(Servers.RunUntil(() => GameObject.Find("PieClan(Clone)") != null, 2f), Servers.LogText);
 
         // A result whose damage finishes more than 10 s ahead loses its damage (the record stays listed).
-        Servers.Fresh("g1future");
-        defender = NewDevice("g1future");
+        Servers.Fresh("future");
+        defender = NewDevice("future");
         pm = BootAs(defender);
-        AttackAs(NewDevice("g1future-raider"), UberNet.GetUberId(), Center(pm).GetComponent<BuildingRepair>().SerializedReferenceId, 120f);
+        AttackAs(NewDevice("future-raider"), UberNet.GetUberId(), Center(pm).GetComponent<BuildingRepair>().SerializedReferenceId, 120f);
         pm = BootAs(defender);
         Assert.Single(pm.GetComponent<SavedDefenseData>().DefenseList);
         Assert.False(Servers.RunUntil(() => Center(pm).GetComponent<Attackable>().CurrentHealth < 500f, 2f));
@@ -284,8 +284,8 @@ public class DefenceJobTests
     [Fact]
     public void FailuresSaySoAndStayHome()
     {
-        Servers.Fresh("g2fail");
-        PlayerManager pm = BootAs(NewDevice("g2fail"));
+        Servers.Fresh("failures");
+        PlayerManager pm = BootAs(NewDevice("failures"));
 
         // A record whose replay slot holds nothing: the download fails, the dialog says so, the base comes back.
         var record = new SavedDefenseData.DefenseData { LanritroId = "gone", DisplayName = "Gone", Timestamp = UberNet.UtcNow, replayKey = "Replay_7" };
@@ -310,8 +310,8 @@ public class DefenceJobTests
     [Fact]
     public void DefenceMissionFromTheSettingIsWonAndSaved()
     {
-        Servers.Fresh("g4");
-        BootAs(NewDevice("g4"));
+        Servers.Fresh("mission");
+        BootAs(NewDevice("mission"));
         Scenes.Run("click ToggleIconEditMode(Clone)");
         Vector3 from = Camera.main.WorldToScreenPoint(GameObject.Find("TowerGun1(Clone)").collider.bounds.center), to = Camera.main.WorldToScreenPoint(new Vector3(-180f, 0f, 10f));
         Commands.Run(string.Format(System.Globalization.CultureInfo.InvariantCulture, "drag TowerGun1(Clone) {0} {1}", to.x - from.x, to.y - from.y));
@@ -343,13 +343,13 @@ public class DefenceJobTests
         Scenes.Run("click ButtonSummaryClose");
         // Frames in real time, as the start runs them: the result's damage is due (on the clock) before the home load,
         // which starts the repair.
-        Assert.True(Servers.RunUntil(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.NORMAL && pm.getCurrencyComponent(0).Amount == 20, 20f, 50), Servers.LogText);
+        Assert.True(Servers.RunUntil(() => PlayerManager.CurrentGameMode == PlayerManager.EGameMode.NORMAL && pm.getCurrencyComponent((int)GameCurrencyComponent.CurrencyTypes.WOOD).Amount == 20, 20f, 50), Servers.LogText);
         // The tower's repair ends in a save, which keeps the completed mission and drops the applied result.
         Attackable tower = GameObject.Find("TowerGun1(Clone)").GetComponent<Attackable>();
         saves = Saves();
         Assert.True(Servers.RunUntil(() => tower.CurrentHealth == tower.MaxHealth && Saves() > saves && UberNet.performingSaveCount == 0), Servers.LogText);
         Engine.Reset(); Servers.NewProcess(); pm = Servers.Boot();
-        Assert.Equal(20, pm.getCurrencyComponent(0).Amount);
+        Assert.Equal(20, pm.getCurrencyComponent((int)GameCurrencyComponent.CurrencyTypes.WOOD).Amount);
         Assert.True(GameObject.Find("NPCDefenseData").GetComponent<NPCDefenseData>().Missions[0].bCompleted, Servers.LogText);
     }
 
@@ -359,12 +359,12 @@ public class DefenceJobTests
     public void ReplaySharedInChatIsWatched()
     {
         string defender, attacker;
-        PlayerManager pm = DefenderAttackedWhileAway("g3", out defender, out attacker);
+        PlayerManager pm = DefenderAttackedWhileAway("chat-share", out defender, out attacker);
         SavedDefenseData.DefenseData record = pm.GetComponent<SavedDefenseData>().DefenseList[0];
         Assert.True(Servers.RunUntil(() => record.replayKey != null && UberNet.performingSaveCount == 0), Servers.LogText);
         string[] sharer = { UberNet.GetUberId(), PlayerPrefs.GetString("ticket_live") };
 
-        BootAs(NewDevice("g3-watch"));
+        BootAs(NewDevice("chat-watch"));
         Assert.True(Servers.RunUntil(() => UberNet.newxmpp.MucManager.rooms.Count > 0 && UberNet.newxmpp.MucManager.rooms.TrueForAll(r => r.IsJoined), 60f), Servers.LogText);
 
         // The defender's client shares the replay in the global room, as PanelChatWindow.ShareReplay and OnSubmit send it.
@@ -406,7 +406,7 @@ public class DefenceJobTests
     public void ShareFromTheDefenceListAndWatchIt()
     {
         string defender, attacker;
-        PlayerManager pm = DefenderAttackedWhileAway("g3share", out defender, out attacker);
+        PlayerManager pm = DefenderAttackedWhileAway("list-share", out defender, out attacker);
         SavedDefenseData.DefenseData record = pm.GetComponent<SavedDefenseData>().DefenseList[0];
         Assert.True(Servers.RunUntil(() => record.replayKey != null && UberNet.performingSaveCount == 0), Servers.LogText);
         Assert.True(Servers.RunUntil(() => UberNet.newxmpp.MucManager.rooms.Count > 0 && UberNet.newxmpp.MucManager.rooms.TrueForAll(r => r.IsJoined), 60f), Servers.LogText);
