@@ -124,9 +124,12 @@ public class AttackUI : MonoBehaviour {
 
 		// The icon is added again each time the screen opens; CloseAttackUI destroys it, so every
 		// open must be matched by a close.
-		leagueIcon = NGUITools.AddChild(LeagueLoc, LeaderboardDivisionManager.GetDivision().IconPrefab, false);
-		if (leagueIcon != null) {
-			leagueIcon.BroadcastMessage("SetLeagueNumber", LeaderboardDivisionManager.GetDivisionString());
+		var division = LeaderboardDivisionManager.GetDivision();
+		if (division != null) {
+			leagueIcon = NGUITools.AddChild(LeagueLoc, division.IconPrefab, false);
+			if (leagueIcon != null) {
+				leagueIcon.BroadcastMessage("SetLeagueNumber", LeaderboardDivisionManager.GetDivisionString());
+			}
 		}
 		LeagueLabel.text = LeaderboardDivisionManager.GetDivisionNameString();
   }
