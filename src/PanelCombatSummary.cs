@@ -416,7 +416,7 @@ public class PanelCombatSummary : MonoBehaviour
 		}
 		// The league reward shows only when the base has a BaseUberId, and it shows the first
 		// BattleReward of the current division.
-		if (on && !string.IsNullOrEmpty(lastAttackData.BaseUberId))
+		if (on && !string.IsNullOrEmpty(lastAttackData.BaseUberId) && LeaderboardDivisionManager.GetDivision() != null)
 		{
 			TicketsLeagueLabel.text = "+" + LeaderboardDivisionManager.GetDivision().BattleReward[0].DeltaAmount;
 			leagueIcon = NGUITools.AddChild(LeagueIconLoc, LeaderboardDivisionManager.GetDivision().IconPrefab);
