@@ -61,10 +61,14 @@ public class PanelLeague : MonoBehaviour
 		gameObject.SetActive(true);
 		
 		// enable icon and league number
-		leagueIconObj = NGUITools.AddChild(LeagueLoc, LeaderboardDivisionManager.GetDivision().IconPrefab, false);
-		if (leagueIconObj != null)
+		var division = LeaderboardDivisionManager.GetDivision();
+		if (division != null)
 		{
-			leagueIconObj.BroadcastMessage("SetLeagueNumber", LeaderboardDivisionManager.GetDivisionString());
+			leagueIconObj = NGUITools.AddChild(LeagueLoc, division.IconPrefab, false);
+			if (leagueIconObj != null)
+			{
+				leagueIconObj.BroadcastMessage("SetLeagueNumber", LeaderboardDivisionManager.GetDivisionString());
+			}
 		}
 		
 		// enable text for your league
