@@ -232,8 +232,11 @@ public class TradePublishManager : MonoBehaviour, ISerializable {
 		}
 		
 		if( UberNet.saveSucceeded == false ) {
-			//throw an exception here without saving
-			throw new System.Exception("TradePublishManager: Save failed.  TPM cannot initialize");
+			//stop here without publishing, and give the offered cards back
+			StatusPanel.BroadcastMessage("RemoveStatus",PanelGiftStatus.GiftStatusTypes.GS_Sending);
+			data.ReturnCards();
+			PublishedTradeData.Remove(data);
+			yield break;
 		}
 		dprint("SaveComplete");
 		if( PublishedTradeData.Contains(data) ) { 
