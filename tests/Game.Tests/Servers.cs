@@ -47,7 +47,7 @@ public static class Servers
         Environment.SetEnvironmentVariable("UNITY_DEVICE_ID", deviceId + "-" + Guid.NewGuid().ToString("N").Substring(0, 8));
         Engine.Reset();
         PlayerPrefs.SetString("ticket_live", ""); // a new device has no login ticket
-        Log.Clear();
+        lock (Log) Log.Clear(); // a connection of the last test may still be logging from its thread
         Engine.LogSink = line => { lock (Log) Log.Add(line); };
     }
 
