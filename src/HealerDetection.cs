@@ -79,12 +79,6 @@ public class HealerDetection : BaseDetection
         }
     }
 
-    void Start()
-    {
-        StopCoroutine("HealPulse");
-        StartCoroutine("HealPulse");
-    }
-
     void OnEnable()
     {
         StopCoroutine("HealPulse");
