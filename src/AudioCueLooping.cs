@@ -116,7 +116,6 @@ public class AudioCueLooping : AudioCue
 			lastVolume = Source.volume;
 			Source.volume = Mathf.Lerp(Source.volume, targetVolume, Time.deltaTime*LoopFadeEaseMult);
 			yield return 0;
-			targetVolume = defaultVolume * AudioManager.GetCueVolume(this);
 		}
 		if (Source.volume < targetVolume)
 			Source.volume = targetVolume;
