@@ -361,8 +361,7 @@ public partial class UberNet
     {
         instance.UnappliedCurrencyDeltas[currencyCode] = 0;
         amount = amount - GetServerCurrency(currencyCode);
-        BoolWrapper success = new BoolWrapper();
-        yield return instance.MainCoroutineHost.StartCoroutine(UberNet.ModifyVirtualCurrencyBalance(currencyCode, amount, success));
+        yield return instance.MainCoroutineHost.StartCoroutine(UberNet.ModifyVirtualCurrencyBalance(currencyCode, amount));
     }
 
     public static IEnumerator DebugSetCurrency(int tk, int bc)
@@ -411,7 +410,6 @@ public partial class UberNet
                         }
                         else
                         {
-                            UberNet.BoolWrapper attackData = new UberNet.BoolWrapper();
                             switch (errorCode)
                             {
                                 case ErrorCodes.InvalidSession:
