@@ -354,14 +354,20 @@ public class FriendsJobTests : IDisposable
         Assert.Equal(guns, CardInventory.instance.GetCardCount(Card("CardStructGun1")));
     }
 
+    // A clan leader's save holding published trades (each a gun for a house, with these ids) whose items are not on
+    // the player's trade node, booted.
+    static void BootWithSavedTrades(string device, params string[] ids)
+    {
+        string ticket = ClanLeader(device);
+        string trades = string.Join(", ", Array.ConvertAll(ids, id => "{ \"TradeId\": \"" + id + "\", \"DesiredCards\": { \"CardStructHouseTech1\": 1 }, \"OfferedCards\": { \"CardStructGun1\": 1 } }"));
+        Call("/GameClient/UserCustomData", ticket, Prefabs.StartingBase.Replace("\"PublishedTradeData\": []", "\"PublishedTradeData\": [ " + trades + " ]"));
+        Servers.Boot();
+    }
+
     [Fact]
     public void SavedTradeMissingFromTheNodeIsCancelledBeforeItsRepublish()
     {
-        // A save holding a published trade (a gun for a house) whose item is not on the player's trade node.
-        string ticket = ClanLeader("trade-republish");
-        Call("/GameClient/UserCustomData", ticket, Prefabs.StartingBase.Replace("\"PublishedTradeData\": []",
-            "\"PublishedTradeData\": [ { \"TradeId\": \"t9\", \"DesiredCards\": { \"CardStructHouseTech1\": 1 }, \"OfferedCards\": { \"CardStructGun1\": 1 } } ]"));
-        Servers.Boot();
+        BootWithSavedTrades("trade-republish", "t9");
         TradePublishManager trades = GameObject.Find("TradeManager").GetComponent<TradePublishManager>();
         int guns = CardInventory.instance.GetCardCount(Card("CardStructGun1"));
         Scenes.Pie("CommandCenter(Clone)", "PieTrade(Clone)");
@@ -377,11 +383,7 @@ public class FriendsJobTests : IDisposable
     [Fact]
     public void ThreePublishedTradesLeaveNoSlotForAFourth()
     {
-        string ticket = ClanLeader("trade-cap");
-        string trade = "{ \"TradeId\": \"t%\", \"DesiredCards\": { \"CardStructHouseTech1\": 1 }, \"OfferedCards\": { \"CardStructGun1\": 1 } }";
-        Call("/GameClient/UserCustomData", ticket, Prefabs.StartingBase.Replace("\"PublishedTradeData\": []",
-            "\"PublishedTradeData\": [ " + trade.Replace("%", "1") + ", " + trade.Replace("%", "2") + ", " + trade.Replace("%", "3") + " ]"));
-        Servers.Boot();
+        BootWithSavedTrades("trade-cap", "t1", "t2", "t3");
         Scenes.Pie("CommandCenter(Clone)", "PieTrade(Clone)");
         PanelTradePublish panel = GameObject.Find("Player").GetComponent<UIPanelReferences>().TradePublishPanel;
         Assert.True(Servers.RunUntil(() => panel.SendButton.isEnabled), Servers.LogText);
