@@ -147,13 +147,13 @@ public class PanelBullseye : MonoBehaviour
 			{
 				CountdownLabel.text = Localization.instance.Get("Go");
 				
-				CountdownCue.Play();
+				GoCue.Play();
 			}
 			else
 			{
 				CountdownLabel.text = (3-i).ToString();
 				
-				GoCue.Play();
+				CountdownCue.Play();
 			}
 			
 			ts.method = UITweener.Method.BounceIn;

@@ -140,9 +140,16 @@ public class CardsJobTests
         PlayerManager pm = Boot("bullseye");
         PanelBullseye bullseye = pm.GetComponent<UIPanelReferences>().PanelBullseye.GetComponent<PanelBullseye>();
         bullseye.TicketWeight = 0;
+        bullseye.CountdownCue.Clips.Add(AudioClip.Create("Countdown", 22050, 1, 44100, false, false));
+        bullseye.GoCue.Clips.Add(AudioClip.Create("Go", 22050, 1, 44100, false, false));
         // The starting hand's bullseye card, played over the base, opens the mini-game.
         Scenes.PlayFromHand("CardOpenBullseye1");
         Assert.True(bullseye.gameObject.activeSelf);
+        // The countdown's numbers play the countdown cue, its "Go" the go cue.
+        Assert.True(Servers.RunUntil(() => bullseye.CountdownLabel.text == "3"), Servers.LogText);
+        Assert.True(bullseye.CountdownCue.Source.isPlaying && !bullseye.GoCue.Source.isPlaying);
+        Assert.True(Servers.RunUntil(() => bullseye.CountdownLabel.text == "Go"), Servers.LogText);
+        Assert.True(bullseye.GoCue.Source.isPlaying && !bullseye.CountdownCue.Source.isPlaying);
         int cards = CardInventory.instance.NumberOfCards();
         int taps = 0;
         // Each reward button is tapped as soon as it shows.
