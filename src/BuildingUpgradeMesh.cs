@@ -47,6 +47,10 @@ public class BuildingUpgradeMesh : MonoBehaviour
     void PostLoadBuilding( GameObject b )
     {
         SetBuildingLevel( b.GetComponent<BuildingUpgrade>().CurrentLevel );
+        if ( b.GetComponent<BuildingInfo>().bHealthDepleted )
+        {
+            HealthDepleted();
+        }
     }
 
     void HealthDepleted()
