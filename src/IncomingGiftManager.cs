@@ -418,7 +418,7 @@ ISerializable
 			if ( !serializeIn.BeginSerializeIn( dataStr, "IncomingGiftData") ) {
 				return false;
 			}
-			Serialize(serializeIn);
+			return Serialize(serializeIn);
 		} catch ( Exception e ) {
 			dprint("SerializeAllIn exception: " + e.Message );
 		}

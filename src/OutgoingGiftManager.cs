@@ -637,7 +637,7 @@ public class OutgoingGiftManager : MonoBehaviour,ISerializable
             {
                 return false;
             }
-            Serialize(s);
+            return Serialize(s);
         }
         catch (System.Exception e)
         {
