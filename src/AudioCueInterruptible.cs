@@ -16,7 +16,8 @@ public class AudioCueInterruptible : AudioCue
 	/// </summary>
 	public override bool Play()
 	{
-		Source.Stop();
+		if (CanPlay())
+			Source.Stop();
 
 		return base.Play();
 	}
