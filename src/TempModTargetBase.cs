@@ -94,7 +94,7 @@ using System.Reflection;
 				modsWithStat.Add(mod);
 			}
             		
-			if (spec.MessageToBroadcast != string.Empty)
+			if (!string.IsNullOrEmpty(spec.MessageToBroadcast))
 			{
 				TargetObject.SendMessageUpwards(spec.MessageToBroadcast, true, SendMessageOptions.DontRequireReceiver);
 			}
@@ -185,7 +185,7 @@ using System.Reflection;
 					}
 				}
 
-				if (mod.Spec.MessageToBroadcast != string.Empty)
+				if (!string.IsNullOrEmpty(mod.Spec.MessageToBroadcast))
 				{
 					TargetObject.SendMessageUpwards(mod.Spec.MessageToBroadcast, false, SendMessageOptions.DontRequireReceiver);
 				}
@@ -350,7 +350,7 @@ using System.Reflection;
 				{
 					if (mod.Spec.CompositeType == TempModSpec.eCompositing.MULTIPLICATIVE)
 					{
-						multDelta *= mod.Spec.Delta;
+						multDelta *= 1 + mod.Spec.Delta;
 					}
 					else
 					{
@@ -359,7 +359,7 @@ using System.Reflection;
 				}
 
 				// Additive deltas apply before multipliers, whatever order the mods arrived in.
-				// For example, a default of 10 with +5 and ×2 gives (10+5)×2 = 30.
+				// For example, a default of 10 with +5 and a multiplicative 1 (×2) gives (10+5)×2 = 30.
 				defaultStat = (defaultStat + sumDelta) * multDelta;
 			}
 			else if (DebugSpew)
