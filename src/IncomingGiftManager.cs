@@ -309,6 +309,7 @@ ISerializable
 				yield return 0;
 			}
 			if ( !UberNet.saveSucceeded ) {
+				bProcessingLists = false;
 				throw new Exception("IncomingGiftManager: Save failed.  IGM cannot initialize" );
 			}
 			//move available gifts to saving, and empty available
@@ -351,6 +352,7 @@ ISerializable
 					yield return 0;
 				}
 				if ( !UberNet.saveSucceeded ) {
+					bProcessingLists = false;
 					throw new Exception("IncomingGiftManager: Save failed.  IGM cannot initialize" );
 				}
 				bNeedsSave = false;
@@ -367,8 +369,11 @@ ISerializable
 			//delete items from save in progress, and move that list to cleanup in progress
 			foreach ( IncomingGiftData gift in IncomingGiftsSaveInProgress ) {
 				bNeedsSave = true;
-				node.DeleteItem( gift.ItemId ).OnItemRetract -= OnPubSubItemDeleted; //there could be multiple garbagers!
-				node.DeleteItem( gift.ItemId ).OnItemRetract += OnPubSubItemDeleted;
+				PubsubItem del = node.DeleteItem( gift.ItemId );
+				if ( del != null ) {
+					del.OnItemRetract -= OnPubSubItemDeleted; //there could be multiple garbagers!
+					del.OnItemRetract += OnPubSubItemDeleted;
+				}
 			}
 			IncomingGiftsCleanupInProgress.AddRange( IncomingGiftsSaveInProgress );
 			IncomingGiftsSaveInProgress = new List<IncomingGiftData>();

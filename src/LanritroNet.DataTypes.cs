@@ -550,6 +550,7 @@ public partial class UberNet
 	                    // Any code other than 5001, server errors included, ends the loop; after
 	                    // 5001 the same data is sent again with the recovered ticket.
 	                    bSaveBad = true;
+	                    saveSucceeded = true;
 	                    if(timestampStr != null)
 	                    {
 	                        instance.timestampStrs.Enqueue(timestampStr);

@@ -234,6 +234,8 @@ public class FriendsJobTests : IDisposable
 
         Assert.True(Servers.RunUntil(() => GameObject.Find("GiftBoxManager/GiftBox(Clone)") != null, 40f), Servers.LogText);
         Assert.Equal(guns + 1, CardInventory.instance.GetCardCount(Card("CardStructGun1")));
+        // The gift's item is retracted from the node once.
+        lock (Servers.Log) Assert.Single(Servers.Log.FindAll(l => l.Contains("SendRequest") && l.Contains("<retract")));
         Click("GiftBoxManager/GiftBox(Clone)");
         PanelReceiveGift panel = GameObject.Find("Player").GetComponent<UIPanelReferences>().ReceiveGiftPanel;
         Assert.True(Servers.RunUntil(() => panel.gameObject.activeSelf), Servers.LogText);
