@@ -837,7 +837,6 @@ public class LoginUI : MonoBehaviour
 			
 			//first check if the user has been connected to uberNET
 			PanelConfirmDialog.DialogResponse response = new PanelConfirmDialog.DialogResponse();
-			// With a persistent login and normal mode, nothing happens here.
 			if (!UberNet.HasPersistentLogin)
 			{
 				
@@ -866,13 +865,13 @@ public class LoginUI : MonoBehaviour
 				}
 				
 			}
+			else
+			{
+				//prevent copying base when using uberNET login
+				PlayerManager.DoNotCopyBase = true;
+				SwitchLogin();
+			}
 			
-		}
-		else
-		{
-			//prevent copying base when using uberNET login
-			PlayerManager.DoNotCopyBase = true;
-			SwitchLogin();
 		}
 	}
 
