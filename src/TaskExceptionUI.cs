@@ -91,12 +91,12 @@ public class TaskExceptionUI : MonoBehaviour {
 	{
 		exceptions.Push(info);
 		
-		// Only the first entry registers the modal and draws; later entries wait underneath until
-		// the ones above are popped.
+		// Only the first entry registers the modal; each new entry goes on top and is drawn, and
+		// the ones underneath show again as the ones above are popped.
 		if(exceptions.Count == 1) {
 			UIManager.AddModalObject(this);
-			UpdateUI();
 		}
+		UpdateUI();
 	}
 	
 	string FinishString(int cost, bool hasEnough, string message)
