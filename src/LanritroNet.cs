@@ -523,10 +523,11 @@ public partial class UberNet
                             }
 
                             GameObject.Find("Player").GetComponent<PlayerManager>().previousAccountId = null;
-                            // Keeps requesting until an id arrives, because the metadata save
-                            // below needs it. This loop has no limit on retries.
+                            // Keeps requesting, two seconds apart, until an id arrives, because the
+                            // metadata save below needs it. This loop has no limit on retries.
                             while (string.IsNullOrEmpty(infodata.LanritroId))
                             {
+                                yield return new WaitForSeconds(2.0f);
                                 yield return CoroutineHost.StartCoroutine(GetUserInfo(CoroutineHost, infodata));
                             }
 
