@@ -523,12 +523,16 @@ public partial class UberNet
                             }
 
                             GameObject.Find("Player").GetComponent<PlayerManager>().previousAccountId = null;
+                            // The info above is the old account's; the pointer below needs the new
+                            // account's id, asked for with the new ticket.
+                            infodata = new UserInfoData();
+                            yield return CoroutineHost.StartCoroutine(GetUserInfo(CoroutineHost, infodata, newTicket));
                             // Keeps requesting, two seconds apart, until an id arrives, because the
                             // metadata save below needs it. This loop has no limit on retries.
                             while (string.IsNullOrEmpty(infodata.LanritroId))
                             {
                                 yield return new WaitForSeconds(2.0f);
-                                yield return CoroutineHost.StartCoroutine(GetUserInfo(CoroutineHost, infodata));
+                                yield return CoroutineHost.StartCoroutine(GetUserInfo(CoroutineHost, infodata, newTicket));
                             }
 
                             // Passing an empty ticket means SaveGame uses the current (old)

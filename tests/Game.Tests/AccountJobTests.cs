@@ -218,7 +218,8 @@ public class AccountJobTests : IDisposable
         LogInAs(name, () => UberNet.GetUberId() == account && !Login.gameObject.activeSelf && !PanelBlockingDialog.IsOpen());
         Assert.Equal(name, UberNet.UberName);
         Assert.Contains("BuildingInstances", Server("/GameClient/UserCustomData", null, Ticket));
-        Assert.Contains("\"NextAccountId\"", Server("/GameClient/UserCustomData", null, guestTicket));
+        // The guest's account is left with a pointer to the account it moved to.
+        Assert.Matches("\"NextAccountId\": ?\"" + account + "\"", Server("/GameClient/UserCustomData", null, guestTicket));
 
         // Switch user (once the login has closed the options under it): a named account goes straight to the login mode.
         Assert.True(Servers.RunUntil(() => GameObject.Find("OptionsPanel") == null), Servers.LogText);
