@@ -113,6 +113,7 @@ ISerializable
 		PendingItemsAwaitingDestroy = new List<string>();
 		GiftNodeReady = false;
 		GiftNotSetup = false;
+		bProcessingLists = false;
 		bWaitingForSave = false;
 		
 		node = null;

@@ -227,6 +227,9 @@ public class FriendsJobTests : IDisposable
         BootInClan("gift-in");
         IncomingGiftManager incoming = GameObject.Find("GiftManager").GetComponent<IncomingGiftManager>();
         Assert.True(Servers.RunUntil(() => incoming.GiftNodeReady), Servers.LogText);
+        // A later login in the session sets the manager up again, as PlayerManager does at each login.
+        GameObject.Find("GiftManager").BroadcastMessage("OnLoginAndLoad");
+        Assert.True(Servers.RunUntil(() => incoming.GiftNodeReady), Servers.LogText);
         int guns = CardInventory.instance.GetCardCount(Card("CardStructGun1"));
         string[] b = OtherPlayer("Giver B");
         PubsubNode target = Connect(b).PubSubManager.GetNode(IncomingGiftManager.GetUserGiftNode(UberNet.GetUberId()));
